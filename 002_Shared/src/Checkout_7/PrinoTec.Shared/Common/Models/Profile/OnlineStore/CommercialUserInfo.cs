@@ -1,0 +1,10 @@
+namespace PrinoTec.Shared.Models.Profile.OnlineStore
+{
+  public sealed class CommercialUserInfo : BaseUserInfo
+  {
+    public string Name
+    {
+      set; get;
+    }
+  }
+}

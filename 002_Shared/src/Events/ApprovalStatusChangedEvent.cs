@@ -1,0 +1,8 @@
+using Prism.Events;
+
+namespace PrinoTec.Shared.Events;
+
+public sealed class ApprovalStatusChangedEvent : PubSubEvent
+{
+
+}

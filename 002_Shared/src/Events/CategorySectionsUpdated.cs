@@ -1,0 +1,7 @@
+using Prism.Events;
+
+namespace PrinoTec.Shared.Events;
+
+public sealed class CategorySectionsUpdated : PubSubEvent
+{
+}

@@ -1,0 +1,5 @@
+namespace PrinoTec.Shared.Models.OnlineStore;
+
+public sealed class ResultDto {
+    public bool Status { get; set; }
+}

@@ -1,0 +1,9 @@
+namespace PrinoTec.Shared.Models.Profile.OnlineStore
+{
+    public enum CommercialCustomerRequestStatus
+    {
+        Waiting = 1,
+        Approved = 2,
+        Rejected = 3,
+    }
+}

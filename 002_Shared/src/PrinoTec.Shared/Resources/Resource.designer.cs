@@ -1,0 +1,14 @@
+namespace PrinoTec.Shared
+{
+    public partial class Resource
+    {
+
+        public partial class Style
+        {
+            
+            private Style()
+            {
+            }
+        }
+    }
+}

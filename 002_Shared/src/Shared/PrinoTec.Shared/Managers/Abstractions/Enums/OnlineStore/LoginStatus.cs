@@ -1,0 +1,16 @@
+namespace PrinoTec.Shared.Managers.Abstractions.Enums.OnlineStore
+{
+    public enum LoginStatus
+    {
+        LoggedIn = 0,
+        LoggedInButNeedsPhoneNumberValidation = 1,
+        LoggedInButCommercialAccountWaiting = 2,
+        LoggedInButCommercialAccountApproved = 3,
+        LoggedInButCommercialAccountRejected = 4,
+        LoggedInButCommercialAccountWaitingAndNeedsPhoneNumberValidation = 5,
+        LoggedInButCommercialAccountApprovedAndNeedsPhoneNumberValidation = 6,
+        LoggedInButCommercialAccountRejectedAndNeedsPhoneNumberValidation = 7,
+        NotLoggedIn = 8,
+        NotLoggedInInvalid = 9,
+    }
+}

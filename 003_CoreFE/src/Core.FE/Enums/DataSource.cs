@@ -1,0 +1,11 @@
+namespace Core.FE.Enums {
+    public enum DataSource {
+        Auto,
+
+        Local,
+
+        Remote,
+
+        Async
+    }
+}

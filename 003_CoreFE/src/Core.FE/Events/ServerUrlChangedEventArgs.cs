@@ -1,0 +1,6 @@
+using System;
+
+namespace Core.FE.Events {
+    public sealed class ServerUrlChangedEventArgs : EventArgs {
+    }
+}

@@ -1,0 +1,205 @@
+using System;
+using System.Reactive;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using System.Reactive.Threading.Tasks;
+using System.Threading.Tasks;
+using PrinoTec.Shared.Enums.OnlineStore;
+using PrinoTec.Shared.Managers.Abstractions.Interfaces;
+using PrinoTec.Shared.Managers.Abstractions.Interfaces.OnlineStore;
+using PrinoTec.Shared.Managers.Abstractions.Models;
+using PrinoTec.Shared.Events;
+using PrinoTec.Shared.Models.OnlineStore;
+using PrinoTec.Shared.Models.Profile.OnlineStore;
+using PrinoTec.Shared.Resources;
+using PrinoTec.Shared.Services.Api.Abstractions.Interfaces.OnlineStore;
+using Core.FE.Managers.Abstractions.Interfaces;
+using Core.FE.Models;
+using Core.FE.XAM.Prism.Services.Abstractions.Interfaces;
+using Core.FE.XAM.Prism.ViewModels.Reactive;
+using Prism.Navigation;
+using Prism.Services;
+using ReactiveUI;
+using ReactiveUI.Fody.Helpers;
+using StoreApp.Forms.Helpers;
+
+namespace StoreApp.Forms.ViewModels.Pages
+{
+    public sealed class MyAccountPageViewModel : ReactivePageViewModel, INavigatedAware
+    {
+        #region Attributes
+
+        // Services
+        private readonly IPageDialogService _pageDialogService;
+        private readonly IPopUpService _popUpService;
+        private readonly ISessionManager _sessionManager;
+        private readonly IUserSettingsManager _userSettingsManager;
+        private readonly ICustomizationOptionsManager _customizationOptionsManager;
+
+        private readonly ILoginManager _loginManager;
+        private readonly IOnlineStoreCustomerService _onlineStoreCustomerService;
+
+
+        private readonly UserType _allowedUserTypes;
+
+        private readonly BehaviorSubject<UserSession> _userSessionObs;
+        private readonly BehaviorSubject<ActivityType[]> _activityTypesObs;
+
+        private readonly ObservableAsPropertyHelper<bool> _isLoggedInOaph;
+        private readonly ObservableAsPropertyHelper<string> _userActivityTypeNameOaph;
+
+        private readonly ObservableAsPropertyHelper<bool> _isCommercialCustomerOaph;
+        private readonly ObservableAsPropertyHelper<bool> _canRequestCommercialCustomerOaph;
+        private readonly ObservableAsPropertyHelper<string> _commercialCustomerStatusOaph;
+
+        #endregion
+
+        #region Properties
+
+        public CommercialCustomerType CustomerType { get; }
+
+        public bool IsBothAccountTypesAllowed { get; }
+
+        public bool IsLoggedIn => _isLoggedInOaph.Value;
+
+        public string UserActivityTypeName => _userActivityTypeNameOaph.Value;
+
+        public bool IsCommercialCustomer => _isCommercialCustomerOaph.Value;
+
+        public bool CanRequestCommercialCustomer => _canRequestCommercialCustomerOaph.Value;
+
+        public string CommercialCustomerStatus => _commercialCustomerStatusOaph.Value;
+
+        [Reactive]
+        public UserSettings UserSettings { get; private set; }
+
+        [Reactive]
+        public string CountryCallingCode { get; private set; }
+
+        [Reactive]
+        public bool IsCommercialCustomerRequested { get; set; }
+
+        #region Commands
+
+        public ReactiveCommand<Unit, Unit> RequestCommercialCustomerStatusCommand { get; }
+
+        public ReactiveCommand<Unit, Unit> LogInOrOutCommand { get; }
+
+        public ReactiveCommand<Unit, Unit> GoToChangePasswordCommand { get; }
+
+        #endregion
+
+        #endregion
+
+        #region Constructors
+
+        #region Common
+
+        private static bool GetIsCommercialCustomerRequested(UserSettings userSettings) =>
+            userSettings != null &&
+            (
+                userSettings.CommercialCustomerRequestStatus.HasValue
+                && userSettings.CommercialCustomerRequestStatus != CommercialCustomerRequestStatus.Failed
+                || userSettings.CommercialCustomerId != null && userSettings.CommercialCustomerId != "0"
+                || userSettings.CommercialCustomerInfo != null
+            );
+
+        #endregion
+
+ 
+
+        #endregion
+
+        #region Methods
+
+        #region Commands
+
+        private async Task ExecuteRequestCommercialCustomerStatusCommand()
+        {
+            long userId = _userSettingsManager.UserSettings.UserId;
+
+            ResultDto result = await Task.Run(() => _onlineStoreCustomerService.RequestSwitchToCommercialCustomer(userId))
+                .ConfigureAwait(true);
+
+            if (result.Success == true)
+            {
+                UserInfo userInfo = await Task.Run(() => _onlineStoreCustomerService.GetUserInfo(userId))
+                    .ConfigureAwait(true);
+
+                // If the customer does not have an id, then the request status is waiting approval.
+                _userSettingsManager.UserSettings.CommercialCustomerRequestStatus = string.IsNullOrWhiteSpace(userInfo.CustomerID) == true
+                    ? CommercialCustomerRequestStatus.WaitingApproval
+                    : CommercialCustomerRequestStatus.Approved;
+
+                _userSettingsManager.UserSettings.CommercialCustomerId = userInfo.CustomerID;
+                _userSettingsManager.UserSettings.CommercialCustomerInfo = userInfo.CustomerInformation;
+
+                await _userSettingsManager.SaveAsync(_userSettingsManager.UserSettings)
+                    .ConfigureAwait(true);
+
+                IsCommercialCustomerRequested = GetIsCommercialCustomerRequested(_userSettingsManager.UserSettings);
+
+                await _pageDialogService.DisplayAlertAsync(AppResources._130, AppResources._131, AppResources._55)
+                   .ConfigureAwait(true);
+            }
+        }
+        
+        private async Task ExecuteLogoutCommand()
+        {
+            if (IsLoggedIn == true)
+            {
+                Task exitProcess = Task.Run(() =>
+                    _loginManager.LogoutUsingId(_userSessionObs.Value.Uid));
+
+                Task delayDisplay = Task.CompletedTask;
+
+                try
+                {
+                    await Task.WhenAll(exitProcess, delayDisplay).ConfigureAwait(true);
+                }
+                catch (Exception)
+                {
+                }
+
+                if (_customizationOptionsManager.CanUseAppWithoutApprovedAccount == true)
+                {
+                    await NavigationService.GoBackAsync().ConfigureAwait(true);
+                }
+                else
+                {
+                    await NavigationService.NavigateAsync("/Page_Blank")
+                       .ConfigureAwait(true);
+                    await NavigationService.NavigateAsync("/NavigationPage/Page_SignIn",
+                        new NavigationParameters { { "OpenedFromInside", false } }).ConfigureAwait(true);
+                }
+            }
+            else
+            {
+                await NavigationService.NavigateAsync("/Page_Blank")
+                   .ConfigureAwait(true); 
+                await NavigationService.NavigateAsync("Page_SignIn",
+                       new NavigationParameters { { "OpenedFromInside", true } })
+                   .ConfigureAwait(true);
+            }
+        }
+
+        private async Task ExecuteGoToChangePasswordCommand()
+        {
+            await _popUpService.ShowResultPopUpAsync<(bool isAuthorized, string password)?>("ResultPage_ChangePassword", 
+                new NavigationParameters { { "IsForgetPassword", false } })
+                .ConfigureAwait(true);
+        }
+
+        #endregion
+
+        #region Navigation
+
+        public void OnNavigatedFrom(INavigationParameters parameters)
+        {
+        }
+
+        #endregion
+
+        #endregion
+    }
+}

@@ -1,0 +1,22 @@
+using Core;
+using Core.Enums;
+using Core.FE.Managers.Abstractions.Interfaces;
+using StoreApp.Forms;
+using Xamarin.Essentials;
+
+namespace StoreApp.Forms.Managers;
+
+public sealed class GeneralApplicationManager : IApplicationManager
+{
+    public string TenantId { get; }
+
+    public string Id { get; } = "CMSTORE";
+
+    public BuildEnvironment Environment { get; }
+
+    public string Version { get; } = AppInfo.VersionString;
+
+    public string Name { get; } = "CM Store";
+
+    public string AuthenticationRoute { get; } = "/NavigationPage/Page_SignIn";
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace StoreApp.Forms.Styles
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public sealed partial class GALLEVOStyle : ResourceDictionary
+    {
+        public GALLEVOStyle ()
+        {
+            InitializeComponent ();
+        }
+    }
+}

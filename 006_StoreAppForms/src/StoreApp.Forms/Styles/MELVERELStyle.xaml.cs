@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace StoreApp.Forms.Styles
+{
+    public sealed partial class MELVERELStyle : ResourceDictionary
+    {
+        public MELVERELStyle()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Core.FE.XAM.Prism.Services.Abstractions.Interfaces;
+using Rg.Plugins.Popup.Contracts;
+using Xamarin.Forms.Xaml;
+
+namespace StoreApp.Forms.Views.PopUps
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public sealed partial class CartQuantitySelectorPopUp
+    {
+        public CartQuantitySelectorPopUp(IPopUpService popUpService, IPopupNavigation popupNavigation) 
+            : base(popUpService, popupNavigation)
+        {
+            InitializeComponent();
+        }
+    }
+}

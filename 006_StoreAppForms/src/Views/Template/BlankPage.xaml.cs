@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace StoreApp.Forms.Views.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public sealed partial class BlankPage
+        : ContentPage
+    {
+        public BlankPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+#pragma warning disable 1591
+
+namespace StoreApp.IXVANO.Droid {
+	public partial class Resource {
+		
+		public partial class Style {
+			
+			static Style() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Style() {
+			}
+		}
+	}
+}
