@@ -200,7 +200,7 @@ namespace Core.FE.Providers
         }
 
         [return: NotNull]
-        public async Task<(HttpResponseMessage Response, T Body)> Send<T>(
+        public async Task<(HttpResponseMessage HttpResponseMessage, T Data)> Send<T>(
             [DisallowNull] HttpRequestMessage httpRequestMessage, CancellationToken ct = default)
         {
             // Creates CancellationToken for time out

@@ -373,7 +373,7 @@ public sealed class DataService : IDataService
     /// <param name="queryParams">Query params to be send as part of the url.</param>
     /// <param name="headers">Headers to be send with the request.</param>
     /// <param name="isCacheable">True if response should be stored as cache for reusage otherwise false.</param>
-    /// <param name="dataSource">from where data should be fetched.</param>
+    /// <param name="source">from where data should be fetched.</param>
     /// <param name="businessErrors">Business error to be handled for the request.</param>
     /// <param name="ct">Token to cancel ongoing request.</param>
     /// <typeparam name="T">Type of the target data.</typeparam>
@@ -384,11 +384,11 @@ public sealed class DataService : IDataService
         [AllowNull] object? queryParams = null,
         [AllowNull] IDictionary<string, string>? headers = null,
         bool isCacheable = false,
-        DataSource dataSource = DataSource.Remote,
+        DataSource source = DataSource.Remote,
         [AllowNull] IEnumerable<int>? businessErrors = null,
         CancellationToken ct = default)
     {
-        switch (dataSource)
+        switch (source)
         {
             case DataSource.Local:
             {

@@ -27,7 +27,7 @@ namespace Core.FE.Services.Abstractions.Interfaces
 
             bool isCacheable = default,
 
-            Enums.DataSource dataSource = Enums.DataSource.Remote,
+            Enums.DataSource source = Enums.DataSource.Remote,
 
             [AllowNull]
             IEnumerable<int> businessErrors = default,

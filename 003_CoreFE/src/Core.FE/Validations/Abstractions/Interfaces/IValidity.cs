@@ -1,0 +1,7 @@
+namespace Core.FE.Validations.Abstractions.Interfaces
+{
+    public interface IValidity
+    {
+        bool IsValid { get; set; }
+    }
+}

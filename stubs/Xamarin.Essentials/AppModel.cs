@@ -1,0 +1,100 @@
+// Stand-in for the Xamarin.Essentials package: app facts, preferences and the main thread.
+using System;
+using System.Collections.Concurrent;
+using System.Threading.Tasks;
+
+namespace Xamarin.Essentials
+{
+    /// <summary>Values kept for the life of the process.</summary>
+    public static class Preferences
+    {
+        private static readonly ConcurrentDictionary<string, object> Values = new();
+
+        public static bool ContainsKey(string key) => Values.ContainsKey(key);
+
+        public static string Get(string key, string defaultValue) =>
+            Values.TryGetValue(key, out var value) && value is string text ? text : defaultValue;
+
+        public static void Set(string key, string value) => Values[key] = value;
+
+        public static void Remove(string key) => Values.TryRemove(key, out _);
+
+        public static void Clear() => Values.Clear();
+    }
+
+    /// <summary>This host has no separate UI thread: the delegate runs on the caller's.</summary>
+    public static class MainThread
+    {
+        public static Task InvokeOnMainThreadAsync(Action action)
+        {
+            action();
+            return Task.CompletedTask;
+        }
+
+        public static Task<T> InvokeOnMainThreadAsync<T>(Func<T> func) => Task.FromResult(func());
+
+        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => funcTask();
+
+        public static Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> funcTask) => funcTask();
+    }
+
+    public enum NetworkAccess
+    {
+        Unknown = 0,
+        None = 1,
+        Local = 2,
+        ConstrainedInternet = 3,
+        Internet = 4
+    }
+
+    public static class Connectivity
+    {
+        public static NetworkAccess NetworkAccess => NetworkAccess.Internet;
+    }
+
+    public static class AppInfo
+    {
+        public static string VersionString => "1.0.0";
+
+        public static string BuildString => "1";
+
+        public static void ShowSettingsUI() => Console.WriteLine("AppInfo: open the app's settings");
+    }
+
+    public static class VersionTracking
+    {
+        public static void Track()
+        {
+        }
+
+        public static string CurrentVersion => AppInfo.VersionString;
+
+        public static string CurrentBuild => AppInfo.BuildString;
+    }
+
+    public enum DeviceType
+    {
+        Unknown = 0,
+        Physical = 1,
+        Virtual = 2
+    }
+
+    public static class DeviceInfo
+    {
+        public static DeviceType DeviceType => DeviceType.Physical;
+    }
+
+    public class FeatureNotSupportedException : NotSupportedException
+    {
+        public FeatureNotSupportedException(string message = null) : base(message)
+        {
+        }
+    }
+
+    public class FeatureNotEnabledException : InvalidOperationException
+    {
+        public FeatureNotEnabledException(string message = null) : base(message)
+        {
+        }
+    }
+}
