@@ -141,12 +141,12 @@ namespace StoreApp.Forms.ViewModels.Pages
                     ? cancellingStatus.Message
                     : AppResources.OrderCancellingFailed;
                 await _pageDialogService
-                    .DisplayAlertAsync(AppResources.Error, message, AppResources.OK)
+                    .DisplayAlertAsync(AppResources.Error, message, AppResources.Ok)
                     .ConfigureAwait(true);
             }
             else
             {
-                await _pageDialogService.DisplayAlertAsync(null, AppResources.OrderIsCancelled, AppResources.OK)
+                await _pageDialogService.DisplayAlertAsync(null, AppResources.OrderIsCancelled, AppResources.Ok)
                     .ConfigureAwait(true);
                 await NavigationService.GoBackAsync(new NavigationParameters
                 {
