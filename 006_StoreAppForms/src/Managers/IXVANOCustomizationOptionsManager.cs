@@ -11,7 +11,7 @@ public sealed class IXVANOCustomizationOptionsManager : ICustomizationOptionsMan
 
     public bool IsLoginFlowFirst => false;
 
-    public UserType AllowedUserTypes => UserType.CommercialCustomer;
+    public UserType AllowedUserTypes => UserType.Commercial;
 
     public bool CanUseAppWithoutApprovedAccount => true;
 

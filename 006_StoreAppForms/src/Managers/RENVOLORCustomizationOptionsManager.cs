@@ -11,7 +11,7 @@ public sealed class RENVOLORCustomizationOptionsManager : ICustomizationOptionsM
 
     public bool IsLoginFlowFirst => true;
 
-    public UserType AllowedUserTypes => UserType.CommercialCustomer;
+    public UserType AllowedUserTypes => UserType.Commercial;
 
     public bool CanUseAppWithoutApprovedAccount => false;
 

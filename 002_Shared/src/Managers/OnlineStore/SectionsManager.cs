@@ -44,7 +44,7 @@ public sealed class SectionsManager : ISectionsManager, IDisposable
 
     private void LoginManager_LoginStatusChanged(object? sender, LoginStatusChangedEvent e)
     {
-        if (e.CurrentStatus == Abstractions.Enums.LoginAction.Logout)
+        if (e.CurrentStatus == Abstractions.Enums.LoginAction.LoggedOut)
             OnSectionsChangedOnBackend();
     }
 

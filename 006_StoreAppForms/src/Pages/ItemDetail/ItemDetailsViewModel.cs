@@ -66,9 +66,9 @@ namespace StoreApp.Forms.ViewModels.Pages
             var totalCartViewPositionObservable = configurationsManagerObservable.Select(configurationsManagerI => configurationsManagerI.TotalCartValuePosition);
             var isCartViewTopObservable = totalCartViewPositionObservable.Select(totalCartViewPosition => totalCartViewPosition switch
             {
-                TotalCartViewPosition.Hidden => false,
-                TotalCartViewPosition.Bottom => true,
-                TotalCartViewPosition.Top => false,
+                TotalCartViewPosition.None => false,
+                TotalCartViewPosition.Down => true,
+                TotalCartViewPosition.Up => false,
                 null => true,
                 _ => throw new ArgumentOutOfRangeException(nameof(totalCartViewPosition), totalCartViewPosition, null)
             });
@@ -76,9 +76,9 @@ namespace StoreApp.Forms.ViewModels.Pages
             _isCartViewTopOaph.ThrownExceptions.Subscribe(Exceptions).DisposeWith(Disposal);
             var isCartViewBottomObservable = totalCartViewPositionObservable.Select(totalCartViewPosition => totalCartViewPosition switch
             {
-                TotalCartViewPosition.Hidden => false,
-                TotalCartViewPosition.Bottom => false,
-                TotalCartViewPosition.Top => true,
+                TotalCartViewPosition.None => false,
+                TotalCartViewPosition.Down => false,
+                TotalCartViewPosition.Up => true,
                 null => false,
                 _ => throw new ArgumentOutOfRangeException(nameof(totalCartViewPosition), totalCartViewPosition, null)
             });
@@ -130,11 +130,11 @@ namespace StoreApp.Forms.ViewModels.Pages
             ToggleFavoriteStatusCommand = ReactiveCommand.CreateFromTask(ExecuteToggleFavoriteStatusCommand, canLoadObservable).DisposeWith(Disposal);
             ToggleFavoriteStatusCommand.ThrownExceptions.Subscribe(Exceptions).DisposeWith(Disposal);
 
-            var balanceObservable = this.WhenAnyValue(vm => vm.Item.BalanceForDisplayedUnit).StartWith((double?)null).CombineLatest(this.WhenAnyValue(vm => vm.Item.DisplayedUnit.Name).StartWith((string?)null), balancePolicyObservable).Select(changed => changed.Item3 switch { PrinoTec.Shared.Enums.BalancePolicy.Accurate => NumbersHandler.ConvertToCulture(changed.Item1.GetValueOrDefault().ToString("0.####", CultureManager.CurrentCulture), CultureManager.CurrentCulture) + " " + changed.Item2, PrinoTec.Shared.Enums.BalancePolicy.Shortened => (changed.Item1 is { } bdBalance && bdBalance > 0 ? AppResources._88 : AppResources._89), PrinoTec.Shared.Enums.BalancePolicy.WithNotWithStatus => string.Empty, PrinoTec.Shared.Enums.BalancePolicy.NoControl => string.Empty, _ => string.Empty });
+            var balanceObservable = this.WhenAnyValue(vm => vm.Item.BalanceForDisplayedUnit).StartWith((double?)null).CombineLatest(this.WhenAnyValue(vm => vm.Item.DisplayedUnit.Name).StartWith((string?)null), balancePolicyObservable).Select(changed => changed.Item3 switch { PrinoTec.Shared.Enums.BalancePolicy.AvailableBalance => NumbersHandler.ConvertToCulture(changed.Item1.GetValueOrDefault().ToString("0.####", CultureManager.CurrentCulture), CultureManager.CurrentCulture) + " " + changed.Item2, PrinoTec.Shared.Enums.BalancePolicy.AvailableOrNotAvailable => (changed.Item1 is { } bdBalance && bdBalance > 0 ? AppResources._88 : AppResources._89), PrinoTec.Shared.Enums.BalancePolicy.QuantityIsNotAvailable => string.Empty, PrinoTec.Shared.Enums.BalancePolicy.WithoutBalance => string.Empty, _ => string.Empty });
             _balanceOaph = balanceObservable.ToProperty(this, vm => vm.Balance, scheduler: RxApp.MainThreadScheduler).DisposeWith(Disposal);
             _balanceOaph.ThrownExceptions.Subscribe(Exceptions).DisposeWith(Disposal);
 
-            var isBalanceObservable = balancePolicyObservable.Select(balancePolicy => balancePolicy switch { PrinoTec.Shared.Enums.BalancePolicy.Accurate => true, PrinoTec.Shared.Enums.BalancePolicy.Shortened => true, PrinoTec.Shared.Enums.BalancePolicy.WithNotWithStatus => false, PrinoTec.Shared.Enums.BalancePolicy.NoControl => false, _ => false });
+            var isBalanceObservable = balancePolicyObservable.Select(balancePolicy => balancePolicy switch { PrinoTec.Shared.Enums.BalancePolicy.AvailableBalance => true, PrinoTec.Shared.Enums.BalancePolicy.AvailableOrNotAvailable => true, PrinoTec.Shared.Enums.BalancePolicy.QuantityIsNotAvailable => false, PrinoTec.Shared.Enums.BalancePolicy.WithoutBalance => false, _ => false });
             _isBalanceOaph = isBalanceObservable.ToProperty(this, vm => vm.IsBalance, scheduler: RxApp.MainThreadScheduler).DisposeWith(Disposal);
             _isBalanceOaph.ThrownExceptions.Subscribe(Exceptions).DisposeWith(Disposal);
 

@@ -5,5 +5,6 @@ namespace PrinoTec.Shared.Enums
         RequiredUpdate = 1,
         OptionalUpdate = 2,
         NoUpdate = 3,
+        AppUpdateCheckFailed = 4,
     }
 }

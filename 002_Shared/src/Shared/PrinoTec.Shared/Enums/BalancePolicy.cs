@@ -6,5 +6,6 @@ namespace PrinoTec.Shared.Enums
         AvailableOrNotAvailable = 2,
         WithoutBalance = 3,
         QuantityIsNotAvailable = 4,
+        Unknown = 0,
     }
 }

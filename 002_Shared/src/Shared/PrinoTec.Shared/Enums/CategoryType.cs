@@ -8,5 +8,8 @@ namespace PrinoTec.Shared.Enums
         Model = 3,
         Source = 4,
         Department = 5,
+        Brand = 6,
+        BrandGroup = 7,
+        Customer = 8,
     }
 }

@@ -181,7 +181,7 @@ namespace PrinoTec.Shared.Managers.OnlineStore
                 {
                     return resultValue;
                 }
-                return Enums.TotalCartViewPosition.Bottom;
+                return Enums.TotalCartViewPosition.Down;
             }
         }
 

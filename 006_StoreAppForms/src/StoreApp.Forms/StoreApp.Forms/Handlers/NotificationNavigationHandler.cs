@@ -122,7 +122,7 @@ namespace StoreApp.Forms.Handlers
                                         {
                                             "CategoryType", Enums.TryParse<CategoryType>(categoryTypeStr, out var result)
                                                 ? result
-                                                : CategoryType.Items
+                                                : CategoryType.Item
                                         },
                                         {
                                             "CategoryCode", categoryCodeStr

@@ -178,11 +178,11 @@ namespace StoreApp.Forms.ViewModels.CollectionItems
                 {
                     foreach (var cartCondition in cartConditions!)
                     {
-                        if (cartCondition.Type == ConditionType.MinimumOrder && SelectedQuantityInMainUnitFractions < cartCondition.Value)
+                        if (cartCondition.Type == ConditionType.MinLimit && SelectedQuantityInMainUnitFractions < cartCondition.Value)
                         {
                             return true;
                         }
-                        if (cartCondition.Type == ConditionType.MaximumOrder && SelectedQuantityInMainUnitFractions > cartCondition.Value)
+                        if (cartCondition.Type == ConditionType.MaxLimit && SelectedQuantityInMainUnitFractions > cartCondition.Value)
                         {
                             return true;
                         }
@@ -225,7 +225,7 @@ namespace StoreApp.Forms.ViewModels.CollectionItems
             var cartConditionMinimumValueObs = cartConditionsObs
                 .Select(cartConditions =>
                 {
-                    return cartConditions?.FirstOrDefault(cartCondition => cartCondition.Type == ConditionType.MinimumOrder)?.Value;
+                    return cartConditions?.FirstOrDefault(cartCondition => cartCondition.Type == ConditionType.MinLimit)?.Value;
                 });
 
             var effectiveMinimumObs = effectiveIsFractionsAllowedObs
@@ -243,7 +243,7 @@ namespace StoreApp.Forms.ViewModels.CollectionItems
             var cartConditionMaximumValueObs = cartConditionsObs
                 .Select(cartConditions =>
                 {
-                    return cartConditions?.FirstOrDefault(cartCondition => cartCondition.Type == ConditionType.MaximumOrder)?.Value;
+                    return cartConditions?.FirstOrDefault(cartCondition => cartCondition.Type == ConditionType.MaxLimit)?.Value;
                 });
 
             var effectiveMaximumObs = BalanceForSelectedUnitObs
@@ -269,16 +269,16 @@ namespace StoreApp.Forms.ViewModels.CollectionItems
                     var totalPossibleRemainingBalance = FractionsCalculator.CalculateMaximumBalance(
                         changed.Item2,
                         totalDisplayRemainingBalance,
-                        changed.Item4.GetValueOrDefault() is true ? BalancePolicy.Limit : changed.Item1);
+                        changed.Item4.GetValueOrDefault() is true ? BalancePolicy.AvailableBalance : changed.Item1);
 
                     CultureInfo? currentCulture = null;
 
                     return changed.Item1 switch
                     {
-                        BalancePolicy.Limit => totalPossibleRemainingBalance.ToString("0.####", GetCurrentCulture()).ConvertToCulture(GetCurrentCulture()),
-                        BalancePolicy.Pre => totalPossibleRemainingBalance > 0 ? AppResources.Available : AppResources.PreOrder,
-                        BalancePolicy.Unlimited => GetCurrentCulture().NumberFormat.PositiveInfinitySymbol,
-                        BalancePolicy.Hidden => null,
+                        BalancePolicy.AvailableBalance => totalPossibleRemainingBalance.ToString("0.####", GetCurrentCulture()).ConvertToCulture(GetCurrentCulture()),
+                        BalancePolicy.AvailableOrNotAvailable => totalPossibleRemainingBalance > 0 ? AppResources.Available : AppResources.PreOrder,
+                        BalancePolicy.QuantityIsNotAvailable => GetCurrentCulture().NumberFormat.PositiveInfinitySymbol,
+                        BalancePolicy.WithoutBalance => null,
                         _ => null
                     };
 
@@ -293,7 +293,7 @@ namespace StoreApp.Forms.ViewModels.CollectionItems
             var shouldViewBalanceObs = balancePolicyObs
                 .Select(balancePolicy =>
                 {
-                    return balancePolicy is BalancePolicy.Limit or BalancePolicy.Pre;
+                    return balancePolicy is BalancePolicy.AvailableBalance or BalancePolicy.AvailableOrNotAvailable;
                 });
 
             _shouldViewBalanceOaph = shouldViewBalanceObs

@@ -122,9 +122,9 @@ public sealed partial class HomePageViewModel : ReactivePageViewModel, Abstracti
         IObservable<bool> isCartViewTopObs = cartTotalViewPositionObs.Select(totalCartViewPosition => totalCartViewPosition switch
         {
             null => true,
-            TotalCartViewPosition.Disabled => false,
-            TotalCartViewPosition.Top => true,
-            TotalCartViewPosition.Bottom => false,
+            TotalCartViewPosition.None => false,
+            TotalCartViewPosition.Up => true,
+            TotalCartViewPosition.Down => false,
             _ => throw new ArgumentOutOfRangeException(nameof(totalCartViewPosition), totalCartViewPosition, null)
         });
 
@@ -145,9 +145,9 @@ public sealed partial class HomePageViewModel : ReactivePageViewModel, Abstracti
         IObservable<bool> isCartViewBottomObs = cartTotalViewPositionObs.Select(totalCartViewPosition => totalCartViewPosition switch
         {
             null => false,
-            TotalCartViewPosition.Disabled => false,
-            TotalCartViewPosition.Top => false,
-            TotalCartViewPosition.Bottom => true,
+            TotalCartViewPosition.None => false,
+            TotalCartViewPosition.Up => false,
+            TotalCartViewPosition.Down => true,
             _ => throw new ArgumentOutOfRangeException(nameof(totalCartViewPosition), totalCartViewPosition, null)
         });
 
@@ -469,7 +469,7 @@ public sealed partial class HomePageViewModel : ReactivePageViewModel, Abstracti
             case CategoryType.None:
                 break;
 
-            case CategoryType.Article:
+            case CategoryType.Item:
                 await NavigationService.NavigateAsync("Page_ItemDetails",
                     new NavigationParameters { { "ItemCode", selectedBannerItem.Code } }).ConfigureAwait(true);
 

@@ -89,7 +89,7 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
         var appUpdateCheckStatus = await Task.Run(async () => await _appVersionChecker.CheckForNewAppVersionAsync().ConfigureAwait(true)).ConfigureAwait(true);
         switch (appUpdateCheckStatus)
         {
-            case AppUpdateStatus.LatestVersion:
+            case AppUpdateStatus.NoUpdate:
                 {
                     if (_isAlreadyChecked)
                     {
@@ -99,7 +99,7 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
 
                     break;
                 }
-            case AppUpdateStatus.UpdateAvailableButOptional:
+            case AppUpdateStatus.OptionalUpdate:
                 {
                     await Task.Delay(1000).ConfigureAwait(true);
                     if ((bool?)await _popUpService.ShowResultPopUpAsync<OpenPlayStorePopUpViewModel, bool?>("PopUp_NewAppVersion_Optional", new OpenPlayStorePopUpViewModel
@@ -112,7 +112,7 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
 
                     break;
                 }
-            case AppUpdateStatus.UpdateAvailableAndIsRequired:
+            case AppUpdateStatus.RequiredUpdate:
                 {
                     await Task.Delay(1000).ConfigureAwait(true);
                     var popUpResult = await _popUpService.ShowResultPopUpAsync<OpenPlayStorePopUpViewModel, bool?>("PopUp_NewAppVersion_Required", new OpenPlayStorePopUpViewModel

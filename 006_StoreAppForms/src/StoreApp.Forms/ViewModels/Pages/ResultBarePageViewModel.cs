@@ -154,9 +154,9 @@ namespace StoreApp.Forms.ViewModels.Pages
             _isCartViewTopOaph = _totalCartViewPositionObs
                 .Select(totalCartViewPosition => totalCartViewPosition switch
                 {
-                    TotalCartViewPosition.TopLeft => false,
-                    TotalCartViewPosition.TopRight => true,
-                    TotalCartViewPosition.Hidden => false,
+                    TotalCartViewPosition.None => false,
+                    TotalCartViewPosition.Up => true,
+                    TotalCartViewPosition.Down => false,
                     null => true,
                     _ => throw new ArgumentOutOfRangeException(nameof(totalCartViewPosition), totalCartViewPosition, null)
                 })
@@ -171,9 +171,9 @@ namespace StoreApp.Forms.ViewModels.Pages
             _isCartViewBottomOaph = _totalCartViewPositionObs
                 .Select(totalCartViewPosition => totalCartViewPosition switch
                 {
-                    TotalCartViewPosition.TopLeft => false,
-                    TotalCartViewPosition.TopRight => false,
-                    TotalCartViewPosition.Hidden => true,
+                    TotalCartViewPosition.None => false,
+                    TotalCartViewPosition.Up => false,
+                    TotalCartViewPosition.Down => true,
                     null => false,
                     _ => throw new ArgumentOutOfRangeException(nameof(totalCartViewPosition), totalCartViewPosition, null)
                 })

@@ -189,9 +189,9 @@ namespace StoreApp.Forms.ViewModels.Pages
                             return true;
                         case TotalCartViewPosition.None:
                             return false;
-                        case TotalCartViewPosition.Top:
+                        case TotalCartViewPosition.Up:
                             return true;
-                        case TotalCartViewPosition.Bottom:
+                        case TotalCartViewPosition.Down:
                             return false;
                         default:
                             throw new ArgumentOutOfRangeException(nameof(totalCartViewPosition), totalCartViewPosition, null);
@@ -212,9 +212,9 @@ namespace StoreApp.Forms.ViewModels.Pages
                             return false;
                         case TotalCartViewPosition.None:
                             return false;
-                        case TotalCartViewPosition.Top:
+                        case TotalCartViewPosition.Up:
                             return false;
-                        case TotalCartViewPosition.Bottom:
+                        case TotalCartViewPosition.Down:
                             return true;
                         default:
                             throw new ArgumentOutOfRangeException(nameof(totalCartViewPosition), totalCartViewPosition, null);

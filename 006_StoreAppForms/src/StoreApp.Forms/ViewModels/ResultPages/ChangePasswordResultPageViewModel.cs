@@ -171,10 +171,10 @@ namespace StoreApp.Forms.ViewModels.ResultPages
                         .ConfigureAwait(true);
                     switch (passwordChangeResult)
                     {
-                        case ChangePasswordStatus.OldPasswordInvalid:
+                        case ChangePasswordStatus.FailedInvalidOldPassword:
                             await _pageDialogService.DisplayAlertAsync(null, AppResources.OldPasswordIsIvalid, AppResources.Ok);
                             return;
-                        case ChangePasswordStatus.Ok:
+                        case ChangePasswordStatus.Success:
                             await _pageDialogService.DisplayAlertAsync(null, AppResources.PasswordHasBeenChangedSuccessfully, AppResources.Ok);
                             await _popUpService.Dismiss(DismissToken, (true, NewPassword));
                             break;

@@ -224,18 +224,18 @@ namespace StoreApp.Forms.ViewModels.ResultPages
 					                   .ConfigureAwait(true);
 					break;
 
-				case PhoneNumberValidationStatus.Error:
+				case PhoneNumberValidationStatus.Failed:
 				default:
 					await _pageDialogService.DisplayAlertAsync(AppResources._16, Resx.AppResources.somethingWentWrong, AppResources._14, CultureManager.GetPrismFlowDirection())
 					                        .ConfigureAwait(true);
 					break;
 
-				case PhoneNumberValidationStatus.ActiveTokenNotFound:
+				case PhoneNumberValidationStatus.FailedExpired:
 					await _pageDialogService.DisplayAlertAsync(AppResources._16, AppResources._96, AppResources._14, CultureManager.GetPrismFlowDirection())
 					                        .ConfigureAwait(true);
 					break;
 
-				case PhoneNumberValidationStatus.IncorrectToken:
+				case PhoneNumberValidationStatus.FailedInvalid:
 					await _pageDialogService.DisplayAlertAsync(AppResources._16, AppResources._97, AppResources._14, CultureManager.GetPrismFlowDirection())
 					                        .ConfigureAwait(true);
 					break;

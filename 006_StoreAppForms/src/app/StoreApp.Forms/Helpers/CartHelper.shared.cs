@@ -24,7 +24,7 @@ namespace StoreApp.Forms.Helpers
         {
             if (conds != null)
             {
-                var itemConds = conds.Where(cond => cond.Condition == OrderConditionType.ItemSpecific && string.Equals(cond.ItemCode, itemCode, StringComparison.Ordinal)).ToList().AsReadOnly();
+                var itemConds = conds.Where(cond => cond.Condition == OrderConditionType.SpecificItemCount && string.Equals(cond.ItemCode, itemCode, StringComparison.Ordinal)).ToList().AsReadOnly();
                 return itemConds != null && itemConds.Count > 0 ? itemConds : null;
             }
             else

@@ -5,5 +5,7 @@ namespace PrinoTec.Shared.Models.Profile.OnlineStore
         Waiting = 1,
         Approved = 2,
         Rejected = 3,
+        NotRequested = 0,
+        Failed = 4,
     }
 }

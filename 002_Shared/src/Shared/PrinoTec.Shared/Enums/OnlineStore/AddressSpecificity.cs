@@ -4,5 +4,7 @@ namespace PrinoTec.Shared.Enums.OnlineStore
     {
         Street = 0,
         FullAddress = 1,
+        CityOrRegion = 2,
+        RegionalExceptForCities = 3,
     }
 }

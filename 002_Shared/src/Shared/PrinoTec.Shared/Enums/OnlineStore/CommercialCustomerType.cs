@@ -18,5 +18,9 @@ namespace PrinoTec.Shared.Enums.OnlineStore
         /// Restaurant Customer.
         /// </summary>     
         Restaurant = 3,
+        RealEstate = 4,
+        Corporate = 5,
+        Business = 6,
+        Consumer = 7,
     }
 }

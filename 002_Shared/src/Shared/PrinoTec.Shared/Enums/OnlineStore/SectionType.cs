@@ -18,5 +18,7 @@ namespace PrinoTec.Shared.Enums.OnlineStore
 
         [Description("Image")]
         Image = 5,
+        [Description("Products Side Menu")]
+        ProductsSideMenu = 6,
     }
 }

@@ -16,5 +16,6 @@ namespace PrinoTec.Shared.Enums.OnlineStore
         /// Commercial (e.g. wholesale users).
         /// </summary>       
         Commercial = 2,
+        CommercialAndConsumer = Normal | Commercial,
     }
 }

@@ -8,5 +8,6 @@ namespace PrinoTec.Shared.Enums.OnlineStore
         None = 0,
         Phone = 1,
         Email = 2,
+        EmailAndPhoneNumber = Phone | Email,
     }
 }

@@ -144,7 +144,7 @@ namespace StoreApp.Forms.ViewModels.Pages
             var (forgotPasswordStatus, timeRemainingToTryAgain) = await Task.Run(() =>
             _loginManager.SendForgotPasswordRequest(identifier, identifierType)).ConfigureAwait(true);
 
-            if (forgotPasswordStatus == ForgotPasswordStatus.SendIdentifierValidationSuccess)
+            if (forgotPasswordStatus == ForgotPasswordStatus.Success)
             {
                 var parameters = new NavigationParameters { { "IsForgetPassword", true }, { "ValidationTime", timeRemainingToTryAgain ?? 0 } };
                 switch (identifierType)
@@ -168,11 +168,11 @@ namespace StoreApp.Forms.ViewModels.Pages
 
                 await NavigationService.GoBackAsync(new NavigationParameters { { "Username", identifier } }).ConfigureAwait(true);
             }
-            else if (forgotPasswordStatus == ForgotPasswordStatus.IdentifierNotExistsError)
+            else if (forgotPasswordStatus == ForgotPasswordStatus.FailedIdentifierDoesntExist)
             {
                 await _pageDialogService.DisplayAlertAsync(null, AppResources._247, AppResources._14, CultureManager.GetPrismFlowDirection()).ConfigureAwait(true);
             }
-            else if (forgotPasswordStatus == ForgotPasswordStatus.Error)
+            else if (forgotPasswordStatus == ForgotPasswordStatus.Failed)
             {
                 await _pageDialogService.DisplayAlertAsync(null, AppResources._248, AppResources._14, CultureManager.GetPrismFlowDirection()).ConfigureAwait(true);
             }

@@ -66,9 +66,9 @@ namespace StoreApp.Forms.ViewModels.CollectionItems
 
             _shouldViewBalanceOaph = balancePolicyObs
                 .Select(balancePolicy => balancePolicy
-                    == BalancePolicy.InStock
+                    == BalancePolicy.AvailableBalance
                     || balancePolicy
-                    == BalancePolicy.PhysicallyInStock)
+                    == BalancePolicy.AvailableOrNotAvailable)
                 .ToProperty(this, nameof(ShouldViewBalance), initialValue: true, deferSubscription: DeferReactiveSubs)
                 .DisposeWith(Disposal);
 
@@ -96,7 +96,7 @@ namespace StoreApp.Forms.ViewModels.CollectionItems
 
             IObservable<double?> minimumConditionQuantity = cartConditionsObs
                 .Select(cartConditions => cartConditions
-                    ?.FirstOrDefault(cartCondition => cartCondition.Type == ConditionType.MinimumPurchase)
+                    ?.FirstOrDefault(cartCondition => cartCondition.Type == ConditionType.MinLimit)
                     ?.Value);
             IObservable<double> minimumObs = effectiveIsFractionsAllowedObs.CombineLatest(stepObs, minimumConditionQuantity)
                 .Select(changed =>
@@ -107,7 +107,7 @@ namespace StoreApp.Forms.ViewModels.CollectionItems
 
             IObservable<double?> maximumConditionQuantity = cartConditionsObs
                 .Select(cartConditions => cartConditions
-                    ?.FirstOrDefault(cartCondition => cartCondition.Type == ConditionType.MaximumPurchase)
+                    ?.FirstOrDefault(cartCondition => cartCondition.Type == ConditionType.MaxLimit)
                     ?.Value);
             IObservable<double> maximumObs = balanceForUnitObs.CombineLatest(effectiveIsFractionsAllowedObs, balancePolicyObs, maximumConditionQuantity)
                 .Select(changed =>
@@ -142,10 +142,10 @@ namespace StoreApp.Forms.ViewModels.CollectionItems
 
                         return changed.First switch
                         {
-                            BalancePolicy.InStock => Core.FE.XAM.Prism.Utilities.NumbersHandler.ConvertToCulture(maximumBalance.ToString("0.###", GetCurrentCulture()), GetCurrentCulture()),
-                            BalancePolicy.PhysicallyInStock => maximumBalance > 0 ? AppResources.InStock : AppResources.OutOfStock,
-                            BalancePolicy.PhysicallyInStockInfinitely => GetCurrentCulture().NumberFormat.PositiveInfinitySymbol,
-                            BalancePolicy.DoNotManageStock => default,
+                            BalancePolicy.AvailableBalance => Core.FE.XAM.Prism.Utilities.NumbersHandler.ConvertToCulture(maximumBalance.ToString("0.###", GetCurrentCulture()), GetCurrentCulture()),
+                            BalancePolicy.AvailableOrNotAvailable => maximumBalance > 0 ? AppResources.InStock : AppResources.OutOfStock,
+                            BalancePolicy.QuantityIsNotAvailable => GetCurrentCulture().NumberFormat.PositiveInfinitySymbol,
+                            BalancePolicy.WithoutBalance => default,
                             _ => default,
                         };
                     });

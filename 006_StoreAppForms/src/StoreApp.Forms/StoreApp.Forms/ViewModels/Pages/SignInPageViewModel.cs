@@ -270,7 +270,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                                       {
                                           null => false,
                                           VerifiedField.None => false,
-                                          VerifiedField.PhoneNumber or VerifiedField.Email => true,
+                                          VerifiedField.Phone or VerifiedField.Email => true,
                                           _ => true,
                                       };
         }
@@ -297,7 +297,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                 .ConfigureAwait(true);
             switch (loginStatus)
             {
-                case LoginStatus.Success:
+                case LoginStatus.LoggedIn:
                 case LoginStatus.BypassVerificationAndAllowedToUseWithoutApproval:
                     if (_openedFromInside)
                     {
@@ -312,7 +312,7 @@ namespace StoreApp.Forms.ViewModels.Pages
 
                 case LoginStatus.BypassEmailOrPhoneNumberVerification:
                 case LoginStatus.BypassEmailVerification:
-                case LoginStatus.BypassPhoneNumberVerification:
+                case LoginStatus.LoggedInButNeedsPhoneNumberValidation:
                 case LoginStatus.BypassFacebookVerification:
                     {
                         var result = await _popUpService.ShowResultPopUpAsync<(bool? success, string returnedEmail)?>("ResultPage_IdentifierValidation", new NavigationParameters
@@ -327,12 +327,12 @@ namespace StoreApp.Forms.ViewModels.Pages
                                 if (string.IsNullOrWhiteSpace(result.Value.returnedEmail))
                                 {
                                     if (loginStatus == LoginStatus.BypassEmailOrPhoneNumberVerification)
-                                        goto case LoginStatus.Success;
+                                        goto case LoginStatus.LoggedIn;
                                     if (loginStatus == LoginStatus.BypassEmailVerification)
                                         goto case LoginStatus.BypassVerificationButNotAllowedToUseWithoutApproval;
-                                    if (loginStatus != LoginStatus.BypassPhoneNumberVerification)
+                                    if (loginStatus != LoginStatus.LoggedInButNeedsPhoneNumberValidation)
                                         goto case LoginStatus.BypassVerificationButNotAllowedToUseWithoutApprovalButItsNotApprovedYet;
-                                    goto case LoginStatus.Success;
+                                    goto case LoginStatus.LoggedIn;
                                 }
                                 else
                                     PhoneNumberOrEmail = result.Value.returnedEmail;
@@ -348,7 +348,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                     }
                     break;
 
-                case LoginStatus.IncorrectEmailOrPhoneNumberOrPassword:
+                case LoginStatus.NotLoggedInInvalid:
                     await _pageDialogService.DisplayAlertAsync(AppResources._9,
                         AppResources._26,
                         AppResources._14,
@@ -357,7 +357,7 @@ namespace StoreApp.Forms.ViewModels.Pages
 
                 case LoginStatus.BypassVerificationButNotAllowedToUseWithoutApproval:
                     if (_customizationOptionsManager.CanUseAppWithoutApprovedAccount)
-                        goto case LoginStatus.Success;
+                        goto case LoginStatus.LoggedIn;
 
                     var logoutTask = Task.Run(() => _userSettingsManager.GetSettings()
                                                             .ContinueWith(async (resultTask) =>
@@ -375,7 +375,7 @@ namespace StoreApp.Forms.ViewModels.Pages
 
                 case LoginStatus.BypassVerificationButNotAllowedToUseWithoutApprovalButItsNotApprovedYet:
                     if (_customizationOptionsManager.CanUseAppWithoutApprovedAccount)
-                        goto case LoginStatus.Success;
+                        goto case LoginStatus.LoggedIn;
 
                     logoutTask = Task.Run(() => _userSettingsManager.GetSettings()
                                                             .ContinueWith(async (resultTask) =>

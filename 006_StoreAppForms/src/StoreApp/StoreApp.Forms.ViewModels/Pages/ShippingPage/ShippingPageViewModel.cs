@@ -168,9 +168,9 @@ namespace StoreApp.Forms.ViewModels.Pages
 			IObservable<string> countryCallingCodeChange = this.WhenAnyValue(vm => vm.CountryCallingCode);
 			IObservable<Address?> selectedAddressChange = this.WhenAnyValue(vm => vm.SelectedAddress);
 			CountryCallingCode = "+20";
-			UserType = (customizationOptionsManager.AllowedUserTypes.HasFlag(UserType.Trader))
-				? UserType.Trader
-				: UserType.Customer;
+			UserType = (customizationOptionsManager.AllowedUserTypes.HasFlag(UserType.Commercial))
+				? UserType.Commercial
+				: UserType.Normal;
 
 			IObservable<EventPattern<object?>> cacheTrigger = Observable.FromEventPattern(
 				h => _addressesManager.AddressesChanged += h,
@@ -181,8 +181,8 @@ namespace StoreApp.Forms.ViewModels.Pages
 
 			IsAddressSelectionVisible = UserType switch
 			{
-				UserType.Customer => true,
-				UserType.Trader => false,
+				UserType.Normal => true,
+				UserType.Commercial => false,
 				_ => false
 			};
 			IObservable<IValidationState> addressValidationRule =
@@ -250,7 +250,7 @@ namespace StoreApp.Forms.ViewModels.Pages
 				{
 					_addressesCache.EditDiff(newAddresses ?? Array.Empty<Address>(), _addressEqualityComparer);
 				}, ExceptionHandler.Handle).DisposeWith(Disposal);
-			if (UserType.HasAnyFlags(UserType.Customer))
+			if (UserType.HasAnyFlags(UserType.Normal))
 			{
 				// Load addresses silently
 				LoadAddressesCommand.Execute().Subscribe(_ => { }, ExceptionHandler.Handle);

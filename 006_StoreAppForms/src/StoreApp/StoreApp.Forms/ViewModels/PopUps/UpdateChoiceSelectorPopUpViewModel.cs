@@ -61,9 +61,9 @@ namespace StoreApp.Forms.ViewModels.PopUps
             {
                 return appUpdateStatus switch
                 {
-                    AppUpdateStatus.Available => true,
-                    AppUpdateStatus.Updating => false,
-                    AppUpdateStatus.Unknown => false,
+                    AppUpdateStatus.RequiredUpdate => true,
+                    AppUpdateStatus.OptionalUpdate => false,
+                    AppUpdateStatus.AppUpdateCheckFailed => false,
                     _ => false,
                 };
             });

@@ -182,17 +182,17 @@ namespace StoreApp.Forms.ViewModels.Pages
 
             _isCartViewTopOaph = totalCartViewPositionObs.Select(totalCartViewPosition => totalCartViewPosition switch
             {
-                TotalCartViewPosition.Top => true,
-                TotalCartViewPosition.Bottom => false,
-                TotalCartViewPosition.Always => false,
+                TotalCartViewPosition.Up => true,
+                TotalCartViewPosition.Down => false,
+                TotalCartViewPosition.None => false,
                 null => false,
                 _ => throw new ArgumentOutOfRangeException(nameof(totalCartViewPosition), totalCartViewPosition, null)
             }).ToProperty(this, x => x.IsCartViewTop);
             _isCartViewBottomOaph = totalCartViewPositionObs.Select(totalCartViewPosition => totalCartViewPosition switch
             {
-                TotalCartViewPosition.Top => false,
-                TotalCartViewPosition.Bottom => true,
-                TotalCartViewPosition.Always => false,
+                TotalCartViewPosition.Up => false,
+                TotalCartViewPosition.Down => true,
+                TotalCartViewPosition.None => false,
                 null => true,
                 _ => throw new ArgumentOutOfRangeException(nameof(totalCartViewPosition), totalCartViewPosition, null)
             }).ToProperty(this, x => x.IsCartViewBottom);
@@ -298,7 +298,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                 .Subscribe(updatedCartItems =>
                 {
                     if (updatedCartItems.itemPropertyChanges.Count > 0
-                        && updatedCartItems.itemPropertyChanges.Values.Any(x => x is ItemPropertyChange.Price or ItemPropertyChange.Balance))
+                        && updatedCartItems.itemPropertyChanges.Values.Any(x => x is ItemPropertyChange.PriceUpdated or ItemPropertyChange.QuantityNotAvailable))
                     {
                         _isUpdated = true;
                     }
@@ -381,42 +381,42 @@ namespace StoreApp.Forms.ViewModels.Pages
                         {
                             switch (cartCondition.Condition)
                             {
-                                case OrderConditionType.TotalPrice:
+                                case OrderConditionType.OrderValue:
                                     switch (cartCondition.Type)
                                     {
-                                        case ConditionType.Minimum:
+                                        case ConditionType.MinLimit:
                                             if (changed.totalPrice < cartCondition.Value) messages.Add(string.Format(CultureManager.CurrentCulture, AppResources._231, AppResources._229, cartCondition.Value, changed.curr));
                                             break;
-                                        case ConditionType.Maximum:
+                                        case ConditionType.MaxLimit:
                                             if (changed.totalPrice > cartCondition.Value) messages.Add(string.Format(CultureManager.CurrentCulture, AppResources._231, AppResources._230, cartCondition.Value, changed.curr));
                                             break;
                                     }
                                     break;
-                                case OrderConditionType.BrandsCount:
+                                case OrderConditionType.OrderCategoryCount:
                                     int brandCount = changed.cartItems.Select(cartItem => cartItem.BrandId).Distinct().Count(brandId => !string.IsNullOrWhiteSpace(brandId));
                                     switch (cartCondition.Type)
                                     {
-                                        case ConditionType.Minimum:
+                                        case ConditionType.MinLimit:
                                             if (brandCount < cartCondition.Value) messages.Add(string.Format(CultureManager.CurrentCulture, AppResources._232, AppResources._229, cartCondition.Value));
                                             break;
-                                        case ConditionType.Maximum:
+                                        case ConditionType.MaxLimit:
                                             if (brandCount > cartCondition.Value) messages.Add(string.Format(CultureManager.CurrentCulture, AppResources._232, AppResources._230, cartCondition.Value));
                                             break;
                                     }
                                     break;
-                                case OrderConditionType.ItemsCount:
+                                case OrderConditionType.OrderItemCount:
                                     int itemCount = changed.cartItems.Count;
                                     switch (cartCondition.Type)
                                     {
-                                        case ConditionType.Minimum:
+                                        case ConditionType.MinLimit:
                                             if (itemCount < cartCondition.Value) messages.Add(string.Format(CultureManager.CurrentCulture, AppResources._233, AppResources._229, cartCondition.Value));
                                             break;
-                                        case ConditionType.Maximum:
+                                        case ConditionType.MaxLimit:
                                             if (itemCount > cartCondition.Value) messages.Add(string.Format(CultureManager.CurrentCulture, AppResources._233, AppResources._230, cartCondition.Value));
                                             break;
                                     }
                                     break;
-                                case OrderConditionType.ItemQuantity:
+                                case OrderConditionType.SpecificItemCount:
                                     switch (cartCondition.CategoryType)
                                     {
                                         case CategoryType.Item:
@@ -426,10 +426,10 @@ namespace StoreApp.Forms.ViewModels.Pages
                                                 var quantityInMainUnitFraction = matchingCartItems.Sum(ci => ci.SelectedQuantityInMainUnitFractions);
                                                 switch (cartCondition.Type)
                                                 {
-                                                    case ConditionType.Minimum:
+                                                    case ConditionType.MinLimit:
                                                         if (quantityInMainUnitFraction < cartCondition.Value) messages.Add(string.Empty);
                                                         break;
-                                                    case ConditionType.Maximum:
+                                                    case ConditionType.MaxLimit:
                                                         if (quantityInMainUnitFraction > cartCondition.Value) messages.Add(string.Empty);
                                                         break;
                                                 }
@@ -437,7 +437,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                                             break;
                                     }
                                     break;
-                                case OrderConditionType.CategoryQuantity:
+                                case OrderConditionType.SpecificCategoryCount:
                                     switch (cartCondition.CategoryType)
                                     {
                                         case null or CategoryType.Item:
@@ -454,7 +454,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                                                     {
                                                         CategoryType.Item => AppResources._234,
                                                         CategoryType.Brand => AppResources._235,
-                                                        CategoryType.ItemGroup => AppResources._236,
+                                                        CategoryType.Group => AppResources._236,
                                                         CategoryType.BrandGroup => AppResources._237,
                                                         CategoryType.Customer => AppResources._238,
                                                         _ => string.Empty,
@@ -463,10 +463,10 @@ namespace StoreApp.Forms.ViewModels.Pages
                                                     var mainUnitName = string.Join("/", matchingCartItems.Select(ci => ci.MainUnit?.Name).Where(x => !string.IsNullOrWhiteSpace(x)).Distinct());
                                                     switch (cartCondition.Type)
                                                     {
-                                                        case ConditionType.Minimum:
+                                                        case ConditionType.MinLimit:
                                                             if (quantityInMainUnitFraction < cartCondition.Value) messages.Add(string.Format(CultureManager.CurrentCulture, AppResources._239, categoryName, itemNames, AppResources._229, cartCondition.Value, mainUnitName));
                                                             break;
-                                                        case ConditionType.Maximum:
+                                                        case ConditionType.MaxLimit:
                                                             if (quantityInMainUnitFraction > cartCondition.Value) messages.Add(string.Format(CultureManager.CurrentCulture, AppResources._239, categoryName, itemNames, AppResources._230, cartCondition.Value, mainUnitName));
                                                             break;
                                                     }

@@ -128,7 +128,7 @@ namespace StoreApp.Forms.ViewModels.Pages
 
                 // If the customer does not have an id, then the request status is waiting approval.
                 _userSettingsManager.UserSettings.CommercialCustomerRequestStatus = string.IsNullOrWhiteSpace(userInfo.CustomerID) == true
-                    ? CommercialCustomerRequestStatus.WaitingApproval
+                    ? CommercialCustomerRequestStatus.Waiting
                     : CommercialCustomerRequestStatus.Approved;
 
                 _userSettingsManager.UserSettings.CommercialCustomerId = userInfo.CustomerID;

@@ -161,53 +161,53 @@ namespace StoreApp.Forms.ViewModels.Pages
                 ShowCountryCode = customizationOptionsManager.ShowCountryCode;
                 UserType = customizationOptionsManager.AllowedUserTypes.HasFlag(PrinoTec.Shared.Enums.OnlineStore.UserType.Commercial)
                     ? PrinoTec.Shared.Enums.OnlineStore.UserType.Commercial
-                    : PrinoTec.Shared.Enums.OnlineStore.UserType.Retail;
+                    : PrinoTec.Shared.Enums.OnlineStore.UserType.Normal;
                 CustomerType = customizationOptionsManager.CustomerType;
 
                 IsFullNameVisible = UserType switch
                 {
-                    PrinoTec.Shared.Enums.OnlineStore.UserType.Retail => false,
+                    PrinoTec.Shared.Enums.OnlineStore.UserType.Normal => false,
                     PrinoTec.Shared.Enums.OnlineStore.UserType.Commercial => true,
                     _ => false,
                 };
                 IsFirstNameVisible = UserType switch
                 {
-                    PrinoTec.Shared.Enums.OnlineStore.UserType.Retail => true,
+                    PrinoTec.Shared.Enums.OnlineStore.UserType.Normal => true,
                     PrinoTec.Shared.Enums.OnlineStore.UserType.Commercial => false,
                     _ => false,
                 };
                 IsLastNameVisible = UserType switch
                 {
-                    PrinoTec.Shared.Enums.OnlineStore.UserType.Retail => true,
+                    PrinoTec.Shared.Enums.OnlineStore.UserType.Normal => true,
                     PrinoTec.Shared.Enums.OnlineStore.UserType.Commercial => false,
                     _ => false,
                 };
 
                 IsCommercialVisible = UserType switch
                 {
-                    PrinoTec.Shared.Enums.OnlineStore.UserType.Retail => false,
+                    PrinoTec.Shared.Enums.OnlineStore.UserType.Normal => false,
                     PrinoTec.Shared.Enums.OnlineStore.UserType.Commercial => true,
                     _ => false,
                 };
                 IsActivityTypesVisible = UserType switch
                 {
-                    PrinoTec.Shared.Enums.OnlineStore.UserType.Retail => false,
+                    PrinoTec.Shared.Enums.OnlineStore.UserType.Normal => false,
                     PrinoTec.Shared.Enums.OnlineStore.UserType.Commercial => true,
                     _ => false,
                 };
                 IsEmailVisible = UserType switch
                 {
-                    PrinoTec.Shared.Enums.OnlineStore.UserType.Retail => true,
+                    PrinoTec.Shared.Enums.OnlineStore.UserType.Normal => true,
                     PrinoTec.Shared.Enums.OnlineStore.UserType.Commercial => false,
                     _ => false,
                 } || customizationOptionsManager.SignUpFields.HasFlag(PrinoTec.Shared.Enums.OnlineStore.VerifiedField.Email);
 
                 IsPhoneNumberVisible = UserType switch
                 {
-                    PrinoTec.Shared.Enums.OnlineStore.UserType.Retail => true,
+                    PrinoTec.Shared.Enums.OnlineStore.UserType.Normal => true,
                     PrinoTec.Shared.Enums.OnlineStore.UserType.Commercial => true,
                     _ => false,
-                } || customizationOptionsManager.SignUpFields.HasFlag(PrinoTec.Shared.Enums.OnlineStore.VerifiedField.PhoneNumber);
+                } || customizationOptionsManager.SignUpFields.HasFlag(PrinoTec.Shared.Enums.OnlineStore.VerifiedField.Phone);
 
                 var isEmailRequiredChanged = appVerifiedFieldChanged
                     .Select(verifiedField => IsEmailVisible
@@ -232,11 +232,11 @@ namespace StoreApp.Forms.ViewModels.Pages
 
                         var apiVerified = UserType switch
                         {
-                            PrinoTec.Shared.Enums.OnlineStore.UserType.Retail => true,
+                            PrinoTec.Shared.Enums.OnlineStore.UserType.Normal => true,
                             PrinoTec.Shared.Enums.OnlineStore.UserType.Commercial => true,
                             _ => false,
                         };
-                        var appVerified = (changed.Item2 is not null && changed.Item2.Value.HasFlag(PrinoTec.Shared.Enums.OnlineStore.VerifiedField.PhoneNumber));
+                        var appVerified = (changed.Item2 is not null && changed.Item2.Value.HasFlag(PrinoTec.Shared.Enums.OnlineStore.VerifiedField.Phone));
                         return apiVerified || appVerified;
                     });
 
@@ -698,7 +698,7 @@ namespace StoreApp.Forms.ViewModels.Pages
             (SignUpStatus SignUpStatus, int? ValidationTime) signUpResult = default;
 
 
-            if (UserType.HasFlag(PrinoTec.Shared.Enums.OnlineStore.UserType.Retail))
+            if (UserType.HasFlag(PrinoTec.Shared.Enums.OnlineStore.UserType.Normal))
             {
                 signUpResult = await Task.Run(() => _loginManager.SignUp(new UserInfo
                 {
@@ -713,7 +713,7 @@ namespace StoreApp.Forms.ViewModels.Pages
             }
             else if (UserType.HasFlag(PrinoTec.Shared.Enums.OnlineStore.UserType.Commercial))
             {
-                signUpResult = (SignUpStatus.SomethingWentWrong, default);
+                signUpResult = (SignUpStatus.SignUpFailed, default);
 
                 var dialogResult = await _popUpService.ShowResultPopUpAsync<(bool IsDone, object Result)?>("ResultPage_AddNewAddress",
                         new NavigationParameters
@@ -734,7 +734,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                     PhoneNumber = ParsedPhoneNumber,
                     CountryCode = CultureManager.CurrentCountryIso2,
                     Password = Password,
-                    CommercialCustomerRequestStatus = (int)CommercialCustomerRequestStatus.InProcess,
+                    CommercialCustomerRequestStatus = (int)CommercialCustomerRequestStatus.Waiting,
                     CommercialCustomerInfo = new CommercialCustomerInfo(CommercialName,
                                                                         AccountCode: null,
                                                                         (int)CommercialCustomerType.RealEstate,
@@ -745,19 +745,19 @@ namespace StoreApp.Forms.ViewModels.Pages
             }
             else
             {
-                signUpResult.SignUpStatus = SignUpStatus.SomethingWentWrong;
+                signUpResult.SignUpStatus = SignUpStatus.SignUpFailed;
             }
 
-            if (signUpResult.SignUpStatus is not SignUpStatus.LoggedIn and not SignUpStatus.SignUpViaIdentifier)
+            if (signUpResult.SignUpStatus is not SignUpStatus.SignUpSuccess and not SignUpStatus.SignUpSuccessPhoneVerificationRequired)
             {
                 await _pageDialogService.DisplayAlertAsync(AppResources._16,
                                             signUpResult.SignUpStatus switch
                                             {
-                                                SignUpStatus.SomethingWentWrong => Core.FE.Resources.AppResources.somethingWentWrong,
-                                                SignUpStatus.UserAlreadyExist => AppResources._159,
+                                                SignUpStatus.SignUpFailed => Core.FE.Resources.AppResources.somethingWentWrong,
+                                                SignUpStatus.SignUpFailedEmailAndPhoneNumberAlreadyExists => AppResources._159,
                                                 SignUpStatus.InvalidUsernameOrPassword => AppResources._30,
                                                 SignUpStatus.NoUserFound => AppResources._31,
-                                                SignUpStatus.MissingOrInvalidValidationField => AppResources._53,
+                                                SignUpStatus.SignUpFailedPhoneNumberEmpty => AppResources._53,
                                                 _ => Core.FE.Resources.AppResources.somethingWentWrong
                                             },
                                             AppResources._14,
@@ -773,7 +773,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                         await GoToLogin()
                             .ConfigureAwait(true);
                         break;
-                    case SignUpStatus.UserAlreadyExist:
+                    case SignUpStatus.SignUpFailedEmailAndPhoneNumberAlreadyExists:
                         await GoToLogin()
                             .ConfigureAwait(true);
                         break;
@@ -781,7 +781,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                         break;
                 }
             }
-            else if (signUpResult.SignUpStatus is SignUpStatus.SignUpViaIdentifier)
+            else if (signUpResult.SignUpStatus is SignUpStatus.SignUpSuccessPhoneVerificationRequired)
             {
                 var identifierValidationResult = await _popUpService.ShowResultPopUpAsync<(bool? Confirmed, string? EnteredCode)?>(
                     "ResultPage_IdentifierValidation",

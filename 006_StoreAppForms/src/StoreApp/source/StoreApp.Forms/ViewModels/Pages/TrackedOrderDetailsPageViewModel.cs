@@ -81,7 +81,7 @@ namespace StoreApp.Forms.ViewModels.Pages
             var canCancelOrderObservable = licenseOptionsManager.HasOrderCancelling
                 ? NoCommandsIsExecuting
                     .CombineLatest(orderStatusObservable.Select(orderStatus =>
-                        orderStatus is OrderStatus.Unconfirmed or OrderStatus.Confirmed))
+                        orderStatus is OrderStatus.New or OrderStatus.Accepted))
                     .Select(ReactiveHelpers.CanExecuteCombiner)
                 : Observable.Return(false);
 
@@ -94,7 +94,7 @@ namespace StoreApp.Forms.ViewModels.Pages
             var canModifyOrderObservable = customizationOptionsManager.IsEditingOrderAllowed
                 ? NoCommandsIsExecuting
                     .CombineLatest(orderStatusObservable.Select(orderStatus =>
-                        orderStatus.HasValue && orderStatus.Value == OrderStatus.Unconfirmed))
+                        orderStatus.HasValue && orderStatus.Value == OrderStatus.New))
                     .Select(ReactiveHelpers.CanExecuteCombiner)
                 : Observable.Return(false);
 

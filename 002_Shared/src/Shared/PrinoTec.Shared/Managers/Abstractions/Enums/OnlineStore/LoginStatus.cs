@@ -12,5 +12,11 @@ namespace PrinoTec.Shared.Managers.Abstractions.Enums.OnlineStore
         LoggedInButCommercialAccountRejectedAndNeedsPhoneNumberValidation = 7,
         NotLoggedIn = 8,
         NotLoggedInInvalid = 9,
+        BypassVerificationAndAllowedToUseWithoutApproval = 10,
+        BypassEmailOrPhoneNumberVerification = 11,
+        BypassEmailVerification = 12,
+        BypassFacebookVerification = 13,
+        BypassVerificationButNotAllowedToUseWithoutApproval = 14,
+        BypassVerificationButNotAllowedToUseWithoutApprovalButItsNotApprovedYet = 15,
     }
 }

@@ -9,5 +9,8 @@ namespace PrinoTec.Shared.Managers.Abstractions.Enums.OnlineStore
         SignUpFailedPhoneNumberEmpty = 4,
         SignUpSuccess = 5,
         SignUpSuccessPhoneVerificationRequired = 6,
+        InvalidUsernameOrPassword = 7,
+        NoUserFound = 8,
+        FailedPhoneNumberAndEmailAreSame = 9,
     }
 }

@@ -166,7 +166,7 @@ namespace StoreApp.Forms.ViewModels.ResultPages
                 h => _configurationsManager.ConfigurationsUpdated -= h);
 
             IsFreeLocation = customizationOptionsManager.IsFreeLocation;
-            UserType = (customizationOptionsManager.AllowedUserTypes & UserType.Seller) != 0 ? UserType.Seller : UserType.Customer;
+            UserType = (customizationOptionsManager.AllowedUserTypes & UserType.Commercial) != 0 ? UserType.Commercial : UserType.Normal;
             AddressSpecificity = customizationOptionsManager.AddressSpecificity;
             IsRegionRequired = customizationOptionsManager is
                 {
@@ -305,27 +305,27 @@ namespace StoreApp.Forms.ViewModels.ResultPages
 
             IsGovernoratesVisible = UserType switch
                                     {
-                                        UserType.Guest    => false,
-                                        UserType.Customer => false,
-                                        UserType.Seller   => true,
+                                        UserType.None    => false,
+                                        UserType.Normal => false,
+                                        UserType.Commercial   => true,
 
                                         _ => false
                                     };
 
             IsCitiesVisible = UserType switch
                               {
-                                  UserType.Guest    => false,
-                                  UserType.Customer => false,
-                                  UserType.Seller   => true,
+                                  UserType.None    => false,
+                                  UserType.Normal => false,
+                                  UserType.Commercial   => true,
 
                                   _ => false
                               };
 
             IsRegionsVisible = UserType switch
                                {
-                                       UserType.Guest    => false,
-                                       UserType.Customer => false,
-                                       UserType.Seller   => true,
+                                       UserType.None    => false,
+                                       UserType.Normal => false,
+                                       UserType.Commercial   => true,
                                        
                                        _ => false
                                    } &&
@@ -333,9 +333,9 @@ namespace StoreApp.Forms.ViewModels.ResultPages
 
             IsHomeNumberVisible = UserType switch
                                   {
-                                          UserType.Guest    => false,
-                                          UserType.Customer => true,
-                                          UserType.Seller   => false,
+                                          UserType.None    => false,
+                                          UserType.Normal => true,
+                                          UserType.Commercial   => false,
 
                                           _ => false
                                       };
@@ -345,9 +345,9 @@ namespace StoreApp.Forms.ViewModels.ResultPages
             IsAreasVisible = IsHomeNumberVisible;
             IsLocationSelectionVisible = UserType switch
                                              {
-                                                     UserType.Guest    => false,
-                                                     UserType.Customer => false,
-                                                     UserType.Seller   => true,
+                                                     UserType.None    => false,
+                                                     UserType.Normal => false,
+                                                     UserType.Commercial   => true,
 
                                                      _ => false
                                                  };
@@ -952,7 +952,7 @@ namespace StoreApp.Forms.ViewModels.ResultPages
 
         private async Task ExecuteAddNewAddressCommand()
         {
-            if ((UserType & UserType.Customer) != 0)
+            if ((UserType & UserType.Normal) != 0)
             {
                 await _popUpService.Dismiss(DismissToken, (true, new Address(0,
                                                                              Street,
@@ -971,7 +971,7 @@ namespace StoreApp.Forms.ViewModels.ResultPages
                                                                              null
                                                                              ))).ConfigureAwait(true);
             }
-            else if ((UserType & UserType.Seller) != 0)
+            else if ((UserType & UserType.Commercial) != 0)
             {
                 await _popUpService.Dismiss(DismissToken, (true, new CustomerAddress(
                                                                0,
