@@ -60,7 +60,7 @@ namespace PrinoTec.Shared.Managers
             var userSettings = await _userSettingsManager.GetSettings().ConfigureAwait(false);
 
             await _configurationsManager.EnsureConfigurationsLoaded().ConfigureAwait(false);
-            if (_configurationsManager.VerifiedField is null or Enums.OnlineStore.VerifiedField.PhoneNumber or Enums.OnlineStore.VerifiedField.EmailAndPhoneNumber) userSettings.UserName = newPhoneNumber;
+            if (_configurationsManager.VerifiedField is null or Enums.OnlineStore.VerifiedField.Phone or Enums.OnlineStore.VerifiedField.EmailAndPhoneNumber) userSettings.UserName = newPhoneNumber;
 
             userSettings.PhoneNumber = newPhoneNumber;
 
@@ -82,7 +82,7 @@ namespace PrinoTec.Shared.Managers
 
             if (loginInfo is null or { IsLoggedIn: false, ErrorNumber: LoginStatusNotLoggedInInvalid })
             {
-                return Abstractions.Enums.OnlineStore.LoginStatus.FailedInfoNotFound;
+                return Abstractions.Enums.OnlineStore.LoginStatus.NotLoggedInInvalid;
             }
 
             var userInfo = await _onlineStoreCustomerService
@@ -114,7 +114,7 @@ namespace PrinoTec.Shared.Managers
             if (await MainThread.InvokeOnMainThreadAsync<bool>(_pushNotificationManager.CheckNotificationPermission).ConfigureAwait(false))
                 await _pushNotificationManager.RegisterForPush().ConfigureAwait(false);
 
-            var response = loginInfo is { IsLoggedIn: false, ErrorNumber: LoginStatusLoggedInButNeedsExtraSteps } ?Abstractions.Enums.OnlineStore.LoginStatus.FailedDisabled : Abstractions.Enums.OnlineStore.LoginStatus.Successful;
+            var response = loginInfo is { IsLoggedIn: false, ErrorNumber: LoginStatusLoggedInButNeedsExtraSteps } ?Abstractions.Enums.OnlineStore.LoginStatus.NotLoggedIn : Abstractions.Enums.OnlineStore.LoginStatus.LoggedIn;
 
             LoginStatusChanged?.Invoke(this, new Shared.Events.LoginStatusChangedEvent
             {
@@ -130,7 +130,7 @@ namespace PrinoTec.Shared.Managers
         public async Task<Abstractions.Enums.OnlineStore.LoginStatus> Login(string? token)
         {
             if (token is null)
-                return Abstractions.Enums.OnlineStore.LoginStatus.FailedInfoNotFound;
+                return Abstractions.Enums.OnlineStore.LoginStatus.NotLoggedInInvalid;
 
             var userSettings = await _userSettingsManager.GetSettings().ConfigureAwait(false);
 
@@ -139,13 +139,13 @@ namespace PrinoTec.Shared.Managers
             if (loginInfo is not
                     { IsLoggedIn: true, ErrorNumber: LoginStatusLoggedInAndFullyVerified or LoginStatusLoggedInButNeedsExtraSteps })
             {
-                return Abstractions.Enums.OnlineStore.LoginStatus.FailedInfoNotFound;
+                return Abstractions.Enums.OnlineStore.LoginStatus.NotLoggedInInvalid;
             }
 
             var userInfo = await _onlineStoreCustomerService.GetUserInfo(loginInfo.Id).ConfigureAwait(false);
 
             if (userSettings.UserId != loginInfo.Id || !string.Equals(userSettings.PhoneNumber, userInfo.PhoneNumber))
-                return Abstractions.Enums.OnlineStore.LoginStatus.FailedOtherSessionTokenAuth;
+                return Abstractions.Enums.OnlineStore.LoginStatus.NotLoggedIn;
 
             userSettings.UserId = loginInfo.Id;
             userSettings.Email = userInfo.Email ?? userSettings.Email;
@@ -171,26 +171,26 @@ namespace PrinoTec.Shared.Managers
 
             LoginStatusChanged?.Invoke(this, new Shared.Events.LoginStatusChangedEvent
             {
-                LoginStatus = Abstractions.Enums.OnlineStore.LoginStatus.Successful,
+                LoginStatus = Abstractions.Enums.OnlineStore.LoginStatus.LoggedIn,
                 UidHash = _sessionManager.CurrentSession.UidHash,
                 IsLoggedIn = loginInfo.IsLoggedIn,
                 IsAnonymous = _sessionManager.CurrentSession.IsAnonymous
             });
 
-            return Abstractions.Enums.OnlineStore.LoginStatus.Successful;
+            return Abstractions.Enums.OnlineStore.LoginStatus.LoggedIn;
         }
 
         public async Task<Abstractions.Enums.OnlineStore.LoginStatus> LoginUsingId(long id)
         {
             if (id == 0)
-                return Abstractions.Enums.OnlineStore.LoginStatus.FailedOtherSessionTokenAuth;
+                return Abstractions.Enums.OnlineStore.LoginStatus.NotLoggedIn;
 
             var info = await _onlineStoreCustomerService
                              .GetUserInfo(id)
                              .ConfigureAwait(false);
 
             if (info is null)
-                return Abstractions.Enums.OnlineStore.LoginStatus.FailedOtherSessionTokenAuth;
+                return Abstractions.Enums.OnlineStore.LoginStatus.NotLoggedIn;
 
             var userSettings = await _userSettingsManager.GetSettings().ConfigureAwait(false);
 
@@ -206,7 +206,7 @@ namespace PrinoTec.Shared.Managers
 
             await _userSettingsManager.UpdateSettings(userSettings).ConfigureAwait(false);
 
-            return Abstractions.Enums.OnlineStore.LoginStatus.Successful;
+            return Abstractions.Enums.OnlineStore.LoginStatus.LoggedIn;
         }
 
         public async Task<bool> LogoutUsingId(string? id)
@@ -263,7 +263,7 @@ namespace PrinoTec.Shared.Managers
 
                 await _userSettingsManager.UpdateSettings(userSettings).ConfigureAwait(false);
 
-                return (Abstractions.Enums.OnlineStore.SignUpStatus.Success, signUpResult.UidHash);
+                return (Abstractions.Enums.OnlineStore.SignUpStatus.SignUpSuccess, signUpResult.UidHash);
             }
 
             switch (signUpResult?.ErrorNumber)
@@ -274,16 +274,16 @@ namespace PrinoTec.Shared.Managers
                         return (Abstractions.Enums.OnlineStore.SignUpStatus.FailedPhoneNumberAndEmailAreSame, null);
 
                     if (signUpInfo.PhoneNumber != null && signUpInfo.CountryCode != null)
-                        return (Abstractions.Enums.OnlineStore.SignUpStatus.FailedEmailExists, null);
+                        return (Abstractions.Enums.OnlineStore.SignUpStatus.SignUpFailedEmailAlreadyExists, null);
 
-                    return (Abstractions.Enums.OnlineStore.SignUpStatus.FailedPhoneNumberExists, null);
+                    return (Abstractions.Enums.OnlineStore.SignUpStatus.SignUpFailedPhoneNumberAlreadyExists, null);
                 }
                 case 17004:
-                    return (Abstractions.Enums.OnlineStore.SignUpStatus.FailedPhoneNumberExists, null);
+                    return (Abstractions.Enums.OnlineStore.SignUpStatus.SignUpFailedPhoneNumberAlreadyExists, null);
                 case 17005:
-                    return (Abstractions.Enums.OnlineStore.SignUpStatus.FailedEmailExists, null);
+                    return (Abstractions.Enums.OnlineStore.SignUpStatus.SignUpFailedEmailAlreadyExists, null);
                 default:
-                    return (Abstractions.Enums.OnlineStore.SignUpStatus.Failed, null);
+                    return (Abstractions.Enums.OnlineStore.SignUpStatus.SignUpFailed, null);
             }
         }
 
@@ -315,7 +315,7 @@ namespace PrinoTec.Shared.Managers
 
                 await _userSettingsManager.UpdateSettings(userSettings).ConfigureAwait(false);
 
-                return (Abstractions.Enums.OnlineStore.SignUpStatus.Success, signUpResult.UidHash);
+                return (Abstractions.Enums.OnlineStore.SignUpStatus.SignUpSuccess, signUpResult.UidHash);
             }
 
             switch (signUpResult?.ErrorNumber)
@@ -326,16 +326,16 @@ namespace PrinoTec.Shared.Managers
                         return (Abstractions.Enums.OnlineStore.SignUpStatus.FailedPhoneNumberAndEmailAreSame, null);
 
                     if (signUpInfo.PhoneNumber != null && signUpInfo.CountryCode != null)
-                        return (Abstractions.Enums.OnlineStore.SignUpStatus.FailedEmailExists, null);
+                        return (Abstractions.Enums.OnlineStore.SignUpStatus.SignUpFailedEmailAlreadyExists, null);
 
-                    return (Abstractions.Enums.OnlineStore.SignUpStatus.FailedPhoneNumberExists, null);
+                    return (Abstractions.Enums.OnlineStore.SignUpStatus.SignUpFailedPhoneNumberAlreadyExists, null);
                 }
                 case 17004:
-                    return (Abstractions.Enums.OnlineStore.SignUpStatus.FailedPhoneNumberExists, null);
+                    return (Abstractions.Enums.OnlineStore.SignUpStatus.SignUpFailedPhoneNumberAlreadyExists, null);
                 case 17005:
-                    return (Abstractions.Enums.OnlineStore.SignUpStatus.FailedEmailExists, null);
+                    return (Abstractions.Enums.OnlineStore.SignUpStatus.SignUpFailedEmailAlreadyExists, null);
                 default:
-                    return (Abstractions.Enums.OnlineStore.SignUpStatus.Failed, null);
+                    return (Abstractions.Enums.OnlineStore.SignUpStatus.SignUpFailed, null);
             }
         }
 
