@@ -81,7 +81,7 @@ namespace StoreApp.Forms.ViewModels.Pages
             var canCancelOrderObservable = licenseOptionsManager.HasOrderCancelling
                 ? NoCommandsIsExecuting
                     .CombineLatest(orderStatusObservable.Select(orderStatus =>
-                        orderStatus is OrderStatus.Unconfirmed or OrderStatus.Confirmed))
+                        orderStatus is OrderStatus.New or OrderStatus.Accepted))
                     .Select(ReactiveHelpers.CanExecuteCombiner)
                 : Observable.Return(false);
 
@@ -94,7 +94,7 @@ namespace StoreApp.Forms.ViewModels.Pages
             var canModifyOrderObservable = customizationOptionsManager.IsEditingOrderAllowed
                 ? NoCommandsIsExecuting
                     .CombineLatest(orderStatusObservable.Select(orderStatus =>
-                        orderStatus.HasValue && orderStatus.Value == OrderStatus.Unconfirmed))
+                        orderStatus.HasValue && orderStatus.Value == OrderStatus.New))
                     .Select(ReactiveHelpers.CanExecuteCombiner)
                 : Observable.Return(false);
 
@@ -141,12 +141,12 @@ namespace StoreApp.Forms.ViewModels.Pages
                     ? cancellingStatus.Message
                     : AppResources.OrderCancellingFailed;
                 await _pageDialogService
-                    .DisplayAlertAsync(AppResources.Error, message, AppResources.OK)
+                    .DisplayAlertAsync(AppResources.Error, message, AppResources.Ok)
                     .ConfigureAwait(true);
             }
             else
             {
-                await _pageDialogService.DisplayAlertAsync(null, AppResources.OrderIsCancelled, AppResources.OK)
+                await _pageDialogService.DisplayAlertAsync(null, AppResources.OrderIsCancelled, AppResources.Ok)
                     .ConfigureAwait(true);
                 await NavigationService.GoBackAsync(new NavigationParameters
                 {
