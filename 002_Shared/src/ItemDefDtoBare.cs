@@ -189,6 +189,8 @@ namespace PrinoTec.Shared.Models.Inventory.OnlineStore
 
         public static Boolean operator !=(ItemDefDtoBare left, ItemDefDtoBare right) => !object.Equals(left, right);
 
+        public ItemDefDtoBare Clone() => new(this);
+
         object ICloneable.Clone() => this.Clone();
 
         public bool Equals(ItemDefDtoBare? other)

@@ -1,12 +1,10 @@
-using Core.ObjectManagement.ExtensionMethods.DictionaryExtensions;
 using PrinoTec.Shared.Models.Inventory.OnlineStore;
-using Enums.NET;
+using EnumsNET;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Immutable;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
-using PrinoTec.Shared.Utilities;
 using JetBrains.Annotations;
 
 namespace PrinoTec.Shared.Models.Ids;

@@ -1,12 +1,10 @@
-using Core.ObjectManagement.ExtensionMethods.DictionaryExtensions;
 using PrinoTec.Shared.Models.Inventory.OnlineStore;
-using Enums.NET;
+using EnumsNET;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Immutable;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
-using PrinoTec.Shared.Utilities;
 using JetBrains.Annotations;
 
 namespace PrinoTec.Shared.Models.Ids;
@@ -201,6 +199,7 @@ public readonly partial struct ItemUnitId : IEquatable<ItemUnitId>
     /// </summary>
     /// <param name="value">The ID to convert.</param>
     public static implicit operator int(ItemUnitId value) => value._value;
+    public static explicit operator string(ItemUnitId value) => value._value.ToString(CultureInfo.InvariantCulture);
 
     public bool Equals(ItemUnitId other) => _value == other._value;
 

@@ -10,7 +10,7 @@ using System.Reactive.Linq;
 using PrinoTec.Shared.Calculators;
 using Core.FE.XAM.Prism.ViewModels.Abstractions.Base.Reactive;
 using Core.Utilities;
-using Enums.NET;
+using EnumsNET;
 using Newtonsoft.Json;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
@@ -425,6 +425,10 @@ public sealed partial class UnitDef : BaseReactiveViewModel, IEquatable<UnitDef>
 
     public static bool operator !=(UnitDef left, UnitDef right) =>
         !Equals(left, right);
+
+    public UnitDef Clone() => new(this);
+
+    object ICloneable.Clone() => Clone();
 
     public bool Equals(UnitDef other) =>
         (!ReferenceEquals(other, null)) && (ReferenceEquals(this, other) || EqualsInner(other));

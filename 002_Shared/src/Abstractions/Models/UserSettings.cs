@@ -111,5 +111,7 @@ public sealed partial class UserSettings : ICloneable
     public string ToObjectInitializerString() => "{ " + ToInitializedObjectPropertiesString() + " }";
     public override string ToString() => ("new global::" + typeof(UserSettings).FullName + " { " + ToInitializedObjectPropertiesString() + " }").ToString();
 
+    public UserSettings Clone() => new(this);
+
     object ICloneable.Clone() => this.Clone();
 }

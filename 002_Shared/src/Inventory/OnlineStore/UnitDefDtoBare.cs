@@ -6,7 +6,6 @@ using System.Globalization;
 using PrinoTec.Shared.Models.Ids;
 using DryIoc;
 using Newtonsoft.Json;
-using PrinoTec.Shared.Utilities;
 using Core.Utilities;
 using JetBrains.Annotations;
 using static System.Globalization.CultureInfo;
@@ -175,6 +174,10 @@ namespace PrinoTec.Shared.Models.Inventory.OnlineStore
 
         public static bool operator ==(UnitDefDtoBare? left, UnitDefDtoBare? right) => object.Equals(left, right);
         public static bool operator !=(UnitDefDtoBare? left, UnitDefDtoBare? right) => !object.Equals(left, right);
+
+        public UnitDefDtoBare Clone() => new(this);
+
+        object ICloneable.Clone() => Clone();
 
         public bool Equals(UnitDefDtoBare? other) => other is not null && (ReferenceEquals(this, other) || EqualsInner(other));
 

@@ -172,6 +172,8 @@ namespace PrinoTec.Shared.Models
         public static bool operator !=(FilterDto left, FilterDto right) => !(left == right);
 
         /// <inheritdoc cref="Clone"/>
+        public FilterDto Clone() => new(this);
+
         object ICloneable.Clone() => Clone();
 
 

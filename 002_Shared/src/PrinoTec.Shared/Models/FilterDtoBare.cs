@@ -167,6 +167,8 @@ namespace PrinoTec.Shared.Models
         public static bool operator !=(FilterDtoBare left, FilterDtoBare right) => !(left == right);
 
         /// <inheritdoc cref="Clone"/>
+        public FilterDtoBare Clone() => new(this);
+
         object ICloneable.Clone() => Clone();
 
         /// <summary>

@@ -118,6 +118,8 @@ namespace PrinoTec.Shared.Models
         public static bool operator !=(MinimalIdentifiableDto left, MinimalIdentifiableDto right) => !Equals(left, right);
 
         /// <inheritdoc cref="Clone"/>
+        public MinimalIdentifiableDto Clone() => new(this);
+
         object ICloneable.Clone() => Clone();
 
         /// <summary>

@@ -98,6 +98,8 @@ namespace PrinoTec.Shared.Models
         public static bool operator !=(PaymentOptionDto left, PaymentOptionDto right) => !Equals(left, right);
 
         /// <inheritdoc cref="Clone"/>
+        public PaymentOptionDto Clone() => new(this);
+
         object ICloneable.Clone() => Clone();
 
         /// <summary>

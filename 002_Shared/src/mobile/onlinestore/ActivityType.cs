@@ -91,6 +91,8 @@ public sealed partial class ActivityType : IEquatable<ActivityType>, ICloneable
 
     #region Implicit clone implementation (for those situations where cloning implements meaningful than just creating a new object instance)
 
+    public ActivityType Clone() => new(this);
+
     object ICloneable.Clone() => Clone();
 
     public bool Equals(ActivityType? other) => other != null && (ReferenceEquals(this, other) || EqualsInner(other));

@@ -28,6 +28,10 @@ public sealed partial class AreaDto : MinimalIdentifiableDto, IEquatable<AreaDto
     /// </summary>
     /// <returns></returns>
     public new AreaDto Clone() => new AreaDto(this);
+
+    public AreaDto(in AreaDto areaDto) : base(areaDto)
+    {
+    }
     
     private bool EqualsInner([System.Diagnostics.CodeAnalysis.NotNull] AreaDto? other)
     {

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Globalization;
 using PrinoTec.Shared.Enums;
 using Core.Extensions;
-using Enums.NET;
+using EnumsNET;
 using Newtonsoft.Json;
 
 namespace PrinoTec.Shared.Models.OnlineStore;

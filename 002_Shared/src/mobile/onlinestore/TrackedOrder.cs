@@ -3,7 +3,7 @@ using System.Linq;
 using PrinoTec.Shared.Enums;
 using Core.Extensions;
 using Core.FE.XAM.Prism.ViewModels.Abstractions.Base.Reactive;
-using Enums.NET;
+using EnumsNET;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using ReactiveUI.Fody.Helpers;

@@ -148,6 +148,8 @@ namespace PrinoTec.Shared.Models
 
         public static bool operator !=(Classification left, Classification right) => !Equals(left, right);
 
+        public Classification Clone() => new(this);
+
         object ICloneable.Clone() => Clone();
 
         public bool Equals(Classification? other) => other is not null && (ReferenceEquals(this, other) || EqualsInner(other));

@@ -116,6 +116,8 @@ namespace PrinoTec.Shared.Models
         public static bool operator !=(ClassificationDtoBare left, ClassificationDtoBare right) => !Equals(left, right);
 
         [SuppressMessage("Major Code Smell", "S3256:\"string.Format\" should not be called with no replaceable parameters", Justification = "Intended.")]
+        public ClassificationDtoBare Clone() => new(this);
+
         object ICloneable.Clone() => Clone();
 
         [SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Auto Generated.")]

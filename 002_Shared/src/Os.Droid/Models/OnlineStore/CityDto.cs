@@ -19,6 +19,9 @@ public sealed partial class CityDto : MinimalIdentifiableDto, IEquatable<CityDto
 
     public static readonly Func<CityDto, string> KeyGetter = x => x.Code;
 
+    public CityDto(in CityDto cityDto) : base(cityDto) {
+    }
+
     public CityDto Clone() {
         return new( this);
     }

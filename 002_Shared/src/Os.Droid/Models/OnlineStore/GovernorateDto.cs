@@ -19,6 +19,9 @@ public sealed partial class GovernorateDto : MinimalIdentifiableDto, IEquatable<
 
     public static readonly Func<GovernorateDto, string> KeyGetter = x => x.Code;
 
+    public GovernorateDto(in GovernorateDto governorateDto) : base(governorateDto) {
+    }
+
     public GovernorateDto Clone() {
         return new( this);
     }

@@ -19,6 +19,9 @@ public sealed partial class RegionDto : MinimalIdentifiableDto, IEquatable<Regio
 
     public static readonly Func<RegionDto, string> KeyGetter = x => x.Code;
 
+    public RegionDto(in RegionDto regionDto) : base(regionDto) {
+    }
+
     public RegionDto Clone() {
         return new( this);
     }

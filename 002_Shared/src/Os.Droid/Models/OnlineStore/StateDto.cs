@@ -19,6 +19,9 @@ public sealed partial class StateDto : MinimalIdentifiableDto, IEquatable<StateD
 
     public static readonly Func<StateDto, string> KeyGetter = x => x.Code;
 
+    public StateDto(in StateDto stateDto) : base(stateDto) {
+    }
+
     public StateDto Clone() {
         return new( this);
     }

@@ -100,6 +100,7 @@ public readonly partial struct OrderId : IEquatable<OrderId>
     public static bool operator !=(OrderId left, OrderId right) => !left.Equals(right);
 
     public static implicit operator long(OrderId value) => value._value;
+    public static explicit operator string(OrderId value) => value._value.ToString(CultureInfo.InvariantCulture);
 
     #endregion
 

@@ -706,6 +706,8 @@ namespace PrinoTec.Shared.Models.Inventory.OnlineStore {
         public static bool operator ==(ItemDef? left, ItemDef? right) => Equals(left, right);
         public static bool operator !=(ItemDef? left, ItemDef? right) => !Equals(left, right);
 
+        public ItemDef Clone() => new(this);
+
         object ICloneable.Clone() {
             return Clone();
         }

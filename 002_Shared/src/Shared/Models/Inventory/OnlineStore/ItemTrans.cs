@@ -190,6 +190,10 @@ namespace PrinoTec.Shared.Models.Inventory.OnlineStore
 
         public ItemTrans Clone() => new(this);
 
+        public ItemTrans(in ItemTrans itemTrans) : this(itemTrans, itemTrans.SelectedUnit.Clone(), itemTrans.SelectedQuantity)
+        {
+        }
+
         public string ToInitializedObjectPropertiesString() => string.Join(", ", GetToStringProperties());
 
         public string ToObjectInitializerString() => "{ " + ToInitializedObjectPropertiesString() + " }";
