@@ -42,7 +42,7 @@ public static class UserMapper
         if (baseUserInfo is UserInfo userAccountInfo)
         {
             userSettings.OnlineId = userAccountInfo.OnlineId;
-            userSettings.QualaTorId = userAccountInfo.QualaTorId;
+            userSettings.QualaTorId = userAccountInfo.AlMohtarefId;
             userSettings.AccountStatus = EnumsNET.Enums.TryParse<AccountStatus>(userAccountInfo.AccountStatus.ToString(CultureInfo.InvariantCulture),
                 ignoreCase: false,
                 out AccountStatus result, EnumsNET.EnumFormat.UnderlyingValue)

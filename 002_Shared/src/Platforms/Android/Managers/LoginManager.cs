@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using Core.FE.XAM.Prism.Shared.Extensions;
 using Xamarin.Essentials;
@@ -76,53 +77,50 @@ namespace PrinoTec.Shared.Managers
                                                                             string password,
                                                                             string? countryCode = null)
         {
-            var loginInfo = await _onlineStoreCustomerService.Login(email,
+            var loginInfo = await _onlineStoreCustomerService.SignIn(email,
                                                                     phoneNumber,
-                                                                    password).ConfigureAwait(false);
+                                                                    password, countryCode).ConfigureAwait(false);
 
-            if (loginInfo is null or { IsLoggedIn: false, ErrorNumber: LoginStatusNotLoggedInInvalid })
+            if (loginInfo is null or { AccountInfo: null } or { Status: not (LoginStatusLoggedInAndFullyVerified or LoginStatusLoggedInButNeedsExtraSteps) })
             {
                 return Abstractions.Enums.OnlineStore.LoginStatus.NotLoggedInInvalid;
             }
 
             var userInfo = await _onlineStoreCustomerService
-                                 .GetUserInfo(loginInfo.Id)
-                                 .ConfigureAwait(false);
+                                 .GetUserInfo(loginInfo.AccountInfo.Id)
+                                 .ConfigureAwait(false) ?? loginInfo.AccountInfo;
 
             var userSettings = await _userSettingsManager
                                      .GetSettings()
                                      .ConfigureAwait(false);
 
-            userSettings.UserId = loginInfo.Id;
+            userSettings.UserId = loginInfo.AccountInfo.Id;
             userSettings.Email = email ?? userInfo.Email;
             userSettings.PhoneNumber = phoneNumber ?? userInfo.PhoneNumber;
             userSettings.Password = password;
             userSettings.CountryCode = countryCode ?? userInfo.CountryCode;
-            userSettings.HasAgreedToTerms = loginInfo.AgreeToTermsOfService;
-            userSettings.UserName = userInfo.UserName ?? userSettings.UserName ?? userSettings.Email ?? userSettings.PhoneNumber;
-            userSettings.FirstName = userInfo.FirstName ?? userInfo.UserName ?? userSettings.UserName ?? userSettings.Email ?? userSettings.PhoneNumber;
-            userSettings.LastName = userInfo.LastName ?? userInfo.UserName ?? userSettings.UserName ?? userSettings.Email ?? userSettings.PhoneNumber;
-            userSettings.IsEmailVerified = loginInfo.ErrorNumber == LoginStatusLoggedInAndFullyVerified;
-            userSettings.IsPhoneNumberVerified = loginInfo.ErrorNumber == LoginStatusLoggedInAndFullyVerified;
-            userSettings.FlowStage = loginInfo.FlowStage;
+            userSettings.UserName = userSettings.UserName ?? userSettings.Email ?? userSettings.PhoneNumber;
+            userSettings.FirstName = userInfo.FirstName ?? userSettings.UserName ?? userSettings.Email ?? userSettings.PhoneNumber;
+            userSettings.LastName = userInfo.LastName ?? userSettings.UserName ?? userSettings.Email ?? userSettings.PhoneNumber;
+            userSettings.IsEmailVerified = loginInfo.Status == LoginStatusLoggedInAndFullyVerified;
+            userSettings.IsPhoneNumberVerified = loginInfo.Status == LoginStatusLoggedInAndFullyVerified;
 
-            await _sessionManager.LoginUser(userSettings.UserId.GetValueOrDefault(),
-                                            userSettings.Email ?? userSettings.PhoneNumber).ConfigureAwait(false);
+            await StartSession(userSettings).ConfigureAwait(false);
 
             await _userSettingsManager.UpdateSettings(userSettings).ConfigureAwait(false);
 
             if (await MainThread.InvokeOnMainThreadAsync<bool>(_pushNotificationManager.CheckNotificationPermission).ConfigureAwait(false))
                 await _pushNotificationManager.RegisterForPush().ConfigureAwait(false);
 
-            var response = loginInfo is { IsLoggedIn: false, ErrorNumber: LoginStatusLoggedInButNeedsExtraSteps } ?Abstractions.Enums.OnlineStore.LoginStatus.NotLoggedIn : Abstractions.Enums.OnlineStore.LoginStatus.LoggedIn;
+            var response = loginInfo.Status == LoginStatusLoggedInButNeedsExtraSteps ? Abstractions.Enums.OnlineStore.LoginStatus.LoggedInButNeedsPhoneNumberValidation
+                : (Models.Profile.AccountStatus)userInfo.AccountStatus switch
+                {
+                    Models.Profile.AccountStatus.Waiting => Abstractions.Enums.OnlineStore.LoginStatus.BypassVerificationButNotAllowedToUseWithoutApprovalButItsNotApprovedYet,
+                    Models.Profile.AccountStatus.Rejected => Abstractions.Enums.OnlineStore.LoginStatus.BypassVerificationButNotAllowedToUseWithoutApproval,
+                    _ => Abstractions.Enums.OnlineStore.LoginStatus.LoggedIn,
+                };
 
-            LoginStatusChanged?.Invoke(this, new Shared.Events.LoginStatusChangedEvent
-            {
-                LoginStatus = response,
-                UidHash = _sessionManager.CurrentSession.UidHash,
-                IsLoggedIn = loginInfo.IsLoggedIn,
-                IsAnonymous = _sessionManager.CurrentSession.IsAnonymous
-            });
+            LoginStatusChanged?.Invoke(this, new Shared.Events.LoginStatusChangedEvent(Abstractions.Enums.LoginAction.LoggedIn));
 
             return response;
         }
@@ -134,48 +132,42 @@ namespace PrinoTec.Shared.Managers
 
             var userSettings = await _userSettingsManager.GetSettings().ConfigureAwait(false);
 
-            var loginInfo = await _onlineStoreCustomerService.Login(token).ConfigureAwait(false);
+            // the token is the e-mail or phone number the session was started with: sign in again with the stored password
+            var isEmail = string.Equals(token, userSettings.Email, StringComparison.OrdinalIgnoreCase);
+            var loginInfo = await _onlineStoreCustomerService.SignIn(isEmail ? token : null!, isEmail ? null! : token, userSettings.Password!, userSettings.CountryCode).ConfigureAwait(false);
 
             if (loginInfo is not
-                    { IsLoggedIn: true, ErrorNumber: LoginStatusLoggedInAndFullyVerified or LoginStatusLoggedInButNeedsExtraSteps })
+                    { AccountInfo: not null, Status: LoginStatusLoggedInAndFullyVerified or LoginStatusLoggedInButNeedsExtraSteps })
             {
                 return Abstractions.Enums.OnlineStore.LoginStatus.NotLoggedInInvalid;
             }
 
-            var userInfo = await _onlineStoreCustomerService.GetUserInfo(loginInfo.Id).ConfigureAwait(false);
+            var userInfo = await _onlineStoreCustomerService.GetUserInfo(loginInfo.AccountInfo.Id).ConfigureAwait(false) ?? loginInfo.AccountInfo;
 
-            if (userSettings.UserId != loginInfo.Id || !string.Equals(userSettings.PhoneNumber, userInfo.PhoneNumber))
+            if (userSettings.UserId != loginInfo.AccountInfo.Id || !string.Equals(userSettings.PhoneNumber, userInfo.PhoneNumber))
                 return Abstractions.Enums.OnlineStore.LoginStatus.NotLoggedIn;
 
-            userSettings.UserId = loginInfo.Id;
+            userSettings.UserId = loginInfo.AccountInfo.Id;
             userSettings.Email = userInfo.Email ?? userSettings.Email;
             userSettings.PhoneNumber = userInfo.PhoneNumber ?? userSettings.PhoneNumber;
             userSettings.Password = userInfo.Password ?? userSettings.Password;
             userSettings.CountryCode = userInfo.CountryCode ?? userSettings.CountryCode;
-            userSettings.HasAgreedToTerms = loginInfo.AgreeToTermsOfService;
-            userSettings.UserName = userInfo.UserName ?? userSettings.UserName ?? userSettings.Email ?? userSettings.PhoneNumber;
-            userSettings.FirstName = userInfo.FirstName ?? userSettings.FirstName ?? userInfo.UserName ??
+            userSettings.UserName = userSettings.UserName ?? userSettings.Email ?? userSettings.PhoneNumber;
+            userSettings.FirstName = userInfo.FirstName ?? userSettings.FirstName ??
                 userSettings.UserName ?? userSettings.Email ?? userSettings.PhoneNumber;
-            userSettings.LastName = userInfo.LastName ?? userSettings.LastName ?? userInfo.UserName ?? userSettings.UserName ??
+            userSettings.LastName = userInfo.LastName ?? userSettings.LastName ?? userSettings.UserName ??
                 userSettings.Email ?? userSettings.PhoneNumber;
-            userSettings.IsEmailVerified = loginInfo.ErrorNumber == LoginStatusLoggedInAndFullyVerified;
-            userSettings.IsPhoneNumberVerified = loginInfo.ErrorNumber == LoginStatusLoggedInAndFullyVerified;
-            userSettings.FlowStage = loginInfo.FlowStage;
+            userSettings.IsEmailVerified = loginInfo.Status == LoginStatusLoggedInAndFullyVerified;
+            userSettings.IsPhoneNumberVerified = loginInfo.Status == LoginStatusLoggedInAndFullyVerified;
 
-            await _sessionManager.LoginUser(userSettings.UserId.GetValueOrDefault(), token).ConfigureAwait(false);
+            await StartSession(userSettings).ConfigureAwait(false);
 
             await _userSettingsManager.UpdateSettings(userSettings).ConfigureAwait(false);
 
             if (await MainThread.InvokeOnMainThreadAsync<bool>(_pushNotificationManager.CheckNotificationPermission).ConfigureAwait(false))
                 await _pushNotificationManager.RegisterForPush().ConfigureAwait(false);
 
-            LoginStatusChanged?.Invoke(this, new Shared.Events.LoginStatusChangedEvent
-            {
-                LoginStatus = Abstractions.Enums.OnlineStore.LoginStatus.LoggedIn,
-                UidHash = _sessionManager.CurrentSession.UidHash,
-                IsLoggedIn = loginInfo.IsLoggedIn,
-                IsAnonymous = _sessionManager.CurrentSession.IsAnonymous
-            });
+            LoginStatusChanged?.Invoke(this, new Shared.Events.LoginStatusChangedEvent(Abstractions.Enums.LoginAction.LoggedIn));
 
             return Abstractions.Enums.OnlineStore.LoginStatus.LoggedIn;
         }
@@ -202,7 +194,7 @@ namespace PrinoTec.Shared.Managers
             userSettings.Password = info.Password ?? userSettings.Password;
             userSettings.CountryCode = info.CountryCode ?? userSettings.CountryCode;
 
-            await _sessionManager.LoginUser(userSettings.UserId.GetValueOrDefault()).ConfigureAwait(false);
+            await StartSession(userSettings).ConfigureAwait(false);
 
             await _userSettingsManager.UpdateSettings(userSettings).ConfigureAwait(false);
 
@@ -215,11 +207,13 @@ namespace PrinoTec.Shared.Managers
 
             await MainThread.InvokeOnMainThreadAsync<bool>(_pushNotificationManager.CheckNotificationPermission).ConfigureAwait(false);
 
-            await _pushNotificationManager.DeregisterForPush().ConfigureAwait(false);
+            await _pushNotificationManager.UnregisterForPush().ConfigureAwait(false);
 
-            await _sessionManager.LogoutUser(long.Parse(id)).ConfigureAwait(false);
+            _sessionManager.EndSession();
 
             await _userSettingsManager.UpdateSettings(new Abstractions.Models.UserSettings()).ConfigureAwait(false);
+
+            LoginStatusChanged?.Invoke(this, new Shared.Events.LoginStatusChangedEvent(Abstractions.Enums.LoginAction.LoggedOut));
 
             return true;
         }
@@ -230,11 +224,13 @@ namespace PrinoTec.Shared.Managers
 
             await MainThread.InvokeOnMainThreadAsync<bool>(_pushNotificationManager.CheckNotificationPermission).ConfigureAwait(false);
 
-            await _pushNotificationManager.DeregisterForPush().ConfigureAwait(false);
+            await _pushNotificationManager.UnregisterForPush().ConfigureAwait(false);
 
-            await _sessionManager.LogoutUser(token).ConfigureAwait(false);
+            _sessionManager.EndSession();
 
             await _userSettingsManager.UpdateSettings(new Abstractions.Models.UserSettings()).ConfigureAwait(false);
+
+            LoginStatusChanged?.Invoke(this, new Shared.Events.LoginStatusChangedEvent(Abstractions.Enums.LoginAction.LoggedOut));
 
             return true;
         }
@@ -258,12 +254,11 @@ namespace PrinoTec.Shared.Managers
                 userSettings.Password = info.Password;
                 userSettings.CountryCode = info.CountryCode;
 
-                await _sessionManager.LoginUser(userSettings.UserId.GetValueOrDefault(),
-                                                userSettings.Email ?? userSettings.PhoneNumber).ConfigureAwait(false);
+                await StartSession(userSettings).ConfigureAwait(false);
 
                 await _userSettingsManager.UpdateSettings(userSettings).ConfigureAwait(false);
 
-                return (Abstractions.Enums.OnlineStore.SignUpStatus.SignUpSuccess, signUpResult.UidHash);
+                return (await SignUpSuccessStatus().ConfigureAwait(false), signUpResult.ValidationTime);
             }
 
             switch (signUpResult?.ErrorNumber)
@@ -310,12 +305,11 @@ namespace PrinoTec.Shared.Managers
                 userSettings.Password = info.Password;
                 userSettings.CountryCode = info.CountryCode;
 
-                await _sessionManager.LoginUser(userSettings.UserId.GetValueOrDefault(),
-                                                userSettings.Email ?? userSettings.PhoneNumber).ConfigureAwait(false);
+                await StartSession(userSettings).ConfigureAwait(false);
 
                 await _userSettingsManager.UpdateSettings(userSettings).ConfigureAwait(false);
 
-                return (Abstractions.Enums.OnlineStore.SignUpStatus.SignUpSuccess, signUpResult.UidHash);
+                return (await SignUpSuccessStatus().ConfigureAwait(false), signUpResult.ValidationTime);
             }
 
             switch (signUpResult?.ErrorNumber)
@@ -501,6 +495,19 @@ namespace PrinoTec.Shared.Managers
             }
 
             return Abstractions.Enums.OnlineStore.ChangePasswordStatus.Failed;
+        }
+
+        // the session's token is the e-mail or phone number the user signs in with (the server issues none)
+        private Task StartSession(Abstractions.Models.UserSettings userSettings) =>
+            _sessionManager.StartSession(new Core.FE.Models.UserSession(userSettings.UserId.GetValueOrDefault().ToString(CultureInfo.InvariantCulture), userSettings.Email ?? userSettings.PhoneNumber, null));
+
+        // the server sends a verification code after sign-up unless the configured verified field is None
+        private async Task<Abstractions.Enums.OnlineStore.SignUpStatus> SignUpSuccessStatus()
+        {
+            await _configurationsManager.EnsureConfigurationsLoaded().ConfigureAwait(false);
+            return _configurationsManager.VerifiedField is null or Enums.OnlineStore.VerifiedField.None
+                ? Abstractions.Enums.OnlineStore.SignUpStatus.SignUpSuccess
+                : Abstractions.Enums.OnlineStore.SignUpStatus.SignUpSuccessPhoneVerificationRequired;
         }
 
         public event EventHandler<Shared.Events.LoginStatusChangedEvent>? LoginStatusChanged;

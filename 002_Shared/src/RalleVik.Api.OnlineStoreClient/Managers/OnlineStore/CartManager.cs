@@ -76,7 +76,7 @@ public sealed class CartManager : ICartManager, IDisposable, IAsyncDisposable
         return (await GetAllExternalServerSyncedInternal(externalCartItems).ConfigureAwait(false)).items;
     }
 
-    public async Task<(ItemTrans[] items, Dictionary<string, ItemPropertyChange> changes)> GetAllServerSynced()
+    public async Task<(ItemTrans[], Dictionary<string, ItemPropertyChange>)> GetAllServerSynced()
     {
         try
         {

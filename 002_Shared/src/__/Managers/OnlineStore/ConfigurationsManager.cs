@@ -1,10 +1,8 @@
 using PrinoTec.Shared.Enums;
 using PrinoTec.Shared.Events;
-using PrinoTec.Shared.Extensions;
 using PrinoTec.Shared.Managers.Abstractions.Interfaces.OnlineStore;
 using PrinoTec.Shared.Models.OnlineStore;
 using PrinoTec.Shared.Services.Api.Abstractions.Interfaces.OnlineStore;
-using PrinoTec.Shared.Services.Api.Abstractions.Interfaces.OnlineStore.EnsureConfigurationsLoadedConditions;
 using Newtonsoft.Json;
 using Prism.Events;
 using System;

@@ -1,5 +1,4 @@
 using PrinoTec.Shared.Events;
-using PrinoTec.Shared.Extensions;
 using PrinoTec.Shared.Managers.Abstractions.Interfaces.OnlineStore;
 using PrinoTec.Shared.Models.Inventory.OnlineStore;
 using PrinoTec.Shared.Services.Api.Abstractions.Interfaces.OnlineStore;

@@ -19,7 +19,7 @@ namespace PrinoTec.Shared.Services.Api
 		{
 		}
 
-		public async Task<(bool isServerDown, bool isNetworkReachable)> Check()
+		public async Task<(bool, bool)> Check()
 		{
 			if (Connectivity.NetworkAccess != NetworkAccess.Internet)
 			{

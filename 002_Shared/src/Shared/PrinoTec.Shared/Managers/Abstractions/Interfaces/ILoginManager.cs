@@ -63,14 +63,14 @@ namespace PrinoTec.Shared.Managers.Abstractions.Interfaces
         /// </summary>
         /// <param name="signUpInfo"></param>
         /// <returns>SignUp status and user id if exists</returns>
-        Task<(SignUpStatus, int?)> SignUp(Models.Profile.OnlineStore.UserInfo signUpInfo);
+        Task<(SignUpStatus, int?)> SignUp(PrinoTec.Shared.Models.Profile.OnlineStore.UserInfo signUpInfo);
 
         /// <summary>
         /// Signs commercial user up
         /// </summary>
         /// <param name="signUpInfo"></param>
         /// <returns>SignUp status and user id if exists</returns>
-        Task<(SignUpStatus, int?)> CommercialSignUp(Models.Profile.OnlineStore.CommercialUserInfo signUpInfo);
+        Task<(SignUpStatus, int?)> CommercialSignUp(PrinoTec.Shared.Models.Profile.OnlineStore.CommercialUserInfo signUpInfo);
 
         Task<bool> ResendSms();
 

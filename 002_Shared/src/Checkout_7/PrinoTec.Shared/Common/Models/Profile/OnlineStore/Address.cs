@@ -1,4 +1,3 @@
-using PrinoTec.Shared.Models.Common;
 using Newtonsoft.Json;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;

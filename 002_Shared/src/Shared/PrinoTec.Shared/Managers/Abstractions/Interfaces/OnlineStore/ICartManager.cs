@@ -33,7 +33,7 @@ namespace PrinoTec.Shared.Managers.Abstractions.Interfaces.OnlineStore
         /// Get saved cart items. This also will sync cart items with the current state on the server and return all properties changed.
         /// </summary>
         /// <returns></returns>
-        Task<(ItemTrans[], Dictionary<string, Enums.OnlineStore.ItemPropertyChange>)> GetAllServerSynced();
+        Task<(ItemTrans[], Dictionary<string, PrinoTec.Shared.Enums.OnlineStore.ItemPropertyChange>)> GetAllServerSynced();
 
         /// <summary>
         /// Get a specific item from cart.
