@@ -1,4 +1,6 @@
-// Stand-in for Xamarin.CommunityToolkit: TouchEffect attached properties store their values, XCT.Init does nothing.
+// Stand-in for Xamarin.CommunityToolkit: TouchEffect attached properties store their values, EqualConverter compares, XCT.Init does nothing.
+using System;
+using System.Globalization;
 using System.Windows.Input;
 using Xamarin.Forms;
 
@@ -33,6 +35,16 @@ namespace Xamarin.CommunityToolkit.Effects
 namespace Xamarin.CommunityToolkit.UI.Views
 {
     public enum LayoutState { None, Loading, Saving, Success, Error, Empty, Custom }
+}
+
+namespace Xamarin.CommunityToolkit.Converters
+{
+    public class EqualConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => Equals(value, parameter);
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotImplementedException();
+    }
 }
 
 namespace Xamarin.CommunityToolkit.Helpers
