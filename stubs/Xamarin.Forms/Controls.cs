@@ -82,9 +82,12 @@ namespace Xamarin.Forms
         public string FontFamily { get; set; }
         public FontAttributes FontAttributes { get; set; }
         public Thickness Padding { get; set; }
-        public int CornerRadius { get; set; } = -1;
-        public Color BorderColor { get; set; } = Color.Default;
-        public double BorderWidth { get; set; } = -1;
+        public static readonly BindableProperty CornerRadiusProperty = BindableProperty.Create(nameof(CornerRadius), typeof(int), typeof(Button), -1);
+        public static readonly BindableProperty BorderColorProperty = BindableProperty.Create(nameof(BorderColor), typeof(Color), typeof(Button), Color.Default);
+        public static readonly BindableProperty BorderWidthProperty = BindableProperty.Create(nameof(BorderWidth), typeof(double), typeof(Button), -1d);
+        public int CornerRadius { get => (int)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
+        public Color BorderColor { get => (Color)GetValue(BorderColorProperty); set => SetValue(BorderColorProperty, value); }
+        public double BorderWidth { get => (double)GetValue(BorderWidthProperty); set => SetValue(BorderWidthProperty, value); }
         public TextTransform TextTransform { get; set; } = TextTransform.Default;
 
         public event EventHandler Clicked;
@@ -103,6 +106,13 @@ namespace Xamarin.Forms
         public void SendReleased() => Released?.Invoke(this, EventArgs.Empty);
 
         public IPlatformElementConfiguration<T, Button> On<T>() where T : IConfigPlatform => new PlatformElementConfiguration<T, Button>(this);
+    }
+
+    /// <summary>A list cell holding one view (the root of an item template).</summary>
+    [ContentProperty(nameof(View))]
+    public class ViewCell : Element
+    {
+        public View View { get; set; }
     }
 
     public class TextChangedEventArgs : EventArgs
