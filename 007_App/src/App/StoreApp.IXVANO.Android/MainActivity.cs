@@ -40,6 +40,7 @@ using Android.Content.PM;
 
 namespace StoreApp.IXVANO.Droid;
 
+[Activity(MainLauncher = true, LaunchMode = LaunchMode.SingleTop, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation | ConfigChanges.UiMode | ConfigChanges.ScreenLayout | ConfigChanges.SmallestScreenSize | ConfigChanges.Locale | ConfigChanges.LayoutDirection)]
 public sealed class MainActivity : FormsAppCompatActivity
 {
     internal new static MainActivity? Current { get; private set; }
