@@ -197,9 +197,18 @@ namespace Xamarin.Forms
         public event EventHandler<FocusEventArgs> Focused;
         public event EventHandler<FocusEventArgs> Unfocused;
         public event EventHandler SizeChanged;
+        public event EventHandler<FocusRequestArgs> FocusChangeRequested;
+        public event EventHandler MeasureInvalidated;
+
+        public class FocusRequestArgs : EventArgs
+        {
+            public bool Focus { get; set; }
+            public bool Result { get; set; }
+        }
 
         public bool Focus()
         {
+            FocusChangeRequested?.Invoke(this, new FocusRequestArgs { Focus = true, Result = true });
             SetValue(IsFocusedProperty, true);
             Focused?.Invoke(this, new FocusEventArgs(this, true));
             return true;
