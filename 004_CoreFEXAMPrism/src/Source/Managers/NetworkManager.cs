@@ -112,7 +112,7 @@ namespace Core.FE.XAM.Prism.Managers
         #region Public Hthods
 
         [return: NotNull]
-        public async Task<(HttpResponseMessage httpResponse, T? responseObject)> Send<T>([DisallowNull] HttpRequestMessage requestMessage, CancellationToken ct = default)
+        public async Task<(HttpResponseMessage HttpResponseMessage, T? Data)> Send<T>([DisallowNull] HttpRequestMessage requestMessage, CancellationToken ct = default)
         {
             if (requestMessage == null)
             {

@@ -19,7 +19,7 @@ public sealed class ConditionalValueExtension : BindableObject, IMarkupExtension
     [MaybeNull, AllowNull]
     public object FalseObject { get => GetValue(FalseObjectProperty); set => SetValue(FalseObjectProperty, value); }
 
-    [MaybeNull]
+    [return: MaybeNull]
     public object ProvideValue([DisallowNull] IServiceProvider serviceProvider)
     {
         return !Condition ? FalseObject : TrueObject;

@@ -1,3 +1,4 @@
+using Xamarin.Forms;
 using Core.FE.Managers.Abstractions.Interfaces;
 
 using Prism.Ioc;

@@ -20,7 +20,7 @@ public sealed class TranslateInputExtension : BindableObject, IMarkupExtension
     [MaybeNull, AllowNull]
     public object RtlObject { get => GetValue(RtlObjectProperty); set => SetValue(RtlObjectProperty, value); }
 
-    [MaybeNull]
+    [return: MaybeNull]
     public object ProvideValue([DisallowNull] IServiceProvider serviceProvider)
     {
         return !_cultureManager.Value!.CurrentCulture.TextInfo.IsRightToLeft ? LtrObject : RtlObject;

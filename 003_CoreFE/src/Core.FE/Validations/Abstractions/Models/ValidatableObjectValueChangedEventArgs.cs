@@ -2,7 +2,7 @@ using System;
 
 namespace Core.FE.Validations.Abstractions.Models
 {
-    public sealed class ValidatableObjectValueChangedEventArgs<T> : EventArgs
+    public sealed partial class ValidatableObjectValueChangedEventArgs<T> : EventArgs
     {
         #region Public Properties
 

@@ -7,7 +7,7 @@ namespace Core.FE.Utilities
     public static class PermissionHelpers
     {
         [return: NotNull]
-        public static string GetPermissionName(Permission permission) =>
+        public static string GetPermissionName(this Permission permission) =>
             permission switch
             {
                 Permission.Battery => Resources.AppResources.permissionBattery,
