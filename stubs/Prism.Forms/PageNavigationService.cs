@@ -381,7 +381,11 @@ namespace Prism.Navigation
                 throw new NavigationException($"{NavigationException.NoPageIsRegistered}: {name}", null);
             var scope = _container.CreateScope();
             var navigationService = scope.Resolve<INavigationService>();
-            var page = (Page)scope.Resolve(typeof(object), name);
+            var type = PageNavigationRegistry.GetPageType(name);
+            // A NavigationPage gets its root from navigation, not from its Page constructor (which the container would fill with a blank page).
+            var page = PageUtilities.IsSameOrSubclassOf<NavigationPage>(type) && type.GetConstructor(Type.EmptyTypes) != null
+                ? (Page)Activator.CreateInstance(type)
+                : (Page)scope.Resolve(typeof(object), name);
             if (navigationService is IPageAware pageAware)
                 pageAware.Page = page;
             page.SetValue(Xaml.Navigation.NavigationScopeProperty, scope);
