@@ -159,7 +159,7 @@ namespace Core.FE.XAM.Prism.Shared.Managers {
                                                                                  : null
                                                                 ))
                                                    .GroupBy(v => v.Language)
-                                                   .Select(group => group.FirstOrDefault(v => v.Culture is not null)?.Culture)
+                                                   .Select(group => group.FirstOrDefault(v => v.Culture is not null).Culture)
                                                    .OfType<CultureInfo>()
                                                    .Distinct(_cultureEqualityComparer)
                                                    .ToArray();
