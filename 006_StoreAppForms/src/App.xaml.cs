@@ -204,7 +204,7 @@ namespace StoreApp.Forms
         {
             Task.Run(async () =>
             {
-                await ServerService.SubscribeToNotifications().ConfigureAwait(false);
+                await PushNotificationManager.RegisterForPush().ConfigureAwait(false);
                 await PushNotificationManager.SubscribeAsync("TestTopic").ConfigureAwait(false);
             }).Await(ExceptionHandler.Handle);
         }

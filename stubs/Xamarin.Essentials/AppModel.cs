@@ -54,6 +54,9 @@ namespace Xamarin.Essentials
 
     public static class AppInfo
     {
+        /// <summary>The entry assembly's name stands for the package name.</summary>
+        public static string PackageName => System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? "StoreApp";
+
         public static string VersionString => "1.0.0";
 
         public static string BuildString => "1";

@@ -75,11 +75,19 @@ namespace Xamarin.Forms.Xaml.Build
             var baseClause = baseType != null && !declaresBase ? " : " + baseType.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat) : string.Empty;
 
             var fields = new List<(string Modifier, string Type, string Name)>();
+            var assigned = new List<(string Type, string Name)>();
             foreach (var element in new[] { root }.Concat(root.Descendants()))
             {
                 var fieldName = (string)element.Attribute(XName.Get("Name", X2009)) ?? (string)element.Attribute(XName.Get("Name", X2006));
                 if (fieldName == null || element.Ancestors().Any(a => NoFieldAncestors.Contains(a.Name.LocalName)))
                     continue;
+                var declared = existing?.GetMembers(fieldName).OfType<IFieldSymbol>().FirstOrDefault();
+                if (declared != null)
+                {
+                    // declared by hand in the code-behind: no second field, but InitializeComponent still fills it
+                    assigned.Add((declared.Type.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat), fieldName));
+                    continue;
+                }
                 if (existing != null && existing.GetMembers(fieldName).Any())
                     continue;
                 var type = resolver.Resolve(element, element.Name, (string)element.Attribute(XName.Get("TypeArguments", X2009)));
@@ -104,7 +112,7 @@ namespace Xamarin.Forms.Xaml.Build
             {
                 source.AppendLine($"        {GeneratedCode}").AppendLine("        private void InitializeComponent()").AppendLine("        {");
                 source.AppendLine($"            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof({name}));");
-                foreach (var field in fields)
+                foreach (var field in fields.Select(f => (f.Type, f.Name)).Concat(assigned))
                     source.AppendLine($"            {field.Name} = global::Xamarin.Forms.NameScopeExtensions.FindByName<{field.Type}>(this, {Literal(field.Name)});");
                 source.AppendLine("        }");
             }

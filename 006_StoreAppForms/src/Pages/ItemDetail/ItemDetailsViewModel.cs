@@ -147,7 +147,7 @@ namespace StoreApp.Forms.ViewModels.Pages
         }
         private async Task<IEnumerable<ItemTrans>> ExecuteUpdateCartItemsCommand()
         {
-            return await _cartManager.ReadFromLocalStorageAsync().ConfigureAwait(true);
+            return await _cartManager.GetAll().ConfigureAwait(true);
         }
         private async Task ExecuteToggleFavoriteStatusCommand()
         {

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace StoreApp.Forms.Views.CollectionItems
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public sealed partial class TrackedOrderItemView : ReactiveContentView<TrackedOrderModel>
     {
         private View BuildOrderDetails()

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace StoreApp.Forms.Views.Pages
 {
-    [XamlCompilation (XamlCompilationOptions.Compile)]
     public sealed partial class HomePage : ReactiveTabbedContentPage<HomePageViewModel>
     {
         public HomePage()

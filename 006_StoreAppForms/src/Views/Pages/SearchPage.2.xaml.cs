@@ -7,7 +7,6 @@ namespace StoreApp.Forms.Views.Pages
     /// <summary>
     /// code-behind for <see cref="SearchPage"/>.
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public sealed partial class SearchPage : ReactiveTabbedContentPage<SearchPageViewModel>
     {
         public SearchPage() => this.InitializeComponent();

@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace StoreApp.Forms.Views.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public sealed partial class SearchPage : Core.FE.XAM.Prism.Pages.Reactive.ReactiveTabbedContentPage<SearchPageViewModel>
     {
         private SearchBar ItemsSearchBar;

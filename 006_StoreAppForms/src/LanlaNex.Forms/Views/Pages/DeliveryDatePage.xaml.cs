@@ -9,7 +9,6 @@ using Telerik.XamarinForms.Input;
 
 namespace StoreApp.Forms.Views.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public sealed partial class DeliveryDatePage : ReactiveContentPage<DeliveryDatePageViewModel>
     {
         public DeliveryDatePage()

@@ -86,7 +86,7 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
 
     private async Task ExecuteCheckForAppUpdatesCommand()
     {
-        var appUpdateCheckStatus = await Task.Run(async () => await _appVersionChecker.CheckForNewAppVersionAsync().ConfigureAwait(true)).ConfigureAwait(true);
+        var appUpdateCheckStatus = await Task.Run(async () => await _appVersionChecker.CheckUpdate().ConfigureAwait(true)).ConfigureAwait(true);
         switch (appUpdateCheckStatus)
         {
             case AppUpdateStatus.NoUpdate:
@@ -104,10 +104,10 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
                     await Task.Delay(1000).ConfigureAwait(true);
                     if ((bool?)await _popUpService.ShowResultPopUpAsync<OpenPlayStorePopUpViewModel, bool?>("PopUp_NewAppVersion_Optional", new OpenPlayStorePopUpViewModel
                     {
-                        AppPackageName = _appVersionChecker.BackendInfo?.AppPackageName
+                        AppPackageName = PrinoTec.Shared.Extensions.CustomizationOptionsExtensions.AppId
                     }).ConfigureAwait(true) == true)
                     {
-                        await NavigationService.NavigateToPlayStoreForApp(_appVersionChecker.BackendInfo?.AppPackageName).ConfigureAwait(true);
+                        await NavigationService.NavigateToPlayStoreForApp(PrinoTec.Shared.Extensions.CustomizationOptionsExtensions.AppId).ConfigureAwait(true);
                     }
 
                     break;
@@ -117,11 +117,11 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
                     await Task.Delay(1000).ConfigureAwait(true);
                     var popUpResult = await _popUpService.ShowResultPopUpAsync<OpenPlayStorePopUpViewModel, bool?>("PopUp_NewAppVersion_Required", new OpenPlayStorePopUpViewModel
                     {
-                        AppPackageName = _appVersionChecker.BackendInfo?.AppPackageName
+                        AppPackageName = PrinoTec.Shared.Extensions.CustomizationOptionsExtensions.AppId
                     }).ConfigureAwait(true);
                     if (popUpResult == true)
                     {
-                        await NavigationService.NavigateToPlayStoreForApp(_appVersionChecker.BackendInfo?.AppPackageName).ConfigureAwait(true);
+                        await NavigationService.NavigateToPlayStoreForApp(PrinoTec.Shared.Extensions.CustomizationOptionsExtensions.AppId).ConfigureAwait(true);
                     }
 
                     break;
@@ -287,7 +287,7 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
     private async Task ExecuteShareCommand()
     {
         var pieces = await _nativeService
-                           .GetAppLatestShareMessage(CultureManager.CurrentCulture.Name)
+                           .GetStoreLinks()
                            .ConfigureAwait(true);
         await Share.RequestAsync(new ShareTextRequest
         {

@@ -627,7 +627,7 @@ namespace StoreApp.Forms.ViewModels.Pages
 
         private async Task<IEnumerable<ItemTrans>?> ExecuteUpdateCartItemsCommand()
         {
-            var cartItemsRaw = await _cartManager.GetLocalCartItems().ConfigureAwait(false);
+            var cartItemsRaw = await _cartManager.GetAll().ConfigureAwait(false);
 
             if (cartItemsRaw is not { Length: > 0 })
             {

@@ -672,7 +672,7 @@ namespace StoreApp.Forms.ViewModels.Pages
 
         async Task<IEnumerable<ItemTrans>?> ExecuteUpdateCartItemsCommand()
         {
-            var cartItems = await Task.Run(() => _cartManager.GetCartItemsFromCurrentUser())
+            var cartItems = await Task.Run(() => _cartManager.GetAll())
                                       .ConfigureAwait(continueOnCapturedContext: false);
             return cartItems;
         }

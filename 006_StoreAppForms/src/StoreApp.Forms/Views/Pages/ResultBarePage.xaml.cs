@@ -11,7 +11,6 @@ using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static StoreApp.Forms.GlobalStaticCustomExtensions;
 
 namespace StoreApp.Forms.Views.Pages
 {

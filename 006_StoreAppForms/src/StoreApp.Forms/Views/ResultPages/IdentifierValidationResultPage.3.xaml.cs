@@ -1,7 +1,5 @@
 namespace StoreApp.Forms.Views.ResultPages
 {
-    using Core.FE.Utils.Extensions;
-    using Core.Utils.Extensions;
     using Core.FE.XAM.Prism.Services.Abstractions.Interfaces;
     using System.Reactive.Disposables;
     using System.Reactive.Linq;
@@ -9,11 +7,9 @@ namespace StoreApp.Forms.Views.ResultPages
     using Xamarin.Forms.Xaml;
 
     using Core.FE.XAM.Prism.Pages.Reactive;
-    using StoreApp.Resources.Strings;
     using System.Reactive;
     using ReactiveUI;
     using ReactiveUI.Validation.Extensions;
-    using Core.FE.Validation.Utils.Extensions;
 
     public sealed partial class IdentifierValidationResultPage : IdentifierValidationResultPageBase
     {
@@ -66,13 +62,10 @@ namespace StoreApp.Forms.Views.ResultPages
 }
 namespace StoreApp.Forms.Views.ResultPages
 {
-    using Core.FE.Utils.Extensions;
-    using Core.Utils.Extensions;
     using Core.FE.XAM.Prism.Services.Abstractions.Interfaces;
     using StoreApp.Forms.ViewModels.ResultPages;
 
     using Core.FE.XAM.Prism.Pages.Reactive;
-    using StoreApp.Resources.Strings;
 
     public class IdentifierValidationResultPageBase : ReactiveResultContentPage<IdentifierValidationResultPageViewModel, (bool? result, string sentData)?>
     {

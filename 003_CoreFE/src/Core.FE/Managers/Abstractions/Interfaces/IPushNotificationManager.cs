@@ -10,6 +10,8 @@ namespace Core.FE.Managers.Abstractions.Interfaces
 
         Task RegisterForPush();
 
+        Task SubscribeAsync(string topic);
+
         Task UnregisterForPush(bool unregisterFromService = true, bool unregisterFromServer = true);
 
         Task<bool> CheckNotificationPermission();

@@ -7,7 +7,6 @@ using Types = PrinoTec.Shared.Models.Inventory.OnlineStore;
 
 namespace StoreApp.Forms.Views.CollectionItems
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public sealed partial class ProductCriteriaView : ReactiveContentView<SectionDto>
     {
         #region Initialize/dispose

@@ -11,7 +11,6 @@ using Prism.Services;
 
 namespace StoreApp.Forms.Views.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public sealed partial class ResultBarePage : ReactiveContentPage<ResultBarePageViewModel>
     {
         public ResultBarePage() : base()

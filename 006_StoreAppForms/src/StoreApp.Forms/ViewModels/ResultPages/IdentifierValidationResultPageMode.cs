@@ -1,0 +1,10 @@
+namespace StoreApp.Forms.ViewModels.ResultPages
+{
+    public enum IdentifierValidationResultPageMode
+    {
+        PhoneNumberValidation,
+        PhoneNumberValidationFromForgetPassword,
+        EmailValidation,
+        EmailValidationFromForgetPassword
+    }
+}
