@@ -88,9 +88,9 @@ namespace ReactiveUI.XamForms
         }
     }
 
-    internal static class Registrations
+    internal static class StandInRegistrations
     {
-        /// <summary>ReactiveUI finds the real package's registrations by its signed name; the stand-in registers itself when loaded.</summary>
+        /// <summary>The stand-in registers itself when loaded (not named Registrations: ReactiveUI would try to create that type by name).</summary>
         [ModuleInitializer]
         internal static void Register() =>
             Locator.CurrentMutable.Register(() => new ActivationForViewFetcher(), typeof(IActivationForViewFetcher));
