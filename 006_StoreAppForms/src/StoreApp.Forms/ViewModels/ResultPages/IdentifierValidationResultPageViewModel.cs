@@ -202,7 +202,7 @@ namespace StoreApp.Forms.ViewModels.ResultPages
 					break;
 
 				case IdentifierValidationResultPageMode.EmailValidation:
-					updateUserDetailsResult = await Task.Run(() => _loginManager.ValidatePhoneNumber(Code!))
+					updateUserDetailsResult = await Task.Run(() => _loginManager.ValidateIdentifier(Code!, 2))
 					                                    .ConfigureAwait(true);
 					break;
 

@@ -315,10 +315,14 @@ namespace StoreApp.Forms.ViewModels.Pages
                 case LoginStatus.LoggedInButNeedsPhoneNumberValidation:
                 case LoginStatus.BypassFacebookVerification:
                     {
+                        // S16: an e-mail sign-in validates the account's phone number (or its e-mail when that is what needs validating)
+                        var userSettings = await _userSettingsManager.GetSettings().ConfigureAwait(true);
+                        var phoneNumberToValidate = loginStatus == LoginStatus.BypassEmailVerification ? null : ParsedPhoneNumber ?? userSettings.PhoneNumber;
                         var result = await _popUpService.ShowResultPopUpAsync<(bool? success, string returnedEmail)?>("ResultPage_IdentifierValidation", new NavigationParameters
                         {
                             { "IsForgetPassword", false },
-                            { "PhoneNumber", ParsedPhoneNumber }
+                            { "PhoneNumber", phoneNumberToValidate },
+                            { "Email", phoneNumberToValidate is null ? ParsedEmail ?? userSettings.Email : null }
                         }).ConfigureAwait(true);
                         if (result is not null)
                         {
@@ -432,7 +436,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                 PhoneNumberOrEmail = username;
             if (parameters.TryGetValue("Password", out string? password))
                 Password = password;
-            _openedFromInside = !parameters.TryGetValue("OpenedFromInside", out bool openedFromInside) || openedFromInside;
+            _openedFromInside = parameters.TryGetValue("OpenedFromInside", out bool openedFromInside) && openedFromInside;
             if (parameters.TryGetValue("NavigateToWhenDone", out string navigateToWhenDone))
                 _navigateToWhenDone = navigateToWhenDone;
 

@@ -151,6 +151,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                 Observable
                     .FromEventPattern<EventHandler, EventArgs>(eh => _configurationsManager.ConfigurationsUpdated += eh,
                                                                eh => _configurationsManager.ConfigurationsUpdated -= eh)
+                    .Select(_ => Unit.Default).StartWith(Unit.Default) // S14: VerifiedField known when the form opens
                     .SelectMany(_ => Task.Run(() => _configurationsManager.EnsureConfigurationsLoaded()).ToObservable())
                     .Select(_ => Unit.Default)
                     .ObserveOn(RxApp.MainThreadScheduler)
@@ -718,7 +719,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                 var dialogResult = await _popUpService.ShowResultPopUpAsync<(bool IsDone, object Result)?>("ResultPage_AddNewAddress",
                         new NavigationParameters
                     {
-                        { nameof(Address), Address },
+                        { "CustomerAddress", Address }, // the key that ResultPage_AddNewAddress reads a CustomerAddress under
                         { "IsPartOfSignUpProcess", true },
                         { "IsCancellable", false }
                     })
@@ -754,7 +755,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                                             signUpResult.SignUpStatus switch
                                             {
                                                 SignUpStatus.SignUpFailed => Core.FE.Resources.AppResources.somethingWentWrong,
-                                                SignUpStatus.SignUpFailedEmailAndPhoneNumberAlreadyExists => AppResources._159,
+                                                SignUpStatus.SignUpFailedEmailAndPhoneNumberAlreadyExists or SignUpStatus.SignUpFailedEmailAlreadyExists or SignUpStatus.SignUpFailedPhoneNumberAlreadyExists => AppResources._159,
                                                 SignUpStatus.InvalidUsernameOrPassword => AppResources._30,
                                                 SignUpStatus.NoUserFound => AppResources._31,
                                                 SignUpStatus.SignUpFailedPhoneNumberEmpty => AppResources._53,
@@ -774,6 +775,8 @@ namespace StoreApp.Forms.ViewModels.Pages
                             .ConfigureAwait(true);
                         break;
                     case SignUpStatus.SignUpFailedEmailAndPhoneNumberAlreadyExists:
+                    case SignUpStatus.SignUpFailedEmailAlreadyExists:
+                    case SignUpStatus.SignUpFailedPhoneNumberAlreadyExists:
                         await GoToLogin()
                             .ConfigureAwait(true);
                         break;
