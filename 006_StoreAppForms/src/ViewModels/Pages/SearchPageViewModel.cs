@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using DynamicData;
 using DynamicData.Binding;
 using Core.FE.Managers.Abstractions.Interfaces;
-using Core.FE.XAM.Prism.ViewModels.Abstractions.Interfaces.Reactive.Pages;
 using Core.FE.XAM.Prism.ViewModels.Reactive;
 using Core.Utilities.Abstractions.Interfaces;
 using ReactiveUI.Fody.Helpers;

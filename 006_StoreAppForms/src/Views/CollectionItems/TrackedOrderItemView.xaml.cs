@@ -3,7 +3,6 @@ using Core.FE.XAM;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Core.FE.XAM.Prism.Pages.Reactive;
-using Core.FE.XAM.Prism.Shared.Pages.Content;
 using StoreApp.Forms.Helpers;
 using StoreApp.Forms.ViewModels.CollectionItems;
 

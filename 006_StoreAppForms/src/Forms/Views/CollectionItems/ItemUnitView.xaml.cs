@@ -1,13 +1,9 @@
 using DevExpress.XamarinForms.Editors;
 using FFImageLoading.Transformations;
 using ReactiveUI;
-using StoreApp.Core.Enums;
-using StoreApp.Forms.Enums;
 using StoreApp.Forms.Helpers;
-using StoreApp.Forms.Populators;
 using StoreApp.Forms.Resources;
 using StoreApp.Forms.ViewModels.CollectionItems;
-using StoreApp.Forms.Views.Enums;
 using System;
 using System.ComponentModel;
 using System.Linq;

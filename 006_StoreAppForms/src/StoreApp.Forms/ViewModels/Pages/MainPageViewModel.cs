@@ -319,4 +319,9 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
     {
         // Do nothing
     }
+
+    public void OnNavigatedTo(INavigationParameters parameters)
+    {
+        // Do nothing
+    }
 }

@@ -2,7 +2,6 @@ using PrinoTec.Shared.Calculators;
 using PrinoTec.Shared.Enums;
 using PrinoTec.Shared.Events;
 using PrinoTec.Shared.Events.OnlineStore;
-using PrinoTec.Shared.Extensions.OnlineStore;
 using PrinoTec.Shared.Managers.Abstractions.Interfaces;
 using PrinoTec.Shared.Managers.Abstractions.Interfaces.OnlineStore;
 using PrinoTec.Shared.Managers.Reactive;

@@ -1,4 +1,3 @@
-using Core.FE.Common.Enums;
 using Core.FE.XAM.Prism.Pages.Reactive;
 using Core.FE.XAM.Prism.Services.Abstractions.Interfaces;
 using Rg.Plugins.Popup.Contracts;

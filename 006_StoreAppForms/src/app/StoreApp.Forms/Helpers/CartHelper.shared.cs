@@ -1,4 +1,4 @@
-using PrinoTec.Shared.Annotations;
+using JetBrains.Annotations;
 using PrinoTec.Shared.Enums;
 using PrinoTec.Shared.Managers.Abstractions.Interfaces.OnlineStore;
 using PrinoTec.Shared.Models.Inventory.OnlineStore;

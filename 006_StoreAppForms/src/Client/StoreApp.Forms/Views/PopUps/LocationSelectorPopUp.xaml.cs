@@ -17,8 +17,6 @@ using Core.FE.XAM.Prism.Pages;
 using Core.FE.XAM.Prism.Pages.Reactive;
 using Splat;
 using StoreApp.Forms.ViewModels.PopUps;
-using StoreApp.Forms.Views.Abstractions.PopUps;
-using StoreApp.Forms.Views.Interfaces;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;

@@ -4,8 +4,6 @@ using Rg.Plugins.Popup.Contracts;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using StoreApp.Forms.Extensions.Service;
-using Core.FE.XAM.Prism.PopupBase;
 using StoreApp.Forms.ViewModels.PopUps;
 
 namespace StoreApp.Forms.Views.PopUps

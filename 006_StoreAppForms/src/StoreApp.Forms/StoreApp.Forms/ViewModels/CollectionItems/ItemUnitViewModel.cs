@@ -16,7 +16,6 @@ namespace StoreApp.Forms.ViewModels.CollectionItems
     using PrinoTec.Shared.Models.OnlineStore;
     using PrinoTec.Shared.Resources;
     using Core.FE.XAM.Prism.ViewModels.Abstractions.Base.Reactive;
-    using Core.FE.ReactiveUIEvents.Extensions;
     using ReactiveUI.Fody.Helpers;
     using ReactiveUI;
 

@@ -13,7 +13,6 @@ using Core.FE.Managers.Abstractions.Interfaces;
 using Core.FE.XAM.Prism.Services.Abstractions.Interfaces;
 using Core.FE.XAM.Prism.Pages.Reactive;
 using Core.FE.XAM.Services.Abstractions.Interfaces;
-using PrinoTec.Shared.Enums.Abstractions;
 
 namespace StoreApp.Forms.ViewModels.Pages
 {

@@ -20,7 +20,6 @@ using ReactiveUI.Validation.Extensions;
 using ReactiveUI.Validation.States;
 using Prism.Common;
 using PrinoTec.Shared.Managers.Abstractions.Interfaces.OnlineStore;
-using Prism.DryIoc.Forms;
 using ReactiveUI.Fody.Helpers;
 
 namespace StoreApp.Forms.ViewModels.Pages

@@ -198,6 +198,10 @@ namespace StoreApp.Forms.ViewModels.Pages
         {
         }
 
+        public void OnNavigatedTo(INavigationParameters parameters)
+        {
+        }
+
         #endregion
 
         #endregion
