@@ -223,6 +223,9 @@ namespace Xamarin.Forms
         public void BatchBegin() { }
         public void BatchCommit() { }
 
+        /// <summary>The native view changed size: the measure is no longer valid.</summary>
+        public void NativeSizeChanged() => MeasureInvalidated?.Invoke(this, EventArgs.Empty);
+
         public void Layout(Rectangle bounds)
         {
             SetValue(XProperty, bounds.X);

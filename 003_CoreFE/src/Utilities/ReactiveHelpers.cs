@@ -194,6 +194,10 @@ public static class ReactiveHelpers
         validationStatesObs.CombineLatest()
             .Select(changed => changed.All(validationObj => validationObj?.IsValid ?? true));
 
+    public static IObservable<bool> IsAllValidationStatesNullOrValid(
+        params IObservable<IValidationState>[] validationStatesObs) =>
+        validationStatesObs.AsEnumerable().IsAllValidationStatesNullOrValid();
+
     private static IEnumerable<IPropertyValidationComponent> GetValidationComponents<TVm, T>(
         this TVm viewModel, System.Linq.Expressions.Expression<Func<TVm, T>> propExpr)
         where TVm : IReactiveObject, IValidatableViewModel

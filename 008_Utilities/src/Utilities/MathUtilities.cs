@@ -87,7 +87,7 @@ namespace Core.Utilities
         /// Check if equal with tolerance.
         /// </summary>
         [Pure]
-        public static bool EqualWithTolerance(double left, double right, double tolerance)
+        public static bool EqualWithTolerance(this double left, double right, double tolerance)
             => Math.Abs(left - right) < tolerance;
 
         #endregion For Doubles

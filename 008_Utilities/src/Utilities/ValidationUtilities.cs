@@ -159,7 +159,7 @@ namespace Core.Utilities
         /// Process and strip invalid calls & characters from a phone number.
         /// </summary>
         [return: MaybeNull]
-        public static string? GetParsedPhoneNumber([AllowNull] string? phoneNumber, [AllowNull] string[]? nativeDigits = null, [AllowNull] string? countryCallingCode = null)
+        public static string? GetParsedPhoneNumber([AllowNull] this string? phoneNumber, [AllowNull] string[]? nativeDigits = null, [AllowNull] string? countryCallingCode = null)
         {
             if ((phoneNumber = StripWhiteSpace(phoneNumber)) is null)
                 return null;
@@ -224,7 +224,7 @@ namespace Core.Utilities
         /// Validate if a phone number is valid using <see cref="IsPhoneNumberLongEnough(string, int)"/> & <see cref="IsPhoneNumberContainInvalidDigits(string, string[]?)"/> methods.
         /// </summary>
         /// <exception cref="ArgumentNullException"></exception>
-        public static bool IsValidPhoneNumber([DisallowNull] string phoneNumber, [AllowNull] int? phoneNumberLength = null, [AllowNull] string[]? nativeDigits = null)
+        public static bool IsValidPhoneNumber([DisallowNull] this string phoneNumber, [AllowNull] int? phoneNumberLength = null, [AllowNull] string[]? nativeDigits = null)
         {
             if (phoneNumber is null)
                 throw new ArgumentNullException(nameof(phoneNumber));

@@ -66,6 +66,20 @@ namespace Prism.Navigation
 
         public bool ContainsKey(string key) => _entries.Any(e => e.Key == key);
 
+        /// <summary>The first value under the key (null if none); setting replaces it or adds one.</summary>
+        public object this[string key]
+        {
+            get => _entries.FirstOrDefault(e => e.Key == key).Value;
+            set
+            {
+                var index = _entries.FindIndex(e => e.Key == key);
+                if (index < 0)
+                    Add(key, value);
+                else
+                    _entries[index] = new KeyValuePair<string, object>(key, value);
+            }
+        }
+
         public bool TryGetValue<T>(string key, out T value)
         {
             foreach (var entry in _entries.Where(e => e.Key == key))

@@ -37,7 +37,7 @@ public class OrderTrackingStep : BaseReactiveViewModel, IEquatable<OrderTracking
 
     /// <summary>Creates a new instance of <see cref="OrderTrackingStep"/></summary>
     [JsonConstructor]
-    public OrderTrackingStep([JsonProperty("TabID")] int tabId, [JsonProperty("TabName")] string? tabName, [JsonProperty("IsComplete")] bool isComplete, [JsonProperty("DisplayedOrderID")] int displayedOrderId, [JsonProperty("Comment")] string? comment, [JsonProperty("Date")] DateTime? date, [JsonProperty("MaxDate")] DateTime? maximumDate)
+    public OrderTrackingStep([JsonProperty("TabID")] int tabId, [JsonProperty("TabName")] string? tabName, [JsonProperty("IsComplete")] bool isComplete, [JsonProperty("DisplayedOrderID")] int displayedOrderId, [JsonProperty("Comment")] string? comment = null, [JsonProperty("Date")] DateTime? date = null, [JsonProperty("MaxDate")] DateTime? maximumDate = null)
     {
         TabId = tabId;
         TabName = tabName;

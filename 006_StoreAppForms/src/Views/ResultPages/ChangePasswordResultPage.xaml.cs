@@ -17,9 +17,9 @@ namespace StoreApp.Forms.Views.ResultPages
     public partial class ChangedPasswordResultPage
     {
        
-        public ChangedPasswordResultPage(INavigationService navigationService, IPopUpService popUpService) : base(popUpService)
-        {
-            InitializeComponent();
-        }
+        //public ChangedPasswordResultPage(INavigationService navigationService, IPopUpService popUpService) : base(popUpService)
+        //{
+        //    InitializeComponent();
+        //}
     }
 }

@@ -81,7 +81,7 @@ namespace StoreApp.Forms.Views.Pages {
 				((BindableObject)stackLayout).SetValue(Grid.ColumnProperty, 0);
 				((BindableObject)stackLayout).SetValue(View.HorizontalOptionsProperty, LayoutOptions.Center);
 				((BindableObject)stackLayout).SetValue(View.VerticalOptionsProperty, LayoutOptions.Center);
-				((BindableObject)stackLayout).SetValue(Layout.PaddingProperty, new Thickness(0.0, 0.0, 0.0, 5.0));
+				((BindableObject)stackLayout).SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0.0, 0.0, 0.0, 5.0));
 				((BindableObject)stackLayout).SetValue(StackLayout.SpacingProperty, 0.0);
 
 				Label label = new Label();

@@ -89,7 +89,7 @@ namespace StoreApp.Forms.ViewModels.CollectionItems
                         else
                             return null;
                     })
-                    .ToProperty<TrackedOrderModel, ReadOnlyCollection<OrderTrackingStepModel>?>(target: this, property: nameof(StepTrackingsModels), initialValue: null, deferSubscription: DeferReactiveSubs, scheduler: RxApp.MainThreadScheduler)
+                    .ToProperty<TrackedOrderModel, ReadOnlyCollection<OrderTrackingStepModel>?>(source: this, property: nameof(StepTrackingsModels), initialValue: null, deferSubscription: DeferReactiveSubs, scheduler: RxApp.MainThreadScheduler)
                     .DisposeWith(Disposal);
             }
             #endregion

@@ -84,6 +84,34 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
     public ReactiveCommand<Unit, Unit> ChangeLanguageCommand { get; }
     public ReactiveCommand<Unit, Unit> GoToAboutCommand { get; }
 
+    public MainPageViewModel(
+        IExceptionHandler exceptionHandler,
+        ICultureManager cultureManager,
+        INavigationService navigationService,
+        IPageDialogService pageDialogService,
+        IPopUpService popUpService,
+        INativeService nativeService,
+        IResourcesManager resourcesManager,
+        IStorageManager storageManager,
+        ISessionManager sessionManager,
+        IAppVersionChecker appVersionChecker,
+        ISectionsManager sectionsManager
+    ) : base(
+        exceptionHandler,
+        cultureManager,
+        navigationService
+    )
+    {
+        _pageDialogService = pageDialogService;
+        _popUpService = popUpService;
+        _nativeService = nativeService;
+        _resourcesManager = resourcesManager;
+        _storageManager = storageManager;
+        _sessionManager = sessionManager;
+        _appVersionChecker = appVersionChecker;
+        _sectionsManager = sectionsManager;
+    }
+
     private async Task ExecuteCheckForAppUpdatesCommand()
     {
         var appUpdateCheckStatus = await Task.Run(async () => await _appVersionChecker.CheckUpdate().ConfigureAwait(true)).ConfigureAwait(true);

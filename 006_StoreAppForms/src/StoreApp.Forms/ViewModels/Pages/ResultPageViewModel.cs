@@ -373,15 +373,15 @@ namespace StoreApp.Forms.ViewModels.Pages
                   .Filter(resultsFiltersObs, suppressEmptyChangeSets: true)
                   .Transform(x =>
                   {
-                      var effectivePrices = PriceCalculator.GetEffectivePrices(pricePerMainUnit: x.PriceForMainUnit, pricePerMainUnitBeforeDiscount: x.PriceForMainUnitBeforeDiscount);
+                      var effectivePrices = PriceCalculator.GetEffectivePrices(price: x.PriceForMainUnit, priceBeforeDiscount: x.PriceForMainUnitBeforeDiscount);
                       (double? priceValue, double? priceBeforeDiscountValue) = effectivePrices;
                       return new ItemDisplayModel
                       {
                           Code = x.Code,
                           Name = x.Name,
                           PriceValue = priceValue,
-                          Price = string.Format(formatProvider: currentCulture, format: priceFormat, arg0: priceValue, arg1: currency),
-                          PriceBeforeDiscount = priceBeforeDiscountValue is { } priceBeforeDiscountNonNullable ? string.Format(formatProvider: currentCulture, format: priceFormat, arg0: priceBeforeDiscountNonNullable, arg1: currency) : null,
+                          Price = string.Format(provider: currentCulture, format: priceFormat, arg0: priceValue, arg1: currency),
+                          PriceBeforeDiscount = priceBeforeDiscountValue is { } priceBeforeDiscountNonNullable ? string.Format(provider: currentCulture, format: priceFormat, arg0: priceBeforeDiscountNonNullable, arg1: currency) : null,
                           UnitName = x.UnitName,
                           IsFavorite = x.IsFavorite,
                           IsImageUrlValid = x.DefaultImageUrl != null,

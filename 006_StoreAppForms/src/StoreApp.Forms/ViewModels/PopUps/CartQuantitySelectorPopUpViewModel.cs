@@ -452,6 +452,11 @@ public sealed partial class CartQuantitySelectorPopUpViewModel : ReactivePageVie
         return _popUpService.Dismiss(DismissToken);
     }
 
+    private Task ExecuteUpdateConfigurationsCommand()
+    {
+        return _configurationsManager.EnsureConfigurationsLoaded();
+    }
+
     private void UpdateConfigurationPropertiesFromConfigurationManager(Unit _)
     {
         _balancePolicyObs.OnNext(_configurationsManager.BalancePolicy);

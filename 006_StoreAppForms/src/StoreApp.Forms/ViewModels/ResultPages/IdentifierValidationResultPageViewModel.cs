@@ -254,6 +254,18 @@ namespace StoreApp.Forms.ViewModels.ResultPages
 			}
 		}
 
+		private async Task ExecuteResendCodeCommand()
+		{
+			if (await Task.Run(() => _loginManager.ResendSms()).ConfigureAwait(true))
+			{
+				ResetRemainingTime();
+				return;
+			}
+
+			await _pageDialogService.DisplayAlertAsync(AppResources._16, Resx.AppResources.somethingWentWrong, AppResources._14, CultureManager.GetPrismFlowDirection())
+			                        .ConfigureAwait(true);
+		}
+
 		private void ResetRemainingTime()
 		{
 			if (ValidationTimeInSeconds == null || ValidationTimeInSeconds == 0 || string.IsNullOrWhiteSpace(PhoneNumber))

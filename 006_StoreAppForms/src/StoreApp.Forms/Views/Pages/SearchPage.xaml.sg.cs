@@ -4,7 +4,7 @@ using Xamarin.Forms.Internals;
 
 namespace StoreApp.Forms.Views.Pages {
     public sealed partial class SearchPage : global::Core.FE.XAM.Prism.Pages.Reactive.ReactiveTabbedContentPage<global::StoreApp.Forms.ViewModels.Pages.SearchPageViewModel> {
-        private sealed partial class cd {
+        private sealed partial class RecentItemTemplate {
             internal object LoadDataTemplate() {
                 var layout = new StackLayout {
                     VerticalOptions = LayoutOptions.Center,

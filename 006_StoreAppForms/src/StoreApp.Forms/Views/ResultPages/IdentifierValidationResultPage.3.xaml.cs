@@ -10,6 +10,7 @@ namespace StoreApp.Forms.Views.ResultPages
     using System.Reactive;
     using ReactiveUI;
     using ReactiveUI.Validation.Extensions;
+    using Xamarin.Forms;
 
     public sealed partial class IdentifierValidationResultPage : IdentifierValidationResultPageBase
     {

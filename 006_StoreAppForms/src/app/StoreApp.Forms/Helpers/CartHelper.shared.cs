@@ -20,7 +20,7 @@ namespace StoreApp.Forms.Helpers
         /// <summary>
         /// Determines whether the collection of cart conditions contains item specific conditions for a dedicated item, and returns a single but risky reference to the conditions
         /// </summary>
-        public static IReadOnlyCollection<CartCondition> CollapseCartConditionsForItem(IReadOnlyCollection<CartCondition> conds, string itemCode)
+        public static IReadOnlyCollection<CartCondition> CollapseCartConditionsForItem(this IReadOnlyCollection<CartCondition> conds, string itemCode)
         {
             if (conds != null)
             {
@@ -50,7 +50,7 @@ namespace StoreApp.Forms.Helpers
             Performance.Start(out string performanceReference);
             Performance.Start(performanceReference, "Loading Data 1");
             var itemCode = selectedItem.Code;
-            var cartItem = await Task.Run(() => cartManager.GetItem(selectedItem.Code)).ConfigureAwait(true);
+            var cartItem = await Task.Run(() => cartManager.GetItem(selectedItem.Code, null)).ConfigureAwait(true);
             var selectedUnitCode = cartItem?.SelectedUnitCode;
             Performance.Stop(performanceReference, "Loading Data 1");
 

@@ -73,7 +73,7 @@ namespace StoreApp.Forms.Helpers
             }
         }
 
-        internal static void SetControlDecimalSeparator(NumericEdit virtualNumericEdit)
+        internal static void SetControlDecimalSeparator(this NumericEdit virtualNumericEdit)
         {
             var managerProp = _NumericEdit_Manager_Property ?? (_NumericEdit_Manager_Property = typeof(NumericEdit).GetProperty("Manager", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
             var managerValue = managerProp?.GetValue(virtualNumericEdit);

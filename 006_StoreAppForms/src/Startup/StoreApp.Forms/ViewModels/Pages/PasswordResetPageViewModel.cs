@@ -67,7 +67,7 @@ namespace StoreApp.Forms.ViewModels.Pages
              : null);
 
             _parsedEmailOaph = parsedEmail
-                .ToProperty(this, nameof(ParsedEmail), null)
+                .ToProperty(this, nameof(ParsedEmail), initialValue: null)
                 .DisposeWith(Disposal);
             _parsedEmailOaph.ThrownExceptions.Subscribe(Exceptions).DisposeWith(Disposal);
 
@@ -75,7 +75,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                 Select(changed => ValidationUtilities.GetParsedPhoneNumber(changed.Second, CultureManager.CurrentCulture.NumberFormat.NativeDigits, changed.First));
 
             _potentialPhoneNumberOaph = parsedPotentialPhoneNumber
-              .ToProperty(this, nameof(PotentialPhoneNumber), null)
+              .ToProperty(this, nameof(PotentialPhoneNumber), initialValue: null)
               .DisposeWith(Disposal);
             _potentialPhoneNumberOaph.ThrownExceptions.Subscribe(Exceptions).DisposeWith(Disposal);
 
@@ -85,7 +85,7 @@ namespace StoreApp.Forms.ViewModels.Pages
             : null);
 
             _parsedPhoneNumberOaph = parsedPhoneNumber
-              .ToProperty(this, nameof(ParsedPhoneNumber), null)
+              .ToProperty(this, nameof(ParsedPhoneNumber), initialValue: null)
               .DisposeWith(Disposal);
             _parsedPhoneNumberOaph.ThrownExceptions.Subscribe(Exceptions).DisposeWith(Disposal);
 
@@ -93,7 +93,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                     Select(changed => changed.First + changed.Second);
 
             _fullPhoneNumberOaph = fullPhoneNumber
-                .ToProperty(this, nameof(FullPhoneNumber), null)
+                .ToProperty(this, nameof(FullPhoneNumber), initialValue: null)
                 .DisposeWith(Disposal);
             _fullPhoneNumberOaph.ThrownExceptions.Subscribe(Exceptions).DisposeWith(Disposal);
 

@@ -132,8 +132,8 @@ namespace StoreApp.Forms.ViewModels.CollectionItems
                     changed =>
                     {
                         double maximumBalance = FractionsCalculator.CalculateMaximumBalance(
-                            effectiveIsFractionsAllowed: changed.Second,
-                            quantity: changed.Third < 0 ? 0.0 : changed.Third,
+                            isFractionsAllowed: changed.Second,
+                            balance: changed.Third < 0 ? 0.0 : changed.Third,
                             balancePolicy: changed.First);
 
                         CultureInfo currentCulture = null;

@@ -406,6 +406,16 @@ namespace StoreApp.Forms.ViewModels.Pages
             return Task.CompletedTask;
         }
 
+        private Task ExecuteGoToPasswordResetCommand()
+        {
+            return NavigationService.NavigateAsync("Page_PasswordReset");
+        }
+
+        private Task ExecuteGoToSignUpCommand()
+        {
+            return NavigationService.NavigateAsync("Page_SignUp");
+        }
+
         private async Task ExecuteGoToPrinoTecWebsiteCommand()
         {
             try

@@ -119,6 +119,19 @@ namespace StoreApp.Forms.ViewModels.Pages
 			}
 		}
 
+		private async Task ExecuteContinueCommand()
+		{
+			_activeOrder.AddressId = SelectedAddress.Id;
+			_activeOrder.PhoneNumber = ParsedNewPhoneNumber ?? FullProfilePhoneNumber;
+			await NavigationService.NavigateAsync(
+				"Page_DeliveryDate",
+				new NavigationParameters
+				{
+					{ "ActiveOrder", _activeOrder }
+				}
+			).ConfigureAwait(continueOnCapturedContext: true);
+		}
+
 		private void ApplyUserSettings(UserSettings userSettings)
 		{
 			ProfilePhoneNumber = userSettings.PhoneNumber;
@@ -214,7 +227,7 @@ namespace StoreApp.Forms.ViewModels.Pages
 						string? potentialPhoneNumber =
 							changed.First.GetParsedPhoneNumber(
 								CultureManager.CurrentCulture.NumberFormat.NativeDigits,
-								potentialCountryCallingCode: changed.Second
+								countryCallingCode: changed.Second
 							);
 						if (potentialPhoneNumber is null)
 						{
@@ -309,7 +322,7 @@ namespace StoreApp.Forms.ViewModels.Pages
 						string? potentialPhoneNumber =
 							changed.First.GetParsedPhoneNumber(
 								CultureManager.CurrentCulture.NumberFormat.NativeDigits,
-								potentialCountryCallingCode: changed.Second
+								countryCallingCode: changed.Second
 							);
 						return potentialPhoneNumber;
 					});

@@ -114,6 +114,8 @@ namespace StoreApp.Forms.ViewModels.Pages
         public ReactiveCommand<Unit, Unit> ContinueCommand { get; }
 
         public CartPageViewModel(
+            IExceptionHandler exceptionHandler,
+            ICultureManager cultureManager,
             INavigationService navigationService,
             IPageDialogService pageDialogService,
             ISessionManager sessionManager,
@@ -122,7 +124,7 @@ namespace StoreApp.Forms.ViewModels.Pages
             IOnlineOrderService onlineOrderService,
             ICartManager cartManager,
             ILoginManager loginManager)
-            : base(navigationService)
+            : base(exceptionHandler, cultureManager, navigationService)
         {
             _pageDialogService = pageDialogService;
             _sessionManager = sessionManager;

@@ -16,7 +16,7 @@ namespace StoreApp.Forms.Views.Pages
     public sealed partial class ResultPage : Core.FE.XAM.Prism.Pages.Reactive.ReactiveContentPage<ResultPageViewModel>
     {
         [SuppressMessage("ReSharper", "RedundantNameQualifier")]
-        public ResultPage(IExceptionHandler exceptionHandler) : base(exceptionHandler)
+        public ResultPage(IExceptionHandler exceptionHandler)
         {
             if (exceptionHandler is null)
                 throw new ArgumentNullException(nameof(exceptionHandler));

@@ -116,7 +116,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                 await this._pageDialogService.DisplayAlertAsync(AppResources._95, AppResources._512, AppResources._559, AppResources._560);
             }
 
-            this._activeOrder.WantedDeliveryTime = this._selectedDateTimeOaph.Value;
+            this._activeOrder.SendDate = this._selectedDateTimeOaph.Value;
 
             this.IsSubmitted = true;
 

@@ -106,7 +106,30 @@ namespace StoreApp.Forms.ViewModels.Pages
 
         #endregion
 
- 
+        public MyAccountPageViewModel(
+            IExceptionHandler exceptionHandler,
+            ICultureManager cultureManager,
+            INavigationService navigationService,
+            IPageDialogService pageDialogService,
+            IPopUpService popUpService,
+            ISessionManager sessionManager,
+            IUserSettingsManager userSettingsManager,
+            ICustomizationOptionsManager customizationOptionsManager,
+            ILoginManager loginManager,
+            IOnlineStoreCustomerService onlineStoreCustomerService)
+            : base(exceptionHandler, cultureManager, navigationService)
+        {
+            _pageDialogService = pageDialogService;
+            _popUpService = popUpService;
+            _sessionManager = sessionManager;
+            _userSettingsManager = userSettingsManager;
+            _customizationOptionsManager = customizationOptionsManager;
+            _loginManager = loginManager;
+            _onlineStoreCustomerService = onlineStoreCustomerService;
+
+            _userSessionObs = new BehaviorSubject<UserSession>(null);
+            _activityTypesObs = new BehaviorSubject<ActivityType[]>(null);
+        }
 
         #endregion
 
@@ -116,28 +139,28 @@ namespace StoreApp.Forms.ViewModels.Pages
 
         private async Task ExecuteRequestCommercialCustomerStatusCommand()
         {
-            long userId = _userSettingsManager.UserSettings.UserId;
+            long userId = UserSettings.UserId ?? 0;
 
             ResultDto result = await Task.Run(() => _onlineStoreCustomerService.RequestSwitchToCommercialCustomer(userId))
                 .ConfigureAwait(true);
 
-            if (result.Success == true)
+            if (result.Status == true)
             {
                 UserInfo userInfo = await Task.Run(() => _onlineStoreCustomerService.GetUserInfo(userId))
                     .ConfigureAwait(true);
 
                 // If the customer does not have an id, then the request status is waiting approval.
-                _userSettingsManager.UserSettings.CommercialCustomerRequestStatus = string.IsNullOrWhiteSpace(userInfo.CustomerID) == true
+                UserSettings.CommercialCustomerRequestStatus = string.IsNullOrWhiteSpace(userInfo.CommercialCustomerId) == true
                     ? CommercialCustomerRequestStatus.Waiting
                     : CommercialCustomerRequestStatus.Approved;
 
-                _userSettingsManager.UserSettings.CommercialCustomerId = userInfo.CustomerID;
-                _userSettingsManager.UserSettings.CommercialCustomerInfo = userInfo.CustomerInformation;
+                UserSettings.CommercialCustomerId = userInfo.CommercialCustomerId;
+                UserSettings.CommercialCustomerInfo = userInfo.CommercialCustomerInfo;
 
-                await _userSettingsManager.SaveAsync(_userSettingsManager.UserSettings)
+                await _userSettingsManager.UpdateSettings(UserSettings)
                     .ConfigureAwait(true);
 
-                IsCommercialCustomerRequested = GetIsCommercialCustomerRequested(_userSettingsManager.UserSettings);
+                IsCommercialCustomerRequested = GetIsCommercialCustomerRequested(UserSettings);
 
                 await _pageDialogService.DisplayAlertAsync(AppResources._130, AppResources._131, AppResources._55)
                    .ConfigureAwait(true);

@@ -298,7 +298,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                     .DisposeWith(Disposal);
 
                 var parsedPhoneNumberChanged = potentialPhoneNumberChanged
-                    .Select(potentialPhoneNumber => !(potentialPhoneNumber is null || !ValidationUtilities.IsValidPhoneNumber(potentialPhoneNumber, minLength: 10))
+                    .Select(potentialPhoneNumber => !(potentialPhoneNumber is null || !ValidationUtilities.IsValidPhoneNumber(potentialPhoneNumber, phoneNumberLength: 10))
                                                        ? potentialPhoneNumber
                                                        : null);
 
@@ -526,7 +526,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                             return notValidState;
                         }
 
-                        if (!ValidationUtilities.IsValidPhoneNumber(parsedPhoneNumber, minLength: 10))
+                        if (!ValidationUtilities.IsValidPhoneNumber(parsedPhoneNumber, phoneNumberLength: 10))
                         {
                             IValidationState notValidState = new ValidationState(false, AppResources._91);
 
@@ -681,14 +681,14 @@ namespace StoreApp.Forms.ViewModels.Pages
         }
         private async Task ExecuteGoToActivityTypesSelectorCommand()
         {
-            var selectActivityTypeResult = await _popUpService.PromptSelectSingle(ActivityTypes, canDismiss: true, activityType => activityType.ActivityId, activityType => activityType.ActivityName)
+            var selectActivityTypeResult = await _popUpService.PromptSelectSingle(ActivityTypes, isSearchable: true, activityType => activityType.ActivityId, activityType => activityType.ActivityName)
                                                               .ConfigureAwait(true);
 
             if (selectActivityTypeResult
                 .IsSelected)
             {
                 var selectedActivityType = selectActivityTypeResult
-                                        .SelectedResult;
+                                        .SelectedValue;
                 SelectedActivityType = selectedActivityType;
             }
         }
@@ -736,9 +736,9 @@ namespace StoreApp.Forms.ViewModels.Pages
                     Password = Password,
                     CommercialCustomerRequestStatus = (int)CommercialCustomerRequestStatus.Waiting,
                     CommercialCustomerInfo = new CommercialCustomerInfo(CommercialName,
-                                                                        AccountCode: null,
+                                                                        commercialCustomerId: null,
                                                                         (int)CommercialCustomerType.RealEstate,
-                                                                        Address: new CustomerAddress[] { Address },
+                                                                        customerAddress: new CustomerAddress[] { Address },
                                                                         SelectedActivityType.ActivityId)
                 })).ConfigureAwait(true);
 

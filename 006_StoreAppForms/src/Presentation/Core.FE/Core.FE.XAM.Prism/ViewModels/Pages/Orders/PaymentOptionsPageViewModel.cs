@@ -160,12 +160,12 @@ namespace StoreApp.Forms.ViewModels.Pages
             IsSubmitted = true;
 
             var order = _activeOrder;
-            order.PaymentOption = SelectedPaymentOption;
-            order.Outlet = null; //must not be within POST Json body
-            order.WaiterID = null;
-            order.PaymentMethodID = null;
-            order.PaymentMethodName = null;
-            order.PaymentMethodKind = 0;
+            order.PaymentType = SelectedPaymentOption.Id;
+            //order.Outlet = null; //must not be within POST Json body
+            //order.WaiterID = null;
+            //order.PaymentMethodID = null;
+            //order.PaymentMethodName = null;
+            //order.PaymentMethodKind = 0;
 
             await _cartManager.PostOrder(() => _onlineOrderService.SaveOrder(_activeOrder)).ConfigureAwait(true);
             var navParams = new NavigationParameters {

@@ -164,13 +164,13 @@ namespace StoreApp.Forms.Handlers
                 {
                     _isWatchingExceptions = false;
 
-                    if (_exceptions.Remove(NetworkIssueType.Internet, out _))
+                    if (_exceptions.TryRemove(NetworkIssueType.Internet, out var _))
                     {
                         string message = AppResources.noInternetConnectionAvailable;
                         await MainThread.InvokeOnMainThreadAsync(() => _pageDialogService.DisplayAlertAsync(null, message, AppResources.ok)).ConfigureAwait(false);
                     }
 
-                    if (_exceptions.Remove(NetworkIssueType.Server, out _))
+                    if (_exceptions.TryRemove(NetworkIssueType.Server, out var _))
                     {
                         string message = AppResources.serviceUnAvailableTryAgain;
                         await MainThread.InvokeOnMainThreadAsync(() => _pageDialogService.DisplayAlertAsync(null, message, AppResources.ok)).ConfigureAwait(false);
