@@ -299,7 +299,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                     .DisposeWith(Disposal);
 
                 var parsedPhoneNumberChanged = potentialPhoneNumberChanged
-                    .Select(potentialPhoneNumber => !(potentialPhoneNumber is null || !ValidationUtilities.IsValidPhoneNumber(potentialPhoneNumber, minLength: 10))
+                    .Select(potentialPhoneNumber => !(potentialPhoneNumber is null || !ValidationUtilities.IsValidPhoneNumber(potentialPhoneNumber, phoneNumberLength: 10))
                                                        ? potentialPhoneNumber
                                                        : null);
 
@@ -527,7 +527,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                             return notValidState;
                         }
 
-                        if (!ValidationUtilities.IsValidPhoneNumber(parsedPhoneNumber, minLength: 10))
+                        if (!ValidationUtilities.IsValidPhoneNumber(parsedPhoneNumber, phoneNumberLength: 10))
                         {
                             IValidationState notValidState = new ValidationState(false, AppResources._91);
 
@@ -682,14 +682,14 @@ namespace StoreApp.Forms.ViewModels.Pages
         }
         private async Task ExecuteGoToActivityTypesSelectorCommand()
         {
-            var selectActivityTypeResult = await _popUpService.PromptSelectSingle(ActivityTypes, canDismiss: true, activityType => activityType.ActivityId, activityType => activityType.ActivityName)
+            var selectActivityTypeResult = await _popUpService.PromptSelectSingle(ActivityTypes, isSearchable: true, activityType => activityType.ActivityId, activityType => activityType.ActivityName)
                                                               .ConfigureAwait(true);
 
             if (selectActivityTypeResult
                 .IsSelected)
             {
                 var selectedActivityType = selectActivityTypeResult
-                                        .SelectedResult;
+                                        .SelectedValue;
                 SelectedActivityType = selectedActivityType;
             }
         }
@@ -737,9 +737,9 @@ namespace StoreApp.Forms.ViewModels.Pages
                     Password = Password,
                     CommercialCustomerRequestStatus = (int)CommercialCustomerRequestStatus.Waiting,
                     CommercialCustomerInfo = new CommercialCustomerInfo(CommercialName,
-                                                                        AccountCode: null,
+                                                                        commercialCustomerId: null,
                                                                         (int)CommercialCustomerType.RealEstate,
-                                                                        Address: new CustomerAddress[] { Address },
+                                                                        customerAddress: new CustomerAddress[] { Address },
                                                                         SelectedActivityType.ActivityId)
                 })).ConfigureAwait(true);
 
