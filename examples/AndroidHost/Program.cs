@@ -1,0 +1,70 @@
+// Starts StoreApp's Android head as Android starts it (MainApplication, then the launcher MainActivity), waits until
+// the main page is shown and prints the page stack. Alerts are printed by the app as they come. Enter (or the end of
+// the input) leaves. The app reaches its server through the proxy setting: http_proxy=http://127.0.0.1:9010.
+using System.Collections;
+using Android.App;
+using Xamarin.Forms;
+
+var host = AndroidHost.Launch(typeof(StoreApp.IXVANO.Droid.MainActivity).Assembly);
+
+var shown = Task.Run(async () =>
+{
+    while (FindMainPage(Application.Current?.MainPage) is not { HasAppeared: true })
+        await Task.Delay(50);
+});
+if (await Task.WhenAny(shown, Task.Delay(TimeSpan.FromSeconds(30))) != shown)
+{
+    Console.WriteLine("The main page was not shown within 30 s.");
+    return 1;
+}
+// the side menu fills from the server after the page shows
+await Task.Delay(TimeSpan.FromSeconds(2));
+
+Console.WriteLine("Page stack:");
+Print(Application.Current.MainPage, "  ");
+foreach (var modal in Application.Current.MainPage.Navigation.ModalStack)
+    Print(modal, "  (modal) ");
+Console.WriteLine("Press Enter to leave.");
+Console.ReadLine();
+host.MoveToBackground();
+return 0;
+
+static Page FindMainPage(Page page) => page switch
+{
+    FlyoutPage flyout => flyout,
+    NavigationPage navigation => FindMainPage(navigation.CurrentPage),
+    _ => null
+};
+
+static void Print(Page page, string indent)
+{
+    Console.WriteLine($"{indent}{page.GetType().Name} \"{page.Title}\"");
+    switch (page)
+    {
+        case NavigationPage navigation:
+            foreach (var child in navigation.Navigation.NavigationStack)
+                Print(child, indent + "  ");
+            break;
+        case TabbedPage tabbed:
+            foreach (var tab in tabbed.Children)
+                Print(tab, indent + (ReferenceEquals(tab, tabbed.CurrentPage) ? "* tab " : "  tab "));
+            break;
+        case FlyoutPage flyout:
+            Print(flyout.Flyout, indent + "  flyout ");
+            PrintMenu(flyout.Flyout, indent + "    ");
+            Print(flyout.Detail, indent + "  detail ");
+            break;
+    }
+}
+
+// the flyout's menu: the items of its bindable layouts and its buttons with a text
+static void PrintMenu(Element element, string indent)
+{
+    if (element.GetValue(BindableLayout.ItemsSourceProperty) is IEnumerable items)
+        foreach (var item in items)
+            Console.WriteLine($"{indent}- {item.GetType().GetProperty("Name")?.GetValue(item) ?? item}");
+    if (element is Button { Text.Length: > 0 } button)
+        Console.WriteLine($"{indent}- [{button.Text}]");
+    foreach (var child in element.LogicalChildren)
+        PrintMenu(child, indent);
+}
