@@ -3,8 +3,8 @@
 # server as its proxy; stops the server when the app exits.
 set -euo pipefail
 cd "$(dirname "$0")"
-dotnet build examples/AndroidHost -v q -nologo
-dotnet build stubs/StoreServer -v q -nologo
+dotnet build examples/AndroidHost -v q -nologo -clp:NoSummary
+dotnet build stubs/StoreServer -v q -nologo -clp:NoSummary
 dotnet run --no-build --project stubs/StoreServer &
 server=$!
 trap 'kill $server 2>/dev/null; wait $server 2>/dev/null || true' EXIT

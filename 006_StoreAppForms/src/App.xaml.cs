@@ -257,7 +257,9 @@ namespace StoreApp.Forms
 
         protected override async void OnInitialized()
         {
-            await NavigationService.NavigateAsync(new Uri("NavigationPage/Page_Main", UriKind.RelativeOrAbsolute));
+            InitializeComponent();
+            Resources.MergedDictionaries.Add(GetWhiteLabelResourceDictionary(WhiteLabelId));
+            await NavigationService.NavigateAsync(new Uri(StoreApp.Forms.Extensions.NavigationServiceExtensions.MainPagePath, UriKind.RelativeOrAbsolute));
         }
 
         private static bool _firstRun = true;

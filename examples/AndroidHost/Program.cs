@@ -2,7 +2,7 @@
 // the main page is shown and prints the page stack. Alerts are printed by the app as they come. Enter (or the end of
 // the input) leaves. The app reaches its server through the proxy setting: http_proxy=http://127.0.0.1:9010.
 using System.Collections;
-using Android.App;
+using AndroidHost = Android.App.AndroidHost;
 using Xamarin.Forms;
 
 var host = AndroidHost.Launch(typeof(StoreApp.IXVANO.Droid.MainActivity).Assembly);
@@ -21,9 +21,9 @@ if (await Task.WhenAny(shown, Task.Delay(TimeSpan.FromSeconds(30))) != shown)
 await Task.Delay(TimeSpan.FromSeconds(2));
 
 Console.WriteLine("Page stack:");
-Print(Application.Current.MainPage, "  ");
+Print(Application.Current.MainPage, "", "  ");
 foreach (var modal in Application.Current.MainPage.Navigation.ModalStack)
-    Print(modal, "  (modal) ");
+    Print(modal, "modal: ", "  ");
 Console.WriteLine("Press Enter to leave.");
 Console.ReadLine();
 host.MoveToBackground();
@@ -36,31 +36,37 @@ static Page FindMainPage(Page page) => page switch
     _ => null
 };
 
-static void Print(Page page, string indent)
+static void Print(Page page, string label, string indent)
 {
-    Console.WriteLine($"{indent}{page.GetType().Name} \"{page.Title}\"");
+    Console.WriteLine($"{indent}{label}{page.GetType().Name} \"{page.Title}\"");
+    indent += "  ";
     switch (page)
     {
         case NavigationPage navigation:
             foreach (var child in navigation.Navigation.NavigationStack)
-                Print(child, indent + "  ");
+                Print(child, "", indent);
             break;
         case TabbedPage tabbed:
             foreach (var tab in tabbed.Children)
-                Print(tab, indent + (ReferenceEquals(tab, tabbed.CurrentPage) ? "* tab " : "  tab "));
+                Print(tab, ReferenceEquals(tab, tabbed.CurrentPage) ? "tab (selected): " : "tab: ", indent);
             break;
         case FlyoutPage flyout:
-            Print(flyout.Flyout, indent + "  flyout ");
+            Print(flyout.Flyout, "flyout: ", indent);
             PrintMenu(flyout.Flyout, indent + "    ");
-            Print(flyout.Detail, indent + "  detail ");
+            Print(flyout.Detail, "detail: ", indent);
             break;
     }
 }
 
-// the flyout's menu: the items of its bindable layouts and its buttons with a text
+// the flyout's menu: the items of its bindable layouts (a binding's path read on the view model, as the view would)
+// and its buttons with a text
 static void PrintMenu(Element element, string indent)
 {
-    if (element.GetValue(BindableLayout.ItemsSourceProperty) is IEnumerable items)
+    var itemsSource = element.GetValue(BindableLayout.ItemsSourceProperty)
+                      ?? (element.GetBinding(BindableLayout.ItemsSourceProperty) is Binding { Path: { } path }
+                          ? element.BindingContext?.GetType().GetProperty(path)?.GetValue(element.BindingContext)
+                          : null);
+    if (itemsSource is IEnumerable items)
         foreach (var item in items)
             Console.WriteLine($"{indent}- {item.GetType().GetProperty("Name")?.GetValue(item) ?? item}");
     if (element is Button { Text.Length: > 0 } button)

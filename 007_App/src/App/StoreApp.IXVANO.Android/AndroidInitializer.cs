@@ -2,7 +2,6 @@ using Core.FE.Managers.Abstractions.Interfaces;
 using Core.FE.XAM.Prism.Extensions;
 using StoreApp.IXVANO.Droid.Extensions;
 using Prism.Ioc;
-using Prism.Logging;
 
 namespace StoreApp.IXVANO.Droid;
 

@@ -38,6 +38,8 @@ using Core.FE.XAM.Prism.ViewModels.Reactive;
 using PrinoTec.Shared.Enums;
 using PrinoTec.Shared.Models.Inventory.OnlineStore;
 using StoreApp.Forms.Handlers;
+using PrinoTec.Shared.Enums.OnlineStore;
+using PrinoTec.Shared.Events.OnlineStore;
 using Xamarin.CommunityToolkit.UI.Views;
 
 namespace StoreApp.Forms.ViewModels.Pages;
@@ -110,6 +112,54 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
         _sessionManager = sessionManager;
         _appVersionChecker = appVersionChecker;
         _sectionsManager = sectionsManager;
+
+        _isLoggedInOaph = _userSessionObs.Select(userSession => userSession is { IsAnonymous: false })
+            .ToProperty(this, nameof(IsLoggedIn), deferSubscription: DeferReactiveSubs)
+            .DisposeWith(Disposal);
+
+        _sectionsCache.Connect()
+            .Filter(section => section.Type == SectionType.ProductsSideMenu)
+            .TransformMany(section => section.Items ?? Array.Empty<ItemDef>(), item => (item.CategoryType, item.Code))
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Bind(out _sideMenuSectionItems)
+            .Subscribe(_ => { }, ExceptionHandler.Handle)
+            .DisposeWith(Disposal);
+
+        UpdateSectionsCommand = ReactiveCommand.CreateFromTask(ExecuteUpdateSectionsCommand).DisposeWith(Disposal);
+        UpdateSectionsCommand.ThrownExceptions.Subscribe(ExceptionHandler.Handle).DisposeWith(Disposal);
+        UpdateSectionsCommand.Subscribe(sections => _sectionsCache.EditDiff(sections ?? Array.Empty<SectionDto>(), SectionDto.EqualityComparer), ExceptionHandler.Handle)
+            .DisposeWith(Disposal);
+        Observable.FromEventPattern<EventHandler<SectionsChangedEvent>, SectionsChangedEvent>(h => _sectionsManager.SectionsChanged += h, h => _sectionsManager.SectionsChanged -= h)
+            .Subscribe(e => _sectionsCache.EditDiff(e.EventArgs.NewSections ?? Array.Empty<SectionDto>(), SectionDto.EqualityComparer), ExceptionHandler.Handle)
+            .DisposeWith(Disposal);
+
+        _sideMenuSectionsStateOaph = UpdateSectionsCommand.IsExecuting
+            .Select(isExecuting => isExecuting ? LayoutState.Loading : LayoutState.Success)
+            .ToProperty(this, nameof(SideMenuSectionsState), initialValue: LayoutState.Loading, deferSubscription: DeferReactiveSubs)
+            .DisposeWith(Disposal);
+
+        CheckForAppUpdatesCommand = CreateCommand(ExecuteCheckForAppUpdatesCommand);
+        CheckForNotificationPayloadsCommand = CreateCommand(ExecuteCheckForNotificationPayloadsCommand);
+        GoToHomeCommand = CreateCommand(ExecuteGoToHomeCommand);
+        GoToSearchCommand = CreateCommand(ExecuteGoToSearchCommand);
+        GoToCartCommand = CreateCommand(ExecuteGoToCartCommand);
+        GoToSideMenuSectionItemCommand = ReactiveCommand.CreateFromTask<ItemDef>(ExecuteGoToSideMenuSectionItemCommand).DisposeWith(Disposal);
+        GoToSideMenuSectionItemCommand.ThrownExceptions.Subscribe(ExceptionHandler.Handle).DisposeWith(Disposal);
+        GoToMyAccountCommand = CreateCommand(ExecuteGoToMyAccountCommand);
+        GoToFavoritesCommand = CreateCommand(ExecuteGoToFavoritesCommand);
+        GoToMyOrdersCommand = CreateCommand(ExecuteGoToMyOrdersCommand);
+        GoToMyNotificationsCommand = CreateCommand(ExecuteGoToMyNotificationsCommand);
+        ContactUsCommand = CreateCommand(ExecuteContactUsCommand);
+        ShareCommand = CreateCommand(ExecuteShareCommand);
+        ChangeLanguageCommand = CreateCommand(ExecuteChangeLanguageCommand);
+        GoToAboutCommand = CreateCommand(ExecuteGoToAboutCommand);
+    }
+
+    private ReactiveCommand<Unit, Unit> CreateCommand(Func<Task> execute)
+    {
+        var command = ReactiveCommand.CreateFromTask(execute).DisposeWith(Disposal);
+        command.ThrownExceptions.Subscribe(ExceptionHandler.Handle).DisposeWith(Disposal);
+        return command;
     }
 
     private async Task ExecuteCheckForAppUpdatesCommand()
@@ -350,6 +400,12 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
 
     public void OnNavigatedTo(INavigationParameters parameters)
     {
-        // Do nothing
+        _sessionManager.GetCurrentSession().ToObservable().Subscribe(_userSessionObs.OnNext, ExceptionHandler.Handle);
+        if (_isInitialized)
+            return;
+        _isInitialized = true;
+        UpdateSectionsCommand.Execute().Subscribe(_ => { }, _ => { });
+        CheckForNotificationPayloadsCommand.Execute().Subscribe(_ => { }, _ => { });
+        CheckForAppUpdatesCommand.Execute().Subscribe(_ => { }, _ => { });
     }
 }

@@ -7,10 +7,15 @@ namespace StoreApp.Forms.Extensions
     public static class NavigationServiceExtensions
     {
         /// <summary>
+        /// The main page: the side menu's flyout page, its detail the tabbed page with the home, search and cart tabs.
+        /// </summary>
+        public const string MainPagePath = "NavigationPage/Page_Main/Page_MainTabbed?createTab=NavigationPage|Page_Home&createTab=NavigationPage|Page_Search&createTab=NavigationPage|Page_Cart";
+
+        /// <summary>
         /// Replaces the whole navigation stack with the main page, as the app starts.
         /// </summary>
         public static Task<INavigationResult> NavigateToMainPage(this INavigationService navigationService)
-            => navigationService.NavigateAsync("/NavigationPage/Page_Main");
+            => navigationService.NavigateAsync("/" + MainPagePath);
 
         /// <summary>
         /// Opens the store page of the app with the given package name.

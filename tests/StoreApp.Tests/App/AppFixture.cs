@@ -1,0 +1,76 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using AndroidHost = Android.App.AndroidHost;
+using Prism.Navigation;
+using Rg.Plugins.Popup.Services;
+using StoreApp.IXVANO.Droid;
+using StoreServer;
+using Xamarin.Forms;
+using Xunit;
+
+namespace StoreApp.Tests.App
+{
+    /// <summary>
+    /// One app per test process (the app keeps static state): the in-process server as the app's proxy, the app
+    /// launched as Android launches it, its main page shown. Tests that use it are in <see cref="AppCollection"/>.
+    /// </summary>
+    public sealed class AppFixture : IDisposable
+    {
+        public AppFixture()
+        {
+            Server = StoreServerHost.Start(0);
+            HttpClient.DefaultProxy = new WebProxy($"http://127.0.0.1:{Server.Port}");
+            // off xunit's synchronization context: the app's own async work runs on the thread pool, as on a device's main looper
+            Host = Task.Run(() => AndroidHost.Launch(typeof(MainActivity).Assembly)).GetAwaiter().GetResult();
+            Task.Run(() => WaitUntil(() => Application.Current?.MainPage is NavigationPage { CurrentPage: StoreApp.Forms.MainPage { HasAppeared: true } })).GetAwaiter().GetResult();
+        }
+
+        public StoreServerHost Server { get; }
+
+        public AndroidHost Host { get; }
+
+        public static StoreApp.Forms.MainPage MainPage => (StoreApp.Forms.MainPage)((NavigationPage)Application.Current.MainPage).RootPage;
+
+        /// <summary>The page on top: a popup, else the shown page of the top modal page, else of the main page.</summary>
+        public static Page CurrentPage =>
+            PopupNavigation.Instance.PopupStack.LastOrDefault()
+            ?? PageUtilities.GetCurrentPage(Application.Current.MainPage.Navigation.ModalStack.LastOrDefault() ?? Application.Current.MainPage);
+
+        public static T ViewModel<T>() => (T)CurrentPage.BindingContext;
+
+        /// <summary>The navigation service of the page on top, as its view model has it.</summary>
+        public static INavigationService NavigationService => Prism.Navigation.Xaml.Navigation.GetNavigationService(CurrentPage);
+
+        public static async Task WaitUntil(Func<bool> condition, int seconds = 20)
+        {
+            for (var waited = 0; !condition(); waited += 50)
+            {
+                if (waited > seconds * 1000)
+                    throw new TimeoutException("The app did not get there in time.");
+                await Task.Delay(50);
+            }
+        }
+
+        public void Dispose() => Server.Dispose();
+    }
+
+    internal static class RunMode
+    {
+        /// <summary>
+        /// The app sets Splat's mode to Run (MainApplication) and its view models rely on ReactiveUI's schedulers of that
+        /// mode; ReactiveUI fixes them when it is first used, which another test may do first, so the mode is set at load.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void Set() => Splat.ModeDetector.OverrideModeDetector(Splat.ModeDetection.Mode.Run);
+    }
+
+    [CollectionDefinition(Name)]
+    public sealed class AppCollection : ICollectionFixture<AppFixture>
+    {
+        public const string Name = "App";
+    }
+}
