@@ -99,7 +99,7 @@ namespace DryIoc
                 if (name == null && IsLazy(type))
                     return typeof(Scope).GetMethod(nameof(CreateLazy)).MakeGenericMethod(type.GetGenericArguments()).Invoke(this, null);
                 if (name == null && IsConcrete(type))
-                    return ActivatorUtilities.CreateInstance(this, type, args);
+                    return CreateInstance(type, args);
                 throw new InvalidOperationException($"Unable to resolve {type}{(name == null ? "" : $" named '{name}'")}: it is not registered.");
             }
 
@@ -130,7 +130,11 @@ namespace DryIoc
         public Lazy<T> CreateLazy<T>() => new Lazy<T>(() => (T)Resolve(typeof(T), null, Array.Empty<object>()));
 
         private object Create(Registration registration, object[] args) =>
-            registration.Factory != null ? registration.Factory(this) : ActivatorUtilities.CreateInstance(this, registration.ImplementationType, args);
+            registration.Factory != null ? registration.Factory(this) : CreateInstance(registration.ImplementationType, args);
+
+        /// <summary>As DryIoc does, an argument that no constructor parameter takes is left unused (e.g. the navigation service for a view model without one).</summary>
+        private object CreateInstance(Type type, object[] args) =>
+            ActivatorUtilities.CreateInstance(this, type, args.Where(arg => type.GetConstructors().Any(c => c.GetParameters().Any(p => p.ParameterType.IsInstanceOfType(arg)))).ToArray());
 
         private static bool IsLazy(Type type) => type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Lazy<>);
 
