@@ -278,9 +278,8 @@ namespace StoreApp.Forms.ViewModels.Pages
 
         private async Task ExecuteSkipLoginCommand()
         {
-            if (_openedFromInside)
-                await NavigationService.GoBackAsync().ConfigureAwait(true);
-            else
+            // opened from inside as the side menu's detail, the sign-in page has nothing to go back to: the main page then
+            if (!_openedFromInside || !(await NavigationService.GoBackAsync().ConfigureAwait(true)).Success)
                 await NavigationService.NavigateToMainPage().ConfigureAwait(true);
         }
 
@@ -298,7 +297,10 @@ namespace StoreApp.Forms.ViewModels.Pages
                     if (_openedFromInside)
                     {
                         if (string.IsNullOrWhiteSpace(_navigateToWhenDone))
-                            await NavigationService.GoBackAsync().ConfigureAwait(true);
+                        {
+                            if (!(await NavigationService.GoBackAsync().ConfigureAwait(true)).Success)
+                                await NavigationService.NavigateToMainPage().ConfigureAwait(true);
+                        }
                         else
                             await NavigationService.NavigateAsync("../" + _navigateToWhenDone).ConfigureAwait(true);
                     }
