@@ -67,8 +67,8 @@ namespace StoreApp.Forms.ViewModels.Pages
             var isCartViewTopObservable = totalCartViewPositionObservable.Select(totalCartViewPosition => totalCartViewPosition switch
             {
                 TotalCartViewPosition.None => false,
-                TotalCartViewPosition.Down => true,
-                TotalCartViewPosition.Up => false,
+                TotalCartViewPosition.Down => false,
+                TotalCartViewPosition.Up => true,
                 null => true,
                 _ => throw new ArgumentOutOfRangeException(nameof(totalCartViewPosition), totalCartViewPosition, null)
             });
@@ -77,8 +77,8 @@ namespace StoreApp.Forms.ViewModels.Pages
             var isCartViewBottomObservable = totalCartViewPositionObservable.Select(totalCartViewPosition => totalCartViewPosition switch
             {
                 TotalCartViewPosition.None => false,
-                TotalCartViewPosition.Down => false,
-                TotalCartViewPosition.Up => true,
+                TotalCartViewPosition.Down => true,
+                TotalCartViewPosition.Up => false,
                 null => false,
                 _ => throw new ArgumentOutOfRangeException(nameof(totalCartViewPosition), totalCartViewPosition, null)
             });
@@ -168,7 +168,7 @@ namespace StoreApp.Forms.ViewModels.Pages
         private readonly ICartManager _cartManager;
         private readonly IFavoriteItemsManager _favoriteItemsManager;
 
-        private static readonly Func<ItemTrans, string> _itemTransKeySelector = itemTrans => itemTrans.Code;
+        private static readonly Func<ItemTrans, string> _itemTransKeySelector = ItemTrans.KeyGetter;
 
         private static readonly Func<ItemTrans, ItemTrans, bool> _cartItemsEqualityComparer = (first, second) => first == second;
         private readonly SourceCache<ItemTrans, string> _cartItemsCache = new(cartItem => _itemTransKeySelector(cartItem));

@@ -50,7 +50,7 @@ namespace StoreApp.Forms.Helpers
             Performance.Start(out string performanceReference);
             Performance.Start(performanceReference, "Loading Data 1");
             var itemCode = selectedItem.Code;
-            var cartItem = await Task.Run(() => cartManager.GetItem(selectedItem.Code)).ConfigureAwait(true);
+            var cartItem = await Task.Run(() => cartManager.GetItem(selectedItem.Code, (selectedItem as ItemTrans)?.SelectedUnitCode)).ConfigureAwait(true);
             var selectedUnitCode = cartItem?.SelectedUnitCode;
             Performance.Stop(performanceReference, "Loading Data 1");
 

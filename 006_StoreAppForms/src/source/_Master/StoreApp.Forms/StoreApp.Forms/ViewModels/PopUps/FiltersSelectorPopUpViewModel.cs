@@ -25,7 +25,7 @@ namespace StoreApp.Forms.ViewModels.PopUps
         private readonly IPopUpService _popUpService;
         private readonly SourceCache<FilterDto, string> _selectedFiltersCache;
 
-        private static readonly Func<FilterDto, string> _filterKeySelector = filter => filter.Name;
+        private static readonly Func<FilterDto, string> _filterKeySelector = FilterDto.KeyGetter;
 
 
         [Reactive]
