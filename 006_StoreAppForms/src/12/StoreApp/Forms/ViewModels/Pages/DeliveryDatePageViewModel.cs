@@ -20,7 +20,6 @@ using ReactiveUI.Validation.Extensions;
 using ReactiveUI.Validation.States;
 using Prism.Common;
 using PrinoTec.Shared.Managers.Abstractions.Interfaces.OnlineStore;
-using Prism.DryIoc.Forms;
 using ReactiveUI.Fody.Helpers;
 
 namespace StoreApp.Forms.ViewModels.Pages
@@ -117,7 +116,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                 await this._pageDialogService.DisplayAlertAsync(AppResources._95, AppResources._512, AppResources._559, AppResources._560);
             }
 
-            this._activeOrder.WantedDeliveryTime = this._selectedDateTimeOaph.Value;
+            this._activeOrder.SendDate = this._selectedDateTimeOaph.Value;
 
             this.IsSubmitted = true;
 
