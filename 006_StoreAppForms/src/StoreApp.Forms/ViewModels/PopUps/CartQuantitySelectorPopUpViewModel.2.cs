@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using DynamicData;
 using PrinoTec.Shared.Models.Inventory.OnlineStore;
 using PrinoTec.Shared.Models.OnlineStore;
@@ -11,11 +10,6 @@ namespace StoreApp.Forms.ViewModels.PopUps;
 
 public sealed partial class CartQuantitySelectorPopUpViewModel
 {
-    private Task ExecuteUpdateConfigurationsCommand()
-    {
-        return _configurationsManager.EnsureConfigurationsLoaded();
-    }
-
     /// <summary>
     /// Reads what <see cref="Helpers.CartHelpers.ProcessAddToCart"/> hands over: the item's units, its balance, price and
     /// cart conditions, and the unit and quantity already in the cart.
