@@ -79,3 +79,56 @@ namespace StoreApp.Tests.Jobs
         }
     }
 }
+
+namespace StoreApp.Tests.Jobs
+{
+    public sealed partial class CatalogueJobsTests
+    {
+        [Theory]
+        [InlineData("G3", null)]
+        [InlineData("B1", null)]
+        [InlineData(nameof(MainPageViewModel.GoToFavoritesCommand), "SignInPage")] // a guest signs in first
+        [InlineData(nameof(MainPageViewModel.GoToMyOrdersCommand), "SignInPage")]
+        [InlineData(nameof(MainPageViewModel.GoToMyAccountCommand), "SignInPage")]
+        [InlineData(nameof(MainPageViewModel.GoToAboutCommand), "AboutPage")]
+        [InlineData(nameof(MainPageViewModel.GoToSearchCommand), "SearchPage")]
+        public async Task Side_menu_items_open_their_results_and_its_commands_their_pages(string tap, string page)
+        {
+            var menu = await MainPage();
+            await AppFixture.WaitUntil(() => menu.SideMenuSectionItems.Count > 0);
+            if (page is null)
+            {
+                var item = menu.SideMenuSectionItems.Single(i => i.Code == tap);
+                await menu.GoToSideMenuSectionItemCommand.Execute(item).ToTask();
+                var expected = ItemsOf((int)item.CategoryType, tap);
+                var results = await Shown<ResultBarePageViewModel>(vm => vm.Results.Count == expected.Length);
+                Assert.Equal(expected, results.Results.Select(r => r.Code).OrderBy(c => c));
+                await menu.GoToHomeCommand.Execute().ToTask();
+                Assert.IsType<HomePage>(AppFixture.CurrentPage);
+            }
+            else
+            {
+                await ((ReactiveUI.ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit>)typeof(MainPageViewModel).GetProperty(tap)!.GetValue(menu)!).Execute().ToTask();
+                await AppFixture.WaitUntil(() => AppFixture.CurrentPage.GetType().Name == page);
+            }
+            await MainPage();
+        }
+
+        [Fact]
+        public async Task Search_opens_results_and_keeps_recent_searches_until_cleared()
+        {
+            var menu = await MainPage();
+            await menu.GoToSearchCommand.Execute().ToTask();
+            var search = await Shown<SearchPageViewModel>();
+            await search.ClearRecentItemsCommand.Execute().ToTask();
+            await search.PerformSearchCommand.Execute("juice").ToTask();
+            var results = await Shown<ResultBarePageViewModel>(vm => vm.Results.Count > 0);
+            Assert.Equal(new[] { "I02" }, results.Results.Select(r => r.Code));
+            await AppFixture.NavigationService.GoBackAsync();
+            await AppFixture.WaitUntil(() => search.RecentItems.SequenceEqual(new[] { "juice" }));
+            await search.ClearRecentItemsCommand.Execute().ToTask();
+            Assert.Empty(await search.LoadRecentItemsCommand.Execute().ToTask() ?? Array.Empty<string>());
+            await MainPage();
+        }
+    }
+}

@@ -245,17 +245,29 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
 
     private Task ExecuteGoToHomeCommand()
     {
-        return NavigationService.SelectTabAsync("NavigationPage/Page_Home");
+        return SelectTabAsync("NavigationPage/Page_Home");
     }
 
     private Task ExecuteGoToSearchCommand()
     {
-        return NavigationService.SelectTabAsync("NavigationPage/Page_Search");
+        return SelectTabAsync("NavigationPage/Page_Search");
     }
 
     private Task ExecuteGoToCartCommand()
     {
-        return NavigationService.SelectTabAsync("NavigationPage/Page_Cart");
+        return SelectTabAsync("NavigationPage/Page_Cart");
+    }
+
+    /// <summary>
+    /// Selects a tab of the tabbed detail; a side-menu page replaces that detail (Prism sets it), so it is put back first.
+    /// </summary>
+    private async Task SelectTabAsync(string name)
+    {
+        if ((await NavigationService.SelectTabAsync(name).ConfigureAwait(true)).Success)
+            return;
+        var tabbedPath = NavigationServiceExtensions.MainPagePath.Substring(NavigationServiceExtensions.MainPagePath.IndexOf("Page_MainTabbed", StringComparison.Ordinal));
+        await NavigationService.NavigateAsync(tabbedPath).ConfigureAwait(true);
+        await NavigationService.SelectTabAsync(name).ConfigureAwait(true);
     }
 
     private async Task ExecuteGoToSideMenuSectionItemCommand(ItemDef? selectedSideMenuSectionItem)
