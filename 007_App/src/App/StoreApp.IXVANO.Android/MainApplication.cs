@@ -187,8 +187,12 @@ public sealed class MainApplication : global::Android.App.Application
         //Setup new locale in resource manager
         _oldLocale = newLocale;
         EnsureServicesSetUp();
+        //The system's language becomes the app's language (kept as the user's choice is), then the app starts over from its main page
+        if (!newLocale.IsNull())
+            Xamarin.Essentials.Preferences.Set("AppCulture", newLocale!.Language + "-" + newLocale.Country);
         ICultureManager? cultureManager = ContainerLocator.Container.Resolve<ICultureManager>();
         cultureManager.OnCultureChanged();
+        ContainerLocator.Container.Resolve<Prism.Navigation.INavigationService>().NavigateToMainPage().Await();
         Xamarin.Forms.Internals.Performance.Stop(PerfTracingTag, "Configuration Changed");
         Xamarin.Forms.Internals.Performance.Stop(PerfTracingTag);
     }

@@ -2,4 +2,5 @@ namespace PrinoTec.Shared.Models.OnlineStore;
 
 public sealed class ResultDto {
     public bool Status { get; set; }
+    public bool? Success { get; set; }
 }

@@ -24,11 +24,15 @@ namespace PrinoTec.Shared.Managers
 
         public event EventHandler<UserSettingsUpdatedEventArgs>? UserSettingsUpdated;
 
+        public UserSettings UserSettings { get; private set; } = new UserSettings();
+
+        public Task SaveAsync(UserSettings userSettings) => UpdateSettings(userSettings);
+
         public async Task<UserSettings> GetSettings()
         {
             var userSettings = await _storageManager.GetItemAsync<UserSettings>(UserSettingsKey, isMultiLang: false, overrideCustomKey: true).ConfigureAwait(false);
 
-            return userSettings ?? new UserSettings();
+            return UserSettings = userSettings ?? new UserSettings();
         }
 
         public async Task UpdateSettings(UserSettings userSettings)
@@ -38,12 +42,16 @@ namespace PrinoTec.Shared.Managers
 
             await _storageManager.SetItemAsync(UserSettingsKey, userSettings, isMultiLang: false, overrideCustomKey: true).ConfigureAwait(false);
 
+            UserSettings = userSettings;
+
             UserSettingsUpdated?.Invoke(this, new UserSettingsUpdatedEventArgs(userSettings.Clone()));
         }
 
         public async Task Logout()
         {
             await _storageManager.DeleteItemAsync(UserSettingsKey, isMultiLang: false, overrideCustomKey: true).ConfigureAwait(false);
+
+            UserSettings = new UserSettings();
 
             UserSettingsUpdated?.Invoke(this, new UserSettingsUpdatedEventArgs(new UserSettings()));
         }

@@ -96,14 +96,14 @@ namespace StoreApp.Forms.Handlers
                     if (_applicationProvider.Value.MainPage == null)
                     {
                         await _storageManager.Value
-                            .SetItemAsync("PushNotificationData", ignoreCasePushData)
+                            .SetItemAsync("PushNotificationData", ignoreCasePushData, false)
                             .ConfigureAwait(false);
                     }
                     else
                     {
                         switch (_applicationProvider.Value.MainPage)
                         {
-                            case MainPage mainPage:
+                            case NavigationPage { RootPage: MainPage mainPage }:
                                 if (await NotificationNavigationHandler
                                     .HandleAction(ignoreCasePushData,
                                         _cultureManager.Value,
@@ -121,7 +121,7 @@ namespace StoreApp.Forms.Handlers
 
                             default:
                                 await _storageManager.Value
-                                    .SetItemAsync("PushNotificationData", ignoreCasePushData)
+                                    .SetItemAsync("PushNotificationData", ignoreCasePushData, false)
                                     .ConfigureAwait(false);
                                 break;
                         }

@@ -45,7 +45,7 @@ namespace StoreApp.Forms.Handlers
                 }
             }
 
-            return false;
+            return true;
         }
 
         internal static async Task Handle(Dictionary<string, object> dict, INavigationService navigationService)

@@ -94,7 +94,7 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
                     if (_isAlreadyChecked)
                     {
                         await Task.Delay(1000).ConfigureAwait(true);
-                        await _popUpService.ShowResultPopUpAsync<bool?>("PopUp_LatestAppVersion", null).ConfigureAwait(true);
+                        await _popUpService.ShowResultPopUpAsync<bool?>("PopUp_UpdateChoiceSelector", new NavigationParameters { { "AppUpdateStatus", appUpdateCheckStatus } }).ConfigureAwait(true);
                     }
 
                     break;
@@ -102,10 +102,7 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
             case AppUpdateStatus.OptionalUpdate:
                 {
                     await Task.Delay(1000).ConfigureAwait(true);
-                    if ((bool?)await _popUpService.ShowResultPopUpAsync<OpenPlayStorePopUpViewModel, bool?>("PopUp_NewAppVersion_Optional", new OpenPlayStorePopUpViewModel
-                    {
-                        AppPackageName = PrinoTec.Shared.Extensions.CustomizationOptionsExtensions.AppId
-                    }).ConfigureAwait(true) == true)
+                    if (await _popUpService.ShowResultPopUpAsync<bool?>("PopUp_UpdateChoiceSelector", new NavigationParameters { { "AppUpdateStatus", appUpdateCheckStatus } }).ConfigureAwait(true) == true)
                     {
                         await NavigationService.NavigateToPlayStoreForApp(PrinoTec.Shared.Extensions.CustomizationOptionsExtensions.AppId).ConfigureAwait(true);
                     }
@@ -115,10 +112,7 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
             case AppUpdateStatus.RequiredUpdate:
                 {
                     await Task.Delay(1000).ConfigureAwait(true);
-                    var popUpResult = await _popUpService.ShowResultPopUpAsync<OpenPlayStorePopUpViewModel, bool?>("PopUp_NewAppVersion_Required", new OpenPlayStorePopUpViewModel
-                    {
-                        AppPackageName = PrinoTec.Shared.Extensions.CustomizationOptionsExtensions.AppId
-                    }).ConfigureAwait(true);
+                    var popUpResult = await _popUpService.ShowResultPopUpAsync<bool?>("PopUp_UpdateChoiceSelector", new NavigationParameters { { "AppUpdateStatus", appUpdateCheckStatus } }).ConfigureAwait(true);
                     if (popUpResult == true)
                     {
                         await NavigationService.NavigateToPlayStoreForApp(PrinoTec.Shared.Extensions.CustomizationOptionsExtensions.AppId).ConfigureAwait(true);
@@ -131,10 +125,7 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
                     if (_isAlreadyChecked)
                     {
                         await Task.Delay(1000).ConfigureAwait(true);
-                        await _popUpService.ShowResultPopUpAsync<OpenPlayStorePopUpViewModel, bool?>("PopUp_CantCheckForNewAppVersion", new OpenPlayStorePopUpViewModel
-                        {
-                            AppPackageName = PrinoTec.Shared.Extensions.CustomizationOptionsExtensions.AppId
-                        }).ConfigureAwait(true);
+                        await _popUpService.ShowResultPopUpAsync<bool?>("PopUp_UpdateChoiceSelector", new NavigationParameters { { "AppUpdateStatus", appUpdateCheckStatus } }).ConfigureAwait(true);
                     }
 
                     break;

@@ -185,6 +185,22 @@ namespace StoreApp.Forms.ViewModels.PopUps
 
         #endregion Constructors
 
+        #region Navigation
+
+        public override void Initialize(INavigationParameters parameters)
+        {
+            base.Initialize(parameters);
+
+            _popUpService.SetDismissToken(this, parameters);
+
+            Observable.FromAsync(_mobileConfigurationService.GetContactUsInfo)
+                .ObserveOn(RxApp.MainThreadScheduler)
+                .Subscribe(SetContactUsInfo, ExceptionHandler.Handle)
+                .DisposeWith(this.Disposal);
+        }
+
+        #endregion Navigation
+
         #region Private Methods
 
         private static string InternationalizePhoneNumber(string phoneNumber, bool removeCountryCallingCode)

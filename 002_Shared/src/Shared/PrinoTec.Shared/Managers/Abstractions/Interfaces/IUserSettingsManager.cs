@@ -13,6 +13,16 @@ namespace PrinoTec.Shared.Managers.Abstractions.Interfaces
         event EventHandler<UserSettingsUpdatedEventArgs> UserSettingsUpdated;
 
         /// <summary>
+        /// The user settings last read or saved.
+        /// </summary>
+        UserSettings UserSettings { get; }
+
+        /// <summary>
+        /// Save user settings.
+        /// </summary>
+        Task SaveAsync(UserSettings userSettings);
+
+        /// <summary>
         /// Get user settings.
         /// </summary>
         /// <returns></returns>

@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using System.Reactive;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
@@ -9,6 +11,7 @@ using PrinoTec.Shared.Managers.Abstractions.Interfaces;
 using PrinoTec.Shared.Managers.Abstractions.Interfaces.OnlineStore;
 using PrinoTec.Shared.Managers.Abstractions.Models;
 using PrinoTec.Shared.Events;
+using PrinoTec.Shared.Events.OnlineStore;
 using PrinoTec.Shared.Models.OnlineStore;
 using PrinoTec.Shared.Models.Profile.OnlineStore;
 using PrinoTec.Shared.Resources;
@@ -17,6 +20,7 @@ using Core.FE.Managers.Abstractions.Interfaces;
 using Core.FE.Models;
 using Core.FE.XAM.Prism.Services.Abstractions.Interfaces;
 using Core.FE.XAM.Prism.ViewModels.Reactive;
+using Core.Utilities.Abstractions.Interfaces;
 using Prism.Navigation;
 using Prism.Services;
 using ReactiveUI;
@@ -87,6 +91,8 @@ namespace StoreApp.Forms.ViewModels.Pages
 
         public ReactiveCommand<Unit, Unit> GoToChangePasswordCommand { get; }
 
+        public ReactiveCommand<Unit, Unit> LoadUserInfoCommand { get; }
+
         #endregion
 
         #endregion
@@ -106,7 +112,96 @@ namespace StoreApp.Forms.ViewModels.Pages
 
         #endregion
 
- 
+        public MyAccountPageViewModel(
+            IExceptionHandler exceptionHandler,
+            ICultureManager cultureManager,
+            INavigationService navigationService,
+            IPageDialogService pageDialogService,
+            IPopUpService popUpService,
+            ISessionManager sessionManager,
+            IUserSettingsManager userSettingsManager,
+            ICustomizationOptionsManager customizationOptionsManager,
+            ILoginManager loginManager,
+            IOnlineStoreCustomerService onlineStoreCustomerService)
+            : base(exceptionHandler, cultureManager, navigationService)
+        {
+            _pageDialogService = pageDialogService;
+            _popUpService = popUpService;
+            _sessionManager = sessionManager;
+            _userSettingsManager = userSettingsManager;
+            _customizationOptionsManager = customizationOptionsManager;
+            _loginManager = loginManager;
+            _onlineStoreCustomerService = onlineStoreCustomerService;
+
+            _allowedUserTypes = customizationOptionsManager.AllowedUserTypes;
+            CustomerType = customizationOptionsManager.CustomerType;
+            IsBothAccountTypesAllowed = _allowedUserTypes.HasFlag(UserType.CommercialAndConsumer);
+            CountryCallingCode = "+20";
+
+            _userSessionObs = new BehaviorSubject<UserSession>(null);
+            _activityTypesObs = new BehaviorSubject<ActivityType[]>(Array.Empty<ActivityType>());
+
+            var userSettingsObs = this.WhenAnyValue(vm => vm.UserSettings);
+
+            _isLoggedInOaph = _userSessionObs.CombineLatest(userSettingsObs, LoginHelper.IsLoggedIn)
+                .ToProperty(this, nameof(IsLoggedIn))
+                .DisposeWith(Disposal);
+            _userActivityTypeNameOaph = userSettingsObs.CombineLatest(_activityTypesObs,
+                    (userSettings, activityTypes) => activityTypes.FirstOrDefault(activityType => activityType.ActivityId == userSettings?.CommercialCustomerInfo?.ActivityType)?.ActivityName
+                        ?? userSettings?.CommercialCustomerInfo?.ActivityType)
+                .ToProperty(this, nameof(UserActivityTypeName))
+                .DisposeWith(Disposal);
+            _isCommercialCustomerOaph = userSettingsObs
+                .Select(userSettings => userSettings?.CommercialCustomerRequestStatus == CommercialCustomerRequestStatus.Approved)
+                .ToProperty(this, nameof(IsCommercialCustomer))
+                .DisposeWith(Disposal);
+            _canRequestCommercialCustomerOaph = this.WhenAnyValue(vm => vm.IsLoggedIn, vm => vm.UserSettings,
+                    (isLoggedIn, userSettings) => isLoggedIn && _allowedUserTypes.HasFlag(UserType.Commercial) && !GetIsCommercialCustomerRequested(userSettings))
+                .ToProperty(this, nameof(CanRequestCommercialCustomer))
+                .DisposeWith(Disposal);
+            _commercialCustomerStatusOaph = userSettingsObs
+                .Select(userSettings => userSettings?.CommercialCustomerRequestStatus switch
+                {
+                    CommercialCustomerRequestStatus.Waiting => AppResources._225,
+                    CommercialCustomerRequestStatus.Rejected => AppResources._226,
+                    _ => null
+                })
+                .ToProperty(this, nameof(CommercialCustomerStatus))
+                .DisposeWith(Disposal);
+
+            userSettingsObs
+                .Subscribe(userSettings => IsCommercialCustomerRequested = GetIsCommercialCustomerRequested(userSettings), ExceptionHandler.Handle)
+                .DisposeWith(Disposal);
+            Observable.FromEventPattern<UserSettingsUpdatedEventArgs>(h => userSettingsManager.UserSettingsUpdated += h, h => userSettingsManager.UserSettingsUpdated -= h)
+                .ObserveOn(RxApp.MainThreadScheduler)
+                .Subscribe(e => UserSettings = e.EventArgs.UserSettings, ExceptionHandler.Handle)
+                .DisposeWith(Disposal);
+            Observable.FromEventPattern<LoginStatusChangedEvent>(h => loginManager.LoginStatusChanged += h, h => loginManager.LoginStatusChanged -= h)
+                .SelectMany(_ => _sessionManager.GetCurrentSession())
+                .Subscribe(_userSessionObs.OnNext, ExceptionHandler.Handle)
+                .DisposeWith(Disposal);
+
+            LoadUserInfoCommand = ReactiveCommand.CreateFromTask(ExecuteLoadUserInfoCommand).DisposeWith(Disposal);
+            LoadUserInfoCommand.ThrownExceptions.Subscribe(Exceptions).DisposeWith(Disposal);
+
+            RequestCommercialCustomerStatusCommand = ReactiveCommand.CreateFromTask(ExecuteRequestCommercialCustomerStatusCommand,
+                    NoCommandsIsExecuting.CombineLatest(this.WhenAnyValue(vm => vm.CanRequestCommercialCustomer), (a, b) => a && b))
+                .DisposeWith(Disposal);
+            RequestCommercialCustomerStatusCommand.ThrownExceptions.Subscribe(Exceptions).DisposeWith(Disposal);
+
+            LogInOrOutCommand = ReactiveCommand.CreateFromTask(ExecuteLogoutCommand, NoCommandsIsExecuting).DisposeWith(Disposal);
+            LogInOrOutCommand.ThrownExceptions.Subscribe(Exceptions).DisposeWith(Disposal);
+
+            GoToChangePasswordCommand = ReactiveCommand.CreateFromTask(ExecuteGoToChangePasswordCommand,
+                    NoCommandsIsExecuting.CombineLatest(this.WhenAnyValue(vm => vm.IsLoggedIn), (a, b) => a && b))
+                .DisposeWith(Disposal);
+            GoToChangePasswordCommand.ThrownExceptions.Subscribe(Exceptions).DisposeWith(Disposal);
+
+            RegisterNonParallelCommands(LoadUserInfoCommand, RequestCommercialCustomerStatusCommand, LogInOrOutCommand, GoToChangePasswordCommand);
+
+            Disposal.Add(_userSessionObs);
+            Disposal.Add(_activityTypesObs);
+        }
 
         #endregion
 
@@ -114,9 +209,37 @@ namespace StoreApp.Forms.ViewModels.Pages
 
         #region Commands
 
+        private async Task ExecuteLoadUserInfoCommand()
+        {
+            var userSession = await _sessionManager.GetCurrentSession().ConfigureAwait(true);
+            var userSettings = await _userSettingsManager.GetSettings().ConfigureAwait(true);
+
+            if (LoginHelper.IsLoggedIn(userSession, userSettings)
+                && await _onlineStoreCustomerService.GetUserInfo(userSettings.UserId.Value).ConfigureAwait(true) is { } userInfo)
+            {
+                // The account as the server holds it now
+                userSettings.FirstName = userInfo.FirstName ?? userSettings.FirstName;
+                userSettings.LastName = userInfo.LastName ?? userSettings.LastName;
+                userSettings.Email = userInfo.Email ?? userSettings.Email;
+                userSettings.PhoneNumber = userInfo.PhoneNumber ?? userSettings.PhoneNumber;
+                userSettings.IsOrderStopped = userInfo.IsOrderStopped;
+                userSettings.CommercialCustomerId = userInfo.CommercialCustomerId;
+                userSettings.CommercialCustomerInfo = userInfo.CommercialCustomerInfo;
+                userSettings.CommercialCustomerRequestStatus = (CommercialCustomerRequestStatus?)userInfo.CommercialCustomerRequestStatus;
+
+                await _userSettingsManager.SaveAsync(userSettings).ConfigureAwait(true);
+
+                if (userInfo.CommercialCustomerInfo?.ActivityType != null)
+                    _activityTypesObs.OnNext(await _onlineStoreCustomerService.GetAllActivityTypes().ConfigureAwait(true) ?? Array.Empty<ActivityType>());
+            }
+
+            _userSessionObs.OnNext(userSession);
+            UserSettings = userSettings;
+        }
+
         private async Task ExecuteRequestCommercialCustomerStatusCommand()
         {
-            long userId = _userSettingsManager.UserSettings.UserId;
+            long userId = _userSettingsManager.UserSettings.UserId ?? 0;
 
             ResultDto result = await Task.Run(() => _onlineStoreCustomerService.RequestSwitchToCommercialCustomer(userId))
                 .ConfigureAwait(true);
@@ -127,12 +250,12 @@ namespace StoreApp.Forms.ViewModels.Pages
                     .ConfigureAwait(true);
 
                 // If the customer does not have an id, then the request status is waiting approval.
-                _userSettingsManager.UserSettings.CommercialCustomerRequestStatus = string.IsNullOrWhiteSpace(userInfo.CustomerID) == true
+                _userSettingsManager.UserSettings.CommercialCustomerRequestStatus = string.IsNullOrWhiteSpace(userInfo.CommercialCustomerId) == true || userInfo.CommercialCustomerId == "0"
                     ? CommercialCustomerRequestStatus.Waiting
                     : CommercialCustomerRequestStatus.Approved;
 
-                _userSettingsManager.UserSettings.CommercialCustomerId = userInfo.CustomerID;
-                _userSettingsManager.UserSettings.CommercialCustomerInfo = userInfo.CustomerInformation;
+                _userSettingsManager.UserSettings.CommercialCustomerId = userInfo.CommercialCustomerId;
+                _userSettingsManager.UserSettings.CommercialCustomerInfo = userInfo.CommercialCustomerInfo;
 
                 await _userSettingsManager.SaveAsync(_userSettingsManager.UserSettings)
                     .ConfigureAwait(true);
@@ -194,7 +317,18 @@ namespace StoreApp.Forms.ViewModels.Pages
 
         #region Navigation
 
+        public override void Initialize(INavigationParameters parameters)
+        {
+            base.Initialize(parameters);
+
+            LoadUserInfoCommand.Execute().Subscribe(_ => { }, ExceptionHandler.Handle);
+        }
+
         public void OnNavigatedFrom(INavigationParameters parameters)
+        {
+        }
+
+        public void OnNavigatedTo(INavigationParameters parameters)
         {
         }
 
