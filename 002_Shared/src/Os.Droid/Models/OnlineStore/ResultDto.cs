@@ -2,5 +2,4 @@ namespace PrinoTec.Shared.Models.OnlineStore;
 
 public sealed class ResultDto {
     public bool Status { get; set; }
-    public bool? Success { get; set; }
 }

@@ -6,23 +6,19 @@ using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
-using Core.FE.Extensions;
 using Core.FE.Managers.Abstractions.Interfaces;
 using Core.FE.Services.Abstractions.Interfaces;
 using Core.FE.Utilities;
 using Core.FE.XAM.Prism.Extensions;
-using Core.FE.XAM.Prism.Models.Result;
 using Core.FE.XAM.Prism.Services.Abstractions.Interfaces;
 using Core.FE.XAM.Prism.ViewModels.Reactive;
 using Core.Utilities;
 using Core.Utilities.Abstractions.Interfaces;
-using Core.Utilities.Abstractions.Models.Other;
 using PrinoTec.Shared.Enums.OnlineStore;
 using PrinoTec.Shared.Managers.Abstractions.Enums.OnlineStore;
 using PrinoTec.Shared.Managers.Abstractions.Interfaces.OnlineStore;
 using PrinoTec.Shared.Managers.Abstractions.Interfaces;
 using PrinoTec.Shared.Managers.Abstractions.Models;
-using PrinoTec.Shared.Managers.Abstractions.Modules.Api.Headers;
 using PrinoTec.Shared.Resources;
 using DynamicData;
 using ReactiveUI.Fody.Helpers;
@@ -408,6 +404,16 @@ namespace StoreApp.Forms.ViewModels.Pages
         private Task ExecuteLoginUsingGoogleCommand()
         {
             return Task.CompletedTask;
+        }
+
+        private Task ExecuteGoToPasswordResetCommand()
+        {
+            return NavigationService.NavigateAsync("Page_PasswordReset");
+        }
+
+        private Task ExecuteGoToSignUpCommand()
+        {
+            return NavigationService.NavigateAsync("Page_SignUp");
         }
 
         private async Task ExecuteGoToPrinoTecWebsiteCommand()

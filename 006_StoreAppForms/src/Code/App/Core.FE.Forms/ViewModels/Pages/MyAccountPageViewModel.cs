@@ -227,7 +227,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                 userSettings.CommercialCustomerInfo = userInfo.CommercialCustomerInfo;
                 userSettings.CommercialCustomerRequestStatus = (CommercialCustomerRequestStatus?)userInfo.CommercialCustomerRequestStatus;
 
-                await _userSettingsManager.SaveAsync(userSettings).ConfigureAwait(true);
+                await _userSettingsManager.UpdateSettings(userSettings).ConfigureAwait(true);
 
                 if (userInfo.CommercialCustomerInfo?.ActivityType != null)
                     _activityTypesObs.OnNext(await _onlineStoreCustomerService.GetAllActivityTypes().ConfigureAwait(true) ?? Array.Empty<ActivityType>());
@@ -239,28 +239,28 @@ namespace StoreApp.Forms.ViewModels.Pages
 
         private async Task ExecuteRequestCommercialCustomerStatusCommand()
         {
-            long userId = _userSettingsManager.UserSettings.UserId ?? 0;
+            long userId = UserSettings.UserId ?? 0;
 
             ResultDto result = await Task.Run(() => _onlineStoreCustomerService.RequestSwitchToCommercialCustomer(userId))
                 .ConfigureAwait(true);
 
-            if (result.Success == true)
+            if (result.Status == true)
             {
                 UserInfo userInfo = await Task.Run(() => _onlineStoreCustomerService.GetUserInfo(userId))
                     .ConfigureAwait(true);
 
                 // If the customer does not have an id, then the request status is waiting approval.
-                _userSettingsManager.UserSettings.CommercialCustomerRequestStatus = string.IsNullOrWhiteSpace(userInfo.CommercialCustomerId) == true || userInfo.CommercialCustomerId == "0"
+                UserSettings.CommercialCustomerRequestStatus = string.IsNullOrWhiteSpace(userInfo.CommercialCustomerId) == true || userInfo.CommercialCustomerId == "0"
                     ? CommercialCustomerRequestStatus.Waiting
                     : CommercialCustomerRequestStatus.Approved;
 
-                _userSettingsManager.UserSettings.CommercialCustomerId = userInfo.CommercialCustomerId;
-                _userSettingsManager.UserSettings.CommercialCustomerInfo = userInfo.CommercialCustomerInfo;
+                UserSettings.CommercialCustomerId = userInfo.CommercialCustomerId;
+                UserSettings.CommercialCustomerInfo = userInfo.CommercialCustomerInfo;
 
-                await _userSettingsManager.SaveAsync(_userSettingsManager.UserSettings)
+                await _userSettingsManager.UpdateSettings(UserSettings)
                     .ConfigureAwait(true);
 
-                IsCommercialCustomerRequested = GetIsCommercialCustomerRequested(_userSettingsManager.UserSettings);
+                IsCommercialCustomerRequested = GetIsCommercialCustomerRequested(UserSettings);
 
                 await _pageDialogService.DisplayAlertAsync(AppResources._130, AppResources._131, AppResources._55)
                    .ConfigureAwait(true);
