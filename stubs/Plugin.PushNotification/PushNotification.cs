@@ -1,5 +1,5 @@
 // Stand-in for Plugin.PushNotification: settings, events, and the opening of a tapped notification's intent.
-// No Firebase here: no token and no notification arrive; a tapped notification comes as an intent with extras.
+// No Firebase here: no token; a host plays Firebase's part with ReceiveMessage; a tapped notification comes as an intent with extras.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -71,6 +71,10 @@ namespace Plugin.PushNotification
 
         public static void Initialize(Context context, IPushNotificationHandler pushNotificationHandler, bool resetToken) =>
             NotificationHandler = pushNotificationHandler;
+
+        /// <summary>Firebase's part, played by a host: a message arrives while the app runs and OnNotificationReceived gets its data.</summary>
+        public static void ReceiveMessage(IDictionary<string, object> data) =>
+            Instance.OnNotificationReceived?.Invoke(Instance, new PushNotificationDataEventArgs(data));
 
         /// <summary>An intent that carries extras opens a tapped notification: OnNotificationOpened gets the extras as its data.</summary>
         public static void ProcessIntent(Activity activity, Intent intent)

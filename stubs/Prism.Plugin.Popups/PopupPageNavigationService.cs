@@ -58,6 +58,12 @@ namespace Prism.Plugin.Popups
             return base.DoPush(currentPage is PopupPage ? GetTopPageUnderPopups() : currentPage, page, useModalNavigation, animated);
         }
 
+        /// <summary>A popup opened from a flyout page goes on the popup stack; it does not become the flyout's detail.</summary>
+        protected override Task ProcessNavigationForFlyoutPage(FlyoutPage currentPage, string nextSegment, System.Collections.Generic.Queue<string> segments, INavigationParameters parameters, bool? useModalNavigation, bool animated) =>
+            PageUtilities.IsSameOrSubclassOf<PopupPage>(PageNavigationRegistry.GetPageType(UriParsingHelper.GetSegmentName(nextSegment)))
+                ? ProcessNavigationForContentPage(currentPage, nextSegment, segments, parameters, useModalNavigation, animated)
+                : base.ProcessNavigationForFlyoutPage(currentPage, nextSegment, segments, parameters, useModalNavigation, animated);
+
         /// <summary>Absolute navigation starts afresh: the popups are removed and destroyed first.</summary>
         protected override async Task ProcessNavigationForAbsoluteUri(System.Collections.Generic.Queue<string> segments, INavigationParameters parameters, bool? useModalNavigation, bool animated)
         {

@@ -87,7 +87,7 @@ namespace Core.FE.XAM.Prism.Managers
                                                    .ConfigureAwait(false);
 
                 requestMessage.Headers.Remove(AuthorizationHeaderKey);
-                requestMessage.Headers.Add(AuthorizationHeaderKey, session!.Token!);
+                requestMessage.Headers.TryAddWithoutValidation(AuthorizationHeaderKey, session!.Token!); // the token is the e-mail or phone number signed in with, not a "scheme value" pair
 
                 if (!string.IsNullOrWhiteSpace(session.CountryCode))
                 {

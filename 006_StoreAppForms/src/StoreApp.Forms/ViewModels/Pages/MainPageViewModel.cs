@@ -55,6 +55,7 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
     private readonly ISessionManager _sessionManager;
     private readonly IAppVersionChecker _appVersionChecker;
     private readonly ISectionsManager _sectionsManager;
+    private readonly IUserSettingsManager _userSettingsManager;
 
     private readonly BehaviorSubject<UserSession?> _userSessionObs = new(null);
     private readonly BehaviorSubject<UserSettings?> _userSettingsObs = new(null);
@@ -97,7 +98,8 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
         IStorageManager storageManager,
         ISessionManager sessionManager,
         IAppVersionChecker appVersionChecker,
-        ISectionsManager sectionsManager
+        ISectionsManager sectionsManager,
+        IUserSettingsManager userSettingsManager
     ) : base(
         exceptionHandler,
         cultureManager,
@@ -112,6 +114,7 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
         _sessionManager = sessionManager;
         _appVersionChecker = appVersionChecker;
         _sectionsManager = sectionsManager;
+        _userSettingsManager = userSettingsManager;
 
         _isLoggedInOaph = _userSessionObs.Select(userSession => userSession is { IsAnonymous: false })
             .ToProperty(this, nameof(IsLoggedIn), deferSubscription: DeferReactiveSubs)
@@ -392,6 +395,7 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
     public void OnNavigatedTo(INavigationParameters parameters)
     {
         _sessionManager.GetCurrentSession().ToObservable().Subscribe(_userSessionObs.OnNext, ExceptionHandler.Handle);
+        _userSettingsManager.GetSettings().ToObservable().Subscribe(_userSettingsObs.OnNext, ExceptionHandler.Handle);
         if (_isInitialized)
             return;
         _isInitialized = true;
