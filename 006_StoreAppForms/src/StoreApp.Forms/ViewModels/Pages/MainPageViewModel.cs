@@ -55,6 +55,7 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
     private readonly ISessionManager _sessionManager;
     private readonly IAppVersionChecker _appVersionChecker;
     private readonly ISectionsManager _sectionsManager;
+    private readonly IUserSettingsManager _userSettingsManager;
 
     private readonly BehaviorSubject<UserSession?> _userSessionObs = new(null);
     private readonly BehaviorSubject<UserSettings?> _userSettingsObs = new(null);
@@ -97,7 +98,8 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
         IStorageManager storageManager,
         ISessionManager sessionManager,
         IAppVersionChecker appVersionChecker,
-        ISectionsManager sectionsManager
+        ISectionsManager sectionsManager,
+        IUserSettingsManager userSettingsManager
     ) : base(
         exceptionHandler,
         cultureManager,
@@ -112,6 +114,7 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
         _sessionManager = sessionManager;
         _appVersionChecker = appVersionChecker;
         _sectionsManager = sectionsManager;
+        _userSettingsManager = userSettingsManager;
 
         _isLoggedInOaph = _userSessionObs.Select(userSession => userSession is { IsAnonymous: false })
             .ToProperty(this, nameof(IsLoggedIn), deferSubscription: DeferReactiveSubs)
@@ -172,7 +175,7 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
                     if (_isAlreadyChecked)
                     {
                         await Task.Delay(1000).ConfigureAwait(true);
-                        await _popUpService.ShowResultPopUpAsync<bool?>("PopUp_LatestAppVersion", null).ConfigureAwait(true);
+                        await _popUpService.ShowResultPopUpAsync<bool?>("PopUp_UpdateChoiceSelector", new NavigationParameters { { "AppUpdateStatus", appUpdateCheckStatus } }).ConfigureAwait(true);
                     }
 
                     break;
@@ -180,10 +183,7 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
             case AppUpdateStatus.OptionalUpdate:
                 {
                     await Task.Delay(1000).ConfigureAwait(true);
-                    if ((bool?)await _popUpService.ShowResultPopUpAsync<OpenPlayStorePopUpViewModel, bool?>("PopUp_NewAppVersion_Optional", new OpenPlayStorePopUpViewModel
-                    {
-                        AppPackageName = PrinoTec.Shared.Extensions.CustomizationOptionsExtensions.AppId
-                    }).ConfigureAwait(true) == true)
+                    if (await _popUpService.ShowResultPopUpAsync<bool?>("PopUp_UpdateChoiceSelector", new NavigationParameters { { "AppUpdateStatus", appUpdateCheckStatus } }).ConfigureAwait(true) == true)
                     {
                         await NavigationService.NavigateToPlayStoreForApp(PrinoTec.Shared.Extensions.CustomizationOptionsExtensions.AppId).ConfigureAwait(true);
                     }
@@ -193,10 +193,7 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
             case AppUpdateStatus.RequiredUpdate:
                 {
                     await Task.Delay(1000).ConfigureAwait(true);
-                    var popUpResult = await _popUpService.ShowResultPopUpAsync<OpenPlayStorePopUpViewModel, bool?>("PopUp_NewAppVersion_Required", new OpenPlayStorePopUpViewModel
-                    {
-                        AppPackageName = PrinoTec.Shared.Extensions.CustomizationOptionsExtensions.AppId
-                    }).ConfigureAwait(true);
+                    var popUpResult = await _popUpService.ShowResultPopUpAsync<bool?>("PopUp_UpdateChoiceSelector", new NavigationParameters { { "AppUpdateStatus", appUpdateCheckStatus } }).ConfigureAwait(true);
                     if (popUpResult == true)
                     {
                         await NavigationService.NavigateToPlayStoreForApp(PrinoTec.Shared.Extensions.CustomizationOptionsExtensions.AppId).ConfigureAwait(true);
@@ -209,10 +206,7 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
                     if (_isAlreadyChecked)
                     {
                         await Task.Delay(1000).ConfigureAwait(true);
-                        await _popUpService.ShowResultPopUpAsync<OpenPlayStorePopUpViewModel, bool?>("PopUp_CantCheckForNewAppVersion", new OpenPlayStorePopUpViewModel
-                        {
-                            AppPackageName = PrinoTec.Shared.Extensions.CustomizationOptionsExtensions.AppId
-                        }).ConfigureAwait(true);
+                        await _popUpService.ShowResultPopUpAsync<bool?>("PopUp_UpdateChoiceSelector", new NavigationParameters { { "AppUpdateStatus", appUpdateCheckStatus } }).ConfigureAwait(true);
                     }
 
                     break;
@@ -413,6 +407,7 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
     public void OnNavigatedTo(INavigationParameters parameters)
     {
         _sessionManager.GetCurrentSession().ToObservable().Subscribe(_userSessionObs.OnNext, ExceptionHandler.Handle);
+        _userSettingsManager.GetSettings().ToObservable().Subscribe(_userSettingsObs.OnNext, ExceptionHandler.Handle);
         if (_isInitialized)
             return;
         _isInitialized = true;
