@@ -12,6 +12,8 @@ using PrinoTec.Shared.Managers.Abstractions.Interfaces.OnlineStore;
 using ReactiveUI;
 using StoreApp.Forms.Extensions;
 using StoreApp.Forms.ViewModels.Pages;
+using StoreApp.Forms.ViewModels.PopUps;
+using StoreApp.Forms.ViewModels.ResultPages;
 using StoreApp.Forms.Views.Pages;
 using StoreApp.Tests.App;
 using Xunit;
@@ -58,6 +60,8 @@ namespace StoreApp.Tests.Jobs
                 user.PhoneNumber = withPhone ? $"0102{user.Id:D7}" : null;
                 store.Users.Add(user);
             }
+            if (!verified)
+                (user.Code, user.CodeTo, user.CodeExpires) = ("111111", user.PhoneNumber ?? user.Email, DateTime.Now.AddMinutes(2));
             return user;
         }
 
@@ -136,5 +140,123 @@ namespace StoreApp.Tests.Jobs
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage is HomePage);
             Assert.True((await Resolve<Session>().GetCurrentSession()).IsAnonymous);
         }
-    }
+    
+        /// <summary>Signs an account in by its e-mail; it needs its code validated, so the validation page opens.</summary>
+        private async Task<(Task Login, IdentifierValidationResultPageViewModel Validation)> SignInUnverified(User user)
+        {
+            var signIn = await OpenSignIn();
+            signIn.PhoneNumberOrEmail = user.Email;
+            signIn.Password = user.Password;
+            var login = signIn.LoginCommand.Execute().ToTask();
+            return (login, await On<IdentifierValidationResultPageViewModel>());
+        }
+
+        [Theory]
+        [InlineData(true, IdentifierValidationResultPageMode.PhoneNumberValidation)]
+        [InlineData(false, IdentifierValidationResultPageMode.EmailValidation)]
+        public async Task Code_validation_after_sign_in_by_e_mail_validates_the_accounts_phone_or_e_mail(bool withPhone, IdentifierValidationResultPageMode mode)
+        {
+            var user = NewUser("unverified", verified: false, withPhone);
+            var (login, validation) = await SignInUnverified(user);
+            Assert.Equal(mode, validation.PageMode);
+
+            validation.Code = "000000";
+            Assert.Contains(Res._97, await Output(() => validation.ValidateCodeCommand.Execute().ToTask()));
+            if (withPhone)
+                await AppFixture.WaitUntil(() => !validation.ResendEnabled); // the countdown runs: no resend yet
+            else
+            {
+                await validation.ResendCodeCommand.Execute();
+                Assert.NotEqual("111111", user.Code);
+            }
+            validation.Code = _app.Server.Store.LastCode(user.Email);
+            await validation.ValidateCodeCommand.Execute();
+            await login;
+
+            var settings = await Resolve<IUserSettingsManager>().GetSettings();
+            Assert.Equal((withPhone, !withPhone), (settings.IsPhoneNumberVerified, settings.IsEmailVerified));
+            Assert.True(user.Verified);
+            await AppFixture.WaitUntil(() => AppFixture.CurrentPage is HomePage);
+            await Reset();
+        }
+
+        [Fact]
+        public async Task Change_phone_during_validation_sends_the_new_number_and_validates_it()
+        {
+            var user = NewUser("newphone", verified: false);
+            var (login, validation) = await SignInUnverified(user);
+            var countdown = validation.RemainingTime;
+
+            var changing = validation.GoToChangePhoneNumberCommand.Execute().ToTask();
+            var popUp = await On<ChangePhoneNumberPopUpViewModel>();
+            popUp.PhoneNumber = "01099999" + user.Id.ToString()[1..];
+            await popUp.ChangePhoneNumberCommand.Execute();
+            await changing;
+
+            Assert.Equal(user.PhoneNumber, validation.PhoneNumber);
+            Assert.Equal(popUp.ParsedPhoneNumber, user.PhoneNumber);
+            Assert.NotSame(countdown, validation.RemainingTime); // the countdown restarts
+            validation.Code = _app.Server.Store.LastCode(user.PhoneNumber);
+            await validation.ValidateCodeCommand.Execute();
+            await login;
+            Assert.True(user.Verified);
+            Assert.Equal(user.PhoneNumber, (await Resolve<IUserSettingsManager>().GetSettings()).PhoneNumber);
+            await Reset();
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public async Task Password_reset_by_phone_or_e_mail_validates_the_code_sets_the_new_password_and_fills_in_the_user_name(bool byPhone)
+        {
+            var user = NewUser("forgetful", verified: true);
+            var signIn = await OpenSignIn();
+            await signIn.GoToPasswordResetCommand.Execute();
+            var reset = await On<PasswordResetPageViewModel>();
+            reset.PhoneNumberOrEmail = byPhone ? user.PhoneNumber : user.Email;
+            var resetting = reset.ResetPasswordCommand.Execute().ToTask();
+
+            var validation = await On<IdentifierValidationResultPageViewModel>();
+            Assert.Equal(byPhone ? IdentifierValidationResultPageMode.PhoneNumberValidationFromForgetPassword : IdentifierValidationResultPageMode.EmailValidationFromForgetPassword, validation.PageMode);
+            validation.Code = _app.Server.Store.LastCode(user.Email);
+            await validation.ValidateCodeCommand.Execute();
+
+            var change = await On<ChangePasswordResultPageViewModel>();
+            Assert.Equal(ChangePasswordResultPageMode.Reset, change.PageMode);
+            change.NewPassword = change.NewPasswordConfirm = "Renewed@1";
+            await change.ResetPasswordCommand.Execute();
+            await resetting;
+
+            Assert.Same(signIn, await On<SignInPageViewModel>());
+            Assert.Equal(reset.ParsedPhoneNumber ?? user.Email, signIn.PhoneNumberOrEmail);
+            Assert.Equal("Renewed@1", user.Password);
+            await Reset();
+        }
+
+        [Fact]
+        public async Task Change_password_refuses_a_wrong_old_password_and_makes_the_new_one_sign_in()
+        {
+            var user = NewUser("changer", verified: true);
+            var signIn = await OpenSignIn();
+            (signIn.PhoneNumberOrEmail, signIn.Password) = (user.Email, user.Password);
+            await signIn.LoginCommand.Execute();
+            // as the side menu does for a signed-in user (its GoToMyAccountCommand does not know the user's settings yet)
+            await Prism.Navigation.Xaml.Navigation.GetNavigationService(AppFixture.MainPage).NavigateAsync("NavigationPage/Page_MyAccount");
+            await On<MyAccountPageViewModel>();
+            // as My account's GoToChangePasswordCommand does, with the page's pop-up service
+            var changing = new global::Core.FE.XAM.Prism.Services.PrismRgPopUpService(AppFixture.NavigationService).ShowResultPopUpAsync<(bool, string)?>("ResultPage_ChangePassword", new Prism.Navigation.NavigationParameters { { "IsForgetPassword", false } });
+            var change = await On<ChangePasswordResultPageViewModel>();
+            Assert.Equal(ChangePasswordResultPageMode.Change, change.PageMode);
+            (change.OldPassword, change.NewPassword, change.NewPasswordConfirm) = ("Wrong@12", "Changed@1", "Changed@1");
+            Assert.Contains(Res.OldPasswordIsIvalid, await Output(() => change.ResetPasswordCommand.Execute().ToTask()));
+            change.OldPassword = user.Password;
+            await change.ResetPasswordCommand.Execute();
+            await changing;
+
+            Assert.Equal("Changed@1", user.Password);
+            await Reset();
+            Assert.Equal(PrinoTec.Shared.Managers.Abstractions.Enums.OnlineStore.LoginStatus.LoggedIn, await Resolve<ILoginManager>().Login(user.Email, null!, "Changed@1"));
+            await Reset();
+        }
+}
 }

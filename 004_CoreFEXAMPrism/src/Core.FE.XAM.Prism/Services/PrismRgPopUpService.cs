@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Core.FE.XAM.Pages.Abstractions.Interfaces;
 using Core.FE.XAM.Prism.Services.Abstractions.Interfaces;
@@ -22,13 +23,17 @@ namespace Core.FE.XAM.Prism.Services
 
         private readonly INavigationService _navigationService;
 
+        // a dismissed result page's going back, which its opener awaits before it goes on (and navigates again)
+        private static readonly ConditionalWeakTable<object, Task> Closing = new ConditionalWeakTable<object, Task>();
+
         public PrismRgPopUpService(INavigationService navigationService) => _navigationService = navigationService ?? throw new ArgumentNullException(nameof(navigationService));
 
         public async Task<TResult> ShowResultPopUpAsync<TResult>(string name, INavigationParameters parameters = null)
         {
-            var taskCompletionSource = new TaskCompletionSource<TResult>();
+            var taskCompletionSource = new TaskCompletionSource<TResult>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var dismissToken = new DismissToken<TResult>(taskCompletionSource);
             parameters ??= new NavigationParameters();
-            parameters.Add(DismissTokenKey, new DismissToken<TResult>(taskCompletionSource));
+            parameters.Add(DismissTokenKey, dismissToken);
 
             var result = await _navigationService.NavigateAsync(name, parameters).ConfigureAwait(true);
             if (!(result.Exception is null))
@@ -36,7 +41,13 @@ namespace Core.FE.XAM.Prism.Services
                 throw result.Exception;
             }
 
-            return await taskCompletionSource.Task.ConfigureAwait(true);
+            var dismissResult = await taskCompletionSource.Task.ConfigureAwait(true);
+            if (Closing.TryGetValue(dismissToken, out var closing))
+            {
+                await closing.ConfigureAwait(true);
+            }
+
+            return dismissResult;
         }
 
         public Task<TResult> ShowResultPopUpAsync<TParameter, TResult>(string name, TParameter parameter) =>
@@ -79,11 +90,24 @@ namespace Core.FE.XAM.Prism.Services
                 return;
             }
 
+            var closed = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            if (!isAlreadyDismissing)
+            {
+                Closing.AddOrUpdate(dismissToken, closed.Task);
+            }
+
             dismissToken.SetResult(result);
 
             if (!isAlreadyDismissing)
             {
-                await _navigationService.GoBackAsync(new NavigationParameters { { IsDismissingKey, true } }).ConfigureAwait(true);
+                try
+                {
+                    await _navigationService.GoBackAsync(new NavigationParameters { { IsDismissingKey, true } }).ConfigureAwait(true);
+                }
+                finally
+                {
+                    closed.SetResult(true);
+                }
             }
         }
 
