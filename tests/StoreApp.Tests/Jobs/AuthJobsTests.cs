@@ -258,5 +258,21 @@ namespace StoreApp.Tests.Jobs
             Assert.Equal(PrinoTec.Shared.Managers.Abstractions.Enums.OnlineStore.LoginStatus.LoggedIn, await Resolve<ILoginManager>().Login(user.Email, null!, "Changed@1"));
             await Reset();
         }
+
+        [Fact]
+        public async Task Sign_up_opens_from_sign_in_with_the_servers_verified_field_and_goes_back_with_the_user_name()
+        {
+            var signIn = await OpenSignIn();
+            await signIn.GoToSignUpCommand.Execute();
+            var signUp = await On<SignUpPageViewModel>();
+            await AppFixture.WaitUntil(() => signUp.VerifiedField is not null);
+            Assert.Equal(PrinoTec.Shared.Enums.OnlineStore.VerifiedField.Phone, signUp.VerifiedField); // the server's 03004
+
+            (signUp.PhoneNumber, signUp.Password) = ("01055500011", "Secret@1");
+            await signUp.GoToLoginCommand.Execute();
+            Assert.Same(signIn, await On<SignInPageViewModel>());
+            Assert.Equal((signUp.ParsedPhoneNumber, "Secret@1"), (signIn.PhoneNumberOrEmail, signIn.Password));
+            await Reset();
+        }
 }
 }
