@@ -2,6 +2,7 @@ using PrinoTec.Shared.Enums;
 using PrinoTec.Shared.Managers.Abstractions.Models;
 using PrinoTec.Shared.Models.Inventory.OnlineStore;
 using PrinoTec.Shared.Models.Profile.OnlineStore;
+using System.Reactive.Linq;
 using Xunit;
 
 namespace StoreApp.Tests.Shared
@@ -23,7 +24,8 @@ namespace StoreApp.Tests.Shared
             Assert.Equal(line.SelectedUnit, copy.SelectedUnit);
             Assert.NotSame(line.SelectedUnit, copy.SelectedUnit);
             Assert.NotSame(line.Units![1], copy.Units![1]);
-            Assert.Equal((line.Code, line.PriceForSelectedUnit), (copy.Code, copy.PriceForSelectedUnit));
+            // the price properties follow on RxApp's main-thread scheduler, which the running app owns: read the price streams
+            Assert.Equal((line.Code, line.PriceForSelectedUnitObs.FirstAsync().Wait()), (copy.Code, copy.PriceForSelectedUnitObs.FirstAsync().Wait()));
         }
 
         [Fact]
