@@ -132,3 +132,98 @@ namespace StoreApp.Tests.Jobs
         }
     }
 }
+
+namespace StoreApp.Tests.Jobs
+{
+    public sealed partial class CatalogueJobsTests
+    {
+        /// <summary>The results of the group G1 (beverages) as home's category opens them.</summary>
+        private static async Task<ResultBarePageViewModel> G1Results()
+        {
+            await MainPage();
+            await AppFixture.NavigationService.NavigateAsync("Page_Result2", new Prism.Navigation.NavigationParameters
+            {
+                { "SectionId", 2L }, { "CategoryType", PrinoTec.Shared.Enums.CategoryType.Group }, { "CategoryCode", "G1" }
+            });
+            return await Shown<ResultBarePageViewModel>(vm => vm.Results.Count == 5 && vm.CanFilter && vm.HasCategories);
+        }
+
+        /// <summary>Starts a command that opens a popup and hands back the popup's view model and the command's end.</summary>
+        private static async Task<(T Popup, Task Closed)> Popup<T>(IObservable<System.Reactive.Unit> opening)
+        {
+            var closed = opening.ToTask();
+            return (await Shown<T>(), closed);
+        }
+
+        private static string[] Codes(ResultBarePageViewModel results) => results.Results.Select(r => r.Code).ToArray();
+
+        [Fact]
+        public async Task Results_narrow_by_category_chip_and_by_filters_until_cleared()
+        {
+            var results = await G1Results();
+            await results.CategorySelectedCommandCommand.Execute(results.Categories.Single(c => c.Id == "C1")).ToTask();
+            await AppFixture.WaitUntil(() => Codes(results).OrderBy(c => c).SequenceEqual(new[] { "I03", "I04" }));
+            await results.CategorySelectedCommandCommand.Execute(null).ToTask();
+
+            var (filters, closed) = await Popup<FiltersSelectorPopUpViewModel>(results.OpenFilterCommand.Execute());
+            var nile = filters.AllFilterGroups.SelectMany(g => g).Single(f => f.Value == "B1");
+            nile.IsSelected = true;
+            await filters.SelectedFilterChangedCommand.Execute(nile).ToTask();
+            await filters.ApplyFiltersCommand.Execute().ToTask();
+            await closed;
+            await AppFixture.WaitUntil(() => Codes(results).OrderBy(c => c).SequenceEqual(new[] { "I01", "I03", "I05" }));
+
+            (filters, closed) = await Popup<FiltersSelectorPopUpViewModel>(results.OpenFilterCommand.Execute());
+            await AppFixture.WaitUntil(() => filters.AllFilterGroups.SelectMany(g => g).Single(f => f.Value == "B1").IsSelected);
+            await filters.ClearFiltersCommand.Execute().ToTask();
+            await closed;
+            await AppFixture.WaitUntil(() => results.Results.Count == 5);
+            await MainPage();
+        }
+
+        [Theory] // S17: two filters with one label in different groups both apply
+        [InlineData("B1", "I01 I03 I05")]
+        [InlineData("B2", "I02 I04")]
+        [InlineData("B1 B2", "I01 I02 I03 I04 I05")]
+        public async Task Filters_match_items_by_type_and_value_even_under_one_label(string brands, string codes)
+        {
+            var categories = _app.Server.Store.Catalogue.Categories;
+            var delta = categories.FindIndex(c => c.Code == "B2");
+            var original = categories[delta];
+            categories[delta] = original with { Name = categories.Single(c => c.Code == "B1").Name };
+            try
+            {
+                var results = await G1Results();
+                var (filters, closed) = await Popup<FiltersSelectorPopUpViewModel>(results.OpenFilterCommand.Execute());
+                foreach (var filter in filters.AllFilterGroups.SelectMany(g => g).Where(f => brands.Contains(f.Value)))
+                {
+                    filter.IsSelected = true;
+                    await filters.SelectedFilterChangedCommand.Execute(filter).ToTask();
+                }
+                await filters.ApplyFiltersCommand.Execute().ToTask();
+                await closed;
+                await AppFixture.WaitUntil(() => string.Join(" ", Codes(results).OrderBy(c => c)) == codes);
+            }
+            finally
+            {
+                categories[delta] = original;
+            }
+            await MainPage();
+        }
+
+        [Theory]
+        [InlineData(ResultBarePageViewModel.SortingType.PriceLowToHigh, "I01 I05 I02 I03 I04")]
+        [InlineData(ResultBarePageViewModel.SortingType.PriceHighToLow, "I04 I03 I02 I05 I01")]
+        [InlineData(ResultBarePageViewModel.SortingType.Name, null)]
+        public async Task Results_sort_by_price_up_price_down_and_name(ResultBarePageViewModel.SortingType sort, string codes)
+        {
+            var results = await G1Results();
+            var (choices, closed) = await Popup<GenericChoiceSelectorPopUpViewModel>(results.OpenSortCommand.Execute());
+            await choices.SelectedItemChangedCommand.Execute(choices.Items.Single(i => Equals(i.Data, sort))).ToTask();
+            await closed;
+            codes ??= string.Join(" ", _app.Server.Store.ItemsOf(2, "G1", 0).OrderBy(i => i.Name, System.Collections.Generic.Comparer<string>.Default).Select(i => i.Code));
+            await AppFixture.WaitUntil(() => string.Join(" ", Codes(results)) == codes);
+            await MainPage();
+        }
+    }
+}

@@ -12,7 +12,7 @@ namespace StoreApp.Forms.Models
 
         internal FilterGroup(string filterName, IEnumerable<FilterDto> filters)
         {
-            this._filters = filters;
+            this._filters = new List<FilterDto>(filters);
             this.FilterName = filterName;
         }
 
