@@ -227,3 +227,83 @@ namespace StoreApp.Tests.Jobs
         }
     }
 }
+
+namespace StoreApp.Tests.Jobs
+{
+    public sealed partial class CatalogueJobsTests
+    {
+        private static async Task<ItemDetailsViewModel> Details(string code)
+        {
+            await MainPage();
+            await AppFixture.NavigationService.NavigateAsync("Page_ItemDetails", new Prism.Navigation.NavigationParameters { { "ItemCode", code } });
+            return await Shown<ItemDetailsViewModel>(vm => vm.Item != null && vm.Balance is { Length: > 0 });
+        }
+
+        /// <summary>Adds through the quantity popup; returns the popup as it was offered.</summary>
+        private static async Task<(CartQuantitySelectorPopUpViewModel Popup, int? OfferedUnit, double? OfferedQuantity)> AddToCart(ItemDetailsViewModel details, int unitCode, double quantity)
+        {
+            var (popup, closed) = await Popup<CartQuantitySelectorPopUpViewModel>(details.AddToCartCommand.Execute());
+            await AppFixture.WaitUntil(() => popup.Units.Count == details.Item.Units.Count);
+            var offered = (popup.SelectedUnit?.Code, popup.SelectedQuantity);
+            Assert.Equal(offered.Code is not null, await popup.AddToCartCommand.CanExecute.FirstAsync()); // Add only for a valid choice
+            popup.SelectedUnit = popup.Units.Single(u => u.Unit.Code == unitCode).Unit;
+            popup.SelectedQuantity = quantity;
+            await AppFixture.WaitUntil(() => popup.AddToCartCommand.CanExecute.FirstAsync().Wait());
+            await popup.AddToCartCommand.Execute().ToTask();
+            await closed;
+            return (popup, offered.Code, offered.SelectedQuantity);
+        }
+
+        [Fact]
+        public async Task Item_details_show_the_item_and_add_to_cart_in_the_chosen_unit_and_quantity()
+        {
+            var details = await Details("I01");
+            var item = _app.Server.Store.Find(1, "I01");
+            Assert.Equal(item.EName, details.Item.EnglishName);
+            // the balance policy (02001 = 1) shows the quantity in the displayed unit, in the culture's digits
+            await AppFixture.WaitUntil(() => details.Balance.EndsWith(" Bottle", StringComparison.Ordinal));
+            Assert.Equal("240", string.Concat(details.Balance.Where(char.IsDigit).Select(c => char.GetNumericValue(c))));
+            await AppFixture.WaitUntil(() => details.IsCartViewBottom && !details.IsCartViewTop); // S1
+            var cart = ContainerLocator.Container.Resolve<ICartManager>();
+
+            var added = await AddToCart(details, 2, 2);
+            Assert.Equal(new[] { 1, 2 }, added.Popup.Units.Select(u => u.Unit.Code));
+            Assert.Null(added.OfferedUnit);
+            var line = Assert.Single(await cart.GetAll());
+            Assert.Equal((2, 2.0), (line.SelectedUnitCode, line.SelectedQuantity));
+
+            added = await AddToCart(details, 2, 3); // the same item and unit again: offered as the cart holds it, its quantity changes
+            Assert.Equal((2, 2.0), (added.OfferedUnit, added.OfferedQuantity));
+            line = Assert.Single(await cart.GetAll());
+            Assert.Equal(3.0, line.SelectedQuantity);
+            await AppFixture.WaitUntil(() => details.CartHasItems && details.CartTotalPrice == 3 * 55);
+            await MainPage();
+        }
+
+        [Theory] // S2: an item in the cart in two units counts twice, on every page that shows the cart total
+        [InlineData("Page_ItemDetails")]
+        [InlineData("Page_Result2")]
+        [InlineData("Page_Home")]
+        public async Task Cart_totals_count_each_item_in_each_unit(string page)
+        {
+            await MainPage();
+            var cart = ContainerLocator.Container.Resolve<ICartManager>();
+            var water = await ContainerLocator.Container.Resolve<ISectionsManager>().GetItemByCode("I01");
+            await cart.AddItem(water, 1, 3);
+            await cart.AddItem(water, 2, 2);
+            const double expected = 3 * 5 + 2 * 55;
+            if (page == "Page_Home")
+            {
+                var home = await Shown<HomePageViewModel>();
+                await AppFixture.WaitUntil(() => home.CartHasItems && home.CartTotalPrice == expected);
+            }
+            else
+            {
+                await AppFixture.NavigationService.NavigateAsync(page, new Prism.Navigation.NavigationParameters { { "ItemCode", "I01" }, { "SearchQuery", "water" } });
+                var total = await Shown<StoreApp.Forms.ViewModels.Abstractions.Interfaces.ICartTotalViewModel>();
+                await AppFixture.WaitUntil(() => total.CartHasItems && total.CartTotalPrice == expected);
+            }
+            await MainPage();
+        }
+    }
+}

@@ -232,7 +232,7 @@ namespace PrinoTec.Shared.Managers.OnlineStore
                 return ([], []);
 
             // Load the server items
-            var serverItems = (await this._cartItemsService.GetItemsByCodes(allCurrentItems.Select(x => x.Code).ToArray()).ConfigureAwait(false))?.OfType<ItemDef>().ToArray();
+            var serverItems = (await this._cartItemsService.GetItemsByCodes(allCurrentItems.Select(x => x.Code).Distinct().ToArray()).ConfigureAwait(false))?.OfType<ItemDef>().ToArray();
             if (serverItems == null || serverItems.Length == 0)
                 return ([], []);
 
