@@ -307,3 +307,38 @@ namespace StoreApp.Tests.Jobs
         }
     }
 }
+
+namespace StoreApp.Tests.Jobs
+{
+    public sealed partial class CatalogueJobsTests
+    {
+        [Fact(Skip = "signed in, the item's page does not load (sign-in chain of issue 9): run again once jobs-auth is merged")]
+        public async Task Favourites_of_the_signed_in_user_are_listed_opened_and_removed()
+        {
+            var login = ContainerLocator.Container.Resolve<PrinoTec.Shared.Managers.Abstractions.Interfaces.ILoginManager>();
+            var demo = _app.Server.Store.UserOf("demo@store.example");
+            await login.Login(demo.Email, null, demo.Password);
+            try
+            {
+                var details = await Details("I06");
+                await details.ToggleFavoriteStatusCommand.Execute().ToTask();
+                Assert.Contains("I06", demo.Favorites);
+
+                var menu = await MainPage();
+                await menu.GoToFavoritesCommand.Execute().ToTask();
+                var favorites = await Shown<FavoritesPageViewModel>(vm => vm.Favorites.Any(f => f.Code == "I06"));
+                await favorites.OpenFavoriteItemDetailsCommand.Execute(favorites.Favorites.Single(f => f.Code == "I06")).ToTask();
+                Assert.Equal("I06", (await Shown<ItemDetailsViewModel>(vm => vm.Item != null)).Item.Code);
+                await AppFixture.NavigationService.GoBackAsync();
+                await favorites.DeleteFavoriteItemDetailsCommand.Execute(favorites.Favorites.Single(f => f.Code == "I06")).ToTask();
+                Assert.DoesNotContain("I06", demo.Favorites);
+                await AppFixture.WaitUntil(() => favorites.Favorites.Count == 0);
+            }
+            finally
+            {
+                await login.LogoutUsingId(demo.Id.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                await MainPage();
+            }
+        }
+    }
+}
