@@ -132,3 +132,213 @@ namespace StoreApp.Tests.Jobs
         }
     }
 }
+
+namespace StoreApp.Tests.Jobs
+{
+    public sealed partial class CatalogueJobsTests
+    {
+        /// <summary>The results of the group G1 (beverages) as home's category opens them.</summary>
+        private static async Task<ResultBarePageViewModel> G1Results()
+        {
+            await MainPage();
+            await AppFixture.NavigationService.NavigateAsync("Page_Result2", new Prism.Navigation.NavigationParameters
+            {
+                { "SectionId", 2L }, { "CategoryType", PrinoTec.Shared.Enums.CategoryType.Group }, { "CategoryCode", "G1" }
+            });
+            return await Shown<ResultBarePageViewModel>(vm => vm.Results.Count == 5 && vm.CanFilter && vm.HasCategories);
+        }
+
+        /// <summary>Starts a command that opens a popup and hands back the popup's view model and the command's end.</summary>
+        private static async Task<(T Popup, Task Closed)> Popup<T>(IObservable<System.Reactive.Unit> opening)
+        {
+            var closed = opening.ToTask();
+            return (await Shown<T>(), closed);
+        }
+
+        private static string[] Codes(ResultBarePageViewModel results) => results.Results.Select(r => r.Code).ToArray();
+
+        [Fact]
+        public async Task Results_narrow_by_category_chip_and_by_filters_until_cleared()
+        {
+            var results = await G1Results();
+            await results.CategorySelectedCommandCommand.Execute(results.Categories.Single(c => c.Id == "C1")).ToTask();
+            await AppFixture.WaitUntil(() => Codes(results).OrderBy(c => c).SequenceEqual(new[] { "I03", "I04" }));
+            await results.CategorySelectedCommandCommand.Execute(null).ToTask();
+
+            var (filters, closed) = await Popup<FiltersSelectorPopUpViewModel>(results.OpenFilterCommand.Execute());
+            var nile = filters.AllFilterGroups.SelectMany(g => g).Single(f => f.Value == "B1");
+            nile.IsSelected = true;
+            await filters.SelectedFilterChangedCommand.Execute(nile).ToTask();
+            await filters.ApplyFiltersCommand.Execute().ToTask();
+            await closed;
+            await AppFixture.WaitUntil(() => Codes(results).OrderBy(c => c).SequenceEqual(new[] { "I01", "I03", "I05" }));
+
+            (filters, closed) = await Popup<FiltersSelectorPopUpViewModel>(results.OpenFilterCommand.Execute());
+            await AppFixture.WaitUntil(() => filters.AllFilterGroups.SelectMany(g => g).Single(f => f.Value == "B1").IsSelected);
+            await filters.ClearFiltersCommand.Execute().ToTask();
+            await closed;
+            await AppFixture.WaitUntil(() => results.Results.Count == 5);
+            await MainPage();
+        }
+
+        [Theory] // S17: two filters with one label in different groups both apply
+        [InlineData("B1", "I01 I03 I05")]
+        [InlineData("B2", "I02 I04")]
+        [InlineData("B1 B2", "I01 I02 I03 I04 I05")]
+        public async Task Filters_match_items_by_type_and_value_even_under_one_label(string brands, string codes)
+        {
+            var categories = _app.Server.Store.Catalogue.Categories;
+            var delta = categories.FindIndex(c => c.Code == "B2");
+            var original = categories[delta];
+            categories[delta] = original with { Name = categories.Single(c => c.Code == "B1").Name };
+            try
+            {
+                var results = await G1Results();
+                var (filters, closed) = await Popup<FiltersSelectorPopUpViewModel>(results.OpenFilterCommand.Execute());
+                foreach (var filter in filters.AllFilterGroups.SelectMany(g => g).Where(f => brands.Contains(f.Value)))
+                {
+                    filter.IsSelected = true;
+                    await filters.SelectedFilterChangedCommand.Execute(filter).ToTask();
+                }
+                await filters.ApplyFiltersCommand.Execute().ToTask();
+                await closed;
+                await AppFixture.WaitUntil(() => string.Join(" ", Codes(results).OrderBy(c => c)) == codes);
+            }
+            finally
+            {
+                categories[delta] = original;
+            }
+            await MainPage();
+        }
+
+        [Theory]
+        [InlineData(ResultBarePageViewModel.SortingType.PriceLowToHigh, "I01 I05 I02 I03 I04")]
+        [InlineData(ResultBarePageViewModel.SortingType.PriceHighToLow, "I04 I03 I02 I05 I01")]
+        [InlineData(ResultBarePageViewModel.SortingType.Name, null)]
+        public async Task Results_sort_by_price_up_price_down_and_name(ResultBarePageViewModel.SortingType sort, string codes)
+        {
+            var results = await G1Results();
+            var (choices, closed) = await Popup<GenericChoiceSelectorPopUpViewModel>(results.OpenSortCommand.Execute());
+            await choices.SelectedItemChangedCommand.Execute(choices.Items.Single(i => Equals(i.Data, sort))).ToTask();
+            await closed;
+            codes ??= string.Join(" ", _app.Server.Store.ItemsOf(2, "G1", 0).OrderBy(i => i.Name, System.Collections.Generic.Comparer<string>.Default).Select(i => i.Code));
+            await AppFixture.WaitUntil(() => string.Join(" ", Codes(results)) == codes);
+            await MainPage();
+        }
+    }
+}
+
+namespace StoreApp.Tests.Jobs
+{
+    public sealed partial class CatalogueJobsTests
+    {
+        private static async Task<ItemDetailsViewModel> Details(string code)
+        {
+            await MainPage();
+            await AppFixture.NavigationService.NavigateAsync("Page_ItemDetails", new Prism.Navigation.NavigationParameters { { "ItemCode", code } });
+            return await Shown<ItemDetailsViewModel>(vm => vm.Item != null && vm.Balance is { Length: > 0 });
+        }
+
+        /// <summary>Adds through the quantity popup; returns the popup as it was offered.</summary>
+        private static async Task<(CartQuantitySelectorPopUpViewModel Popup, int? OfferedUnit, double? OfferedQuantity)> AddToCart(ItemDetailsViewModel details, int unitCode, double quantity)
+        {
+            var (popup, closed) = await Popup<CartQuantitySelectorPopUpViewModel>(details.AddToCartCommand.Execute());
+            await AppFixture.WaitUntil(() => popup.Units.Count == details.Item.Units.Count);
+            var offered = (popup.SelectedUnit?.Code, popup.SelectedQuantity);
+            Assert.Equal(offered.Code is not null, await popup.AddToCartCommand.CanExecute.FirstAsync()); // Add only for a valid choice
+            popup.SelectedUnit = popup.Units.Single(u => u.Unit.Code == unitCode).Unit;
+            popup.SelectedQuantity = quantity;
+            await AppFixture.WaitUntil(() => popup.AddToCartCommand.CanExecute.FirstAsync().Wait());
+            await popup.AddToCartCommand.Execute().ToTask();
+            await closed;
+            return (popup, offered.Code, offered.SelectedQuantity);
+        }
+
+        [Fact]
+        public async Task Item_details_show_the_item_and_add_to_cart_in_the_chosen_unit_and_quantity()
+        {
+            var details = await Details("I01");
+            var item = _app.Server.Store.Find(1, "I01");
+            Assert.Equal(item.EName, details.Item.EnglishName);
+            // the balance policy (02001 = 1) shows the quantity in the displayed unit, in the culture's digits
+            await AppFixture.WaitUntil(() => details.Balance.EndsWith(" Bottle", StringComparison.Ordinal));
+            Assert.Equal("240", string.Concat(details.Balance.Where(char.IsDigit).Select(c => char.GetNumericValue(c))));
+            await AppFixture.WaitUntil(() => details.IsCartViewBottom && !details.IsCartViewTop); // S1
+            var cart = ContainerLocator.Container.Resolve<ICartManager>();
+
+            var added = await AddToCart(details, 2, 2);
+            Assert.Equal(new[] { 1, 2 }, added.Popup.Units.Select(u => u.Unit.Code));
+            Assert.Null(added.OfferedUnit);
+            var line = Assert.Single(await cart.GetAll());
+            Assert.Equal((2, 2.0), (line.SelectedUnitCode, line.SelectedQuantity));
+
+            added = await AddToCart(details, 2, 3); // the same item and unit again: offered as the cart holds it, its quantity changes
+            Assert.Equal((2, 2.0), (added.OfferedUnit, added.OfferedQuantity));
+            line = Assert.Single(await cart.GetAll());
+            Assert.Equal(3.0, line.SelectedQuantity);
+            await AppFixture.WaitUntil(() => details.CartHasItems && details.CartTotalPrice == 3 * 55);
+            await MainPage();
+        }
+
+        [Theory] // S2: an item in the cart in two units counts twice, on every page that shows the cart total
+        [InlineData("Page_ItemDetails")]
+        [InlineData("Page_Result2")]
+        [InlineData("Page_Home")]
+        public async Task Cart_totals_count_each_item_in_each_unit(string page)
+        {
+            await MainPage();
+            var cart = ContainerLocator.Container.Resolve<ICartManager>();
+            var water = await ContainerLocator.Container.Resolve<ISectionsManager>().GetItemByCode("I01");
+            await cart.AddItem(water, 1, 3);
+            await cart.AddItem(water, 2, 2);
+            const double expected = 3 * 5 + 2 * 55;
+            if (page == "Page_Home")
+            {
+                var home = await Shown<HomePageViewModel>();
+                await AppFixture.WaitUntil(() => home.CartHasItems && home.CartTotalPrice == expected);
+            }
+            else
+            {
+                await AppFixture.NavigationService.NavigateAsync(page, new Prism.Navigation.NavigationParameters { { "ItemCode", "I01" }, { "SearchQuery", "water" } });
+                var total = await Shown<StoreApp.Forms.ViewModels.Abstractions.Interfaces.ICartTotalViewModel>();
+                await AppFixture.WaitUntil(() => total.CartHasItems && total.CartTotalPrice == expected);
+            }
+            await MainPage();
+        }
+    }
+}
+
+namespace StoreApp.Tests.Jobs
+{
+    public sealed partial class CatalogueJobsTests
+    {
+        [Fact(Skip = "signed in, the item's page does not load (sign-in chain of issue 9): run again once jobs-auth is merged")]
+        public async Task Favourites_of_the_signed_in_user_are_listed_opened_and_removed()
+        {
+            var login = ContainerLocator.Container.Resolve<PrinoTec.Shared.Managers.Abstractions.Interfaces.ILoginManager>();
+            var demo = _app.Server.Store.UserOf("demo@store.example");
+            await login.Login(demo.Email, null, demo.Password);
+            try
+            {
+                var details = await Details("I06");
+                await details.ToggleFavoriteStatusCommand.Execute().ToTask();
+                Assert.Contains("I06", demo.Favorites);
+
+                var menu = await MainPage();
+                await menu.GoToFavoritesCommand.Execute().ToTask();
+                var favorites = await Shown<FavoritesPageViewModel>(vm => vm.Favorites.Any(f => f.Code == "I06"));
+                await favorites.OpenFavoriteItemDetailsCommand.Execute(favorites.Favorites.Single(f => f.Code == "I06")).ToTask();
+                Assert.Equal("I06", (await Shown<ItemDetailsViewModel>(vm => vm.Item != null)).Item.Code);
+                await AppFixture.NavigationService.GoBackAsync();
+                await favorites.DeleteFavoriteItemDetailsCommand.Execute(favorites.Favorites.Single(f => f.Code == "I06")).ToTask();
+                Assert.DoesNotContain("I06", demo.Favorites);
+                await AppFixture.WaitUntil(() => favorites.Favorites.Count == 0);
+            }
+            finally
+            {
+                await login.LogoutUsingId(demo.Id.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                await MainPage();
+            }
+        }
+    }
+}
