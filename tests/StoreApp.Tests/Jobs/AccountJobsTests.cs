@@ -87,7 +87,7 @@ namespace StoreApp.Tests.Jobs
             await Main.GoToMyAccountCommand.Execute();
             var myAccount = await Shown<MyAccountPageViewModel>();
             await AppFixture.WaitUntil(() => myAccount.UserSettings?.LastName == "Saleh-Nour");
-            Assert.True(myAccount.IsLoggedIn);
+            await AppFixture.WaitUntil(() => myAccount.IsLoggedIn);
             Assert.True(myAccount.CanRequestCommercialCustomer);
 
             await myAccount.RequestCommercialCustomerStatusCommand.Execute();

@@ -312,7 +312,7 @@ namespace StoreApp.Tests.Jobs
 {
     public sealed partial class CatalogueJobsTests
     {
-        [Fact(Skip = "signed in, the item's page does not load (sign-in chain of issue 9): run again once jobs-auth is merged")]
+        [Fact]
         public async Task Favourites_of_the_signed_in_user_are_listed_opened_and_removed()
         {
             var login = ContainerLocator.Container.Resolve<PrinoTec.Shared.Managers.Abstractions.Interfaces.ILoginManager>();
