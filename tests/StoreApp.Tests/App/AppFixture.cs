@@ -45,9 +45,11 @@ namespace StoreApp.Tests.App
         /// <summary>The navigation service of the page on top, as its view model has it.</summary>
         public static INavigationService NavigationService => Prism.Navigation.Xaml.Navigation.GetNavigationService(CurrentPage);
 
+        /// <summary>Waits for a condition on the app's state; a read that meets the app mid-update counts as not yet.</summary>
         public static async Task WaitUntil(Func<bool> condition, int seconds = 20)
         {
-            for (var waited = 0; !condition(); waited += 50)
+            bool Met() { try { return condition(); } catch (Exception) { return false; } }
+            for (var waited = 0; !Met(); waited += 50)
             {
                 if (waited > seconds * 1000)
                     throw new TimeoutException("The app did not get there in time.");
