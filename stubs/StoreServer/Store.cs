@@ -333,10 +333,8 @@ public sealed class Store
             total += line.Quantity * UnitPrice(item, unit);
         }
         if (Limit("03001") is > 0 and var min && total < min || Limit("03002") is > 0 and var max && total > max) return false;
-        // an order id edits that order; the checkout saves one order twice (delivery date, then payment), so the same lines
-        // saved again while the last order is new are that order too
-        var old = o.OrderId != 0 ? Orders.Find(x => x.OrderId == o.OrderId && x.AccountId == u.Id)
-            : Orders.FindLast(x => x.AccountId == u.Id && x.Status == 1 && x.Items.SequenceEqual(o.Items) && (Now - x.OrderDate).TotalMinutes < 30);
+        // an order id edits that order (while it is new); no id places a new one
+        var old = o.OrderId != 0 ? Orders.Find(x => x.OrderId == o.OrderId && x.AccountId == u.Id) : null;
         if (o.OrderId != 0 && old?.Status != 1) return false;
         if (old == null)
         {

@@ -41,6 +41,8 @@ using ReactiveUI.Validation.States;
 using Xamarin.CommunityToolkit.UI.Views;
 using PrinoTec.Shared.Resources;
 using Core.FE.XAM.Prism.Shared.Extensions;
+using Core.Utilities.Abstractions.Interfaces;
+using PrinoTec.Shared.Managers.Reactive;
 
 namespace StoreApp.Forms.ViewModels.Pages
 {
@@ -114,6 +116,8 @@ namespace StoreApp.Forms.ViewModels.Pages
         public ReactiveCommand<Unit, Unit> ContinueCommand { get; }
 
         public CartPageViewModel(
+            IExceptionHandler exceptionHandler,
+            ICultureManager cultureManager,
             INavigationService navigationService,
             IPageDialogService pageDialogService,
             ISessionManager sessionManager,
@@ -121,8 +125,9 @@ namespace StoreApp.Forms.ViewModels.Pages
             ICustomizationOptionsManager customizationOptionsManager,
             IOnlineOrderService onlineOrderService,
             ICartManager cartManager,
-            ILoginManager loginManager)
-            : base(navigationService)
+            ILoginManager loginManager,
+            IUserSettingsManager userSettingsManager)
+            : base(exceptionHandler, cultureManager, navigationService)
         {
             _pageDialogService = pageDialogService;
             _sessionManager = sessionManager;
@@ -139,9 +144,11 @@ namespace StoreApp.Forms.ViewModels.Pages
             _cartItemsCache = new SourceCache<ItemTrans, string>(ItemTrans.KeyGetter);
 
             ValidationContext = new ValidationContext();
+            Currency = CultureManager.RegionInfo.CurrencySymbol;
 
             UpdateUserSessionCommand = ReactiveCommand.CreateFromTask<UserSession>(ExecuteUpdateUserSessionCommand);
             UpdateUserSessionCommand.Subscribe(UpdateUserSessionFromResult);
+            userSettingsManager.GetUserSettingsObservable().Subscribe(_userSettingsObs.OnNext, ExceptionHandler.Handle);
             UpdateCartItemsCommand = ReactiveCommand.CreateFromTask<CartOperationLoadType, (IEnumerable<ItemTrans> items, Dictionary<string, ItemPropertyChange> itemPropertyChanges)>(ExecuteUpdateCartItemsCommand);
             OpenCartItemDetailsCommand = ReactiveCommand.CreateFromTask<CartItemViewModel>(ExecuteOpenCartItemDetailsCommand);
             DeleteCartItemCommand = ReactiveCommand.CreateFromTask<CartItemViewModel>(ExecuteDeleteCartItemCommand);
@@ -427,10 +434,10 @@ namespace StoreApp.Forms.ViewModels.Pages
                                                 switch (cartCondition.Type)
                                                 {
                                                     case ConditionType.MinLimit:
-                                                        if (quantityInMainUnitFraction < cartCondition.Value) messages.Add(string.Empty);
+                                                        if (quantityInMainUnitFraction < cartCondition.Value) messages.Add(string.Format(CultureManager.CurrentCulture, AppResources._239, AppResources._234, matchingCartItems[0].Name, AppResources._229, cartCondition.Value, matchingCartItems[0].MainUnit?.Name));
                                                         break;
                                                     case ConditionType.MaxLimit:
-                                                        if (quantityInMainUnitFraction > cartCondition.Value) messages.Add(string.Empty);
+                                                        if (quantityInMainUnitFraction > cartCondition.Value) messages.Add(string.Format(CultureManager.CurrentCulture, AppResources._239, AppResources._234, matchingCartItems[0].Name, AppResources._230, cartCondition.Value, matchingCartItems[0].MainUnit?.Name));
                                                         break;
                                                 }
                                             }

@@ -121,8 +121,6 @@ namespace StoreApp.Forms.ViewModels.Pages
 
             this.IsSubmitted = true;
 
-            await this._onlineOrderService.SaveOrder(this._activeOrder);
-
             var result = await NavigationService.NavigateAsync(PageNames.PaymentsPage, new NavigationParameters
             {
                 {"ActiveOrder", _activeOrder}

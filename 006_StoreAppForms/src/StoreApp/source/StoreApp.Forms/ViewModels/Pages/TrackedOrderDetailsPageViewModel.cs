@@ -117,7 +117,7 @@ namespace StoreApp.Forms.ViewModels.Pages
         public ReadOnlyObservableCollection<ItemTrans> OrderItems => _orderItems;
         public bool HasOrderCancelling { get; }
         public bool HasOrderEditing { get; }
-        [Reactive] TrackedOrder TrackedOrder { get; set; }
+        [Reactive] public TrackedOrder TrackedOrder { get; set; }
         public string Currency { get; }
 
         public ReactiveCommand<long?, IEnumerable<ItemTrans>> LoadOrderItemsCommand { get; }

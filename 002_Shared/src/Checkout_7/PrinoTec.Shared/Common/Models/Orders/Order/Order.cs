@@ -3,7 +3,7 @@ using System;
 
 namespace PrinoTec.Shared.Models.Orders.OnlineStore
 {
-  public sealed class Order
+  public sealed partial class Order
   {
     [JsonProperty(
         "OrderId",

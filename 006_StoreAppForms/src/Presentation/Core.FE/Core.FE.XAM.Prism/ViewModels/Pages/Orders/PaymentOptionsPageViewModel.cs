@@ -167,7 +167,12 @@ namespace StoreApp.Forms.ViewModels.Pages
             order.PaymentMethodName = null;
             order.PaymentMethodKind = 0;
 
-            await _cartManager.PostOrder(() => _onlineOrderService.SaveOrder(_activeOrder)).ConfigureAwait(true);
+            if (!await _cartManager.PostOrder(() => _onlineOrderService.SaveOrder(_activeOrder)).ConfigureAwait(true))
+            {
+                IsSubmitted = false;
+                await _pageDialogService.DisplayAlertAsync(AppResources._63, Core.FE.Resources.AppResources.somethingWentWrong, AppResources._14).ConfigureAwait(true);
+                return;
+            }
             var navParams = new NavigationParameters {
                     { "activeOrder", order }
                 };
@@ -185,6 +190,8 @@ namespace StoreApp.Forms.ViewModels.Pages
             {
                 _activeOrder = newOrder;
             }
+
+            LoadPaymentOptionsCommand.Execute().Subscribe(_ => { }, ExceptionHandler.Handle);
         }
     }
 }
