@@ -16,7 +16,6 @@ namespace StoreApp.Forms.ViewModels.CollectionItems
     using PrinoTec.Shared.Models.OnlineStore;
     using PrinoTec.Shared.Resources;
     using Core.FE.XAM.Prism.ViewModels.Abstractions.Base.Reactive;
-    using Core.FE.ReactiveUIEvents.Extensions;
     using ReactiveUI.Fody.Helpers;
     using ReactiveUI;
 
@@ -133,8 +132,8 @@ namespace StoreApp.Forms.ViewModels.CollectionItems
                     changed =>
                     {
                         double maximumBalance = FractionsCalculator.CalculateMaximumBalance(
-                            effectiveIsFractionsAllowed: changed.Second,
-                            quantity: changed.Third < 0 ? 0.0 : changed.Third,
+                            isFractionsAllowed: changed.Second,
+                            balance: changed.Third < 0 ? 0.0 : changed.Third,
                             balancePolicy: changed.First);
 
                         CultureInfo currentCulture = null;

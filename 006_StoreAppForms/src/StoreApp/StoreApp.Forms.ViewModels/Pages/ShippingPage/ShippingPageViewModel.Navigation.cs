@@ -1,7 +1,6 @@
 using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using System.Threading.Tasks;
 using ReactiveUI;
 using Prism.Navigation;
 using PrinoTec.Shared.Managers.Reactive;
@@ -25,19 +24,6 @@ namespace StoreApp.Forms.ViewModels.Pages
 				.ObserveOn(RxApp.MainThreadScheduler)
 				.Subscribe(ApplyUserSettings, ExceptionHandler.Handle)
 				.DisposeWith(Disposal);
-		}
-
-		private async Task ExecuteContinueCommand()
-		{
-			if (IsAddressSelectionVisible)
-				_activeOrder.AddressId = SelectedAddress.Id;
-			if (ParsedNewPhoneNumber is not null)
-				_activeOrder.PhoneNumber = ParsedNewPhoneNumber;
-
-			await NavigationService.NavigateAsync("Page_DeliveryDate", new NavigationParameters
-			{
-				{ "ActiveOrder", _activeOrder }
-			}).ConfigureAwait(continueOnCapturedContext: true);
 		}
 	}
 }

@@ -3,7 +3,7 @@ using System;
 
 namespace PrinoTec.Shared.Models.Orders.OnlineStore
 {
-  public sealed partial class Order
+  public sealed class Order
   {
     [JsonProperty(
         "OrderId",
