@@ -122,7 +122,7 @@ namespace StoreApp.Forms.ViewModels.Pages
 		private async Task ExecuteContinueCommand()
 		{
 			_activeOrder.AddressId = SelectedAddress?.Id ?? 0;
-			_activeOrder.PhoneNumber = ParsedNewPhoneNumber ?? FullProfilePhoneNumber;
+			_activeOrder.PhoneNumber = ParsedNewPhoneNumber ?? _activeOrder.PhoneNumber;
 			await NavigationService.NavigateAsync(
 				"Page_DeliveryDate",
 				new NavigationParameters

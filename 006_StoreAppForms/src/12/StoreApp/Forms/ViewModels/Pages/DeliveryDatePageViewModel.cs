@@ -123,7 +123,7 @@ namespace StoreApp.Forms.ViewModels.Pages
             var result = await NavigationService.NavigateAsync(PageNames.PaymentsPage, new NavigationParameters
             {
                 {"ActiveOrder", _activeOrder}
-            }, useModalNavigation: true, animated: true).ConfigureAwait(false);
+            }, useModalNavigation: false, animated: true).ConfigureAwait(false);
 
             if (!result.Success)
             {

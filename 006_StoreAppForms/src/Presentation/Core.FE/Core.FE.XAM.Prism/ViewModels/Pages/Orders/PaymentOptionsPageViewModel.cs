@@ -174,10 +174,11 @@ namespace StoreApp.Forms.ViewModels.Pages
                 return;
             }
             var navParams = new NavigationParameters {
-                    { "activeOrder", order }
+                    { "activeOrder", order },
+                    { "IsOrderCompleted", true }
                 };
 
-            await NavigationService.NavigateAsync("ThankYouRootPage", navParams).ConfigureAwait(true);
+            await NavigationService.GoBackToRootAsync(navParams).ConfigureAwait(true);
         }
 
         public override void Initialize(INavigationParameters parameters)
