@@ -42,7 +42,7 @@ namespace Core.FE.XAM.Prism.Services
         public Task<TResult> ShowResultPopUpAsync<TParameter, TResult>(string name, TParameter parameter) =>
             ShowResultPopUpAsync<TResult>(name, new NavigationParameters { { ParameterKey, parameter } });
 
-        public async Task<(bool IsSelected, T SelectedValue)> PromptSelectSingle<T>(IEnumerable<T> items, bool isSearchable = false, Func<T, string> nameSelector = null, Func<T, string> keySelector = null)
+        public async Task<(bool IsSelected, T SelectedValue)> PromptSelectSingle<T>(IEnumerable<T> items, bool isSearchable = false, Func<T, string> keySelector = null, Func<T, string> nameSelector = null)
         {
             nameSelector ??= item => item?.ToString() ?? string.Empty;
             var parameters = new NavigationParameters

@@ -17,7 +17,7 @@ namespace Core.FE.XAM.Prism.Services.Abstractions.Interfaces
         Task<TResult> ShowResultPopUpAsync<TParameter, TResult>(string name, TParameter parameter);
 
         /// <summary>Lets the user pick one of <paramref name="items"/> in the generic choice popup.</summary>
-        Task<(bool IsSelected, T SelectedValue)> PromptSelectSingle<T>(IEnumerable<T> items, bool isSearchable = false, Func<T, string> nameSelector = null, Func<T, string> keySelector = null);
+        Task<(bool IsSelected, T SelectedValue)> PromptSelectSingle<T>(IEnumerable<T> items, bool isSearchable = false, Func<T, string> keySelector = null, Func<T, string> nameSelector = null);
 
         /// <summary>Takes the dismiss token the opener passed in <paramref name="parameters"/>.</summary>
         void SetDismissToken<T>(IResultPageViewModel<T> viewModel, INavigationParameters parameters);

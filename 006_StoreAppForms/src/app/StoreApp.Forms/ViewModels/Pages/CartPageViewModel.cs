@@ -245,6 +245,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                     ExceptionHandler.Handle);
 
             var cartItemsObs = _cartItems.ToObservableChangeSet()
+                .AutoRefresh(cartItem => cartItem.TotalPriceForSelectedUnit)
                 .ToCollection();
 
             _cartHasItemsOaph = cartItemsObs

@@ -1,0 +1,235 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reactive;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using System.Threading.Tasks;
+using Core.FE.XAM.Prism.Services.Abstractions.Interfaces;
+using PrinoTec.Shared.Managers.Abstractions.Interfaces;
+using PrinoTec.Shared.Managers.Abstractions.Interfaces.OnlineStore;
+using PrinoTec.Shared.Models.Orders;
+using PrinoTec.Shared.Models.Profile.OnlineStore;
+using PrinoTec.Shared.Services.Api.Abstractions.Interfaces.OnlineStore;
+using Prism.Ioc;
+using Prism.Navigation;
+using ReactiveUI;
+using StoreApp.Forms.Extensions;
+using StoreApp.Forms.ViewModels.Pages;
+using StoreApp.Forms.ViewModels.PopUps;
+using StoreApp.Forms.ViewModels.ResultPages;
+using StoreApp.Forms.Views.Pages;
+using StoreApp.Tests.App;
+using Xamarin.Forms.Maps;
+using Xunit;
+
+namespace StoreApp.Tests.Jobs
+{
+    // Issues 11 and 12 from the app's start: cart, shipping, new address, delivery date, payment, tracked orders.
+    [Collection(AppCollection.Name)]
+    public sealed class CheckoutJobsTests
+    {
+        private readonly AppFixture _app;
+
+        public CheckoutJobsTests(AppFixture app) => _app = app;
+
+        internal static T Resolve<T>() => ContainerLocator.Container.Resolve<T>();
+
+        private StoreServer.Store Store => _app.Server.Store;
+
+        /// <summary>A new user of the server (phone only), signed in through the app's login manager.</summary>
+        internal static async Task SignIn(StoreServer.Store store, long id)
+        {
+            lock (store) store.Users.Add(new StoreServer.User { Id = id, OnlineID = id, PhoneNumber = $"0100000{id}", Password = "Pass@1234", FirstName = "New", AccountStatus = 1, Verified = true });
+            Assert.Equal(PrinoTec.Shared.Managers.Abstractions.Enums.OnlineStore.LoginStatus.LoggedIn, await Resolve<ILoginManager>().Login(null, $"0100000{id}", "Pass@1234"));
+            await AppFixture.NavigationService.NavigateToMainPage(); // as the sign-in page does once signed in
+            await AppFixture.WaitUntil(() => AppFixture.CurrentPage is HomePage && ((MainPageViewModel)AppFixture.MainPage.BindingContext).IsLoggedIn);
+        }
+
+        /// <summary>Signs out and shows the main page again, for the next test.</summary>
+        internal static async Task Leave(long id)
+        {
+            await Resolve<ILoginManager>().LogoutUsingId(id.ToString());
+            await AppFixture.NavigationService.NavigateToMainPage();
+            await AppFixture.WaitUntil(() => AppFixture.CurrentPage is HomePage);
+        }
+
+        internal static async Task FillCart(params (string Code, int Unit, double Quantity)[] lines)
+        {
+            var items = await Resolve<ICartItemsService>().GetItemsByCodes(lines.Select(l => l.Code).ToArray());
+            foreach (var line in lines)
+                Assert.True(await Resolve<ICartManager>().AddItem(items.Single(i => i.Code == line.Code), line.Unit, line.Quantity));
+        }
+
+        internal static async Task<CartPageViewModel> OpenCart()
+        {
+            await ((MainPageViewModel)AppFixture.MainPage.BindingContext).GoToCartCommand.Execute();
+            return AppFixture.ViewModel<CartPageViewModel>();
+        }
+
+        private static async Task<T> Continue<T>(ReactiveCommand<Unit, Unit> continueCommand)
+        {
+            await AppFixture.WaitUntil(() => continueCommand.CanExecute.FirstAsync().Wait());
+            await continueCommand.Execute();
+            await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is T);
+            return AppFixture.ViewModel<T>();
+        }
+
+        private static async Task Pick(ReactiveCommand<Unit, Unit> open, string name)
+        {
+            var picked = open.Execute().ToTask();
+            await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is GenericChoiceSelectorPopUpViewModel);
+            var chooser = AppFixture.ViewModel<GenericChoiceSelectorPopUpViewModel>();
+            await chooser.SelectedItemChangedCommand.Execute(chooser.Items.Single(item => item.Name == name));
+            await picked;
+        }
+
+        [Fact(Timeout = 120000)]
+        public async Task Cart_shows_items_and_totals_changes_and_deletes_them_and_sends_a_guest_to_sign_in()
+        {
+            await FillCart(("I05", 1, 1));
+            var cart = await OpenCart();
+            await cart.ContinueCommand.Execute();
+            await AppFixture.WaitUntil(() => AppFixture.CurrentPage is SignInPage);
+
+            await SignIn(Store, 2101);
+            try
+            {
+                await FillCart(("I01", 2, 1), ("I02", 1, 2));
+                cart = await OpenCart();
+                await AppFixture.WaitUntil(() => cart.CartItems.Count == 3 && cart.IsLoggedIn);
+                Assert.Equal(55 + 2 * 18 + 12, cart.CartTotalPrice);
+                Assert.Equal(Resolve<global::Core.FE.Managers.Abstractions.Interfaces.ICultureManager>().RegionInfo.CurrencySymbol, cart.Currency);
+
+                var (juice, cola) = (cart.CartItems.Single(item => item.Code == "I02"), cart.CartItems.Single(item => item.Code == "I05"));
+                juice.SelectedQuantity = 3;
+                await cart.DeleteCartItemCommand.Execute(cola);
+                await AppFixture.WaitUntil(() => cart.CartItems.Count == 2 && cart.CartTotalPrice == 55 + 3 * 18);
+                Assert.Equal(new[] { ("I01", 2, 1.0), ("I02", 1, 3.0) },
+                    (await Resolve<ICartManager>().GetAll()).Select(item => (item.Code, item.SelectedUnit.Code, item.SelectedQuantity)).OrderBy(x => x.Item1));
+
+                await Continue<ShippingPageViewModel>(cart.ContinueCommand);
+            }
+            finally { await Leave(2101); }
+        }
+
+        [Fact(Timeout = 120000)]
+        public async Task A_filled_cart_becomes_one_placed_order_through_shipping_delivery_date_and_payment()
+        {
+            await SignIn(Store, 2201);
+            try
+            {
+                await FillCart(("I01", 1, 6), ("I03", 1, 1));
+                var cart = await OpenCart();
+                await AppFixture.WaitUntil(() => cart.CartItems.Count == 2 && cart.IsLoggedIn);
+
+                var shipping = await Continue<ShippingPageViewModel>(cart.ContinueCommand);
+                await AppFixture.WaitUntil(() => shipping.ProfilePhoneNumber == "01000002201");
+                Assert.False(shipping.IsAddressSelectionVisible); // IXVANO's users are commercial: their address is the account's
+                var deliveryDate = await Continue<DeliveryDatePageViewModel>(shipping.ContinueCommand);
+                var wanted = DateTime.Today.AddDays(2) + TimeSpan.FromHours(10);
+                deliveryDate.SelectedDate = wanted.Date;
+                deliveryDate.SelectedTime = wanted.TimeOfDay;
+                var payment = await Continue<PaymentOptionsPageViewModel>(deliveryDate.ContinueCommand);
+                Assert.DoesNotContain(Store.Orders, o => o.AccountId == 2201); // S10: not sent before the payment is chosen
+
+                await AppFixture.WaitUntil(() => payment.PaymentOptions.Count == 2); // S11
+                await payment.PaymentOptionSelectedCommand.Execute(payment.PaymentOptions[1]);
+                var tracked = await Continue<TrackedOrdersPageViewModel>(payment.ContinueCommand);
+
+                var order = Assert.Single(Store.Orders, o => o.AccountId == 2201);
+                Assert.Equal((2, wanted, "01000002201", 6 * 5 + 35.0), (order.PaymnetType, order.SendDate, order.PhoneNo, order.TotalValue));
+                Assert.Equal(new[] { ("I01", 6.0, 1), ("I03", 1.0, 1) }, order.Items.Select(l => (l.Code, l.Quantity, l.UnitCode)));
+                Assert.Empty(await Resolve<ICartManager>().GetAll());
+                await AppFixture.WaitUntil(() => tracked.TrackedOrders.Count == 1 && tracked.TrackedOrders[0].OrderId == order.OrderId);
+            }
+            finally { await Leave(2201); }
+        }
+
+        [Fact(Timeout = 120000)]
+        public async Task A_new_address_takes_the_servers_locations_and_a_picked_location_back_to_its_caller()
+        {
+            var added = Resolve<IPopUpService>().ShowResultPopUpAsync<(bool, object)?>("ResultPage_AddNewAddress", new NavigationParameters { { "Address", null } });
+            await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is AddNewAddressResultPageViewModel);
+            var address = AppFixture.ViewModel<AddNewAddressResultPageViewModel>();
+            await AppFixture.WaitUntil(() => address.Governorates.Count == 2);
+            await Pick(address.GoToGovernoratesSelectorCommand, "Giza");
+            await AppFixture.WaitUntil(() => address.Cities.Count == 2);
+            await Pick(address.GoToCitiesSelectorCommand, "6th of October");
+            await AppFixture.WaitUntil(() => address.Regions.Count == 1);
+            await Pick(address.GoToRegionsSelectorCommand, "District 1");
+            address.Street = "26th of July St";
+            address.Street = "";
+            Assert.Contains(PrinoTec.Shared.Resources.AppResources._73, address.ValidationContext.Text);
+            Assert.False(await address.AddNewAddressCommand.CanExecute.FirstAsync());
+            address.Street = "26th of July St";
+
+            var located = address.GoToLocationSelectorCommand.Execute(true).ToTask();
+            await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is LocationSelectorPopUpViewModel);
+            var map = AppFixture.ViewModel<LocationSelectorPopUpViewModel>();
+            map.SelectedLocation = (Position)Xamarin.Forms.Application.Current.Resources["DefaultLocation"];
+            Assert.False(await map.SaveLocationCommand.CanExecute.FirstAsync());
+            map.SelectedLocation = new Position(29.97, 30.95);
+            await map.SaveLocationCommand.Execute();
+            await located;
+
+            await address.AddNewAddressCommand.Execute();
+            var result = Assert.IsType<CustomerAddress>((await added)?.Item2);
+            Assert.Equal(("GV2", "CT3", "R4", "26th of July St", 29.97, 30.95),
+                (result.GovernorateCode, result.CityCode, result.AreaCode, result.Street, result.Latitude, result.Longitude));
+        }
+
+        [Fact(Timeout = 120000)]
+        public async Task Tracked_orders_page_by_ten_and_open_with_details_for_modifying_and_cancelling()
+        {
+            var main = (MainPageViewModel)AppFixture.MainPage.BindingContext;
+            await main.GoToMyOrdersCommand.Execute();
+            await AppFixture.WaitUntil(() => AppFixture.CurrentPage is SignInPage);
+
+            await SignIn(Store, 2301);
+            try
+            {
+                lock (Store)
+                    for (var day = 11; day >= 1; day--)
+                        Store.Orders.Add(new StoreServer.Order { OrderId = 9000 + day, AccountId = 2301, Status = 1, TotalValue = 10, OrderDate = DateTime.Today.AddDays(-day), Items = new() { new("I05", 2, 1) } });
+                main = (MainPageViewModel)AppFixture.MainPage.BindingContext;
+                await main.GoToMyOrdersCommand.Execute();
+                await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is TrackedOrdersPageViewModel);
+                var tracked = AppFixture.ViewModel<TrackedOrdersPageViewModel>();
+                await AppFixture.WaitUntil(() => tracked.TrackedOrders.Count == 10);
+                Assert.Equal(Enumerable.Range(9001, 10).Select(id => (long)id), tracked.TrackedOrders.Select(o => o.OrderId));
+                await tracked.LoadMoreCommand.Execute();
+                await AppFixture.WaitUntil(() => tracked.TrackedOrders.Count == 11);
+
+                await tracked.GoToTrackedOrderDetailsCommand.Execute(tracked.TrackedOrders[0]);
+                var details = AppFixture.ViewModel<TrackedOrderDetailsPageViewModel>();
+                await AppFixture.WaitUntil(() => details.OrderItems.Count == 1);
+                Assert.Equal(("I05", 2.0, 24.0), (details.OrderItems[0].Code, details.OrderItems[0].SelectedQuantity, details.OrderItems[0].TotalPriceForSelectedUnit));
+
+                await details.GoToModifyOrderCommand.Execute();
+                var cart = AppFixture.ViewModel<CartPageViewModel>();
+                await AppFixture.WaitUntil(() => cart.IsEditingCart == true && cart.CartItems.Count == 1 && cart.IsLoggedIn);
+                cart.CartItems[0].SelectedQuantity = 4;
+                await AppFixture.WaitUntil(() => cart.CartTotalPrice == 48);
+                await AppFixture.NavigationService.GoBackAsync();
+
+                lock (Store) Store.Orders.Single(o => o.OrderId == 9001).Status = 4; // the store finished it meanwhile
+                var output = Console.Out;
+                var alerts = new StringWriter();
+                Console.SetOut(alerts);
+                try { await details.CancelOrderCommand.Execute(); }
+                finally { Console.SetOut(output); }
+                Assert.Contains("This order can no longer be cancelled", alerts.ToString());
+                await AppFixture.NavigationService.GoBackAsync();
+
+                await tracked.GoToTrackedOrderDetailsCommand.Execute(tracked.TrackedOrders[1]);
+                details = AppFixture.ViewModel<TrackedOrderDetailsPageViewModel>();
+                await details.CancelOrderCommand.Execute();
+                await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is TrackedOrdersPageViewModel
+                    && tracked.TrackedOrders.Single(o => o.OrderId == 9002).OrderStatus == OrderStatus.Cancelled);
+                Assert.Equal(5, Store.Orders.Single(o => o.OrderId == 9002).Status);
+            }
+            finally { await Leave(2301); }
+        }
+    }
+}
