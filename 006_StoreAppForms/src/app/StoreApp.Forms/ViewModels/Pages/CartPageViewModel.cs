@@ -41,6 +41,8 @@ using ReactiveUI.Validation.States;
 using Xamarin.CommunityToolkit.UI.Views;
 using PrinoTec.Shared.Resources;
 using Core.FE.XAM.Prism.Shared.Extensions;
+using Core.Utilities.Abstractions.Interfaces;
+using PrinoTec.Shared.Managers.Reactive;
 
 namespace StoreApp.Forms.ViewModels.Pages
 {
@@ -123,7 +125,8 @@ namespace StoreApp.Forms.ViewModels.Pages
             ICustomizationOptionsManager customizationOptionsManager,
             IOnlineOrderService onlineOrderService,
             ICartManager cartManager,
-            ILoginManager loginManager)
+            ILoginManager loginManager,
+            IUserSettingsManager userSettingsManager)
             : base(exceptionHandler, cultureManager, navigationService)
         {
             _pageDialogService = pageDialogService;
@@ -141,9 +144,11 @@ namespace StoreApp.Forms.ViewModels.Pages
             _cartItemsCache = new SourceCache<ItemTrans, string>(ItemTrans.KeyGetter);
 
             ValidationContext = new ValidationContext();
+            Currency = CultureManager.RegionInfo.CurrencySymbol;
 
             UpdateUserSessionCommand = ReactiveCommand.CreateFromTask<UserSession>(ExecuteUpdateUserSessionCommand);
             UpdateUserSessionCommand.Subscribe(UpdateUserSessionFromResult);
+            userSettingsManager.GetUserSettingsObservable().Subscribe(_userSettingsObs.OnNext, ExceptionHandler.Handle);
             UpdateCartItemsCommand = ReactiveCommand.CreateFromTask<CartOperationLoadType, (IEnumerable<ItemTrans> items, Dictionary<string, ItemPropertyChange> itemPropertyChanges)>(ExecuteUpdateCartItemsCommand);
             OpenCartItemDetailsCommand = ReactiveCommand.CreateFromTask<CartItemViewModel>(ExecuteOpenCartItemDetailsCommand);
             DeleteCartItemCommand = ReactiveCommand.CreateFromTask<CartItemViewModel>(ExecuteDeleteCartItemCommand);
@@ -240,6 +245,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                     ExceptionHandler.Handle);
 
             var cartItemsObs = _cartItems.ToObservableChangeSet()
+                .AutoRefresh(cartItem => cartItem.TotalPriceForSelectedUnit)
                 .ToCollection();
 
             _cartHasItemsOaph = cartItemsObs
@@ -429,10 +435,10 @@ namespace StoreApp.Forms.ViewModels.Pages
                                                 switch (cartCondition.Type)
                                                 {
                                                     case ConditionType.MinLimit:
-                                                        if (quantityInMainUnitFraction < cartCondition.Value) messages.Add(string.Empty);
+                                                        if (quantityInMainUnitFraction < cartCondition.Value) messages.Add(string.Format(CultureManager.CurrentCulture, AppResources._239, AppResources._234, matchingCartItems[0].Name, AppResources._229, cartCondition.Value, matchingCartItems[0].MainUnit?.Name));
                                                         break;
                                                     case ConditionType.MaxLimit:
-                                                        if (quantityInMainUnitFraction > cartCondition.Value) messages.Add(string.Empty);
+                                                        if (quantityInMainUnitFraction > cartCondition.Value) messages.Add(string.Format(CultureManager.CurrentCulture, AppResources._239, AppResources._234, matchingCartItems[0].Name, AppResources._230, cartCondition.Value, matchingCartItems[0].MainUnit?.Name));
                                                         break;
                                                 }
                                             }

@@ -120,12 +120,10 @@ namespace StoreApp.Forms.ViewModels.Pages
 
             this.IsSubmitted = true;
 
-            await this._onlineOrderService.SaveOrder(this._activeOrder);
-
             var result = await NavigationService.NavigateAsync(PageNames.PaymentsPage, new NavigationParameters
             {
                 {"ActiveOrder", _activeOrder}
-            }, useModalNavigation: true, animated: true).ConfigureAwait(false);
+            }, useModalNavigation: false, animated: true).ConfigureAwait(false);
 
             if (!result.Success)
             {
