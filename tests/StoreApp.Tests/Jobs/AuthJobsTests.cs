@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
@@ -272,6 +273,57 @@ namespace StoreApp.Tests.Jobs
             await signUp.GoToLoginCommand.Execute();
             Assert.Same(signIn, await On<SignInPageViewModel>());
             Assert.Equal((signUp.ParsedPhoneNumber, "Secret@1"), (signIn.PhoneNumberOrEmail, signIn.Password));
+            await Reset();
+        }
+
+        [Theory]
+        [InlineData("01055500012", null)]
+        [InlineData("01000000001", nameof(Res._159))] // the seeded user's phone: taken
+        public async Task Commercial_sign_up_takes_the_new_address_and_validates_the_code_or_says_the_phone_is_taken(string phone, string alert)
+        {
+            var signIn = await OpenSignIn();
+            await signIn.GoToSignUpCommand.Execute();
+            var signUp = await On<SignUpPageViewModel>();
+            (signUp.FullName, signUp.CommercialName, signUp.PhoneNumber, signUp.Password, signUp.ConfirmPassword) = ("New Trader", "Trader Co", phone, "Secret@1", "Secret@1");
+            await AppFixture.WaitUntil(() => signUp.ActivityTypes.Any());
+            await CheckoutJobsTests.Pick(signUp.GoToActivityTypesSelectorCommand, "Pharmacy");
+            var signingUp = signUp.SignUpCommand.Execute().ToTask();
+
+            var address = await On<AddNewAddressResultPageViewModel>();
+            await address.GoToLocationSelectorCommand.CanExecute.Where(can => can).FirstAsync(); // after asking the device (no fix here), the map
+            var located = address.GoToLocationSelectorCommand.Execute(true).ToTask();
+            var map = await On<LocationSelectorPopUpViewModel>();
+            map.SelectedLocation = new Xamarin.Forms.Maps.Position(29.97, 30.95);
+            await map.SaveLocationCommand.Execute();
+            await located;
+            await AppFixture.WaitUntil(() => address.Governorates.Count == 2);
+            await CheckoutJobsTests.Pick(address.GoToGovernoratesSelectorCommand, "Giza");
+            await AppFixture.WaitUntil(() => address.Cities.Count == 2);
+            await CheckoutJobsTests.Pick(address.GoToCitiesSelectorCommand, "6th of October");
+            address.Street = "26th of July St";
+            var output = await Output(async () =>
+            {
+                await address.AddNewAddressCommand.Execute();
+                if (alert is null)
+                {
+                    var validation = await On<IdentifierValidationResultPageViewModel>();
+                    validation.Code = _app.Server.Store.LastCode(signUp.ParsedPhoneNumber);
+                    await validation.ValidateCodeCommand.Execute();
+                }
+                await signingUp;
+            });
+
+            Assert.Same(signIn, await On<SignInPageViewModel>());
+            if (alert is null)
+            {
+                var user = _app.Server.Store.UserOf(signUp.ParsedPhoneNumber);
+                Assert.True(user.Verified);
+                Assert.Equal("CT3", ((System.Text.Json.JsonElement)user.CommercialCustomerInfo!).GetProperty("CustomerAddress")[0].GetProperty("CityCode").GetString());
+                await signIn.LoginCommand.Execute();
+                Assert.Equal(user.Id.ToString(), (await Resolve<Session>().GetCurrentSession()).Uid);
+            }
+            else
+                Assert.Contains(Res.ResourceManager.GetString(alert)!, output);
             await Reset();
         }
 }

@@ -75,7 +75,7 @@ namespace StoreApp.Tests.Jobs
             return AppFixture.ViewModel<T>();
         }
 
-        private static async Task Pick(ReactiveCommand<Unit, Unit> open, string name)
+        internal static async Task Pick(ReactiveCommand<Unit, Unit> open, string name)
         {
             var picked = open.Execute().ToTask();
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is GenericChoiceSelectorPopUpViewModel);
