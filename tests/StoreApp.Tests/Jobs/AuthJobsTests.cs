@@ -277,14 +277,15 @@ namespace StoreApp.Tests.Jobs
         }
 
         [Theory]
-        [InlineData("01055500012", null)]
-        [InlineData("01000000001", nameof(Res._159))] // the seeded user's phone: taken
-        public async Task Commercial_sign_up_takes_the_new_address_and_validates_the_code_or_says_the_phone_is_taken(string phone, string alert)
+        [InlineData("01055500012", null, null)]
+        [InlineData("01000000001", null, nameof(Res._159))] // the seeded user's phone or e-mail: taken
+        [InlineData("01055500013", "demo@store.example", nameof(Res._159))]
+        public async Task Commercial_sign_up_takes_the_new_address_and_validates_the_code_or_says_the_phone_or_e_mail_is_taken(string phone, string email, string alert)
         {
             var signIn = await OpenSignIn();
             await signIn.GoToSignUpCommand.Execute();
             var signUp = await On<SignUpPageViewModel>();
-            (signUp.FullName, signUp.CommercialName, signUp.PhoneNumber, signUp.Password, signUp.ConfirmPassword) = ("New Trader", "Trader Co", phone, "Secret@1", "Secret@1");
+            (signUp.FullName, signUp.CommercialName, signUp.PhoneNumber, signUp.Email, signUp.Password, signUp.ConfirmPassword) = ("New Trader", "Trader Co", phone, email, "Secret@1", "Secret@1");
             await AppFixture.WaitUntil(() => signUp.ActivityTypes.Any());
             await CheckoutJobsTests.Pick(signUp.GoToActivityTypesSelectorCommand, "Pharmacy");
             var signingUp = signUp.SignUpCommand.Execute().ToTask();
