@@ -211,7 +211,8 @@ namespace StoreApp.Tests.Jobs
                 await AppFixture.WaitUntil(() => cart.IsEditingCart == true && cart.CartItems.Count == 1 && cart.IsLoggedIn);
                 cart.CartItems[0].SelectedQuantity = 4;
                 await AppFixture.WaitUntil(() => cart.CartTotalPrice == 48);
-                await AppFixture.NavigationService.GoBackAsync();
+                await Continue<TrackedOrderDetailsPageViewModel>(cart.ContinueCommand); // saved, back to the order
+                Assert.Equal(4.0, Store.Orders.Single(o => o.OrderId == 9001).Items.Single().Quantity);
 
                 lock (Store) Store.Orders.Single(o => o.OrderId == 9001).Status = 4; // the store finished it meanwhile
                 var output = Console.Out;

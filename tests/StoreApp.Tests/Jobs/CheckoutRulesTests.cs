@@ -1,9 +1,17 @@
 using System;
+using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
+using NSubstitute;
+using PrinoTec.Shared.Enums;
+using PrinoTec.Shared.Managers.Abstractions.Interfaces.OnlineStore;
+using PrinoTec.Shared.Models.Inventory.OnlineStore;
+using PrinoTec.Shared.Models.OnlineStore;
 using PrinoTec.Shared.Models.Orders;
 using PrinoTec.Shared.Models.Orders.OnlineStore;
+using Prism.Ioc;
 using Prism.Navigation;
+using PrinoTec.Shared.Services.Api.Abstractions.Interfaces.OnlineStore;
 using StoreApp.Forms.Models;
 using StoreApp.Forms.ViewModels.Pages;
 using StoreApp.Tests.App;
@@ -16,6 +24,53 @@ namespace StoreApp.Tests.Jobs
     [Collection(AppCollection.Name)]
     public sealed class CheckoutRulesTests
     {
+        private readonly AppFixture _app;
+
+        public CheckoutRulesTests(AppFixture app) => _app = app;
+
+        // A cart of 6 I01 (5 each, brand B1) and 1 I03 (35, brand B1): 65 in all, 2 items, 1 brand.
+        [Theory]
+        [InlineData(2401, OrderConditionType.OrderValue, ConditionType.MinLimit, null, null, null, 100.0)]
+        [InlineData(2402, OrderConditionType.OrderValue, ConditionType.MaxLimit, null, null, null, 50.0)]
+        [InlineData(2403, OrderConditionType.OrderCategoryCount, ConditionType.MinLimit, null, null, null, 2.0)]
+        [InlineData(2404, OrderConditionType.OrderItemCount, ConditionType.MaxLimit, null, null, null, 1.0)]
+        [InlineData(2405, OrderConditionType.SpecificItemCount, ConditionType.MinLimit, CategoryType.Item, null, "I01", 10.0)] // S8
+        [InlineData(2406, OrderConditionType.SpecificCategoryCount, ConditionType.MaxLimit, CategoryType.Brand, "B1", null, 5.0)]
+        [InlineData(2407, OrderConditionType.OrderValue, ConditionType.MinLimit, null, null, null, 60.0)] // followed
+        public async Task Each_order_condition_blocks_continue_with_its_message(long user, OrderConditionType condition, ConditionType type, CategoryType? categoryType, string? categoryCode, string? itemCode, double value)
+        {
+            var configurations = Substitute.For<IConfigurationsManager>();
+            configurations.CartConditions.Returns(new[] { new CartCondition(1, type, condition, categoryType, categoryCode, itemCode, value) });
+            var items = await CheckoutJobsTests.Resolve<ICartItemsService>().GetItemsByCodes(new[] { "I01", "I03" });
+            await CheckoutJobsTests.SignIn(_app.Server.Store, user);
+            try
+            {
+                var cart = (CartPageViewModel)ContainerLocator.Container.Resolve(typeof(CartPageViewModel), (typeof(IConfigurationsManager), configurations));
+                cart.Initialize(new NavigationParameters { { "IsEditingCart", true },
+                    { "ExternalItems", items.Select(item => new ItemTrans(item, item.Units!.Single(u => u.Code == 1), item.Code == "I01" ? 6 : 1)).ToArray() } });
+                var blocked = user != 2407;
+                await AppFixture.WaitUntil(() => cart.IsLoggedIn && cart.CartTotalPrice == 65
+                    && cart.ContinueCommand.CanExecute.FirstAsync().Wait() != blocked && (cart.ViolatedConditionsErrorMessages is null) != blocked);
+                if (blocked) Assert.Contains(value.ToString(), Assert.Single(cart.ViolatedConditionsErrorMessages));
+            }
+            finally { await CheckoutJobsTests.Leave(user); }
+        }
+
+        // Issue 10: an item's own minimum and maximum purchase conditions, in the add-to-cart popup (I01 has 240 in stock).
+        [Theory]
+        [InlineData(ConditionType.MinLimit, 3.0, 2.0, false)]
+        [InlineData(ConditionType.MaxLimit, 5.0, 6.0, false)]
+        [InlineData(ConditionType.MaxLimit, 5.0, 4.0, true)]
+        public async Task An_items_own_purchase_conditions_give_their_messages_in_the_popup(ConditionType type, double value, double quantity, bool valid)
+        {
+            var item = (await CheckoutJobsTests.Resolve<ICartItemsService>().GetItemsByCodes(new[] { "I01" })).Single();
+            var popup = CheckoutJobsTests.Resolve<StoreApp.Forms.ViewModels.PopUps.CartQuantitySelectorPopUpViewModel>();
+            popup.Initialize(new NavigationParameters { { "AllUnits", item.Units }, { "BalanceForMainUnit", (double?)240 }, { "SelectedUnit", item.Units!.Single(u => u.Code == 1) }, { "SelectedQuantity", (double?)quantity },
+                { "CartConditionsObs", Observable.Return<System.Collections.Generic.IReadOnlyCollection<CartCondition>>(new[] { new CartCondition(1, type, OrderConditionType.SpecificItemCount, CategoryType.Item, null, "I01", value) }) } });
+            await AppFixture.WaitUntil(() => popup.Units.Count == 2 && popup.Units[0].IsValid == valid && popup.Units[0].ValidationText.Contains(value.ToString()) != valid
+                && popup.AddToCartCommand.CanExecute.FirstAsync().Wait() == valid);
+        }
+
         [Theory]
         [InlineData(OrderStatus.New, true, true)]
         [InlineData(OrderStatus.Accepted, true, false)]

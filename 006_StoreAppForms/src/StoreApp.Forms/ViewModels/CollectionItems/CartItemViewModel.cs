@@ -27,7 +27,7 @@ namespace StoreApp.Forms.ViewModels.CollectionItems
     [DebuggerDisplay("{ToInitializedObjectPropertiesString(),nq}")]
     public sealed class CartItemViewModel : ItemTrans, IEquatable<CartItemViewModel>
     {
-        static readonly Lazy<ICultureManager> _cultureManager = new Lazy<ICultureManager>(Locator.Current.GetRequiredService<ICultureManager>);
+        static readonly Lazy<ICultureManager> _cultureManager = new Lazy<ICultureManager>(ContainerResolver.Resolve<ICultureManager>);
 
         const double InitialMinimumQuantity = 0d;
 
