@@ -105,7 +105,20 @@ namespace StoreApp.Tests.Jobs
                 juice.SelectedQuantity = 3;
                 await cart.DeleteCartItemCommand.Execute(cola);
                 await AppFixture.WaitUntil(() => cart.CartItems.Count == 2 && cart.CartTotalPrice == 55 + 3 * 18);
-                Assert.Equal(new[] { ("I01", 2, 1.0), ("I02", 1, 3.0) },
+
+                await cart.OpenCartItemDetailsCommand.Execute(cart.CartItems.Single(item => item.Code == "I01")); // a dozen becomes 4 bottles
+                await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is ItemDetailsViewModel);
+                var added = AppFixture.ViewModel<ItemDetailsViewModel>().AddToCartCommand.Execute().ToTask();
+                await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is CartQuantitySelectorPopUpViewModel);
+                var popup = AppFixture.ViewModel<CartQuantitySelectorPopUpViewModel>();
+                await AppFixture.WaitUntil(() => popup.Units.Count == 2 && popup.SelectedUnit?.Code == 2);
+                (popup.SelectedUnit, popup.SelectedQuantity) = (popup.Units[0].Unit, 4);
+                await AppFixture.WaitUntil(() => popup.AddToCartCommand.CanExecute.FirstAsync().Wait());
+                await popup.AddToCartCommand.Execute();
+                await added;
+                await AppFixture.NavigationService.GoBackAsync();
+                await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext == cart && cart.CartTotalPrice == 4 * 5 + 3 * 18);
+                Assert.Equal(new[] { ("I01", 1, 4.0), ("I02", 1, 3.0) },
                     (await Resolve<ICartManager>().GetAll()).Select(item => (item.Code, item.SelectedUnit.Code, item.SelectedQuantity)).OrderBy(x => x.Item1));
 
                 await Continue<ShippingPageViewModel>(cart.ContinueCommand);

@@ -345,7 +345,7 @@ public sealed partial class CartQuantitySelectorPopUpViewModel : ReactivePageVie
                         return;
                     }
 
-                    foreach (var iuvm in changed.View)
+                    foreach (var iuvm in changed.View.OrderBy(iuvm => iuvm.Unit.Code == changed.Unit?.Code)) // the others are cleared first: two units with quantities reset both
                     {
                         var foo = iuvm.Unit.Code == (changed.Unit?.Code ?? -1)
                             ? changed.Quantity
