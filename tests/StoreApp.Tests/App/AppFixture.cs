@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using AndroidHost = Android.App.AndroidHost;
+using Prism.Ioc;
 using Prism.Navigation;
 using Rg.Plugins.Popup.Services;
 using StoreApp.IXVANO.Droid;
@@ -41,6 +42,15 @@ namespace StoreApp.Tests.App
             ?? PageUtilities.GetCurrentPage(Application.Current.MainPage.Navigation.ModalStack.LastOrDefault() ?? Application.Current.MainPage);
 
         public static T ViewModel<T>() => (T)CurrentPage.BindingContext;
+
+        public static T Resolve<T>() => ContainerLocator.Container.Resolve<T>();
+
+        /// <summary>Waits for a page or popup with a view model of type <typeparamref name="T"/> on top (and <paramref name="ready"/>, if given).</summary>
+        public static async Task<T> Shown<T>(Func<T, bool> ready = null)
+        {
+            await WaitUntil(() => CurrentPage.BindingContext is T vm && (ready?.Invoke(vm) ?? true));
+            return ViewModel<T>();
+        }
 
         /// <summary>The navigation service of the page on top, as its view model has it.</summary>
         public static INavigationService NavigationService => Prism.Navigation.Xaml.Navigation.GetNavigationService(CurrentPage);

@@ -36,15 +36,6 @@ namespace StoreApp.Tests.Jobs
 
         private static MainPageViewModel Main => (MainPageViewModel)AppFixture.MainPage.BindingContext;
 
-        private static T Resolve<T>() => ContainerLocator.Container.Resolve<T>();
-
-        /// <summary>Waits for a page or popup with a view model of type <typeparamref name="T"/> on top.</summary>
-        private static async Task<T> Shown<T>() where T : class
-        {
-            await AppFixture.WaitUntil(() => AppFixture.CurrentPage?.BindingContext is T);
-            return AppFixture.ViewModel<T>();
-        }
-
         private static async Task BackToMainPage()
         {
             await AppFixture.NavigationService.NavigateToMainPage();
@@ -72,7 +63,7 @@ namespace StoreApp.Tests.Jobs
         {
             var user = new User { Id = id, Email = $"account{id}@store.example", PhoneNumber = $"0100000{id}", Password = "Acc@1234", CountryCode = "eg", FirstName = "Amal", LastName = "Saleh", CommercialCustomerId = "0", AccountStatus = 1, Verified = true };
             lock (_app.Server.Store) _app.Server.Store.Users.Add(user);
-            await Resolve<ILoginManager>().Login(null, user.PhoneNumber, user.Password, "eg");
+            await AppFixture.Resolve<ILoginManager>().Login(null, user.PhoneNumber, user.Password, "eg");
             await BackToMainPage();
             await AppFixture.WaitUntil(() => Main.IsLoggedIn);
             return user;
@@ -85,7 +76,7 @@ namespace StoreApp.Tests.Jobs
             user.LastName = "Saleh-Nour"; // changed on the server since the sign-in
 
             await Main.GoToMyAccountCommand.Execute();
-            var myAccount = await Shown<MyAccountPageViewModel>();
+            var myAccount = await AppFixture.Shown<MyAccountPageViewModel>();
             await AppFixture.WaitUntil(() => myAccount.UserSettings?.LastName == "Saleh-Nour");
             await AppFixture.WaitUntil(() => myAccount.IsLoggedIn);
             Assert.True(myAccount.CanRequestCommercialCustomer);
@@ -97,13 +88,13 @@ namespace StoreApp.Tests.Jobs
 
             var events = new List<LoginAction>();
             var sectionsRefreshed = false;
-            Resolve<ILoginManager>().LoginStatusChanged += (_, e) => events.Add(e.CurrentStatus);
-            Resolve<ISectionsManager>().SectionsChanged += (_, _) => sectionsRefreshed = true;
+            AppFixture.Resolve<ILoginManager>().LoginStatusChanged += (_, e) => events.Add(e.CurrentStatus);
+            AppFixture.Resolve<ISectionsManager>().SectionsChanged += (_, _) => sectionsRefreshed = true;
             await myAccount.LogInOrOutCommand.Execute();
 
             Assert.Equal(new[] { LoginAction.LoggedOut }, events);
-            Assert.True(await Resolve<ISessionManager>().IsAnonymousSession());
-            Assert.False((await Resolve<IUserSettingsManager>().GetSettings()).IsLoggedIn);
+            Assert.True(await AppFixture.Resolve<ISessionManager>().IsAnonymousSession());
+            Assert.False((await AppFixture.Resolve<IUserSettingsManager>().GetSettings()).IsLoggedIn);
             await AppFixture.WaitUntil(() => sectionsRefreshed && !myAccount.IsLoggedIn);
             await BackToMainPage();
         }
@@ -123,14 +114,14 @@ namespace StoreApp.Tests.Jobs
                 else
                 {
                     Main.ChangeLanguageCommand.Execute().Subscribe(_ => { }, _ => { });
-                    var choice = await Shown<GenericChoiceSelectorPopUpViewModel>();
+                    var choice = await AppFixture.Shown<GenericChoiceSelectorPopUpViewModel>();
                     await AppFixture.WaitUntil(() => choice.Items?.Count > 0);
                     await choice.SelectedItemChangedCommand.Execute(choice.Items.Single(item => ((System.Globalization.CultureInfo)item.Data).TwoLetterISOLanguageName == language));
                 }
                 await AppFixture.WaitUntil(() => AppFixture.MainPage != before && AppFixture.CurrentPage is HomePage { HasAppeared: true });
             }
 
-            var cultureManager = Resolve<ICultureManager>();
+            var cultureManager = AppFixture.Resolve<ICultureManager>();
             await Switch("en");
             Assert.Equal("en-EG", cultureManager.CurrentCulture.Name);
             Assert.Equal(FlowDirection.LeftToRight, AppFixture.MainPage.Detail.FlowDirection);
@@ -149,17 +140,17 @@ namespace StoreApp.Tests.Jobs
             Assert.Contains("Share: IXVANO: https://play.google.com/store/apps/details?id=" + AppInfo.PackageName, shared);
 
             await Main.GoToAboutCommand.Execute();
-            var about = await Shown<AboutPageViewModel>();
-            Assert.Equal((Resolve<IApplicationManager>().Name, "1.0.0", "1"), (about.AppName, about.Version, about.Build));
+            var about = await AppFixture.Shown<AboutPageViewModel>();
+            Assert.Equal((AppFixture.Resolve<IApplicationManager>().Name, "1.0.0", "1"), (about.AppName, about.Version, about.Build));
             await BackToMainPage();
 
             var closed = Main.ContactUsCommand.Execute().ToTask();
-            var contactUs = await Shown<ContactUsPopUpViewModel>();
+            var contactUs = await AppFixture.Shown<ContactUsPopUpViewModel>();
             await AppFixture.WaitUntil(() => contactUs.PhoneNumbers != null);
             var opened = await Output(async () =>
             {
                 var call = contactUs.CallUsCommand.Execute().ToTask();
-                var number = await Shown<GenericChoiceSelectorPopUpViewModel>();
+                var number = await AppFixture.Shown<GenericChoiceSelectorPopUpViewModel>();
                 await AppFixture.WaitUntil(() => number.Items?.Count == 2);
                 await number.SelectedItemChangedCommand.Execute(number.Items[1]);
                 await call;
@@ -187,7 +178,7 @@ namespace StoreApp.Tests.Jobs
             try
             {
                 await AppFixture.NavigationService.NavigateToMainPage();
-                var prompt = await Shown<UpdateChoiceSelectorPopUpViewModel>();
+                var prompt = await AppFixture.Shown<UpdateChoiceSelectorPopUpViewModel>();
                 Assert.Equal(isForced, prompt.IsForceUpdate);
                 var opened = await Output(async () =>
                 {
@@ -241,7 +232,7 @@ namespace StoreApp.Tests.Jobs
             // received while running: kept and listed; tapping it in the list opens it too
             Plugin.PushNotification.PushNotificationManager.ReceiveMessage(Tapped().Extras.KeySet().ToDictionary(k => k, k => (object)Tapped().Extras.GetString(k)));
             await AppFixture.NavigationService.NavigateAsync("NavigationPage/Page_Notifications");
-            var notifications = await Shown<NotificationsPageViewModel>();
+            var notifications = await AppFixture.Shown<NotificationsPageViewModel>();
             await AppFixture.WaitUntil(() => notifications.Notifications.Any(n => n.Title == "Offer " + typeId));
             await notifications.NotificationTappedCommand.Execute(notifications.Notifications.First(n => n.Title == "Offer " + typeId));
             await OpenedWhatThePushNames();
@@ -254,9 +245,9 @@ namespace StoreApp.Tests.Jobs
         public void A_push_payload_is_read_into_a_notification(string payload, string expected)
         {
             var data = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(payload);
-            var n = Resolve<IPushNotificationFactory>().Create(data);
+            var n = AppFixture.Resolve<IPushNotificationFactory>().Create(data);
 
-            Assert.Equal(expected.Replace("App", Resolve<IApplicationManager>().Name), $"{n.Code}|{n.Title}|{n.Body}|{n.Type}|{n.Alert}|{n.Silent}|{string.Join(",", n.ExtraParams.Select(p => p.Key + "=" + p.Value))}");
+            Assert.Equal(expected.Replace("App", AppFixture.Resolve<IApplicationManager>().Name), $"{n.Code}|{n.Title}|{n.Body}|{n.Type}|{n.Alert}|{n.Silent}|{string.Join(",", n.ExtraParams.Select(p => p.Key + "=" + p.Value))}");
         }
 
         public enum BackState { Root, Popup, Modal, Pushed, Flyout, SecondTab }
@@ -275,15 +266,15 @@ namespace StoreApp.Tests.Jobs
             {
                 case BackState.Popup:
                     Main.ContactUsCommand.Execute().Subscribe(_ => { }, _ => { });
-                    await Shown<ContactUsPopUpViewModel>();
+                    await AppFixture.Shown<ContactUsPopUpViewModel>();
                     break;
                 case BackState.Modal:
                     await AppFixture.NavigationService.NavigateAsync("NavigationPage/Page_About", null, true, false);
-                    await Shown<AboutPageViewModel>();
+                    await AppFixture.Shown<AboutPageViewModel>();
                     break;
                 case BackState.Pushed:
                     await AppFixture.NavigationService.NavigateAsync("Page_About");
-                    await Shown<AboutPageViewModel>();
+                    await AppFixture.Shown<AboutPageViewModel>();
                     break;
                 case BackState.Flyout:
                     AppFixture.MainPage.IsPresented = true;

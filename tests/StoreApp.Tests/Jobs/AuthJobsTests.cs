@@ -31,13 +31,6 @@ namespace StoreApp.Tests.Jobs
 
         public AuthJobsTests(AppFixture app) => _app = app;
 
-        private static T Resolve<T>() => ContainerLocator.Container.Resolve<T>();
-
-        private static async Task<T> On<T>()
-        {
-            await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is T);
-            return AppFixture.ViewModel<T>();
-        }
 
         /// <summary>What the app writes to standard output (its alerts, the browser) while <paramref name="act"/> runs.</summary>
         private static async Task<string> Output(Func<Task> act)
@@ -69,9 +62,9 @@ namespace StoreApp.Tests.Jobs
         /// <summary>Signs out (if signed in) and goes back to the main page, as a next test expects the app.</summary>
         private static async Task Reset()
         {
-            var settings = await Resolve<IUserSettingsManager>().GetSettings();
+            var settings = await AppFixture.Resolve<IUserSettingsManager>().GetSettings();
             if (settings.UserId is { } id)
-                await Resolve<ILoginManager>().LogoutUsingId(id.ToString());
+                await AppFixture.Resolve<ILoginManager>().LogoutUsingId(id.ToString());
             await AppFixture.NavigationService.NavigateToMainPage();
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage is HomePage);
         }
@@ -79,7 +72,7 @@ namespace StoreApp.Tests.Jobs
         private static async Task<SignInPageViewModel> OpenSignIn()
         {
             await ((MainPageViewModel)AppFixture.MainPage.BindingContext).GoToMyAccountCommand.Execute();
-            return await On<SignInPageViewModel>();
+            return await AppFixture.Shown<SignInPageViewModel>();
         }
 
         [Theory]
@@ -89,19 +82,19 @@ namespace StoreApp.Tests.Jobs
         {
             var main = (MainPageViewModel)AppFixture.MainPage.BindingContext;
             await ((ReactiveCommand<Unit, Unit>)typeof(MainPageViewModel).GetProperty(menuCommand)!.GetValue(main)!).Execute();
-            var signIn = await On<SignInPageViewModel>();
+            var signIn = await AppFixture.Shown<SignInPageViewModel>();
             LoginAction? published = null;
             EventHandler<LoginStatusChangedEvent> onChanged = (_, e) => published = e.CurrentStatus;
-            Resolve<ILoginManager>().LoginStatusChanged += onChanged;
+            AppFixture.Resolve<ILoginManager>().LoginStatusChanged += onChanged;
 
             signIn.PhoneNumberOrEmail = username;
             signIn.Password = "Demo@1234";
             await signIn.LoginCommand.Execute();
 
-            Resolve<ILoginManager>().LoginStatusChanged -= onChanged;
+            AppFixture.Resolve<ILoginManager>().LoginStatusChanged -= onChanged;
             Assert.Equal(LoginAction.LoggedIn, published);
-            Assert.Equal("1001", (await Resolve<Session>().GetCurrentSession()).Uid);
-            await Resolve<IFavoriteItemsManager>().GetAll(); // the session's calls reach the server
+            Assert.Equal("1001", (await AppFixture.Resolve<Session>().GetCurrentSession()).Uid);
+            await AppFixture.Resolve<IFavoriteItemsManager>().GetAll(); // the session's calls reach the server
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage.GetType() == shownThen);
             await Reset();
         }
@@ -126,7 +119,7 @@ namespace StoreApp.Tests.Jobs
             });
 
             Assert.Contains(Res.ResourceManager.GetString(message)!, signIn.ValidationContext.Text.ToSingleLine() + output);
-            Assert.True((await Resolve<Session>().GetCurrentSession()).IsAnonymous);
+            Assert.True((await AppFixture.Resolve<Session>().GetCurrentSession()).IsAnonymous);
             await Reset();
         }
 
@@ -139,7 +132,7 @@ namespace StoreApp.Tests.Jobs
             await signIn.SkipLoginCommand.Execute();
 
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage is HomePage);
-            Assert.True((await Resolve<Session>().GetCurrentSession()).IsAnonymous);
+            Assert.True((await AppFixture.Resolve<Session>().GetCurrentSession()).IsAnonymous);
         }
     
         /// <summary>Signs an account in by its e-mail; it needs its code validated, so the validation page opens.</summary>
@@ -149,7 +142,7 @@ namespace StoreApp.Tests.Jobs
             signIn.PhoneNumberOrEmail = user.Email;
             signIn.Password = user.Password;
             var login = signIn.LoginCommand.Execute().ToTask();
-            return (login, await On<IdentifierValidationResultPageViewModel>());
+            return (login, await AppFixture.Shown<IdentifierValidationResultPageViewModel>());
         }
 
         [Theory]
@@ -174,7 +167,7 @@ namespace StoreApp.Tests.Jobs
             await validation.ValidateCodeCommand.Execute();
             await login;
 
-            var settings = await Resolve<IUserSettingsManager>().GetSettings();
+            var settings = await AppFixture.Resolve<IUserSettingsManager>().GetSettings();
             Assert.Equal((withPhone, !withPhone), (settings.IsPhoneNumberVerified, settings.IsEmailVerified));
             Assert.True(user.Verified);
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage is HomePage);
@@ -189,7 +182,7 @@ namespace StoreApp.Tests.Jobs
             var countdown = validation.RemainingTime;
 
             var changing = validation.GoToChangePhoneNumberCommand.Execute().ToTask();
-            var popUp = await On<ChangePhoneNumberPopUpViewModel>();
+            var popUp = await AppFixture.Shown<ChangePhoneNumberPopUpViewModel>();
             popUp.PhoneNumber = "01099999" + user.Id.ToString()[1..];
             await popUp.ChangePhoneNumberCommand.Execute();
             await changing;
@@ -201,7 +194,7 @@ namespace StoreApp.Tests.Jobs
             await validation.ValidateCodeCommand.Execute();
             await login;
             Assert.True(user.Verified);
-            Assert.Equal(user.PhoneNumber, (await Resolve<IUserSettingsManager>().GetSettings()).PhoneNumber);
+            Assert.Equal(user.PhoneNumber, (await AppFixture.Resolve<IUserSettingsManager>().GetSettings()).PhoneNumber);
             await Reset();
         }
 
@@ -213,22 +206,22 @@ namespace StoreApp.Tests.Jobs
             var user = NewUser("forgetful", verified: true);
             var signIn = await OpenSignIn();
             await signIn.GoToPasswordResetCommand.Execute();
-            var reset = await On<PasswordResetPageViewModel>();
+            var reset = await AppFixture.Shown<PasswordResetPageViewModel>();
             reset.PhoneNumberOrEmail = byPhone ? user.PhoneNumber : user.Email;
             var resetting = reset.ResetPasswordCommand.Execute().ToTask();
 
-            var validation = await On<IdentifierValidationResultPageViewModel>();
+            var validation = await AppFixture.Shown<IdentifierValidationResultPageViewModel>();
             Assert.Equal(byPhone ? IdentifierValidationResultPageMode.PhoneNumberValidationFromForgetPassword : IdentifierValidationResultPageMode.EmailValidationFromForgetPassword, validation.PageMode);
             validation.Code = _app.Server.Store.LastCode(user.Email);
             await validation.ValidateCodeCommand.Execute();
 
-            var change = await On<ChangePasswordResultPageViewModel>();
+            var change = await AppFixture.Shown<ChangePasswordResultPageViewModel>();
             Assert.Equal(ChangePasswordResultPageMode.Reset, change.PageMode);
             change.NewPassword = change.NewPasswordConfirm = "Renewed@1";
             await change.ResetPasswordCommand.Execute();
             await resetting;
 
-            Assert.Same(signIn, await On<SignInPageViewModel>());
+            Assert.Same(signIn, await AppFixture.Shown<SignInPageViewModel>());
             Assert.Equal(reset.ParsedPhoneNumber ?? user.Email, signIn.PhoneNumberOrEmail);
             Assert.Equal("Renewed@1", user.Password);
             await Reset();
@@ -243,10 +236,10 @@ namespace StoreApp.Tests.Jobs
             await signIn.LoginCommand.Execute();
             // as the side menu does for a signed-in user (its GoToMyAccountCommand does not know the user's settings yet)
             await Prism.Navigation.Xaml.Navigation.GetNavigationService(AppFixture.MainPage).NavigateAsync("NavigationPage/Page_MyAccount");
-            await On<MyAccountPageViewModel>();
+            await AppFixture.Shown<MyAccountPageViewModel>();
             // as My account's GoToChangePasswordCommand does, with the page's pop-up service
             var changing = new global::Core.FE.XAM.Prism.Services.PrismRgPopUpService(AppFixture.NavigationService).ShowResultPopUpAsync<(bool, string)?>("ResultPage_ChangePassword", new Prism.Navigation.NavigationParameters { { "IsForgetPassword", false } });
-            var change = await On<ChangePasswordResultPageViewModel>();
+            var change = await AppFixture.Shown<ChangePasswordResultPageViewModel>();
             Assert.Equal(ChangePasswordResultPageMode.Change, change.PageMode);
             (change.OldPassword, change.NewPassword, change.NewPasswordConfirm) = ("Wrong@12", "Changed@1", "Changed@1");
             Assert.Contains(Res.OldPasswordIsIvalid, await Output(() => change.ResetPasswordCommand.Execute().ToTask()));
@@ -256,7 +249,7 @@ namespace StoreApp.Tests.Jobs
 
             Assert.Equal("Changed@1", user.Password);
             await Reset();
-            Assert.Equal(PrinoTec.Shared.Managers.Abstractions.Enums.OnlineStore.LoginStatus.LoggedIn, await Resolve<ILoginManager>().Login(user.Email, null!, "Changed@1"));
+            Assert.Equal(PrinoTec.Shared.Managers.Abstractions.Enums.OnlineStore.LoginStatus.LoggedIn, await AppFixture.Resolve<ILoginManager>().Login(user.Email, null!, "Changed@1"));
             await Reset();
         }
 
@@ -265,13 +258,13 @@ namespace StoreApp.Tests.Jobs
         {
             var signIn = await OpenSignIn();
             await signIn.GoToSignUpCommand.Execute();
-            var signUp = await On<SignUpPageViewModel>();
+            var signUp = await AppFixture.Shown<SignUpPageViewModel>();
             await AppFixture.WaitUntil(() => signUp.VerifiedField is not null);
             Assert.Equal(PrinoTec.Shared.Enums.OnlineStore.VerifiedField.Phone, signUp.VerifiedField); // the server's 03004
 
             (signUp.PhoneNumber, signUp.Password) = ("01055500011", "Secret@1");
             await signUp.GoToLoginCommand.Execute();
-            Assert.Same(signIn, await On<SignInPageViewModel>());
+            Assert.Same(signIn, await AppFixture.Shown<SignInPageViewModel>());
             Assert.Equal((signUp.ParsedPhoneNumber, "Secret@1"), (signIn.PhoneNumberOrEmail, signIn.Password));
             await Reset();
         }
@@ -284,16 +277,16 @@ namespace StoreApp.Tests.Jobs
         {
             var signIn = await OpenSignIn();
             await signIn.GoToSignUpCommand.Execute();
-            var signUp = await On<SignUpPageViewModel>();
+            var signUp = await AppFixture.Shown<SignUpPageViewModel>();
             (signUp.FullName, signUp.CommercialName, signUp.PhoneNumber, signUp.Email, signUp.Password, signUp.ConfirmPassword) = ("New Trader", "Trader Co", phone, email, "Secret@1", "Secret@1");
             await AppFixture.WaitUntil(() => signUp.ActivityTypes.Any());
             await CheckoutJobsTests.Pick(signUp.GoToActivityTypesSelectorCommand, "Pharmacy");
             var signingUp = signUp.SignUpCommand.Execute().ToTask();
 
-            var address = await On<AddNewAddressResultPageViewModel>();
+            var address = await AppFixture.Shown<AddNewAddressResultPageViewModel>();
             await address.GoToLocationSelectorCommand.CanExecute.Where(can => can).FirstAsync(); // after asking the device (no fix here), the map
             var located = address.GoToLocationSelectorCommand.Execute(true).ToTask();
-            var map = await On<LocationSelectorPopUpViewModel>();
+            var map = await AppFixture.Shown<LocationSelectorPopUpViewModel>();
             map.SelectedLocation = new Xamarin.Forms.Maps.Position(29.97, 30.95);
             await map.SaveLocationCommand.Execute();
             await located;
@@ -307,21 +300,21 @@ namespace StoreApp.Tests.Jobs
                 await address.AddNewAddressCommand.Execute();
                 if (alert is null)
                 {
-                    var validation = await On<IdentifierValidationResultPageViewModel>();
+                    var validation = await AppFixture.Shown<IdentifierValidationResultPageViewModel>();
                     validation.Code = _app.Server.Store.LastCode(signUp.ParsedPhoneNumber);
                     await validation.ValidateCodeCommand.Execute();
                 }
                 await signingUp;
             });
 
-            Assert.Same(signIn, await On<SignInPageViewModel>());
+            Assert.Same(signIn, await AppFixture.Shown<SignInPageViewModel>());
             if (alert is null)
             {
                 var user = _app.Server.Store.UserOf(signUp.ParsedPhoneNumber);
                 Assert.True(user.Verified);
                 Assert.Equal("CT3", ((System.Text.Json.JsonElement)user.CommercialCustomerInfo!).GetProperty("CustomerAddress")[0].GetProperty("CityCode").GetString());
                 await signIn.LoginCommand.Execute();
-                Assert.Equal(user.Id.ToString(), (await Resolve<Session>().GetCurrentSession()).Uid);
+                Assert.Equal(user.Id.ToString(), (await AppFixture.Resolve<Session>().GetCurrentSession()).Uid);
             }
             else
                 Assert.Contains(Res.ResourceManager.GetString(alert)!, output);

@@ -33,12 +33,6 @@ namespace StoreApp.Tests.Jobs
             return (MainPageViewModel)AppFixture.MainPage.BindingContext;
         }
 
-        private static async Task<T> Shown<T>(Func<T, bool> ready = null)
-        {
-            await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is T vm && (ready?.Invoke(vm) ?? true));
-            return AppFixture.ViewModel<T>();
-        }
-
         private string[] ItemsOf(int type, string code) => _app.Server.Store.ItemsOf(type, code, 0).Select(i => i.Code).OrderBy(c => c).ToArray();
 
         [Theory]
@@ -51,7 +45,7 @@ namespace StoreApp.Tests.Jobs
         public async Task Home_shows_the_sections_in_order_and_opens_what_is_tapped(string tap, string page, string codes)
         {
             await MainPage();
-            var home = await Shown<HomePageViewModel>(vm => vm.NonSideMenuSectionItems.Count == 3);
+            var home = await AppFixture.Shown<HomePageViewModel>(vm => vm.NonSideMenuSectionItems.Count == 3);
             Assert.Equal(new long[] { 1, 2, 3 }, home.NonSideMenuSectionItems.Select(s => s.SectionId));
             await AppFixture.WaitUntil(() => home.IsCartViewBottom && !home.IsCartViewTop); // the server asks for the bottom (03005 = 2)
             var banner = home.NonSideMenuSectionItems.Single(s => s.Type == SectionType.Banner);
@@ -70,11 +64,11 @@ namespace StoreApp.Tests.Jobs
             var expected = codes.Split(' ').SelectMany(c => c.StartsWith('G') ? ItemsOf(2, c) : new[] { c }).OrderBy(c => c).ToArray();
             if (page == "Page_Result2")
             {
-                var results = await Shown<ResultBarePageViewModel>(vm => vm.Results.Count == expected.Length);
+                var results = await AppFixture.Shown<ResultBarePageViewModel>(vm => vm.Results.Count == expected.Length);
                 Assert.Equal(expected, results.Results.Select(r => r.Code).OrderBy(c => c));
             }
             else
-                Assert.Equal(expected[0], (await Shown<ItemDetailsViewModel>(vm => vm.Item != null)).Item.Code);
+                Assert.Equal(expected[0], (await AppFixture.Shown<ItemDetailsViewModel>(vm => vm.Item != null)).Item.Code);
             await MainPage();
         }
     }
@@ -101,7 +95,7 @@ namespace StoreApp.Tests.Jobs
                 var item = menu.SideMenuSectionItems.Single(i => i.Code == tap);
                 await menu.GoToSideMenuSectionItemCommand.Execute(item).ToTask();
                 var expected = ItemsOf((int)item.CategoryType, tap);
-                var results = await Shown<ResultBarePageViewModel>(vm => vm.Results.Count == expected.Length);
+                var results = await AppFixture.Shown<ResultBarePageViewModel>(vm => vm.Results.Count == expected.Length);
                 Assert.Equal(expected, results.Results.Select(r => r.Code).OrderBy(c => c));
                 await menu.GoToHomeCommand.Execute().ToTask();
                 Assert.IsType<HomePage>(AppFixture.CurrentPage);
@@ -119,10 +113,10 @@ namespace StoreApp.Tests.Jobs
         {
             var menu = await MainPage();
             await menu.GoToSearchCommand.Execute().ToTask();
-            var search = await Shown<SearchPageViewModel>();
+            var search = await AppFixture.Shown<SearchPageViewModel>();
             await search.ClearRecentItemsCommand.Execute().ToTask();
             await search.PerformSearchCommand.Execute("juice").ToTask();
-            var results = await Shown<ResultBarePageViewModel>(vm => vm.Results.Count > 0);
+            var results = await AppFixture.Shown<ResultBarePageViewModel>(vm => vm.Results.Count > 0);
             Assert.Equal(new[] { "I02" }, results.Results.Select(r => r.Code));
             await AppFixture.NavigationService.GoBackAsync();
             await AppFixture.WaitUntil(() => search.RecentItems.SequenceEqual(new[] { "juice" }));
@@ -145,14 +139,14 @@ namespace StoreApp.Tests.Jobs
             {
                 { "SectionId", 2L }, { "CategoryType", PrinoTec.Shared.Enums.CategoryType.Group }, { "CategoryCode", "G1" }
             });
-            return await Shown<ResultBarePageViewModel>(vm => vm.Results.Count == 5 && vm.CanFilter && vm.HasCategories);
+            return await AppFixture.Shown<ResultBarePageViewModel>(vm => vm.Results.Count == 5 && vm.CanFilter && vm.HasCategories);
         }
 
         /// <summary>Starts a command that opens a popup and hands back the popup's view model and the command's end.</summary>
         private static async Task<(T Popup, Task Closed)> Popup<T>(IObservable<System.Reactive.Unit> opening)
         {
             var closed = opening.ToTask();
-            return (await Shown<T>(), closed);
+            return (await AppFixture.Shown<T>(), closed);
         }
 
         private static string[] Codes(ResultBarePageViewModel results) => results.Results.Select(r => r.Code).ToArray();
@@ -236,7 +230,7 @@ namespace StoreApp.Tests.Jobs
         {
             await MainPage();
             await AppFixture.NavigationService.NavigateAsync("Page_ItemDetails", new Prism.Navigation.NavigationParameters { { "ItemCode", code } });
-            return await Shown<ItemDetailsViewModel>(vm => vm.Item != null && vm.Balance is { Length: > 0 });
+            return await AppFixture.Shown<ItemDetailsViewModel>(vm => vm.Item != null && vm.Balance is { Length: > 0 });
         }
 
         /// <summary>Adds through the quantity popup; returns the popup as it was offered.</summary>
@@ -294,13 +288,13 @@ namespace StoreApp.Tests.Jobs
             const double expected = 3 * 5 + 2 * 55;
             if (page == "Page_Home")
             {
-                var home = await Shown<HomePageViewModel>();
+                var home = await AppFixture.Shown<HomePageViewModel>();
                 await AppFixture.WaitUntil(() => home.CartHasItems && home.CartTotalPrice == expected);
             }
             else
             {
                 await AppFixture.NavigationService.NavigateAsync(page, new Prism.Navigation.NavigationParameters { { "ItemCode", "I01" }, { "SearchQuery", "water" } });
-                var total = await Shown<StoreApp.Forms.ViewModels.Abstractions.Interfaces.ICartTotalViewModel>();
+                var total = await AppFixture.Shown<StoreApp.Forms.ViewModels.Abstractions.Interfaces.ICartTotalViewModel>();
                 await AppFixture.WaitUntil(() => total.CartHasItems && total.CartTotalPrice == expected);
             }
             await MainPage();
@@ -326,9 +320,9 @@ namespace StoreApp.Tests.Jobs
 
                 var menu = await MainPage();
                 await menu.GoToFavoritesCommand.Execute().ToTask();
-                var favorites = await Shown<FavoritesPageViewModel>(vm => vm.Favorites.Any(f => f.Code == "I06"));
+                var favorites = await AppFixture.Shown<FavoritesPageViewModel>(vm => vm.Favorites.Any(f => f.Code == "I06"));
                 await favorites.OpenFavoriteItemDetailsCommand.Execute(favorites.Favorites.Single(f => f.Code == "I06")).ToTask();
-                Assert.Equal("I06", (await Shown<ItemDetailsViewModel>(vm => vm.Item != null)).Item.Code);
+                Assert.Equal("I06", (await AppFixture.Shown<ItemDetailsViewModel>(vm => vm.Item != null)).Item.Code);
                 await AppFixture.NavigationService.GoBackAsync();
                 await favorites.DeleteFavoriteItemDetailsCommand.Execute(favorites.Favorites.Single(f => f.Code == "I06")).ToTask();
                 Assert.DoesNotContain("I06", demo.Favorites);

@@ -33,15 +33,13 @@ namespace StoreApp.Tests.Jobs
 
         public CheckoutJobsTests(AppFixture app) => _app = app;
 
-        internal static T Resolve<T>() => ContainerLocator.Container.Resolve<T>();
-
         private StoreServer.Store Store => _app.Server.Store;
 
         /// <summary>A new user of the server (phone only), signed in through the app's login manager.</summary>
         internal static async Task SignIn(StoreServer.Store store, long id)
         {
             lock (store) store.Users.Add(new StoreServer.User { Id = id, OnlineID = id, PhoneNumber = $"0100000{id}", Password = "Pass@1234", FirstName = "New", AccountStatus = 1, Verified = true });
-            Assert.Equal(PrinoTec.Shared.Managers.Abstractions.Enums.OnlineStore.LoginStatus.LoggedIn, await Resolve<ILoginManager>().Login(null, $"0100000{id}", "Pass@1234"));
+            Assert.Equal(PrinoTec.Shared.Managers.Abstractions.Enums.OnlineStore.LoginStatus.LoggedIn, await AppFixture.Resolve<ILoginManager>().Login(null, $"0100000{id}", "Pass@1234"));
             await AppFixture.NavigationService.NavigateToMainPage(); // as the sign-in page does once signed in
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage is HomePage && ((MainPageViewModel)AppFixture.MainPage.BindingContext).IsLoggedIn);
         }
@@ -49,16 +47,16 @@ namespace StoreApp.Tests.Jobs
         /// <summary>Signs out and shows the main page again, for the next test.</summary>
         internal static async Task Leave(long id)
         {
-            await Resolve<ILoginManager>().LogoutUsingId(id.ToString());
+            await AppFixture.Resolve<ILoginManager>().LogoutUsingId(id.ToString());
             await AppFixture.NavigationService.NavigateToMainPage();
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage is HomePage);
         }
 
         internal static async Task FillCart(params (string Code, int Unit, double Quantity)[] lines)
         {
-            var items = await Resolve<ICartItemsService>().GetItemsByCodes(lines.Select(l => l.Code).ToArray());
+            var items = await AppFixture.Resolve<ICartItemsService>().GetItemsByCodes(lines.Select(l => l.Code).ToArray());
             foreach (var line in lines)
-                Assert.True(await Resolve<ICartManager>().AddItem(items.Single(i => i.Code == line.Code), line.Unit, line.Quantity));
+                Assert.True(await AppFixture.Resolve<ICartManager>().AddItem(items.Single(i => i.Code == line.Code), line.Unit, line.Quantity));
         }
 
         internal static async Task<CartPageViewModel> OpenCart()
@@ -71,8 +69,7 @@ namespace StoreApp.Tests.Jobs
         {
             await AppFixture.WaitUntil(() => continueCommand.CanExecute.FirstAsync().Wait());
             await continueCommand.Execute();
-            await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is T);
-            return AppFixture.ViewModel<T>();
+            return await AppFixture.Shown<T>();
         }
 
         internal static async Task Pick(ReactiveCommand<Unit, Unit> open, string name)
@@ -99,7 +96,7 @@ namespace StoreApp.Tests.Jobs
                 cart = await OpenCart();
                 await AppFixture.WaitUntil(() => cart.CartItems.Count == 3 && cart.IsLoggedIn);
                 Assert.Equal(55 + 2 * 18 + 12, cart.CartTotalPrice);
-                Assert.Equal(Resolve<global::Core.FE.Managers.Abstractions.Interfaces.ICultureManager>().RegionInfo.CurrencySymbol, cart.Currency);
+                Assert.Equal(AppFixture.Resolve<global::Core.FE.Managers.Abstractions.Interfaces.ICultureManager>().RegionInfo.CurrencySymbol, cart.Currency);
 
                 var (juice, cola) = (cart.CartItems.Single(item => item.Code == "I02"), cart.CartItems.Single(item => item.Code == "I05"));
                 juice.SelectedQuantity = 3;
@@ -119,7 +116,7 @@ namespace StoreApp.Tests.Jobs
                 await AppFixture.NavigationService.GoBackAsync();
                 await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext == cart && cart.CartTotalPrice == 4 * 5 + 3 * 18);
                 Assert.Equal(new[] { ("I01", 1, 4.0), ("I02", 1, 3.0) },
-                    (await Resolve<ICartManager>().GetAll()).Select(item => (item.Code, item.SelectedUnit.Code, item.SelectedQuantity)).OrderBy(x => x.Item1));
+                    (await AppFixture.Resolve<ICartManager>().GetAll()).Select(item => (item.Code, item.SelectedUnit.Code, item.SelectedQuantity)).OrderBy(x => x.Item1));
 
                 await Continue<ShippingPageViewModel>(cart.ContinueCommand);
             }
@@ -153,7 +150,7 @@ namespace StoreApp.Tests.Jobs
                 var order = Assert.Single(Store.Orders, o => o.AccountId == 2201);
                 Assert.Equal((2, wanted, "01000002201", 6 * 5 + 35.0), (order.PaymnetType, order.SendDate, order.PhoneNo, order.TotalValue));
                 Assert.Equal(new[] { ("I01", 6.0, 1), ("I03", 1.0, 1) }, order.Items.Select(l => (l.Code, l.Quantity, l.UnitCode)));
-                Assert.Empty(await Resolve<ICartManager>().GetAll());
+                Assert.Empty(await AppFixture.Resolve<ICartManager>().GetAll());
                 await AppFixture.WaitUntil(() => tracked.TrackedOrders.Count == 1 && tracked.TrackedOrders[0].OrderId == order.OrderId);
             }
             finally { await Leave(2201); }
@@ -162,7 +159,7 @@ namespace StoreApp.Tests.Jobs
         [Fact(Timeout = 120000)]
         public async Task A_new_address_takes_the_servers_locations_and_a_picked_location_back_to_its_caller()
         {
-            var added = Resolve<IPopUpService>().ShowResultPopUpAsync<(bool, object)?>("ResultPage_AddNewAddress", new NavigationParameters { { "Address", null } });
+            var added = AppFixture.Resolve<IPopUpService>().ShowResultPopUpAsync<(bool, object)?>("ResultPage_AddNewAddress", new NavigationParameters { { "Address", null } });
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is AddNewAddressResultPageViewModel);
             var address = AppFixture.ViewModel<AddNewAddressResultPageViewModel>();
             await AppFixture.WaitUntil(() => address.Governorates.Count == 2);

@@ -41,7 +41,7 @@ namespace StoreApp.Tests.Jobs
         {
             var configurations = Substitute.For<IConfigurationsManager>();
             configurations.CartConditions.Returns(new[] { new CartCondition(1, type, condition, categoryType, categoryCode, itemCode, value) });
-            var items = await CheckoutJobsTests.Resolve<ICartItemsService>().GetItemsByCodes(new[] { "I01", "I03" });
+            var items = await AppFixture.Resolve<ICartItemsService>().GetItemsByCodes(new[] { "I01", "I03" });
             await CheckoutJobsTests.SignIn(_app.Server.Store, user);
             try
             {
@@ -63,8 +63,8 @@ namespace StoreApp.Tests.Jobs
         [InlineData(ConditionType.MaxLimit, 5.0, 4.0, true)]
         public async Task An_items_own_purchase_conditions_give_their_messages_in_the_popup(ConditionType type, double value, double quantity, bool valid)
         {
-            var item = (await CheckoutJobsTests.Resolve<ICartItemsService>().GetItemsByCodes(new[] { "I01" })).Single();
-            var popup = CheckoutJobsTests.Resolve<StoreApp.Forms.ViewModels.PopUps.CartQuantitySelectorPopUpViewModel>();
+            var item = (await AppFixture.Resolve<ICartItemsService>().GetItemsByCodes(new[] { "I01" })).Single();
+            var popup = AppFixture.Resolve<StoreApp.Forms.ViewModels.PopUps.CartQuantitySelectorPopUpViewModel>();
             popup.Initialize(new NavigationParameters { { "AllUnits", item.Units }, { "BalanceForMainUnit", (double?)240 }, { "SelectedUnit", item.Units!.Single(u => u.Code == 1) }, { "SelectedQuantity", (double?)quantity },
                 { "CartConditionsObs", Observable.Return<System.Collections.Generic.IReadOnlyCollection<CartCondition>>(new[] { new CartCondition(1, type, OrderConditionType.SpecificItemCount, CategoryType.Item, null, "I01", value) }) } });
             await AppFixture.WaitUntil(() => popup.Units.Count == 2 && popup.Units[0].IsValid == valid && popup.Units[0].ValidationText.Contains(value.ToString()) != valid
@@ -80,7 +80,7 @@ namespace StoreApp.Tests.Jobs
         [InlineData(OrderStatus.Rejected, false, false)]
         public async Task An_order_is_cancelled_while_new_or_accepted_and_modified_while_new(OrderStatus status, bool cancel, bool modify)
         {
-            var details = CheckoutJobsTests.Resolve<TrackedOrderDetailsPageViewModel>();
+            var details = AppFixture.Resolve<TrackedOrderDetailsPageViewModel>();
             details.Initialize(new NavigationParameters { { "TrackedOrder", new TrackedOrder(0, 0, DateTime.Now, 0, status, null, null, null) } });
             await AppFixture.WaitUntil(() => details.CancelOrderCommand.CanExecute.FirstAsync().Wait() == cancel
                 && details.GoToModifyOrderCommand.CanExecute.FirstAsync().Wait() == modify);
