@@ -99,6 +99,30 @@ namespace StoreApp.Tests.Jobs
             await Reset();
         }
 
+        [Fact]
+        public async Task The_side_menu_follows_a_sign_in_from_my_orders_and_the_sign_out()
+        {
+            var main = (MainPageViewModel)AppFixture.MainPage.BindingContext;
+            await main.GoToMyOrdersCommand.Execute();
+            var signIn = await AppFixture.Shown<SignInPageViewModel>();
+            signIn.PhoneNumberOrEmail = "demo@store.example";
+            signIn.Password = "Demo@1234";
+            await signIn.LoginCommand.Execute();
+            await AppFixture.Shown<TrackedOrdersPageViewModel>(); // the main page is not shown again
+            await AppFixture.WaitUntil(() => main.IsLoggedIn);
+
+            await main.GoToFavoritesCommand.Execute();
+            await AppFixture.Shown<FavoritesPageViewModel>();
+            await main.GoToMyAccountCommand.Execute();
+            var myAccount = await AppFixture.Shown<MyAccountPageViewModel>(vm => vm.IsLoggedIn);
+
+            await myAccount.LogInOrOutCommand.Execute();
+            await AppFixture.WaitUntil(() => !main.IsLoggedIn);
+            await main.GoToMyAccountCommand.Execute();
+            await AppFixture.Shown<SignInPageViewModel>();
+            await Reset();
+        }
+
         [Theory]
         [InlineData("demo", "Demo@1234", nameof(Res._19))]
         [InlineData("0100", "Demo@1234", nameof(Res._91))]

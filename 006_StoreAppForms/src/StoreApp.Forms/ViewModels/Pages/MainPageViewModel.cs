@@ -40,6 +40,8 @@ using PrinoTec.Shared.Models.Inventory.OnlineStore;
 using StoreApp.Forms.Handlers;
 using PrinoTec.Shared.Enums.OnlineStore;
 using PrinoTec.Shared.Events.OnlineStore;
+using PrinoTec.Shared.Events;
+using PrinoTec.Shared.Managers.Reactive;
 using Xamarin.CommunityToolkit.UI.Views;
 
 namespace StoreApp.Forms.ViewModels.Pages;
@@ -99,7 +101,8 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
         ISessionManager sessionManager,
         IAppVersionChecker appVersionChecker,
         ISectionsManager sectionsManager,
-        IUserSettingsManager userSettingsManager
+        IUserSettingsManager userSettingsManager,
+        ILoginManager loginManager
     ) : base(
         exceptionHandler,
         cultureManager,
@@ -118,6 +121,14 @@ public sealed class MainPageViewModel : ReactivePageViewModel, INavigatedAware
 
         _isLoggedInOaph = _userSessionObs.Select(userSession => userSession is { IsAnonymous: false })
             .ToProperty(this, nameof(IsLoggedIn), deferSubscription: DeferReactiveSubs)
+            .DisposeWith(Disposal);
+        // The side menu follows sign-in and sign-out wherever they happen, not only when the main page is shown again
+        Observable.FromEventPattern<LoginStatusChangedEvent>(h => loginManager.LoginStatusChanged += h, h => loginManager.LoginStatusChanged -= h)
+            .SelectMany(_ => _sessionManager.GetCurrentSession())
+            .Subscribe(_userSessionObs.OnNext, ExceptionHandler.Handle)
+            .DisposeWith(Disposal);
+        _userSettingsManager.ToUserSettingsChangedEventObservable()
+            .Subscribe(e => _userSettingsObs.OnNext(e.EventArgs.UserSettings), ExceptionHandler.Handle)
             .DisposeWith(Disposal);
 
         _sectionsCache.Connect()
