@@ -126,11 +126,13 @@ namespace StoreApp.Tests.Jobs
             Assert.Equal("en-EG", cultureManager.CurrentCulture.Name);
             Assert.Equal(FlowDirection.LeftToRight, AppFixture.MainPage.Detail.FlowDirection);
             Assert.StartsWith("en", Preferences.Get("AppCulture", null));
+            Assert.Equal("Favorites", PrinoTec.Shared.Resources.AppResources._54); // the side menu's Favorites
 
             await Switch("ar");
             Assert.Equal("ar-EG", cultureManager.CurrentCulture.Name);
             Assert.Equal(FlowDirection.RightToLeft, AppFixture.MainPage.Detail.FlowDirection);
             Assert.StartsWith("ar", Preferences.Get("AppCulture", null));
+            Assert.Equal("المفضلة", PrinoTec.Shared.Resources.AppResources._54);
         }
 
         [Fact]
