@@ -242,7 +242,10 @@ namespace StoreApp.Forms.ViewModels.Pages
 
         public void OnNavigatedTo(INavigationParameters parameters)
         {
-            UpdateCartItemsCommand.Execute().Subscribe(_ => { }, ExceptionHandler.Handle);
+            // back on the page (e.g. from the quantity popup), it has followed CartChanged all along: a reload here reads the cart
+            // before the popup's change is saved and, arriving after that change's CartChanged, would put the old quantity back
+            if (parameters.GetNavigationMode() != NavigationMode.Back)
+                UpdateCartItemsCommand.Execute().Subscribe(_ => { }, ExceptionHandler.Handle);
         }
     }
 }
