@@ -1,7 +1,9 @@
 // Stand-in for Mono.Android: the Android API members that the app calls. Nothing is drawn; views and windows store their values.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Threading;
 using Android.Content;
 using Android.Content.PM;
 using Android.Content.Res;
@@ -57,6 +59,60 @@ namespace Android.OS
         public string GetString(string key) => Values.TryGetValue(key, out var value) ? value : null;
 
         public ICollection<string> KeySet() => Values.Keys;
+    }
+
+    /// <summary>
+    /// A thread's message loop; here only the main one: a thread of its own that runs the posted work one item after the other,
+    /// with a SynchronizationContext that posts to it (as Xamarin.Android installs on the main thread), so awaits continue on it.
+    /// </summary>
+    public sealed class Looper : Java.Lang.Object
+    {
+        static readonly Lazy<Looper> Main = new Lazy<Looper>(() => new Looper());
+        [ThreadStatic] static Looper _threadLooper;
+        readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
+
+        Looper() => new Thread(Loop) { IsBackground = true, Name = "main" }.Start();
+
+        /// <summary>The looper of the app's main (UI) thread; it starts when first asked for.</summary>
+        public static Looper MainLooper => Main.Value;
+
+        /// <summary>The looper of the calling thread: the main looper on the main thread, otherwise null.</summary>
+        public static Looper MyLooper() => _threadLooper;
+
+        internal void Post(Action action) => _queue.Add(action);
+
+        void Loop()
+        {
+            _threadLooper = this;
+            SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(this));
+            foreach (var action in _queue.GetConsumingEnumerable())
+                action();
+        }
+
+        sealed class LooperSynchronizationContext : SynchronizationContext
+        {
+            readonly Looper _looper;
+
+            public LooperSynchronizationContext(Looper looper) => _looper = looper;
+
+            public override void Post(SendOrPostCallback d, object state) => _looper.Post(() => d(state));
+
+            public override SynchronizationContext CreateCopy() => this;
+        }
+    }
+
+    /// <summary>Posts work to a looper's queue.</summary>
+    public class Handler : Java.Lang.Object
+    {
+        readonly Looper _looper;
+
+        public Handler(Looper looper) => _looper = looper;
+
+        public bool Post(Action action)
+        {
+            _looper.Post(action);
+            return true;
+        }
     }
 
     public sealed class LocaleList : Java.Lang.Object
@@ -315,6 +371,15 @@ namespace Android.App
         public View FindViewById(int id) => null;
 
         public void Finish() => IsFinishing = true;
+
+        /// <summary>Runs the action on the main thread: at once when called on it, otherwise posted to its queue.</summary>
+        public void RunOnUiThread(Action action)
+        {
+            if (Looper.MyLooper() == Looper.MainLooper)
+                action();
+            else
+                new Handler(Looper.MainLooper).Post(action);
+        }
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }

@@ -16,6 +16,7 @@ namespace Android.App
     /// <summary>
     /// Starts an app as Android does and then hands it what the user and the system do: back presses,
     /// new intents, configuration changes (a system-language change) and going to the background and back.
+    /// All of it runs on the app's main thread (<see cref="Looper.MainLooper"/>); each call returns once it has run there.
     /// </summary>
     public sealed class AndroidHost
     {
@@ -40,6 +41,13 @@ namespace Android.App
         /// </summary>
         public static AndroidHost Launch(Assembly assembly)
         {
+            AndroidHost host = null;
+            OnMainThread(() => host = Start(assembly));
+            return host;
+        }
+
+        static AndroidHost Start(Assembly assembly)
+        {
             var types = assembly.GetTypes();
             var applicationType = types.Single(t => typeof(Application).IsAssignableFrom(t) && t.GetCustomAttribute<ApplicationAttribute>() != null);
             var activityType = types.Single(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
@@ -60,29 +68,31 @@ namespace Android.App
         /// <summary>The user presses back; completes when the activity's handling (also an async one) has finished.</summary>
         public async Task PressBack()
         {
-            await OnMainThread(() => Activity.OnBackPressed()).ConfigureAwait(false);
-            if (Activity.IsFinishing)
+            await Operations.Run(() => Activity.OnBackPressed()).ConfigureAwait(false);
+            OnMainThread(() =>
             {
+                if (!Activity.IsFinishing)
+                    return;
                 Activity.PerformPause();
                 Activity.PerformStop();
                 Activity.PerformDestroy();
                 Activity = null;
-            }
+            });
         }
 
         /// <summary>An intent for the running activity (e.g. a tapped notification): it pauses, gets the intent and resumes.</summary>
-        public void DeliverIntent(Intent intent)
+        public void DeliverIntent(Intent intent) => OnMainThread(() =>
         {
             Activity.PerformPause();
             Activity.PerformNewIntent(intent);
             Activity.PerformResume();
-        }
+        });
 
         /// <summary>
         /// The system's configuration changes (e.g. the user picks another system language): the application is told;
         /// the activity is told if it declared the change in ConfigurationChanges, otherwise it is recreated.
         /// </summary>
-        public void ChangeConfiguration(Configuration newConfig)
+        public void ChangeConfiguration(Configuration newConfig) => OnMainThread(() =>
         {
             var old = Application.Resources.Configuration;
             var changes = (Equals(old.Locale, newConfig.Locale) ? 0 : ConfigChanges.Locale | ConfigChanges.LayoutDirection)
@@ -100,22 +110,22 @@ namespace Android.App
             Activity.PerformStop();
             Activity.PerformDestroy();
             StartActivity(new Bundle());
-        }
+        });
 
         /// <summary>The user leaves the app (home button): the activity pauses and stops.</summary>
-        public void MoveToBackground()
+        public void MoveToBackground() => OnMainThread(() =>
         {
             Activity.PerformPause();
             Activity.PerformStop();
-        }
+        });
 
         /// <summary>The user comes back to the app: the activity restarts, starts and resumes.</summary>
-        public void BringToForeground()
+        public void BringToForeground() => OnMainThread(() =>
         {
             Activity.PerformRestart();
             Activity.PerformStart();
             Activity.PerformResume();
-        }
+        });
 
         void StartActivity(Bundle savedInstanceState)
         {
@@ -129,42 +139,51 @@ namespace Android.App
 
         static string DeviceLanguage() => CultureInfo.CurrentUICulture.Name.Length > 0 ? CultureInfo.CurrentUICulture.Name : "en-US";
 
-        /// <summary>Runs the call and waits for the async void work it starts (Android's handlers are often async void).</summary>
-        static Task OnMainThread(Action call)
+        /// <summary>Runs the call on the main thread (at once when already on it) and returns when it has run; its exception comes back.</summary>
+        static void OnMainThread(Action call)
         {
-            var looper = new Looper();
-            var previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(looper);
-            looper.OperationStarted();
-            try
+            if (Looper.MyLooper() == Looper.MainLooper)
             {
                 call();
+                return;
             }
-            catch (Exception e)
+            var done = new TaskCompletionSource<bool>();
+            new Handler(Looper.MainLooper).Post(() =>
             {
-                looper.Fail(e);
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(previous);
-            }
-            looper.OperationCompleted();
-            return looper.Done.Task;
+                try
+                {
+                    call();
+                    done.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            done.Task.GetAwaiter().GetResult();
         }
 
         /// <summary>
-        /// The main thread's queue: posted work runs one item after the other. Counts the async void operations started
-        /// under it; <see cref="Done"/> completes after the last one, or fails with an exception one of them throws.
+        /// Work on the main thread that is followed into the async void operations it starts (Android's handlers are often
+        /// async void): <see cref="Done"/> completes after the last one, or fails with an exception one of them throws.
         /// </summary>
-        sealed class Looper : SynchronizationContext
+        sealed class Operations : SynchronizationContext
         {
-            readonly object _gate = new object();
-            Task _tail = Task.CompletedTask;
             int _pending;
 
-            public TaskCompletionSource<bool> Done { get; } = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            TaskCompletionSource<bool> Done { get; } = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
 
-            public void Fail(Exception e) => Done.TrySetException(e);
+            public static Task Run(Action call)
+            {
+                var operations = new Operations();
+                operations.Post(_ =>
+                {
+                    operations.OperationStarted();
+                    call();
+                    operations.OperationCompleted();
+                }, null);
+                return operations.Done.Task;
+            }
 
             public override void OperationStarted() => Interlocked.Increment(ref _pending);
 
@@ -174,13 +193,7 @@ namespace Android.App
                     Post(_ => Done.TrySetResult(true), null);
             }
 
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                lock (_gate)
-                    _tail = _tail.ContinueWith(_ => Run(d, state), TaskScheduler.Default);
-            }
-
-            void Run(SendOrPostCallback d, object state)
+            public override void Post(SendOrPostCallback d, object state) => new Handler(Looper.MainLooper).Post(() =>
             {
                 var previous = Current;
                 SetSynchronizationContext(this);
@@ -190,13 +203,13 @@ namespace Android.App
                 }
                 catch (Exception e)
                 {
-                    Fail(e);
+                    Done.TrySetException(e);
                 }
                 finally
                 {
                     SetSynchronizationContext(previous);
                 }
-            }
+            });
         }
     }
 }

@@ -1,11 +1,15 @@
 // Stand-in for ReactiveUI.XamForms: reactive pages and views whose ViewModel is kept in step with BindingContext,
-// and the activation fetcher that makes WhenActivated follow Appearing/Disappearing (pages) and IsVisible (views).
+// the activation fetcher that makes WhenActivated follow Appearing/Disappearing (pages) and IsVisible (views), and the
+// stand-in's registrations (the fetcher, the main-thread scheduler on Xamarin.Forms' main thread).
 using System;
 using System.ComponentModel;
+using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using Splat;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 
 namespace ReactiveUI.XamForms
 {
@@ -90,10 +94,40 @@ namespace ReactiveUI.XamForms
 
     internal static class StandInRegistrations
     {
-        /// <summary>The stand-in registers itself when loaded (not named Registrations: ReactiveUI would try to create that type by name).</summary>
+        /// <summary>
+        /// The stand-in registers itself when loaded: the activation fetcher and, outside a unit-test runner, the main-thread
+        /// scheduler on Xamarin.Forms' main thread (the current thread until Forms.Init). Not named Registrations: ReactiveUI
+        /// looks that type up by name and takes it only as its own internal IWantsToRegisterStuff, which a stand-in cannot implement.
+        /// </summary>
         [ModuleInitializer]
-        internal static void Register() =>
+        internal static void Register()
+        {
             Locator.CurrentMutable.Register(() => new ActivationForViewFetcher(), typeof(IActivationForViewFetcher));
+            if (!ModeDetector.InUnitTestRunner())
+                RxApp.MainThreadScheduler = new WaitForDispatcherScheduler(() => new XamarinDispatcherScheduler());
+        }
+    }
+
+    /// <summary>
+    /// Queues the work on the main thread of the platform that Forms.Init gave Xamarin.Forms (once its due time has passed);
+    /// made before Forms.Init, it throws InvalidOperationException.
+    /// </summary>
+    internal sealed class XamarinDispatcherScheduler : LocalScheduler
+    {
+        readonly IPlatformServices _platformServices = Device.PlatformServices;
+
+        public override IDisposable Schedule<TState>(TState state, TimeSpan dueTime, Func<IScheduler, TState, IDisposable> action)
+        {
+            if (dueTime > TimeSpan.Zero)
+                return DefaultScheduler.Instance.Schedule(state, dueTime, (_, dueState) => Schedule(dueState, action));
+            var work = new SingleAssignmentDisposable();
+            _platformServices.BeginInvokeOnMainThread(() =>
+            {
+                if (!work.IsDisposed)
+                    work.Disposable = action(this, state);
+            });
+            return work;
+        }
     }
 }
 

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
+using Android.OS;
 
 namespace Xamarin.Essentials
 {
@@ -22,20 +23,43 @@ namespace Xamarin.Essentials
         public static void Clear() => Values.Clear();
     }
 
-    /// <summary>This host has no separate UI thread: the delegate runs on the caller's.</summary>
+    /// <summary>Android's main thread (the main looper): the delegate runs at once on it, otherwise it is posted there and the task completes when it is done.</summary>
     public static class MainThread
     {
-        public static Task InvokeOnMainThreadAsync(Action action)
+        static bool IsMainThread => Looper.MyLooper() == Looper.MainLooper;
+
+        public static Task InvokeOnMainThreadAsync(Action action) => InvokeOnMainThreadAsync(() =>
         {
             action();
-            return Task.CompletedTask;
+            return Task.FromResult(true);
+        });
+
+        public static Task<T> InvokeOnMainThreadAsync<T>(Func<T> func) => InvokeOnMainThreadAsync(() => Task.FromResult(func()));
+
+        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => InvokeOnMainThreadAsync(async () =>
+        {
+            await funcTask().ConfigureAwait(false);
+            return true;
+        });
+
+        public static Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> funcTask)
+        {
+            if (IsMainThread)
+                return funcTask();
+            var done = new TaskCompletionSource<T>();
+            new Handler(Looper.MainLooper).Post(async () =>
+            {
+                try
+                {
+                    done.SetResult(await funcTask().ConfigureAwait(false));
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            return done.Task;
         }
-
-        public static Task<T> InvokeOnMainThreadAsync<T>(Func<T> func) => Task.FromResult(func());
-
-        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => funcTask();
-
-        public static Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> funcTask) => funcTask();
     }
 
     public enum NetworkAccess

@@ -1,4 +1,5 @@
 // Stand-in for Xamarin.Forms.Platform.Android: the activity that hosts a Xamarin.Forms application, and the platform inits.
+using System;
 using Android.App;
 using Android.OS;
 
@@ -58,12 +59,19 @@ namespace Xamarin.Forms.Platform.Android
 
 namespace Xamarin.Forms
 {
-    /// <summary>Renderers and flags: nothing is drawn here.</summary>
+    /// <summary>Renderers and flags: nothing is drawn here. Init gives Xamarin.Forms its Android platform (the main looper).</summary>
     public static class Forms
     {
         public static void SetFlags(params string[] flags) { }
 
-        public static void Init(Activity activity, Bundle bundle) { }
+        public static void Init(Activity activity, Bundle bundle) => Device.PlatformServices = new AndroidPlatformServices();
+
+        sealed class AndroidPlatformServices : Internals.IPlatformServices
+        {
+            readonly Handler _handler = new Handler(Looper.MainLooper);
+
+            public void BeginInvokeOnMainThread(Action action) => _handler.Post(action);
+        }
     }
 }
 

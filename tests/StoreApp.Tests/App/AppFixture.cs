@@ -25,14 +25,13 @@ namespace StoreApp.Tests.App
         {
             Server = StoreServerHost.Start(0);
             HttpClient.DefaultProxy = new WebProxy($"http://127.0.0.1:{Server.Port}");
-            // off xunit's synchronization context: the app's own async work runs on the thread pool, as on a device's main looper
-            Host = Task.Run(() => AndroidHost.Launch(typeof(MainActivity).Assembly)).GetAwaiter().GetResult();
+            Host = AndroidHost.Launch(typeof(MainActivity).Assembly);
             Task.Run(() => WaitUntil(() => Application.Current?.MainPage is NavigationPage { CurrentPage: StoreApp.Forms.MainPage { HasAppeared: true } })).GetAwaiter().GetResult();
         }
 
         public StoreServerHost Server { get; }
 
-        public AndroidHost Host { get; }
+        public static AndroidHost Host { get; private set; }
 
         public static StoreApp.Forms.MainPage MainPage => (StoreApp.Forms.MainPage)((NavigationPage)Application.Current.MainPage).RootPage;
 
@@ -54,6 +53,28 @@ namespace StoreApp.Tests.App
 
         /// <summary>The navigation service of the page on top, as its view model has it.</summary>
         public static INavigationService NavigationService => Prism.Navigation.Xaml.Navigation.GetNavigationService(CurrentPage);
+
+        /// <summary>
+        /// Does what a person does, on the app's UI thread as a control would (sets a bound value, executes a command), through
+        /// the activity's RunOnUiThread; completes when the action has finished there.
+        /// </summary>
+        public static Task OnUiThread(Func<Task> action)
+        {
+            var done = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            Host.Activity.RunOnUiThread(async () =>
+            {
+                try
+                {
+                    await action();
+                    done.SetResult();
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            return done.Task;
+        }
 
         /// <summary>Waits for a condition on the app's state; a read that meets the app mid-update counts as not yet.</summary>
         public static async Task WaitUntil(Func<bool> condition, int seconds = 20)

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using Prism.Navigation;
 using StoreApp.Forms.ViewModels.Pages;
@@ -31,9 +32,9 @@ namespace StoreApp.Tests.App
             Assert.Equal(expected, viewModel.SideMenuSectionItems.Select(item => item.Code));
 
             // the side menu's tab commands select the tabs
-            await viewModel.GoToCartCommand.Execute();
+            await AppFixture.OnUiThread(() => viewModel.GoToCartCommand.Execute().ToTask());
             Assert.IsType<CartPage>(AppFixture.CurrentPage);
-            await viewModel.GoToHomeCommand.Execute();
+            await AppFixture.OnUiThread(() => viewModel.GoToHomeCommand.Execute().ToTask());
             Assert.IsType<HomePage>(AppFixture.CurrentPage);
         }
     }

@@ -38,7 +38,7 @@ namespace StoreApp.Tests.Jobs
 
         private static async Task BackToMainPage()
         {
-            await AppFixture.NavigationService.NavigateToMainPage();
+            await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateToMainPage());
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage is HomePage { HasAppeared: true } && PopupNavigation.Instance.PopupStack.Count == 0);
         }
 
@@ -75,13 +75,13 @@ namespace StoreApp.Tests.Jobs
             var user = await SignIn(1301);
             user.LastName = "Saleh-Nour"; // changed on the server since the sign-in
 
-            await Main.GoToMyAccountCommand.Execute();
+            await AppFixture.OnUiThread(() => Main.GoToMyAccountCommand.Execute().ToTask());
             var myAccount = await AppFixture.Shown<MyAccountPageViewModel>();
             await AppFixture.WaitUntil(() => myAccount.UserSettings?.LastName == "Saleh-Nour");
             await AppFixture.WaitUntil(() => myAccount.IsLoggedIn);
             Assert.True(myAccount.CanRequestCommercialCustomer);
 
-            await myAccount.RequestCommercialCustomerStatusCommand.Execute();
+            await AppFixture.OnUiThread(() => myAccount.RequestCommercialCustomerStatusCommand.Execute().ToTask());
             Assert.Equal(1, user.CommCustomerRequestStatus);
             await AppFixture.WaitUntil(() => myAccount.CommercialCustomerStatus == PrinoTec.Shared.Resources.AppResources._225);
             Assert.False(myAccount.CanRequestCommercialCustomer);
@@ -90,7 +90,7 @@ namespace StoreApp.Tests.Jobs
             var sectionsRefreshed = false;
             AppFixture.Resolve<ILoginManager>().LoginStatusChanged += (_, e) => events.Add(e.CurrentStatus);
             AppFixture.Resolve<ISectionsManager>().SectionsChanged += (_, _) => sectionsRefreshed = true;
-            await myAccount.LogInOrOutCommand.Execute();
+            await AppFixture.OnUiThread(() => myAccount.LogInOrOutCommand.Execute().ToTask());
 
             Assert.Equal(new[] { LoginAction.LoggedOut }, events);
             Assert.True(await AppFixture.Resolve<ISessionManager>().IsAnonymousSession());
@@ -109,14 +109,14 @@ namespace StoreApp.Tests.Jobs
                 var before = AppFixture.MainPage;
                 if (fromSystem)
                 {
-                    _app.Host.ChangeConfiguration(new Configuration { Locale = Java.Util.Locale.ForLanguageTag(language + "-EG") });
+                    AppFixture.Host.ChangeConfiguration(new Configuration { Locale = Java.Util.Locale.ForLanguageTag(language + "-EG") });
                 }
                 else
                 {
-                    Main.ChangeLanguageCommand.Execute().Subscribe(_ => { }, _ => { });
+                    await AppFixture.OnUiThread(async () => Main.ChangeLanguageCommand.Execute().Subscribe(_ => { }, _ => { }));
                     var choice = await AppFixture.Shown<GenericChoiceSelectorPopUpViewModel>();
                     await AppFixture.WaitUntil(() => choice.Items?.Count > 0);
-                    await choice.SelectedItemChangedCommand.Execute(choice.Items.Single(item => ((System.Globalization.CultureInfo)item.Data).TwoLetterISOLanguageName == language));
+                    await AppFixture.OnUiThread(() => choice.SelectedItemChangedCommand.Execute(choice.Items.Single(item => ((System.Globalization.CultureInfo)item.Data).TwoLetterISOLanguageName == language)).ToTask());
                 }
                 await AppFixture.WaitUntil(() => AppFixture.MainPage != before && AppFixture.CurrentPage is HomePage { HasAppeared: true });
             }
@@ -136,34 +136,37 @@ namespace StoreApp.Tests.Jobs
         [Fact]
         public async Task Share_about_and_contact_us_give_what_they_name()
         {
-            var shared = await Output(() => Main.ShareCommand.Execute().ToTask());
+            var shared = await Output(() => AppFixture.OnUiThread(() => Main.ShareCommand.Execute().ToTask()));
             Assert.Contains("Share: IXVANO: https://play.google.com/store/apps/details?id=" + AppInfo.PackageName, shared);
 
-            await Main.GoToAboutCommand.Execute();
+            await AppFixture.OnUiThread(() => Main.GoToAboutCommand.Execute().ToTask());
             var about = await AppFixture.Shown<AboutPageViewModel>();
             Assert.Equal((AppFixture.Resolve<IApplicationManager>().Name, "1.0.0", "1"), (about.AppName, about.Version, about.Build));
             await BackToMainPage();
 
-            var closed = Main.ContactUsCommand.Execute().ToTask();
+            var closed = AppFixture.OnUiThread(() => Main.ContactUsCommand.Execute().ToTask());
             var contactUs = await AppFixture.Shown<ContactUsPopUpViewModel>();
             await AppFixture.WaitUntil(() => contactUs.PhoneNumbers != null);
             var opened = await Output(async () =>
             {
-                var call = contactUs.CallUsCommand.Execute().ToTask();
+                var call = AppFixture.OnUiThread(() => contactUs.CallUsCommand.Execute().ToTask());
                 var number = await AppFixture.Shown<GenericChoiceSelectorPopUpViewModel>();
                 await AppFixture.WaitUntil(() => number.Items?.Count == 2);
-                await number.SelectedItemChangedCommand.Execute(number.Items[1]);
+                await AppFixture.OnUiThread(() => number.SelectedItemChangedCommand.Execute(number.Items[1]).ToTask());
                 await call;
-                await contactUs.WhatsAppUsCommand.Execute();
-                await contactUs.MailUsCommand.Execute();
-                await contactUs.SuggestToUsCommand.Execute();
+                await AppFixture.OnUiThread(async () =>
+                {
+                    await contactUs.WhatsAppUsCommand.Execute();
+                    await contactUs.MailUsCommand.Execute();
+                    await contactUs.SuggestToUsCommand.Execute();
+                });
             });
             Assert.Contains("PhoneDialer: call 0225550100", opened);
             Assert.Contains("Launcher: open whatsapp://send/?phone=+201000000091", opened);
             Assert.Contains("Email: to support@store.example", opened);
             Assert.Contains("Launcher: open whatsapp://send/?phone=+201000000099", opened);
 
-            await _app.Host.PressBack();
+            await AppFixture.Host.PressBack();
             await closed.WaitAsync(TimeSpan.FromSeconds(10));
             Assert.Empty(PopupNavigation.Instance.PopupStack);
         }
@@ -177,12 +180,12 @@ namespace StoreApp.Tests.Jobs
             (settings.LatestVersion, settings.MinimumRequiredVersion) = (latest, required);
             try
             {
-                await AppFixture.NavigationService.NavigateToMainPage();
+                await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateToMainPage());
                 var prompt = await AppFixture.Shown<UpdateChoiceSelectorPopUpViewModel>();
                 Assert.Equal(isForced, prompt.IsForceUpdate);
                 var opened = await Output(async () =>
                 {
-                    await prompt.UpdateCommand.Execute();
+                    await AppFixture.OnUiThread(() => prompt.UpdateCommand.Execute().ToTask());
                     await AppFixture.WaitUntil(() => PopupNavigation.Instance.PopupStack.Count == 0);
                     await Task.Delay(200);
                 });
@@ -217,24 +220,24 @@ namespace StoreApp.Tests.Jobs
             }
 
             // running app: the tap navigates at once
-            _app.Host.DeliverIntent(Tapped());
+            AppFixture.Host.DeliverIntent(Tapped());
             await OpenedWhatThePushNames();
 
             // not at its main page (e.g. sent to sign in): the tap is parked and picked up when the main page starts
-            await AppFixture.NavigationService.NavigateAsync("/NavigationPage/Page_SignIn");
+            await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateAsync("/NavigationPage/Page_SignIn"));
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage is SignInPage);
-            _app.Host.DeliverIntent(Tapped());
+            AppFixture.Host.DeliverIntent(Tapped());
             await Task.Delay(200);
             Assert.IsType<SignInPage>(AppFixture.CurrentPage);
-            await AppFixture.NavigationService.NavigateToMainPage();
+            await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateToMainPage());
             await OpenedWhatThePushNames();
 
             // received while running: kept and listed; tapping it in the list opens it too
             Plugin.PushNotification.PushNotificationManager.ReceiveMessage(Tapped().Extras.KeySet().ToDictionary(k => k, k => (object)Tapped().Extras.GetString(k)));
-            await AppFixture.NavigationService.NavigateAsync("NavigationPage/Page_Notifications");
+            await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateAsync("NavigationPage/Page_Notifications"));
             var notifications = await AppFixture.Shown<NotificationsPageViewModel>();
             await AppFixture.WaitUntil(() => notifications.Notifications.Any(n => n.Title == "Offer " + typeId));
-            await notifications.NotificationTappedCommand.Execute(notifications.Notifications.First(n => n.Title == "Offer " + typeId));
+            await AppFixture.OnUiThread(() => notifications.NotificationTappedCommand.Execute(notifications.Notifications.First(n => n.Title == "Offer " + typeId)).ToTask());
             await OpenedWhatThePushNames();
         }
 
@@ -265,31 +268,31 @@ namespace StoreApp.Tests.Jobs
             switch (state)
             {
                 case BackState.Popup:
-                    Main.ContactUsCommand.Execute().Subscribe(_ => { }, _ => { });
+                    await AppFixture.OnUiThread(async () => Main.ContactUsCommand.Execute().Subscribe(_ => { }, _ => { }));
                     await AppFixture.Shown<ContactUsPopUpViewModel>();
                     break;
                 case BackState.Modal:
-                    await AppFixture.NavigationService.NavigateAsync("NavigationPage/Page_About", null, true, false);
+                    await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateAsync("NavigationPage/Page_About", null, true, false));
                     await AppFixture.Shown<AboutPageViewModel>();
                     break;
                 case BackState.Pushed:
-                    await AppFixture.NavigationService.NavigateAsync("Page_About");
+                    await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateAsync("Page_About"));
                     await AppFixture.Shown<AboutPageViewModel>();
                     break;
                 case BackState.Flyout:
-                    AppFixture.MainPage.IsPresented = true;
+                    await AppFixture.OnUiThread(async () => AppFixture.MainPage.IsPresented = true);
                     break;
                 case BackState.SecondTab:
-                    await Main.GoToCartCommand.Execute();
+                    await AppFixture.OnUiThread(() => Main.GoToCartCommand.Execute().ToTask());
                     break;
             }
 
-            var output = await Output(() => _app.Host.PressBack());
+            var output = await Output(() => AppFixture.Host.PressBack());
 
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage is HomePage && !AppFixture.MainPage.IsPresented && AppFixture.MainPage.Detail.Navigation.ModalStack.Count == 0);
             Assert.Empty(PopupNavigation.Instance.PopupStack);
             Assert.Equal(state == BackState.Root, output.Contains(PrinoTec.Shared.Resources.AppResources._75));
-            Assert.NotNull(_app.Host.Activity); // the exit prompt is answered "no"
+            Assert.NotNull(AppFixture.Host.Activity); // the exit prompt is answered "no"
         }
     }
 }

@@ -65,13 +65,13 @@ namespace StoreApp.Tests.Jobs
             var settings = await AppFixture.Resolve<IUserSettingsManager>().GetSettings();
             if (settings.UserId is { } id)
                 await AppFixture.Resolve<ILoginManager>().LogoutUsingId(id.ToString());
-            await AppFixture.NavigationService.NavigateToMainPage();
+            await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateToMainPage());
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage is HomePage);
         }
 
         private static async Task<SignInPageViewModel> OpenSignIn()
         {
-            await ((MainPageViewModel)AppFixture.MainPage.BindingContext).GoToMyAccountCommand.Execute();
+            await AppFixture.OnUiThread(() => ((MainPageViewModel)AppFixture.MainPage.BindingContext).GoToMyAccountCommand.Execute().ToTask());
             return await AppFixture.Shown<SignInPageViewModel>();
         }
 
@@ -81,15 +81,18 @@ namespace StoreApp.Tests.Jobs
         public async Task Sign_in_from_the_side_menu_starts_the_session_and_goes_where_asked(string username, string menuCommand, Type shownThen)
         {
             var main = (MainPageViewModel)AppFixture.MainPage.BindingContext;
-            await ((ReactiveCommand<Unit, Unit>)typeof(MainPageViewModel).GetProperty(menuCommand)!.GetValue(main)!).Execute();
+            await AppFixture.OnUiThread(() => ((ReactiveCommand<Unit, Unit>)typeof(MainPageViewModel).GetProperty(menuCommand)!.GetValue(main)!).Execute().ToTask());
             var signIn = await AppFixture.Shown<SignInPageViewModel>();
             LoginAction? published = null;
             EventHandler<LoginStatusChangedEvent> onChanged = (_, e) => published = e.CurrentStatus;
             AppFixture.Resolve<ILoginManager>().LoginStatusChanged += onChanged;
 
-            signIn.PhoneNumberOrEmail = username;
-            signIn.Password = "Demo@1234";
-            await signIn.LoginCommand.Execute();
+            await AppFixture.OnUiThread(async () =>
+            {
+                signIn.PhoneNumberOrEmail = username;
+                signIn.Password = "Demo@1234";
+                await signIn.LoginCommand.Execute();
+            });
 
             AppFixture.Resolve<ILoginManager>().LoginStatusChanged -= onChanged;
             Assert.Equal(LoginAction.LoggedIn, published);
@@ -108,14 +111,17 @@ namespace StoreApp.Tests.Jobs
         public async Task Sign_in_shows_the_message_of_an_empty_or_malformed_field_or_wrong_credentials(string username, string password, string message)
         {
             var signIn = await OpenSignIn();
-            signIn.PhoneNumberOrEmail = "x";
-            signIn.PhoneNumberOrEmail = username;
-            signIn.Password = password;
+            await AppFixture.OnUiThread(async () =>
+            {
+                signIn.PhoneNumberOrEmail = "x";
+                signIn.PhoneNumberOrEmail = username;
+                signIn.Password = password;
+            });
 
             var output = await Output(async () =>
             {
                 if (await signIn.LoginCommand.CanExecute.FirstAsync())
-                    await signIn.LoginCommand.Execute();
+                    await AppFixture.OnUiThread(() => signIn.LoginCommand.Execute().ToTask());
             });
 
             Assert.Contains(Res.ResourceManager.GetString(message)!, signIn.ValidationContext.Text.ToSingleLine() + output);
@@ -127,9 +133,9 @@ namespace StoreApp.Tests.Jobs
         public async Task Skip_sign_in_goes_to_the_main_page_and_the_vendor_link_opens_the_vendors_site()
         {
             var signIn = await OpenSignIn();
-            Assert.Contains("https://store-vendor.example/", await Output(() => signIn.GoToPrinoTecWebsiteCommand.Execute().ToTask()));
+            Assert.Contains("https://store-vendor.example/", await Output(() => AppFixture.OnUiThread(() => signIn.GoToPrinoTecWebsiteCommand.Execute().ToTask())));
 
-            await signIn.SkipLoginCommand.Execute();
+            await AppFixture.OnUiThread(() => signIn.SkipLoginCommand.Execute().ToTask());
 
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage is HomePage);
             Assert.True((await AppFixture.Resolve<Session>().GetCurrentSession()).IsAnonymous);
@@ -139,9 +145,11 @@ namespace StoreApp.Tests.Jobs
         private async Task<(Task Login, IdentifierValidationResultPageViewModel Validation)> SignInUnverified(User user)
         {
             var signIn = await OpenSignIn();
-            signIn.PhoneNumberOrEmail = user.Email;
-            signIn.Password = user.Password;
-            var login = signIn.LoginCommand.Execute().ToTask();
+            var login = AppFixture.OnUiThread(() =>
+            {
+                (signIn.PhoneNumberOrEmail, signIn.Password) = (user.Email, user.Password);
+                return signIn.LoginCommand.Execute().ToTask();
+            });
             return (login, await AppFixture.Shown<IdentifierValidationResultPageViewModel>());
         }
 
@@ -154,17 +162,20 @@ namespace StoreApp.Tests.Jobs
             var (login, validation) = await SignInUnverified(user);
             Assert.Equal(mode, validation.PageMode);
 
-            validation.Code = "000000";
-            Assert.Contains(Res._97, await Output(() => validation.ValidateCodeCommand.Execute().ToTask()));
+            await AppFixture.OnUiThread(async () => validation.Code = "000000");
+            Assert.Contains(Res._97, await Output(() => AppFixture.OnUiThread(() => validation.ValidateCodeCommand.Execute().ToTask())));
             if (withPhone)
                 await AppFixture.WaitUntil(() => !validation.ResendEnabled); // the countdown runs: no resend yet
             else
             {
-                await validation.ResendCodeCommand.Execute();
+                await AppFixture.OnUiThread(() => validation.ResendCodeCommand.Execute().ToTask());
                 Assert.NotEqual("111111", user.Code);
             }
-            validation.Code = _app.Server.Store.LastCode(user.Email);
-            await validation.ValidateCodeCommand.Execute();
+            await AppFixture.OnUiThread(async () =>
+            {
+                validation.Code = _app.Server.Store.LastCode(user.Email);
+                await validation.ValidateCodeCommand.Execute();
+            });
             await login;
 
             var settings = await AppFixture.Resolve<IUserSettingsManager>().GetSettings();
@@ -181,17 +192,23 @@ namespace StoreApp.Tests.Jobs
             var (login, validation) = await SignInUnverified(user);
             var countdown = validation.RemainingTime;
 
-            var changing = validation.GoToChangePhoneNumberCommand.Execute().ToTask();
+            var changing = AppFixture.OnUiThread(() => validation.GoToChangePhoneNumberCommand.Execute().ToTask());
             var popUp = await AppFixture.Shown<ChangePhoneNumberPopUpViewModel>();
-            popUp.PhoneNumber = "01099999" + user.Id.ToString()[1..];
-            await popUp.ChangePhoneNumberCommand.Execute();
+            await AppFixture.OnUiThread(async () =>
+            {
+                popUp.PhoneNumber = "01099999" + user.Id.ToString()[1..];
+                await popUp.ChangePhoneNumberCommand.Execute();
+            });
             await changing;
 
             Assert.Equal(user.PhoneNumber, validation.PhoneNumber);
             Assert.Equal(popUp.ParsedPhoneNumber, user.PhoneNumber);
             Assert.NotSame(countdown, validation.RemainingTime); // the countdown restarts
-            validation.Code = _app.Server.Store.LastCode(user.PhoneNumber);
-            await validation.ValidateCodeCommand.Execute();
+            await AppFixture.OnUiThread(async () =>
+            {
+                validation.Code = _app.Server.Store.LastCode(user.PhoneNumber);
+                await validation.ValidateCodeCommand.Execute();
+            });
             await login;
             Assert.True(user.Verified);
             Assert.Equal(user.PhoneNumber, (await AppFixture.Resolve<IUserSettingsManager>().GetSettings()).PhoneNumber);
@@ -205,20 +222,29 @@ namespace StoreApp.Tests.Jobs
         {
             var user = NewUser("forgetful", verified: true);
             var signIn = await OpenSignIn();
-            await signIn.GoToPasswordResetCommand.Execute();
+            await AppFixture.OnUiThread(() => signIn.GoToPasswordResetCommand.Execute().ToTask());
             var reset = await AppFixture.Shown<PasswordResetPageViewModel>();
-            reset.PhoneNumberOrEmail = byPhone ? user.PhoneNumber : user.Email;
-            var resetting = reset.ResetPasswordCommand.Execute().ToTask();
+            var resetting = AppFixture.OnUiThread(() =>
+            {
+                reset.PhoneNumberOrEmail = byPhone ? user.PhoneNumber : user.Email;
+                return reset.ResetPasswordCommand.Execute().ToTask();
+            });
 
             var validation = await AppFixture.Shown<IdentifierValidationResultPageViewModel>();
             Assert.Equal(byPhone ? IdentifierValidationResultPageMode.PhoneNumberValidationFromForgetPassword : IdentifierValidationResultPageMode.EmailValidationFromForgetPassword, validation.PageMode);
-            validation.Code = _app.Server.Store.LastCode(user.Email);
-            await validation.ValidateCodeCommand.Execute();
+            await AppFixture.OnUiThread(async () =>
+            {
+                validation.Code = _app.Server.Store.LastCode(user.Email);
+                await validation.ValidateCodeCommand.Execute();
+            });
 
             var change = await AppFixture.Shown<ChangePasswordResultPageViewModel>();
             Assert.Equal(ChangePasswordResultPageMode.Reset, change.PageMode);
-            change.NewPassword = change.NewPasswordConfirm = "Renewed@1";
-            await change.ResetPasswordCommand.Execute();
+            await AppFixture.OnUiThread(async () =>
+            {
+                change.NewPassword = change.NewPasswordConfirm = "Renewed@1";
+                await change.ResetPasswordCommand.Execute();
+            });
             await resetting;
 
             Assert.Same(signIn, await AppFixture.Shown<SignInPageViewModel>());
@@ -232,19 +258,25 @@ namespace StoreApp.Tests.Jobs
         {
             var user = NewUser("changer", verified: true);
             var signIn = await OpenSignIn();
-            (signIn.PhoneNumberOrEmail, signIn.Password) = (user.Email, user.Password);
-            await signIn.LoginCommand.Execute();
+            await AppFixture.OnUiThread(async () =>
+            {
+                (signIn.PhoneNumberOrEmail, signIn.Password) = (user.Email, user.Password);
+                await signIn.LoginCommand.Execute();
+            });
             // as the side menu does for a signed-in user (its GoToMyAccountCommand does not know the user's settings yet)
-            await Prism.Navigation.Xaml.Navigation.GetNavigationService(AppFixture.MainPage).NavigateAsync("NavigationPage/Page_MyAccount");
+            await AppFixture.OnUiThread(() => Prism.Navigation.Xaml.Navigation.GetNavigationService(AppFixture.MainPage).NavigateAsync("NavigationPage/Page_MyAccount"));
             await AppFixture.Shown<MyAccountPageViewModel>();
             // as My account's GoToChangePasswordCommand does, with the page's pop-up service
-            var changing = new global::Core.FE.XAM.Prism.Services.PrismRgPopUpService(AppFixture.NavigationService).ShowResultPopUpAsync<(bool, string)?>("ResultPage_ChangePassword", new Prism.Navigation.NavigationParameters { { "IsForgetPassword", false } });
+            var changing = AppFixture.OnUiThread(() => new global::Core.FE.XAM.Prism.Services.PrismRgPopUpService(AppFixture.NavigationService).ShowResultPopUpAsync<(bool, string)?>("ResultPage_ChangePassword", new Prism.Navigation.NavigationParameters { { "IsForgetPassword", false } }));
             var change = await AppFixture.Shown<ChangePasswordResultPageViewModel>();
             Assert.Equal(ChangePasswordResultPageMode.Change, change.PageMode);
-            (change.OldPassword, change.NewPassword, change.NewPasswordConfirm) = ("Wrong@12", "Changed@1", "Changed@1");
-            Assert.Contains(Res.OldPasswordIsIvalid, await Output(() => change.ResetPasswordCommand.Execute().ToTask()));
-            change.OldPassword = user.Password;
-            await change.ResetPasswordCommand.Execute();
+            await AppFixture.OnUiThread(async () => (change.OldPassword, change.NewPassword, change.NewPasswordConfirm) = ("Wrong@12", "Changed@1", "Changed@1"));
+            Assert.Contains(Res.OldPasswordIsIvalid, await Output(() => AppFixture.OnUiThread(() => change.ResetPasswordCommand.Execute().ToTask())));
+            await AppFixture.OnUiThread(async () =>
+            {
+                change.OldPassword = user.Password;
+                await change.ResetPasswordCommand.Execute();
+            });
             await changing;
 
             Assert.Equal("Changed@1", user.Password);
@@ -257,13 +289,16 @@ namespace StoreApp.Tests.Jobs
         public async Task Sign_up_opens_from_sign_in_with_the_servers_verified_field_and_goes_back_with_the_user_name()
         {
             var signIn = await OpenSignIn();
-            await signIn.GoToSignUpCommand.Execute();
+            await AppFixture.OnUiThread(() => signIn.GoToSignUpCommand.Execute().ToTask());
             var signUp = await AppFixture.Shown<SignUpPageViewModel>();
             await AppFixture.WaitUntil(() => signUp.VerifiedField is not null);
             Assert.Equal(PrinoTec.Shared.Enums.OnlineStore.VerifiedField.Phone, signUp.VerifiedField); // the server's 03004
 
-            (signUp.PhoneNumber, signUp.Password) = ("01055500011", "Secret@1");
-            await signUp.GoToLoginCommand.Execute();
+            await AppFixture.OnUiThread(async () =>
+            {
+                (signUp.PhoneNumber, signUp.Password) = ("01055500011", "Secret@1");
+                await signUp.GoToLoginCommand.Execute();
+            });
             Assert.Same(signIn, await AppFixture.Shown<SignInPageViewModel>());
             Assert.Equal((signUp.ParsedPhoneNumber, "Secret@1"), (signIn.PhoneNumberOrEmail, signIn.Password));
             await Reset();
@@ -276,33 +311,39 @@ namespace StoreApp.Tests.Jobs
         public async Task Commercial_sign_up_takes_the_new_address_and_validates_the_code_or_says_the_phone_or_e_mail_is_taken(string phone, string email, string alert)
         {
             var signIn = await OpenSignIn();
-            await signIn.GoToSignUpCommand.Execute();
+            await AppFixture.OnUiThread(() => signIn.GoToSignUpCommand.Execute().ToTask());
             var signUp = await AppFixture.Shown<SignUpPageViewModel>();
-            (signUp.FullName, signUp.CommercialName, signUp.PhoneNumber, signUp.Email, signUp.Password, signUp.ConfirmPassword) = ("New Trader", "Trader Co", phone, email, "Secret@1", "Secret@1");
+            await AppFixture.OnUiThread(async () => (signUp.FullName, signUp.CommercialName, signUp.PhoneNumber, signUp.Email, signUp.Password, signUp.ConfirmPassword) = ("New Trader", "Trader Co", phone, email, "Secret@1", "Secret@1"));
             await AppFixture.WaitUntil(() => signUp.ActivityTypes.Any());
             await CheckoutJobsTests.Pick(signUp.GoToActivityTypesSelectorCommand, "Pharmacy");
-            var signingUp = signUp.SignUpCommand.Execute().ToTask();
+            var signingUp = AppFixture.OnUiThread(() => signUp.SignUpCommand.Execute().ToTask());
 
             var address = await AppFixture.Shown<AddNewAddressResultPageViewModel>();
             await address.GoToLocationSelectorCommand.CanExecute.Where(can => can).FirstAsync(); // after asking the device (no fix here), the map
-            var located = address.GoToLocationSelectorCommand.Execute(true).ToTask();
+            var located = AppFixture.OnUiThread(() => address.GoToLocationSelectorCommand.Execute(true).ToTask());
             var map = await AppFixture.Shown<LocationSelectorPopUpViewModel>();
-            map.SelectedLocation = new Xamarin.Forms.Maps.Position(29.97, 30.95);
-            await map.SaveLocationCommand.Execute();
+            await AppFixture.OnUiThread(async () =>
+            {
+                map.SelectedLocation = new Xamarin.Forms.Maps.Position(29.97, 30.95);
+                await map.SaveLocationCommand.Execute();
+            });
             await located;
             await AppFixture.WaitUntil(() => address.Governorates.Count == 2);
             await CheckoutJobsTests.Pick(address.GoToGovernoratesSelectorCommand, "Giza");
             await AppFixture.WaitUntil(() => address.Cities.Count == 2);
             await CheckoutJobsTests.Pick(address.GoToCitiesSelectorCommand, "6th of October");
-            address.Street = "26th of July St";
+            await AppFixture.OnUiThread(async () => address.Street = "26th of July St");
             var output = await Output(async () =>
             {
-                await address.AddNewAddressCommand.Execute();
+                await AppFixture.OnUiThread(() => address.AddNewAddressCommand.Execute().ToTask());
                 if (alert is null)
                 {
                     var validation = await AppFixture.Shown<IdentifierValidationResultPageViewModel>();
-                    validation.Code = _app.Server.Store.LastCode(signUp.ParsedPhoneNumber);
-                    await validation.ValidateCodeCommand.Execute();
+                    await AppFixture.OnUiThread(async () =>
+                    {
+                        validation.Code = _app.Server.Store.LastCode(signUp.ParsedPhoneNumber);
+                        await validation.ValidateCodeCommand.Execute();
+                    });
                 }
                 await signingUp;
             });
@@ -313,7 +354,7 @@ namespace StoreApp.Tests.Jobs
                 var user = _app.Server.Store.UserOf(signUp.ParsedPhoneNumber);
                 Assert.True(user.Verified);
                 Assert.Equal("CT3", ((System.Text.Json.JsonElement)user.CommercialCustomerInfo!).GetProperty("CustomerAddress")[0].GetProperty("CityCode").GetString());
-                await signIn.LoginCommand.Execute();
+                await AppFixture.OnUiThread(() => signIn.LoginCommand.Execute().ToTask());
                 Assert.Equal(user.Id.ToString(), (await AppFixture.Resolve<Session>().GetCurrentSession()).Uid);
             }
             else

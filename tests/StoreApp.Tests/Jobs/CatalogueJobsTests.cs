@@ -27,7 +27,7 @@ namespace StoreApp.Tests.Jobs
         /// <summary>Back to a fresh main page (home tab shown), with an empty cart.</summary>
         private static async Task<MainPageViewModel> MainPage()
         {
-            await AppFixture.NavigationService.NavigateToMainPage();
+            await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateToMainPage());
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage is HomePage && AppFixture.MainPage.HasAppeared);
             await ContainerLocator.Container.Resolve<ICartManager>().Clear();
             return (MainPageViewModel)AppFixture.MainPage.BindingContext;
@@ -51,7 +51,7 @@ namespace StoreApp.Tests.Jobs
             var banner = home.NonSideMenuSectionItems.Single(s => s.Type == SectionType.Banner);
             var categories = home.NonSideMenuSectionItems.Single(s => s.Type == SectionType.Categories);
             var criteria = home.NonSideMenuSectionItems.Single(s => s.Type == SectionType.ProductCriteria);
-            await (tap switch
+            await AppFixture.OnUiThread(() => (tap switch
             {
                 "banner category" => home.GoToResultsFromBannerItemCommand.Execute(banner.Items.Single(i => i.Code == "G1")),
                 "banner item" => home.GoToResultsFromBannerItemCommand.Execute(banner.Items.Single(i => i.Code == "I03")),
@@ -59,7 +59,7 @@ namespace StoreApp.Tests.Jobs
                 "all categories" => home.GoToResultsFromAllCategoryItemsCommand.Execute(categories),
                 "criteria section" => home.GoToResultsFromProductsCriteriaSectionCommand.Execute(criteria),
                 _ => home.GoToItemDetailsFromProductCriteriaItemCommand.Execute(criteria.Items.Single(i => i.Code == "I05")),
-            }).ToTask();
+            }).ToTask());
 
             var expected = codes.Split(' ').SelectMany(c => c.StartsWith('G') ? ItemsOf(2, c) : new[] { c }).OrderBy(c => c).ToArray();
             if (page == "Page_Result2")
@@ -93,16 +93,16 @@ namespace StoreApp.Tests.Jobs
             if (page is null)
             {
                 var item = menu.SideMenuSectionItems.Single(i => i.Code == tap);
-                await menu.GoToSideMenuSectionItemCommand.Execute(item).ToTask();
+                await AppFixture.OnUiThread(() => menu.GoToSideMenuSectionItemCommand.Execute(item).ToTask());
                 var expected = ItemsOf((int)item.CategoryType, tap);
                 var results = await AppFixture.Shown<ResultBarePageViewModel>(vm => vm.Results.Count == expected.Length);
                 Assert.Equal(expected, results.Results.Select(r => r.Code).OrderBy(c => c));
-                await menu.GoToHomeCommand.Execute().ToTask();
+                await AppFixture.OnUiThread(() => menu.GoToHomeCommand.Execute().ToTask());
                 Assert.IsType<HomePage>(AppFixture.CurrentPage);
             }
             else
             {
-                await ((ReactiveUI.ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit>)typeof(MainPageViewModel).GetProperty(tap)!.GetValue(menu)!).Execute().ToTask();
+                await AppFixture.OnUiThread(() => ((ReactiveUI.ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit>)typeof(MainPageViewModel).GetProperty(tap)!.GetValue(menu)!).Execute().ToTask());
                 await AppFixture.WaitUntil(() => AppFixture.CurrentPage.GetType().Name == page);
             }
             await MainPage();
@@ -112,16 +112,24 @@ namespace StoreApp.Tests.Jobs
         public async Task Search_opens_results_and_keeps_recent_searches_until_cleared()
         {
             var menu = await MainPage();
-            await menu.GoToSearchCommand.Execute().ToTask();
+            await AppFixture.OnUiThread(() => menu.GoToSearchCommand.Execute().ToTask());
             var search = await AppFixture.Shown<SearchPageViewModel>();
-            await search.ClearRecentItemsCommand.Execute().ToTask();
-            await search.PerformSearchCommand.Execute("juice").ToTask();
+            await AppFixture.OnUiThread(async () =>
+            {
+                await search.ClearRecentItemsCommand.Execute();
+                await search.PerformSearchCommand.Execute("juice");
+            });
             var results = await AppFixture.Shown<ResultBarePageViewModel>(vm => vm.Results.Count > 0);
             Assert.Equal(new[] { "I02" }, results.Results.Select(r => r.Code));
-            await AppFixture.NavigationService.GoBackAsync();
+            await AppFixture.OnUiThread(() => AppFixture.NavigationService.GoBackAsync());
             await AppFixture.WaitUntil(() => search.RecentItems.SequenceEqual(new[] { "juice" }));
-            await search.ClearRecentItemsCommand.Execute().ToTask();
-            Assert.Empty(await search.LoadRecentItemsCommand.Execute().ToTask() ?? Array.Empty<string>());
+            System.Collections.Generic.IEnumerable<string> recent = null;
+            await AppFixture.OnUiThread(async () =>
+            {
+                await search.ClearRecentItemsCommand.Execute();
+                recent = await search.LoadRecentItemsCommand.Execute();
+            });
+            Assert.Empty(recent ?? Array.Empty<string>());
             await MainPage();
         }
     }
@@ -135,17 +143,17 @@ namespace StoreApp.Tests.Jobs
         private static async Task<ResultBarePageViewModel> G1Results()
         {
             await MainPage();
-            await AppFixture.NavigationService.NavigateAsync("Page_Result2", new Prism.Navigation.NavigationParameters
+            await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateAsync("Page_Result2", new Prism.Navigation.NavigationParameters
             {
                 { "SectionId", 2L }, { "CategoryType", PrinoTec.Shared.Enums.CategoryType.Group }, { "CategoryCode", "G1" }
-            });
+            }));
             return await AppFixture.Shown<ResultBarePageViewModel>(vm => vm.Results.Count == 5 && vm.CanFilter && vm.HasCategories);
         }
 
         /// <summary>Starts a command that opens a popup and hands back the popup's view model and the command's end.</summary>
-        private static async Task<(T Popup, Task Closed)> Popup<T>(IObservable<System.Reactive.Unit> opening)
+        private static async Task<(T Popup, Task Closed)> Popup<T>(Func<IObservable<System.Reactive.Unit>> opening)
         {
-            var closed = opening.ToTask();
+            var closed = AppFixture.OnUiThread(() => opening().ToTask());
             return (await AppFixture.Shown<T>(), closed);
         }
 
@@ -155,21 +163,24 @@ namespace StoreApp.Tests.Jobs
         public async Task Results_narrow_by_category_chip_and_by_filters_until_cleared()
         {
             var results = await G1Results();
-            await results.CategorySelectedCommandCommand.Execute(results.Categories.Single(c => c.Id == "C1")).ToTask();
+            await AppFixture.OnUiThread(() => results.CategorySelectedCommandCommand.Execute(results.Categories.Single(c => c.Id == "C1")).ToTask());
             await AppFixture.WaitUntil(() => Codes(results).OrderBy(c => c).SequenceEqual(new[] { "I03", "I04" }));
-            await results.CategorySelectedCommandCommand.Execute(null).ToTask();
+            await AppFixture.OnUiThread(() => results.CategorySelectedCommandCommand.Execute(null).ToTask());
 
-            var (filters, closed) = await Popup<FiltersSelectorPopUpViewModel>(results.OpenFilterCommand.Execute());
+            var (filters, closed) = await Popup<FiltersSelectorPopUpViewModel>(() => results.OpenFilterCommand.Execute());
             var nile = filters.AllFilterGroups.SelectMany(g => g).Single(f => f.Value == "B1");
-            nile.IsSelected = true;
-            await filters.SelectedFilterChangedCommand.Execute(nile).ToTask();
-            await filters.ApplyFiltersCommand.Execute().ToTask();
+            await AppFixture.OnUiThread(async () =>
+            {
+                nile.IsSelected = true;
+                await filters.SelectedFilterChangedCommand.Execute(nile);
+                await filters.ApplyFiltersCommand.Execute();
+            });
             await closed;
             await AppFixture.WaitUntil(() => Codes(results).OrderBy(c => c).SequenceEqual(new[] { "I01", "I03", "I05" }));
 
-            (filters, closed) = await Popup<FiltersSelectorPopUpViewModel>(results.OpenFilterCommand.Execute());
+            (filters, closed) = await Popup<FiltersSelectorPopUpViewModel>(() => results.OpenFilterCommand.Execute());
             await AppFixture.WaitUntil(() => filters.AllFilterGroups.SelectMany(g => g).Single(f => f.Value == "B1").IsSelected);
-            await filters.ClearFiltersCommand.Execute().ToTask();
+            await AppFixture.OnUiThread(() => filters.ClearFiltersCommand.Execute().ToTask());
             await closed;
             await AppFixture.WaitUntil(() => results.Results.Count == 5);
             await MainPage();
@@ -188,13 +199,16 @@ namespace StoreApp.Tests.Jobs
             try
             {
                 var results = await G1Results();
-                var (filters, closed) = await Popup<FiltersSelectorPopUpViewModel>(results.OpenFilterCommand.Execute());
-                foreach (var filter in filters.AllFilterGroups.SelectMany(g => g).Where(f => brands.Contains(f.Value)))
+                var (filters, closed) = await Popup<FiltersSelectorPopUpViewModel>(() => results.OpenFilterCommand.Execute());
+                await AppFixture.OnUiThread(async () =>
                 {
-                    filter.IsSelected = true;
-                    await filters.SelectedFilterChangedCommand.Execute(filter).ToTask();
-                }
-                await filters.ApplyFiltersCommand.Execute().ToTask();
+                    foreach (var filter in filters.AllFilterGroups.SelectMany(g => g).Where(f => brands.Contains(f.Value)))
+                    {
+                        filter.IsSelected = true;
+                        await filters.SelectedFilterChangedCommand.Execute(filter);
+                    }
+                    await filters.ApplyFiltersCommand.Execute();
+                });
                 await closed;
                 await AppFixture.WaitUntil(() => string.Join(" ", Codes(results).OrderBy(c => c)) == codes);
             }
@@ -212,8 +226,8 @@ namespace StoreApp.Tests.Jobs
         public async Task Results_sort_by_price_up_price_down_and_name(ResultBarePageViewModel.SortingType sort, string codes)
         {
             var results = await G1Results();
-            var (choices, closed) = await Popup<GenericChoiceSelectorPopUpViewModel>(results.OpenSortCommand.Execute());
-            await choices.SelectedItemChangedCommand.Execute(choices.Items.Single(i => Equals(i.Data, sort))).ToTask();
+            var (choices, closed) = await Popup<GenericChoiceSelectorPopUpViewModel>(() => results.OpenSortCommand.Execute());
+            await AppFixture.OnUiThread(() => choices.SelectedItemChangedCommand.Execute(choices.Items.Single(i => Equals(i.Data, sort))).ToTask());
             await closed;
             codes ??= string.Join(" ", _app.Server.Store.ItemsOf(2, "G1", 0).OrderBy(i => i.Name, System.Collections.Generic.Comparer<string>.Default).Select(i => i.Code));
             await AppFixture.WaitUntil(() => string.Join(" ", Codes(results)) == codes);
@@ -229,21 +243,20 @@ namespace StoreApp.Tests.Jobs
         private static async Task<ItemDetailsViewModel> Details(string code)
         {
             await MainPage();
-            await AppFixture.NavigationService.NavigateAsync("Page_ItemDetails", new Prism.Navigation.NavigationParameters { { "ItemCode", code } });
+            await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateAsync("Page_ItemDetails", new Prism.Navigation.NavigationParameters { { "ItemCode", code } }));
             return await AppFixture.Shown<ItemDetailsViewModel>(vm => vm.Item != null && vm.Balance is { Length: > 0 });
         }
 
         /// <summary>Adds through the quantity popup; returns the popup as it was offered.</summary>
         private static async Task<(CartQuantitySelectorPopUpViewModel Popup, int? OfferedUnit, double? OfferedQuantity)> AddToCart(ItemDetailsViewModel details, int unitCode, double quantity)
         {
-            var (popup, closed) = await Popup<CartQuantitySelectorPopUpViewModel>(details.AddToCartCommand.Execute());
+            var (popup, closed) = await Popup<CartQuantitySelectorPopUpViewModel>(() => details.AddToCartCommand.Execute());
             await AppFixture.WaitUntil(() => popup.Units.Count == details.Item.Units.Count);
             var offered = (popup.SelectedUnit?.Code, popup.SelectedQuantity);
             Assert.Equal(offered.Code is not null, await popup.AddToCartCommand.CanExecute.FirstAsync()); // Add only for a valid choice
-            popup.SelectedUnit = popup.Units.Single(u => u.Unit.Code == unitCode).Unit;
-            popup.SelectedQuantity = quantity;
+            await AppFixture.OnUiThread(async () => (popup.SelectedUnit, popup.SelectedQuantity) = (popup.Units.Single(u => u.Unit.Code == unitCode).Unit, quantity));
             await AppFixture.WaitUntil(() => popup.AddToCartCommand.CanExecute.FirstAsync().Wait());
-            await popup.AddToCartCommand.Execute().ToTask();
+            await AppFixture.OnUiThread(() => popup.AddToCartCommand.Execute().ToTask());
             await closed;
             return (popup, offered.Code, offered.SelectedQuantity);
         }
@@ -293,7 +306,7 @@ namespace StoreApp.Tests.Jobs
             }
             else
             {
-                await AppFixture.NavigationService.NavigateAsync(page, new Prism.Navigation.NavigationParameters { { "ItemCode", "I01" }, { "SearchQuery", "water" } });
+                await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateAsync(page, new Prism.Navigation.NavigationParameters { { "ItemCode", "I01" }, { "SearchQuery", "water" } }));
                 var total = await AppFixture.Shown<StoreApp.Forms.ViewModels.Abstractions.Interfaces.ICartTotalViewModel>();
                 await AppFixture.WaitUntil(() => total.CartHasItems && total.CartTotalPrice == expected);
             }
@@ -315,16 +328,16 @@ namespace StoreApp.Tests.Jobs
             try
             {
                 var details = await Details("I06");
-                await details.ToggleFavoriteStatusCommand.Execute().ToTask();
+                await AppFixture.OnUiThread(() => details.ToggleFavoriteStatusCommand.Execute().ToTask());
                 Assert.Contains("I06", demo.Favorites);
 
                 var menu = await MainPage();
-                await menu.GoToFavoritesCommand.Execute().ToTask();
+                await AppFixture.OnUiThread(() => menu.GoToFavoritesCommand.Execute().ToTask());
                 var favorites = await AppFixture.Shown<FavoritesPageViewModel>(vm => vm.Favorites.Any(f => f.Code == "I06"));
-                await favorites.OpenFavoriteItemDetailsCommand.Execute(favorites.Favorites.Single(f => f.Code == "I06")).ToTask();
+                await AppFixture.OnUiThread(() => favorites.OpenFavoriteItemDetailsCommand.Execute(favorites.Favorites.Single(f => f.Code == "I06")).ToTask());
                 Assert.Equal("I06", (await AppFixture.Shown<ItemDetailsViewModel>(vm => vm.Item != null)).Item.Code);
-                await AppFixture.NavigationService.GoBackAsync();
-                await favorites.DeleteFavoriteItemDetailsCommand.Execute(favorites.Favorites.Single(f => f.Code == "I06")).ToTask();
+                await AppFixture.OnUiThread(() => AppFixture.NavigationService.GoBackAsync());
+                await AppFixture.OnUiThread(() => favorites.DeleteFavoriteItemDetailsCommand.Execute(favorites.Favorites.Single(f => f.Code == "I06")).ToTask());
                 Assert.DoesNotContain("I06", demo.Favorites);
                 await AppFixture.WaitUntil(() => favorites.Favorites.Count == 0);
             }

@@ -40,7 +40,7 @@ namespace StoreApp.Tests.Jobs
         {
             lock (store) store.Users.Add(new StoreServer.User { Id = id, OnlineID = id, PhoneNumber = $"0100000{id}", Password = "Pass@1234", FirstName = "New", AccountStatus = 1, Verified = true });
             Assert.Equal(PrinoTec.Shared.Managers.Abstractions.Enums.OnlineStore.LoginStatus.LoggedIn, await AppFixture.Resolve<ILoginManager>().Login(null, $"0100000{id}", "Pass@1234"));
-            await AppFixture.NavigationService.NavigateToMainPage(); // as the sign-in page does once signed in
+            await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateToMainPage()); // as the sign-in page does once signed in
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage is HomePage && ((MainPageViewModel)AppFixture.MainPage.BindingContext).IsLoggedIn);
         }
 
@@ -48,7 +48,7 @@ namespace StoreApp.Tests.Jobs
         internal static async Task Leave(long id)
         {
             await AppFixture.Resolve<ILoginManager>().LogoutUsingId(id.ToString());
-            await AppFixture.NavigationService.NavigateToMainPage();
+            await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateToMainPage());
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage is HomePage);
         }
 
@@ -61,23 +61,22 @@ namespace StoreApp.Tests.Jobs
 
         internal static async Task<CartPageViewModel> OpenCart()
         {
-            await ((MainPageViewModel)AppFixture.MainPage.BindingContext).GoToCartCommand.Execute();
+            await AppFixture.OnUiThread(() => ((MainPageViewModel)AppFixture.MainPage.BindingContext).GoToCartCommand.Execute().ToTask());
             return AppFixture.ViewModel<CartPageViewModel>();
         }
 
         private static async Task<T> Continue<T>(ReactiveCommand<Unit, Unit> continueCommand)
         {
             await AppFixture.WaitUntil(() => continueCommand.CanExecute.FirstAsync().Wait());
-            await continueCommand.Execute();
+            await AppFixture.OnUiThread(() => continueCommand.Execute().ToTask());
             return await AppFixture.Shown<T>();
         }
 
         internal static async Task Pick(ReactiveCommand<Unit, Unit> open, string name)
         {
-            var picked = open.Execute().ToTask();
-            await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is GenericChoiceSelectorPopUpViewModel);
-            var chooser = AppFixture.ViewModel<GenericChoiceSelectorPopUpViewModel>();
-            await chooser.SelectedItemChangedCommand.Execute(chooser.Items.Single(item => item.Name == name));
+            var picked = AppFixture.OnUiThread(() => open.Execute().ToTask());
+            var chooser = await AppFixture.Shown<GenericChoiceSelectorPopUpViewModel>(vm => vm.Items?.Any(item => item.Name == name) == true);
+            await AppFixture.OnUiThread(() => chooser.SelectedItemChangedCommand.Execute(chooser.Items.Single(item => item.Name == name)).ToTask());
             await picked;
         }
 
@@ -86,7 +85,7 @@ namespace StoreApp.Tests.Jobs
         {
             await FillCart(("I05", 1, 1));
             var cart = await OpenCart();
-            await cart.ContinueCommand.Execute();
+            await AppFixture.OnUiThread(() => cart.ContinueCommand.Execute().ToTask());
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage is SignInPage);
 
             await SignIn(Store, 2101);
@@ -99,21 +98,24 @@ namespace StoreApp.Tests.Jobs
                 Assert.Equal(AppFixture.Resolve<global::Core.FE.Managers.Abstractions.Interfaces.ICultureManager>().RegionInfo.CurrencySymbol, cart.Currency);
 
                 var (juice, cola) = (cart.CartItems.Single(item => item.Code == "I02"), cart.CartItems.Single(item => item.Code == "I05"));
-                juice.SelectedQuantity = 3;
-                await cart.DeleteCartItemCommand.Execute(cola);
+                await AppFixture.OnUiThread(async () =>
+                {
+                    juice.SelectedQuantity = 3;
+                    await cart.DeleteCartItemCommand.Execute(cola);
+                });
                 await AppFixture.WaitUntil(() => cart.CartItems.Count == 2 && cart.CartTotalPrice == 55 + 3 * 18);
 
-                await cart.OpenCartItemDetailsCommand.Execute(cart.CartItems.Single(item => item.Code == "I01")); // a dozen becomes 4 bottles
+                await AppFixture.OnUiThread(() => cart.OpenCartItemDetailsCommand.Execute(cart.CartItems.Single(item => item.Code == "I01")).ToTask()); // a dozen becomes 4 bottles
                 await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is ItemDetailsViewModel);
-                var added = AppFixture.ViewModel<ItemDetailsViewModel>().AddToCartCommand.Execute().ToTask();
+                var added = AppFixture.OnUiThread(() => AppFixture.ViewModel<ItemDetailsViewModel>().AddToCartCommand.Execute().ToTask());
                 await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is CartQuantitySelectorPopUpViewModel);
                 var popup = AppFixture.ViewModel<CartQuantitySelectorPopUpViewModel>();
                 await AppFixture.WaitUntil(() => popup.Units.Count == 2 && popup.SelectedUnit?.Code == 2);
-                (popup.SelectedUnit, popup.SelectedQuantity) = (popup.Units[0].Unit, 4);
+                await AppFixture.OnUiThread(async () => (popup.SelectedUnit, popup.SelectedQuantity) = (popup.Units[0].Unit, 4));
                 await AppFixture.WaitUntil(() => popup.AddToCartCommand.CanExecute.FirstAsync().Wait());
-                await popup.AddToCartCommand.Execute();
+                await AppFixture.OnUiThread(() => popup.AddToCartCommand.Execute().ToTask());
                 await added;
-                await AppFixture.NavigationService.GoBackAsync();
+                await AppFixture.OnUiThread(() => AppFixture.NavigationService.GoBackAsync());
                 await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext == cart && cart.CartTotalPrice == 4 * 5 + 3 * 18);
                 Assert.Equal(new[] { ("I01", 1, 4.0), ("I02", 1, 3.0) },
                     (await AppFixture.Resolve<ICartManager>().GetAll()).Select(item => (item.Code, item.SelectedUnit.Code, item.SelectedQuantity)).OrderBy(x => x.Item1));
@@ -138,13 +140,12 @@ namespace StoreApp.Tests.Jobs
                 Assert.False(shipping.IsAddressSelectionVisible); // IXVANO's users are commercial: their address is the account's
                 var deliveryDate = await Continue<DeliveryDatePageViewModel>(shipping.ContinueCommand);
                 var wanted = DateTime.Today.AddDays(2) + TimeSpan.FromHours(10);
-                deliveryDate.SelectedDate = wanted.Date;
-                deliveryDate.SelectedTime = wanted.TimeOfDay;
+                await AppFixture.OnUiThread(async () => (deliveryDate.SelectedDate, deliveryDate.SelectedTime) = (wanted.Date, wanted.TimeOfDay));
                 var payment = await Continue<PaymentOptionsPageViewModel>(deliveryDate.ContinueCommand);
                 Assert.DoesNotContain(Store.Orders, o => o.AccountId == 2201); // S10: not sent before the payment is chosen
 
                 await AppFixture.WaitUntil(() => payment.PaymentOptions.Count == 2); // S11
-                await payment.PaymentOptionSelectedCommand.Execute(payment.PaymentOptions[1]);
+                await AppFixture.OnUiThread(() => payment.PaymentOptionSelectedCommand.Execute(payment.PaymentOptions[1]).ToTask());
                 var tracked = await Continue<TrackedOrdersPageViewModel>(payment.ContinueCommand);
 
                 var order = Assert.Single(Store.Orders, o => o.AccountId == 2201);
@@ -159,7 +160,8 @@ namespace StoreApp.Tests.Jobs
         [Fact(Timeout = 120000)]
         public async Task A_new_address_takes_the_servers_locations_and_a_picked_location_back_to_its_caller()
         {
-            var added = AppFixture.Resolve<IPopUpService>().ShowResultPopUpAsync<(bool, object)?>("ResultPage_AddNewAddress", new NavigationParameters { { "Address", null } });
+            (bool, object)? added = null;
+            var adding = AppFixture.OnUiThread(async () => added = await AppFixture.Resolve<IPopUpService>().ShowResultPopUpAsync<(bool, object)?>("ResultPage_AddNewAddress", new NavigationParameters { { "Address", null } }));
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is AddNewAddressResultPageViewModel);
             var address = AppFixture.ViewModel<AddNewAddressResultPageViewModel>();
             await AppFixture.WaitUntil(() => address.Governorates.Count == 2);
@@ -168,23 +170,30 @@ namespace StoreApp.Tests.Jobs
             await Pick(address.GoToCitiesSelectorCommand, "6th of October");
             await AppFixture.WaitUntil(() => address.Regions.Count == 1);
             await Pick(address.GoToRegionsSelectorCommand, "District 1");
-            address.Street = "26th of July St";
-            address.Street = "";
+            await AppFixture.OnUiThread(async () =>
+            {
+                address.Street = "26th of July St";
+                address.Street = "";
+            });
             Assert.Contains(PrinoTec.Shared.Resources.AppResources._73, address.ValidationContext.Text);
             Assert.False(await address.AddNewAddressCommand.CanExecute.FirstAsync());
-            address.Street = "26th of July St";
+            await AppFixture.OnUiThread(async () => address.Street = "26th of July St");
 
-            var located = address.GoToLocationSelectorCommand.Execute(true).ToTask();
+            var located = AppFixture.OnUiThread(() => address.GoToLocationSelectorCommand.Execute(true).ToTask());
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is LocationSelectorPopUpViewModel);
             var map = AppFixture.ViewModel<LocationSelectorPopUpViewModel>();
-            map.SelectedLocation = (Position)Xamarin.Forms.Application.Current.Resources["DefaultLocation"];
+            await AppFixture.OnUiThread(async () => map.SelectedLocation = (Position)Xamarin.Forms.Application.Current.Resources["DefaultLocation"]);
             Assert.False(await map.SaveLocationCommand.CanExecute.FirstAsync());
-            map.SelectedLocation = new Position(29.97, 30.95);
-            await map.SaveLocationCommand.Execute();
+            await AppFixture.OnUiThread(async () =>
+            {
+                map.SelectedLocation = new Position(29.97, 30.95);
+                await map.SaveLocationCommand.Execute();
+            });
             await located;
 
-            await address.AddNewAddressCommand.Execute();
-            var result = Assert.IsType<CustomerAddress>((await added)?.Item2);
+            await AppFixture.OnUiThread(() => address.AddNewAddressCommand.Execute().ToTask());
+            await adding;
+            var result = Assert.IsType<CustomerAddress>(added?.Item2);
             Assert.Equal(("GV2", "CT3", "R4", "26th of July St", 29.97, 30.95),
                 (result.GovernorateCode, result.CityCode, result.AreaCode, result.Street, result.Latitude, result.Longitude));
         }
@@ -193,7 +202,7 @@ namespace StoreApp.Tests.Jobs
         public async Task Tracked_orders_page_by_ten_and_open_with_details_for_modifying_and_cancelling()
         {
             var main = (MainPageViewModel)AppFixture.MainPage.BindingContext;
-            await main.GoToMyOrdersCommand.Execute();
+            await AppFixture.OnUiThread(() => main.GoToMyOrdersCommand.Execute().ToTask());
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage is SignInPage);
 
             await SignIn(Store, 2301);
@@ -203,23 +212,23 @@ namespace StoreApp.Tests.Jobs
                     for (var day = 11; day >= 1; day--)
                         Store.Orders.Add(new StoreServer.Order { OrderId = 9000 + day, AccountId = 2301, Status = 1, TotalValue = 10, OrderDate = DateTime.Today.AddDays(-day), Items = new() { new("I05", 2, 1) } });
                 main = (MainPageViewModel)AppFixture.MainPage.BindingContext;
-                await main.GoToMyOrdersCommand.Execute();
+                await AppFixture.OnUiThread(() => main.GoToMyOrdersCommand.Execute().ToTask());
                 await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is TrackedOrdersPageViewModel);
                 var tracked = AppFixture.ViewModel<TrackedOrdersPageViewModel>();
                 await AppFixture.WaitUntil(() => tracked.TrackedOrders.Count == 10);
                 Assert.Equal(Enumerable.Range(9001, 10).Select(id => (long)id), tracked.TrackedOrders.Select(o => o.OrderId));
-                await tracked.LoadMoreCommand.Execute();
+                await AppFixture.OnUiThread(() => tracked.LoadMoreCommand.Execute().ToTask());
                 await AppFixture.WaitUntil(() => tracked.TrackedOrders.Count == 11);
 
-                await tracked.GoToTrackedOrderDetailsCommand.Execute(tracked.TrackedOrders[0]);
+                await AppFixture.OnUiThread(() => tracked.GoToTrackedOrderDetailsCommand.Execute(tracked.TrackedOrders[0]).ToTask());
                 var details = AppFixture.ViewModel<TrackedOrderDetailsPageViewModel>();
                 await AppFixture.WaitUntil(() => details.OrderItems.Count == 1);
                 Assert.Equal(("I05", 2.0, 24.0), (details.OrderItems[0].Code, details.OrderItems[0].SelectedQuantity, details.OrderItems[0].TotalPriceForSelectedUnit));
 
-                await details.GoToModifyOrderCommand.Execute();
+                await AppFixture.OnUiThread(() => details.GoToModifyOrderCommand.Execute().ToTask());
                 var cart = AppFixture.ViewModel<CartPageViewModel>();
                 await AppFixture.WaitUntil(() => cart.IsEditingCart == true && cart.CartItems.Count == 1 && cart.IsLoggedIn);
-                cart.CartItems[0].SelectedQuantity = 4;
+                await AppFixture.OnUiThread(async () => cart.CartItems[0].SelectedQuantity = 4);
                 await AppFixture.WaitUntil(() => cart.CartTotalPrice == 48);
                 await Continue<TrackedOrderDetailsPageViewModel>(cart.ContinueCommand); // saved, back to the order
                 Assert.Equal(4.0, Store.Orders.Single(o => o.OrderId == 9001).Items.Single().Quantity);
@@ -228,14 +237,14 @@ namespace StoreApp.Tests.Jobs
                 var output = Console.Out;
                 var alerts = new StringWriter();
                 Console.SetOut(alerts);
-                try { await details.CancelOrderCommand.Execute(); }
+                try { await AppFixture.OnUiThread(() => details.CancelOrderCommand.Execute().ToTask()); }
                 finally { Console.SetOut(output); }
                 Assert.Contains("This order can no longer be cancelled", alerts.ToString());
-                await AppFixture.NavigationService.GoBackAsync();
+                await AppFixture.OnUiThread(() => AppFixture.NavigationService.GoBackAsync());
 
-                await tracked.GoToTrackedOrderDetailsCommand.Execute(tracked.TrackedOrders[1]);
+                await AppFixture.OnUiThread(() => tracked.GoToTrackedOrderDetailsCommand.Execute(tracked.TrackedOrders[1]).ToTask());
                 details = AppFixture.ViewModel<TrackedOrderDetailsPageViewModel>();
-                await details.CancelOrderCommand.Execute();
+                await AppFixture.OnUiThread(() => details.CancelOrderCommand.Execute().ToTask());
                 await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is TrackedOrdersPageViewModel
                     && tracked.TrackedOrders.Single(o => o.OrderId == 9002).OrderStatus == OrderStatus.Cancelled);
                 Assert.Equal(5, Store.Orders.Single(o => o.OrderId == 9002).Status);

@@ -13,6 +13,7 @@ using Prism.Ioc;
 using Prism.Navigation;
 using PrinoTec.Shared.Services.Api.Abstractions.Interfaces.OnlineStore;
 using StoreApp.Forms.Models;
+using StoreApp.Forms.ViewModels.CollectionItems;
 using StoreApp.Forms.ViewModels.Pages;
 using StoreApp.Tests.App;
 using Syncfusion.XForms.ProgressBar;
@@ -46,8 +47,8 @@ namespace StoreApp.Tests.Jobs
             try
             {
                 var cart = (CartPageViewModel)ContainerLocator.Container.Resolve(typeof(CartPageViewModel), (typeof(IConfigurationsManager), configurations));
-                cart.Initialize(new NavigationParameters { { "IsEditingCart", true },
-                    { "ExternalItems", items.Select(item => new ItemTrans(item, item.Units!.Single(u => u.Code == 1), item.Code == "I01" ? 6 : 1)).ToArray() } });
+                await AppFixture.OnUiThread(async () => cart.Initialize(new NavigationParameters { { "IsEditingCart", true },
+                    { "ExternalItems", items.Select(item => new ItemTrans(item, item.Units!.Single(u => u.Code == 1), item.Code == "I01" ? 6 : 1)).ToArray() } }));
                 var blocked = user != 2407;
                 await AppFixture.WaitUntil(() => cart.IsLoggedIn && cart.CartTotalPrice == 65
                     && cart.ContinueCommand.CanExecute.FirstAsync().Wait() != blocked && (cart.ViolatedConditionsErrorMessages is null) != blocked);
@@ -65,10 +66,34 @@ namespace StoreApp.Tests.Jobs
         {
             var item = (await AppFixture.Resolve<ICartItemsService>().GetItemsByCodes(new[] { "I01" })).Single();
             var popup = AppFixture.Resolve<StoreApp.Forms.ViewModels.PopUps.CartQuantitySelectorPopUpViewModel>();
-            popup.Initialize(new NavigationParameters { { "AllUnits", item.Units }, { "BalanceForMainUnit", (double?)240 }, { "SelectedUnit", item.Units!.Single(u => u.Code == 1) }, { "SelectedQuantity", (double?)quantity },
-                { "CartConditionsObs", Observable.Return<System.Collections.Generic.IReadOnlyCollection<CartCondition>>(new[] { new CartCondition(1, type, OrderConditionType.SpecificItemCount, CategoryType.Item, null, "I01", value) }) } });
+            await AppFixture.OnUiThread(async () => popup.Initialize(new NavigationParameters { { "AllUnits", item.Units }, { "BalanceForMainUnit", (double?)240 }, { "SelectedUnit", item.Units!.Single(u => u.Code == 1) }, { "SelectedQuantity", (double?)quantity },
+                { "CartConditionsObs", Observable.Return<System.Collections.Generic.IReadOnlyCollection<CartCondition>>(new[] { new CartCondition(1, type, OrderConditionType.SpecificItemCount, CategoryType.Item, null, "I01", value) }) } }));
             await AppFixture.WaitUntil(() => popup.Units.Count == 2 && popup.Units[0].IsValid == valid && popup.Units[0].ValidationText.Contains(value.ToString()) != valid
                 && popup.AddToCartCommand.CanExecute.FirstAsync().Wait() == valid);
+        }
+
+        // Issue 18: a cart line's quantity raised over the stock (I03 has 30) gives the line's maximum and blocks Continue; set back,
+        // the cart follows again (on the thread-pool main scheduler this froze the cart).
+        [Fact(Timeout = 120000)]
+        public async Task A_cart_lines_quantity_over_the_stock_gives_its_maximum_and_set_back_the_cart_follows()
+        {
+            await CheckoutJobsTests.SignIn(_app.Server.Store, 2501);
+            try
+            {
+                await CheckoutJobsTests.FillCart(("I03", 1, 2));
+                var cart = await CheckoutJobsTests.OpenCart();
+                CartItemViewModel Tea() => cart.CartItems.Single(item => item.Code == "I03"); // the line shown (the cart's change makes it anew)
+                await AppFixture.WaitUntil(() => cart.IsLoggedIn && Tea().IsValid && cart.ContinueCommand.CanExecute.FirstAsync().Wait());
+                var total = cart.CartTotalPrice;
+
+                await AppFixture.OnUiThread(async () => Tea().SelectedQuantity = 31);
+                var maximum = string.Format(AppFixture.Resolve<global::Core.FE.Managers.Abstractions.Interfaces.ICultureManager>().CurrentCulture, PrinoTec.Shared.Resources.AppResources.MaximumOrderIsAllowed, 30.0);
+                await AppFixture.WaitUntil(() => Tea().ValidationText == maximum && cart.CartTotalPrice == total + 29 * 35 && !cart.ContinueCommand.CanExecute.FirstAsync().Wait());
+
+                await AppFixture.OnUiThread(async () => Tea().SelectedQuantity = 2);
+                await AppFixture.WaitUntil(() => Tea().IsValid && cart.CartTotalPrice == total && cart.ContinueCommand.CanExecute.FirstAsync().Wait());
+            }
+            finally { await CheckoutJobsTests.Leave(2501); }
         }
 
         [Theory]
@@ -81,7 +106,7 @@ namespace StoreApp.Tests.Jobs
         public async Task An_order_is_cancelled_while_new_or_accepted_and_modified_while_new(OrderStatus status, bool cancel, bool modify)
         {
             var details = AppFixture.Resolve<TrackedOrderDetailsPageViewModel>();
-            details.Initialize(new NavigationParameters { { "TrackedOrder", new TrackedOrder(0, 0, DateTime.Now, 0, status, null, null, null) } });
+            await AppFixture.OnUiThread(async () => details.Initialize(new NavigationParameters { { "TrackedOrder", new TrackedOrder(0, 0, DateTime.Now, 0, status, null, null, null) } }));
             await AppFixture.WaitUntil(() => details.CancelOrderCommand.CanExecute.FirstAsync().Wait() == cancel
                 && details.GoToModifyOrderCommand.CanExecute.FirstAsync().Wait() == modify);
         }
