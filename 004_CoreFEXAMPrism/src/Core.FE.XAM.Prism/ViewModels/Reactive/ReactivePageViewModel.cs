@@ -121,7 +121,7 @@ public abstract class ReactivePageViewModel : BaseReactiveViewModel, IInitialize
 	/// <inheritdoc/>
 	protected override void ReleaseManagedResources()
 	{
-		_numberOfCommandsExecuting.OnCompleted(); // not disposed: a command still finishing on another thread reports into it
+		_numberOfCommandsExecuting.Dispose();
 
 		base.ReleaseManagedResources();
 	}

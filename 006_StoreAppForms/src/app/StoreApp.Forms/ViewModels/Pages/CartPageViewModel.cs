@@ -498,7 +498,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                 .ToProperty(this, x => x.ViolatedConditionsErrorMessages);
 
             var cartItemsIsValidObs = _cartItems.ToObservableChangeSet()
-                        .AutoRefreshOnObservable(ci => ci.WhenAnyValue(x => x.IsValid))
+                        .AutoRefresh(ci => ci.IsValid)
                         .ToCollection()
                         .Select(coll => coll.All(x => x.IsValid));
 
