@@ -106,22 +106,25 @@ namespace StoreApp.Tests.Jobs
         public async Task The_side_menu_follows_a_sign_in_from_my_orders_and_the_sign_out()
         {
             var main = (MainPageViewModel)AppFixture.MainPage.BindingContext;
-            await main.GoToMyOrdersCommand.Execute();
+            await AppFixture.OnUiThread(() => main.GoToMyOrdersCommand.Execute().ToTask());
             var signIn = await AppFixture.Shown<SignInPageViewModel>();
-            signIn.PhoneNumberOrEmail = "demo@store.example";
-            signIn.Password = "Demo@1234";
-            await signIn.LoginCommand.Execute();
+            await AppFixture.OnUiThread(async () =>
+            {
+                signIn.PhoneNumberOrEmail = "demo@store.example";
+                signIn.Password = "Demo@1234";
+                await signIn.LoginCommand.Execute();
+            });
             await AppFixture.Shown<TrackedOrdersPageViewModel>(); // the main page is not shown again
             await AppFixture.WaitUntil(() => main.IsLoggedIn);
 
-            await main.GoToFavoritesCommand.Execute();
+            await AppFixture.OnUiThread(() => main.GoToFavoritesCommand.Execute().ToTask());
             await AppFixture.Shown<FavoritesPageViewModel>();
-            await main.GoToMyAccountCommand.Execute();
+            await AppFixture.OnUiThread(() => main.GoToMyAccountCommand.Execute().ToTask());
             var myAccount = await AppFixture.Shown<MyAccountPageViewModel>(vm => vm.IsLoggedIn);
 
-            await myAccount.LogInOrOutCommand.Execute();
+            await AppFixture.OnUiThread(() => myAccount.LogInOrOutCommand.Execute().ToTask());
             await AppFixture.WaitUntil(() => !main.IsLoggedIn);
-            await main.GoToMyAccountCommand.Execute();
+            await AppFixture.OnUiThread(() => main.GoToMyAccountCommand.Execute().ToTask());
             await AppFixture.Shown<SignInPageViewModel>();
             await Reset();
         }
