@@ -167,7 +167,9 @@ public static class ReactiveHelpers
         System.Linq.Expressions.Expression<Func<TVm, T>> propExpr, IObservable<IValidationState> validationStateObs)
         where TVm : IReactiveObject, IValidatableViewModel
     {
-        return validationStateObs.Buffer(2, 1)
+        // one subscription for the link and its rule: a second one would start the states over (the rule lost the current message)
+        var validationStates = validationStateObs.Publish().RefCount();
+        return validationStates.Buffer(2, 1)
             .StartWith(new IList<IValidationState>[] { new List<IValidationState> { ValidationState.Valid, null } })
             .Subscribe(validationStateChanged =>
             {
@@ -178,7 +180,7 @@ public static class ReactiveHelpers
                 {
                     if (!viewModel.GetValidationComponents(propExpr).Any())
                     {
-                        viewModel.ValidationRule(propExpr, validationStateObs.Where(x => x != null)
+                        viewModel.ValidationRule(propExpr, validationStates.Where(x => x != null)
                             .StartWith(validationStateChanged[^1]));
                     }
                 }

@@ -262,7 +262,8 @@ namespace StoreApp.Tests.Jobs
             await AppFixture.WaitUntil(() => signUp.VerifiedField is not null);
             Assert.Equal(PrinoTec.Shared.Enums.OnlineStore.VerifiedField.Phone, signUp.VerifiedField); // the server's 03004
 
-            (signUp.PhoneNumber, signUp.Password) = ("01055500011", "Secret@1");
+            (signUp.PhoneNumber, signUp.Password, signUp.ConfirmPassword) = ("01055500011", "Secret@1", "Secret@2");
+            await AppFixture.WaitUntil(() => ((Xamarin.Forms.Label)AppFixture.CurrentPage.FindByName("ConfirmPasswordValidationLabel")).Text == Res._23);
             await signUp.GoToLoginCommand.Execute();
             Assert.Same(signIn, await AppFixture.Shown<SignInPageViewModel>());
             Assert.Equal((signUp.ParsedPhoneNumber, "Secret@1"), (signIn.PhoneNumberOrEmail, signIn.Password));

@@ -137,6 +137,9 @@ namespace StoreApp.Tests.Jobs
                 await AppFixture.WaitUntil(() => shipping.ProfilePhoneNumber == "01000002201");
                 Assert.False(shipping.IsAddressSelectionVisible); // IXVANO's users are commercial: their address is the account's
                 var deliveryDate = await Continue<DeliveryDatePageViewModel>(shipping.ContinueCommand);
+                deliveryDate.SelectedDate = DateTime.Today.AddDays(-1); // a past date: its message on the page, no Continue
+                await AppFixture.WaitUntil(() => ((Xamarin.Forms.Label)AppFixture.CurrentPage.FindByName("SelectedDateValidationLabel")).Text == PrinoTec.Shared.Resources.AppResources._189);
+                Assert.False(await deliveryDate.ContinueCommand.CanExecute.FirstAsync());
                 var wanted = DateTime.Today.AddDays(2) + TimeSpan.FromHours(10);
                 deliveryDate.SelectedDate = wanted.Date;
                 deliveryDate.SelectedTime = wanted.TimeOfDay;
