@@ -1,6 +1,7 @@
 // Starts StoreApp's Android head as Android starts it (MainApplication, then the launcher MainActivity), waits until
 // the main page is shown and prints the page stack. Alerts are printed by the app as they come. Enter (or the end of
-// the input) leaves. The app reaches its server through the proxy setting: http_proxy=http://127.0.0.1:9010.
+// the input) leaves as a person does: back, answering Yes to the exit prompt. The app reaches its server through the
+// proxy setting: http_proxy=http://127.0.0.1:9010.
 using System.Collections;
 using AndroidHost = Android.App.AndroidHost;
 using Xamarin.Forms;
@@ -24,9 +25,10 @@ Console.WriteLine("Page stack:");
 Print(Application.Current.MainPage, "", "  ");
 foreach (var modal in Application.Current.MainPage.Navigation.ModalStack)
     Print(modal, "modal: ", "  ");
-Console.WriteLine("Press Enter to leave.");
+Console.WriteLine("Press Enter to leave (back, and Yes to the app's exit prompt).");
 Console.ReadLine();
-host.MoveToBackground();
+Page.AnswerNextAlert(true);
+await host.PressBack();
 return 0;
 
 static Page FindMainPage(Page page) => page switch

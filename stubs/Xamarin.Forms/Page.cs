@@ -1,5 +1,7 @@
-// Stand-in for Xamarin.Forms: pages, INavigation and the page stacks (NavigationPage, TabbedPage, FlyoutPage); alerts go to standard output.
+// Stand-in for Xamarin.Forms: pages, INavigation and the page stacks (NavigationPage, TabbedPage, FlyoutPage); alerts go to standard output
+// and take the answers the host gives.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -217,8 +219,9 @@ namespace Xamarin.Forms
 
         public Task<bool> DisplayAlert(string title, string message, string accept, string cancel)
         {
-            WriteAlert(title, message, new[] { accept, cancel }, cancel);
-            return Task.FromResult(false);
+            var accepted = AlertAnswers.TryDequeue(out var answer) && answer;
+            WriteAlert(title, message, new[] { accept, cancel }, accepted ? accept : cancel);
+            return Task.FromResult(accepted);
         }
 
         public Task<bool> DisplayAlert(string title, string message, string accept, string cancel, FlowDirection flowDirection)
@@ -241,7 +244,15 @@ namespace Xamarin.Forms
             return Task.FromResult<string>(null);
         }
 
-        /// <summary>An alert is written to standard output and answered as a person who dismisses it (the cancel button).</summary>
+        static readonly ConcurrentQueue<bool> AlertAnswers = new ConcurrentQueue<bool>();
+
+        /// <summary>
+        /// Not a Xamarin.Forms API: the host's person answers the next alert that asks (accept and cancel buttons), accept
+        /// (<see langword="true"/>) or cancel; answers are taken in the order given. With none given, the alert is cancelled.
+        /// </summary>
+        public static void AnswerNextAlert(bool accept) => AlertAnswers.Enqueue(accept);
+
+        /// <summary>An alert is written to standard output with its answer: the one given, else the cancel button (dismissed).</summary>
         static void WriteAlert(string title, string message, string[] buttons, string answer)
             => Console.WriteLine($"[alert] {title} | {message} | buttons: {string.Join(", ", buttons.Where(b => b != null))} -> {answer ?? "(dismissed)"}");
     }

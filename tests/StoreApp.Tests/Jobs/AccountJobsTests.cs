@@ -238,6 +238,23 @@ namespace StoreApp.Tests.Jobs
             await OpenedWhatThePushNames();
         }
 
+        [Fact]
+        public async Task A_tapped_push_that_asks_first_opens_what_it_names_only_when_answered_ok()
+        {
+            var tapped = new Intent().PutExtra("type_id", "3").PutExtra("itemCode", "I01").PutExtra("title", "Offer").PutExtra("body", "See it?").PutExtra("alert", "1");
+            var output = await Output(async () =>
+            {
+                _app.Host.DeliverIntent(tapped); // nothing answered: cancelled
+                await Task.Delay(500);
+                Assert.IsType<HomePage>(AppFixture.CurrentPage);
+                Xamarin.Forms.Page.AnswerNextAlert(true);
+                _app.Host.DeliverIntent(tapped);
+                await AppFixture.WaitUntil(() => AppFixture.CurrentPage?.BindingContext is ItemDetailsViewModel { Item.Code: "I01" });
+            });
+            Assert.Equal(2, output.Split("See it?").Length - 1);
+            await BackToMainPage();
+        }
+
         [Theory]
         [InlineData("{\"code\":\"7\",\"title\":\"T\",\"body\":\"B\",\"type_id\":\"3\",\"alert\":\"1\",\"itemCode\":\"1001\"}", "7|T|B|3|True|True|itemCode=1001")]
         [InlineData("{\"msg\":\"M\",\"type\":\"TXT\",\"alert\":\"false\",\"is_silent\":\"0\",\"sectionId\":\"4\"}", "|App|M|TXT|False|False|sectionId=4")]

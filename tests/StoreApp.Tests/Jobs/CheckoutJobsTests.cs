@@ -123,6 +123,25 @@ namespace StoreApp.Tests.Jobs
             finally { await Leave(2101); }
         }
 
+        [Fact(Timeout = 120000, Skip = "the line's zeroing races the cart's rebinding on the thread-pool main scheduler (the app's main thread is issue 18, item 1)")]
+        public async Task A_cart_line_set_to_quantity_0_goes_when_its_removal_is_answered_yes()
+        {
+            await SignIn(Store, 2151);
+            try
+            {
+                await FillCart(("I01", 1, 1), ("I03", 1, 1));
+                var cart = await OpenCart();
+                await AppFixture.WaitUntil(() => cart.CartItems.Count == 2 && cart.IsLoggedIn);
+
+                Xamarin.Forms.Page.AnswerNextAlert(true); // "Do you want to remove this item from the cart?" Yes
+                cart.CartItems.Single(item => item.Code == "I03").SelectedQuantity = 0;
+
+                await AppFixture.WaitUntil(() => cart.CartItems.Count == 1 && cart.CartTotalPrice == 5);
+                Assert.Equal("I01", Assert.Single(await AppFixture.Resolve<ICartManager>().GetAll()).Code);
+            }
+            finally { await Leave(2151); }
+        }
+
         [Fact(Timeout = 120000)]
         public async Task A_filled_cart_becomes_one_placed_order_through_shipping_delivery_date_and_payment()
         {
