@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Starts the store's server (stubs/StoreServer, port 9010), then the app's host (examples/AndroidHost) with the
-# server as its proxy; stops the server when the app exits.
+# server as its proxy; stops the server when the app exits. The device's position is STOREAPP_DEVICE_LOCATION="lat,lon"
+# (default 30.0444,31.2357, Cairo).
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build examples/AndroidHost -v q -nologo -clp:NoSummary

@@ -1,7 +1,8 @@
 // Stand-in for the Xamarin.Essentials package: what would leave the app (links, browser,
-// share sheet, e-mail, dialer) is written to standard output; there is no location fix.
+// share sheet, e-mail, dialer) is written to standard output; the device's position comes from a setting.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -123,8 +124,15 @@ namespace Xamarin.Essentials
 
     public static class Geolocation
     {
-        /// <summary>This host has no location fix: the answer is <see langword="null"/>.</summary>
-        public static Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken = default) =>
-            Task.FromResult<Location>(null);
+        /// <summary>
+        /// The device's position from the setting STOREAPP_DEVICE_LOCATION, "latitude,longitude" (e.g. 30.0444,31.2357);
+        /// unset, the device is at 30.0444,31.2357 (Cairo, Tahrir Square).
+        /// </summary>
+        public static Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken = default)
+        {
+            var position = Environment.GetEnvironmentVariable("STOREAPP_DEVICE_LOCATION") is { Length: > 0 } setting ? setting : "30.0444,31.2357";
+            var parts = position.Split(',');
+            return Task.FromResult(new Location(double.Parse(parts[0], CultureInfo.InvariantCulture), double.Parse(parts[1], CultureInfo.InvariantCulture)));
+        }
     }
 }

@@ -284,18 +284,16 @@ namespace StoreApp.Tests.Jobs
             await CheckoutJobsTests.Pick(signUp.GoToActivityTypesSelectorCommand, "Pharmacy");
             var signingUp = signUp.SignUpCommand.Execute().ToTask();
 
+            Environment.SetEnvironmentVariable("STOREAPP_DEVICE_LOCATION", "29.97,30.95"); // the device is in 6th of October
             var address = await AppFixture.Shown<AddNewAddressResultPageViewModel>();
-            await address.GoToLocationSelectorCommand.CanExecute.Where(can => can).FirstAsync(); // after asking the device (no fix here), the map
-            var located = address.GoToLocationSelectorCommand.Execute(true).ToTask();
-            var map = await AppFixture.Shown<LocationSelectorPopUpViewModel>();
-            map.SelectedLocation = new Xamarin.Forms.Maps.Position(29.97, 30.95);
-            await map.SaveLocationCommand.Execute();
-            await located;
+            await address.GoToLocationSelectorCommand.CanExecute.Where(can => can).FirstAsync(); // enabled once the page has asked the device on opening
+            await address.GoToLocationSelectorCommand.Execute(address.IsFreeLocation); // the location button: IXVANO's location is the device's
             await AppFixture.WaitUntil(() => address.Governorates.Count == 2);
             await CheckoutJobsTests.Pick(address.GoToGovernoratesSelectorCommand, "Giza");
             await AppFixture.WaitUntil(() => address.Cities.Count == 2);
             await CheckoutJobsTests.Pick(address.GoToCitiesSelectorCommand, "6th of October");
             address.Street = "26th of July St";
+            await AppFixture.WaitUntil(() => address.AddNewAddressCommand.CanExecute.FirstAsync().Wait());
             var output = await Output(async () =>
             {
                 await address.AddNewAddressCommand.Execute();
@@ -313,7 +311,8 @@ namespace StoreApp.Tests.Jobs
             {
                 var user = _app.Server.Store.UserOf(signUp.ParsedPhoneNumber);
                 Assert.True(user.Verified);
-                Assert.Equal("CT3", ((System.Text.Json.JsonElement)user.CommercialCustomerInfo!).GetProperty("CustomerAddress")[0].GetProperty("CityCode").GetString());
+                var saved = ((System.Text.Json.JsonElement)user.CommercialCustomerInfo!).GetProperty("CustomerAddress")[0];
+                Assert.Equal(("CT3", 29.97, 30.95), (saved.GetProperty("CityCode").GetString(), saved.GetProperty("Latitude").GetDouble(), saved.GetProperty("Longitude").GetDouble()));
                 await signIn.LoginCommand.Execute();
                 Assert.Equal(user.Id.ToString(), (await AppFixture.Resolve<Session>().GetCurrentSession()).Uid);
             }

@@ -199,6 +199,7 @@ namespace StoreApp.Tests.Jobs
             var located = address.GoToLocationSelectorCommand.Execute(true).ToTask();
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is LocationSelectorPopUpViewModel);
             var map = AppFixture.ViewModel<LocationSelectorPopUpViewModel>();
+            await AppFixture.WaitUntil(() => map.SelectedLocation is not null); // it opens at the device's position
             map.SelectedLocation = (Position)Xamarin.Forms.Application.Current.Resources["DefaultLocation"];
             Assert.False(await map.SaveLocationCommand.CanExecute.FirstAsync());
             map.SelectedLocation = new Position(29.97, 30.95);
