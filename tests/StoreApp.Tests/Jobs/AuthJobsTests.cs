@@ -321,11 +321,9 @@ namespace StoreApp.Tests.Jobs
             await AppFixture.WaitUntil(() => signUp.VerifiedField is not null);
             Assert.Equal(PrinoTec.Shared.Enums.OnlineStore.VerifiedField.Phone, signUp.VerifiedField); // the server's 03004
 
-            await AppFixture.OnUiThread(async () =>
-            {
-                (signUp.PhoneNumber, signUp.Password) = ("01055500011", "Secret@1");
-                await signUp.GoToLoginCommand.Execute();
-            });
+            await AppFixture.OnUiThread(async () => (signUp.PhoneNumber, signUp.Password, signUp.ConfirmPassword) = ("01055500011", "Secret@1", "Secret@2"));
+            await AppFixture.WaitUntil(() => ((Xamarin.Forms.Label)AppFixture.CurrentPage.FindByName("ConfirmPasswordValidationLabel")).Text == Res._23);
+            await AppFixture.OnUiThread(() => signUp.GoToLoginCommand.Execute().ToTask());
             Assert.Same(signIn, await AppFixture.Shown<SignInPageViewModel>());
             Assert.Equal((signUp.ParsedPhoneNumber, "Secret@1"), (signIn.PhoneNumberOrEmail, signIn.Password));
             await Reset();
@@ -345,21 +343,16 @@ namespace StoreApp.Tests.Jobs
             await CheckoutJobsTests.Pick(signUp.GoToActivityTypesSelectorCommand, "Pharmacy");
             var signingUp = AppFixture.OnUiThread(() => signUp.SignUpCommand.Execute().ToTask());
 
+            Environment.SetEnvironmentVariable("STOREAPP_DEVICE_LOCATION", "29.97,30.95"); // the device is in 6th of October
             var address = await AppFixture.Shown<AddNewAddressResultPageViewModel>();
-            await address.GoToLocationSelectorCommand.CanExecute.Where(can => can).FirstAsync(); // after asking the device (no fix here), the map
-            var located = AppFixture.OnUiThread(() => address.GoToLocationSelectorCommand.Execute(true).ToTask());
-            var map = await AppFixture.Shown<LocationSelectorPopUpViewModel>();
-            await AppFixture.OnUiThread(async () =>
-            {
-                map.SelectedLocation = new Xamarin.Forms.Maps.Position(29.97, 30.95);
-                await map.SaveLocationCommand.Execute();
-            });
-            await located;
+            await address.GoToLocationSelectorCommand.CanExecute.Where(can => can).FirstAsync(); // enabled once the page has asked the device on opening
+            await AppFixture.OnUiThread(() => address.GoToLocationSelectorCommand.Execute(address.IsFreeLocation).ToTask()); // the location button: IXVANO's location is the device's
             await AppFixture.WaitUntil(() => address.Governorates.Count == 2);
             await CheckoutJobsTests.Pick(address.GoToGovernoratesSelectorCommand, "Giza");
             await AppFixture.WaitUntil(() => address.Cities.Count == 2);
             await CheckoutJobsTests.Pick(address.GoToCitiesSelectorCommand, "6th of October");
             await AppFixture.OnUiThread(async () => address.Street = "26th of July St");
+            await AppFixture.WaitUntil(() => address.AddNewAddressCommand.CanExecute.FirstAsync().Wait());
             var output = await Output(async () =>
             {
                 await AppFixture.OnUiThread(() => address.AddNewAddressCommand.Execute().ToTask());
@@ -380,7 +373,8 @@ namespace StoreApp.Tests.Jobs
             {
                 var user = _app.Server.Store.UserOf(signUp.ParsedPhoneNumber);
                 Assert.True(user.Verified);
-                Assert.Equal("CT3", ((System.Text.Json.JsonElement)user.CommercialCustomerInfo!).GetProperty("CustomerAddress")[0].GetProperty("CityCode").GetString());
+                var saved = ((System.Text.Json.JsonElement)user.CommercialCustomerInfo!).GetProperty("CustomerAddress")[0];
+                Assert.Equal(("CT3", 29.97, 30.95), (saved.GetProperty("CityCode").GetString(), saved.GetProperty("Latitude").GetDouble(), saved.GetProperty("Longitude").GetDouble()));
                 await AppFixture.OnUiThread(() => signIn.LoginCommand.Execute().ToTask());
                 Assert.Equal(user.Id.ToString(), (await AppFixture.Resolve<Session>().GetCurrentSession()).Uid);
             }

@@ -126,6 +126,25 @@ namespace StoreApp.Tests.Jobs
         }
 
         [Fact(Timeout = 120000)]
+        public async Task A_cart_line_set_to_quantity_0_goes_when_its_removal_is_answered_yes()
+        {
+            await SignIn(Store, 2151);
+            try
+            {
+                await FillCart(("I01", 1, 1), ("I03", 1, 1));
+                var cart = await OpenCart();
+                await AppFixture.WaitUntil(() => cart.CartItems.Count == 2 && cart.IsLoggedIn);
+
+                Xamarin.Forms.Page.AnswerNextAlert(true); // "Do you want to remove this item from the cart?" Yes
+                await AppFixture.OnUiThread(async () => cart.CartItems.Single(item => item.Code == "I03").SelectedQuantity = 0);
+
+                await AppFixture.WaitUntil(() => cart.CartItems.Count == 1 && cart.CartTotalPrice == 5);
+                Assert.Equal("I01", Assert.Single(await AppFixture.Resolve<ICartManager>().GetAll()).Code);
+            }
+            finally { await Leave(2151); }
+        }
+
+        [Fact(Timeout = 120000)]
         public async Task A_filled_cart_becomes_one_placed_order_through_shipping_delivery_date_and_payment()
         {
             await SignIn(Store, 2201);
@@ -139,6 +158,9 @@ namespace StoreApp.Tests.Jobs
                 await AppFixture.WaitUntil(() => shipping.ProfilePhoneNumber == "01000002201");
                 Assert.False(shipping.IsAddressSelectionVisible); // IXVANO's users are commercial: their address is the account's
                 var deliveryDate = await Continue<DeliveryDatePageViewModel>(shipping.ContinueCommand);
+                await AppFixture.OnUiThread(async () => deliveryDate.SelectedDate = DateTime.Today.AddDays(-1)); // a past date: its message on the page, no Continue
+                await AppFixture.WaitUntil(() => ((Xamarin.Forms.Label)AppFixture.CurrentPage.FindByName("SelectedDateValidationLabel")).Text == PrinoTec.Shared.Resources.AppResources._189);
+                Assert.False(await deliveryDate.ContinueCommand.CanExecute.FirstAsync());
                 var wanted = DateTime.Today.AddDays(2) + TimeSpan.FromHours(10);
                 await AppFixture.OnUiThread(async () => (deliveryDate.SelectedDate, deliveryDate.SelectedTime) = (wanted.Date, wanted.TimeOfDay));
                 var payment = await Continue<PaymentOptionsPageViewModel>(deliveryDate.ContinueCommand);
@@ -182,6 +204,7 @@ namespace StoreApp.Tests.Jobs
             var located = AppFixture.OnUiThread(() => address.GoToLocationSelectorCommand.Execute(true).ToTask());
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is LocationSelectorPopUpViewModel);
             var map = AppFixture.ViewModel<LocationSelectorPopUpViewModel>();
+            await AppFixture.WaitUntil(() => map.SelectedLocation is not null); // it opens at the device's position
             await AppFixture.OnUiThread(async () => map.SelectedLocation = (Position)Xamarin.Forms.Application.Current.Resources["DefaultLocation"]);
             Assert.False(await map.SaveLocationCommand.CanExecute.FirstAsync());
             await AppFixture.OnUiThread(async () =>
