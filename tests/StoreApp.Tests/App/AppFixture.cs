@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -74,6 +75,23 @@ namespace StoreApp.Tests.App
                 }
             });
             return done.Task;
+        }
+
+        /// <summary>What the app writes to standard output (alerts, share sheet, browser, dialer, launcher) while <paramref name="action"/> runs.</summary>
+        public static async Task<string> Output(Func<Task> action)
+        {
+            var previous = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(output));
+            try
+            {
+                await action();
+            }
+            finally
+            {
+                Console.SetOut(previous);
+            }
+            return output.ToString();
         }
 
         /// <summary>Waits for a condition on the app's state; a read that meets the app mid-update counts as not yet.</summary>

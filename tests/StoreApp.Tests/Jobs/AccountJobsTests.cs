@@ -42,23 +42,6 @@ namespace StoreApp.Tests.Jobs
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage is HomePage { HasAppeared: true } && PopupNavigation.Instance.PopupStack.Count == 0);
         }
 
-        /// <summary>What the app writes to standard output (alerts, share sheet, dialer, launcher) while <paramref name="action"/> runs.</summary>
-        private static async Task<string> Output(Func<Task> action)
-        {
-            var previous = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(TextWriter.Synchronized(output));
-            try
-            {
-                await action();
-            }
-            finally
-            {
-                Console.SetOut(previous);
-            }
-            return output.ToString();
-        }
-
         private async Task<User> SignIn(long id)
         {
             var user = new User { Id = id, Email = $"account{id}@store.example", PhoneNumber = $"0100000{id}", Password = "Acc@1234", CountryCode = "eg", FirstName = "Amal", LastName = "Saleh", CommercialCustomerId = "0", AccountStatus = 1, Verified = true };
@@ -138,7 +121,7 @@ namespace StoreApp.Tests.Jobs
         [Fact]
         public async Task Share_about_and_contact_us_give_what_they_name()
         {
-            var shared = await Output(() => AppFixture.OnUiThread(() => Main.ShareCommand.Execute().ToTask()));
+            var shared = await AppFixture.Output(() => AppFixture.OnUiThread(() => Main.ShareCommand.Execute().ToTask()));
             Assert.Contains("Share: IXVANO: https://play.google.com/store/apps/details?id=" + AppInfo.PackageName, shared);
 
             await AppFixture.OnUiThread(() => Main.GoToAboutCommand.Execute().ToTask());
@@ -149,7 +132,7 @@ namespace StoreApp.Tests.Jobs
             var closed = AppFixture.OnUiThread(() => Main.ContactUsCommand.Execute().ToTask());
             var contactUs = await AppFixture.Shown<ContactUsPopUpViewModel>();
             await AppFixture.WaitUntil(() => contactUs.PhoneNumbers != null);
-            var opened = await Output(async () =>
+            var opened = await AppFixture.Output(async () =>
             {
                 var call = AppFixture.OnUiThread(() => contactUs.CallUsCommand.Execute().ToTask());
                 var number = await AppFixture.Shown<GenericChoiceSelectorPopUpViewModel>();
@@ -185,7 +168,7 @@ namespace StoreApp.Tests.Jobs
                 await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateToMainPage());
                 var prompt = await AppFixture.Shown<UpdateChoiceSelectorPopUpViewModel>();
                 Assert.Equal(isForced, prompt.IsForceUpdate);
-                var opened = await Output(async () =>
+                var opened = await AppFixture.Output(async () =>
                 {
                     await AppFixture.OnUiThread(() => prompt.UpdateCommand.Execute().ToTask());
                     await AppFixture.WaitUntil(() => PopupNavigation.Instance.PopupStack.Count == 0);
@@ -247,7 +230,7 @@ namespace StoreApp.Tests.Jobs
         public async Task A_tapped_push_that_asks_first_opens_what_it_names_only_when_answered_ok()
         {
             var tapped = new Intent().PutExtra("type_id", "3").PutExtra("itemCode", "I01").PutExtra("title", "Offer").PutExtra("body", "See it?").PutExtra("alert", "1");
-            var output = await Output(async () =>
+            var output = await AppFixture.Output(async () =>
             {
                 AppFixture.Host.DeliverIntent(tapped); // nothing answered: cancelled
                 await Task.Delay(500);
@@ -306,7 +289,7 @@ namespace StoreApp.Tests.Jobs
                     break;
             }
 
-            var output = await Output(() => AppFixture.Host.PressBack());
+            var output = await AppFixture.Output(() => AppFixture.Host.PressBack());
 
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage is HomePage && !AppFixture.MainPage.IsPresented && AppFixture.MainPage.Detail.Navigation.ModalStack.Count == 0);
             Assert.Empty(PopupNavigation.Instance.PopupStack);

@@ -31,18 +31,6 @@ namespace StoreApp.Tests.Jobs
 
         public AuthJobsTests(AppFixture app) => _app = app;
 
-
-        /// <summary>What the app writes to standard output (its alerts, the browser) while <paramref name="act"/> runs.</summary>
-        private static async Task<string> Output(Func<Task> act)
-        {
-            var output = Console.Out;
-            var written = new StringWriter();
-            Console.SetOut(written);
-            try { await act(); }
-            finally { Console.SetOut(output); }
-            return written.ToString();
-        }
-
         /// <summary>A user of this test, in the server's state (as if signed up earlier); verified or waiting for a code.</summary>
         private User NewUser(string name, bool verified, bool withPhone = true)
         {
@@ -145,7 +133,7 @@ namespace StoreApp.Tests.Jobs
                 signIn.Password = password;
             });
 
-            var output = await Output(async () =>
+            var output = await AppFixture.Output(async () =>
             {
                 if (await signIn.LoginCommand.CanExecute.FirstAsync())
                     await AppFixture.OnUiThread(() => signIn.LoginCommand.Execute().ToTask());
@@ -160,7 +148,7 @@ namespace StoreApp.Tests.Jobs
         public async Task Skip_sign_in_goes_to_the_main_page_and_the_vendor_link_opens_the_vendors_site()
         {
             var signIn = await OpenSignIn();
-            Assert.Contains("https://store-vendor.example/", await Output(() => AppFixture.OnUiThread(() => signIn.GoToPrinoTecWebsiteCommand.Execute().ToTask())));
+            Assert.Contains("https://store-vendor.example/", await AppFixture.Output(() => AppFixture.OnUiThread(() => signIn.GoToPrinoTecWebsiteCommand.Execute().ToTask())));
 
             await AppFixture.OnUiThread(() => signIn.SkipLoginCommand.Execute().ToTask());
 
@@ -190,7 +178,7 @@ namespace StoreApp.Tests.Jobs
             Assert.Equal(mode, validation.PageMode);
 
             await AppFixture.OnUiThread(async () => validation.Code = "000000");
-            Assert.Contains(Res._97, await Output(() => AppFixture.OnUiThread(() => validation.ValidateCodeCommand.Execute().ToTask())));
+            Assert.Contains(Res._97, await AppFixture.Output(() => AppFixture.OnUiThread(() => validation.ValidateCodeCommand.Execute().ToTask())));
             if (withPhone)
                 await AppFixture.WaitUntil(() => !validation.ResendEnabled); // the countdown runs: no resend yet
             else
@@ -298,7 +286,7 @@ namespace StoreApp.Tests.Jobs
             var change = await AppFixture.Shown<ChangePasswordResultPageViewModel>();
             Assert.Equal(ChangePasswordResultPageMode.Change, change.PageMode);
             await AppFixture.OnUiThread(async () => (change.OldPassword, change.NewPassword, change.NewPasswordConfirm) = ("Wrong@12", "Changed@1", "Changed@1"));
-            Assert.Contains(Res.OldPasswordIsIvalid, await Output(() => AppFixture.OnUiThread(() => change.ResetPasswordCommand.Execute().ToTask())));
+            Assert.Contains(Res.OldPasswordIsIvalid, await AppFixture.Output(() => AppFixture.OnUiThread(() => change.ResetPasswordCommand.Execute().ToTask())));
             await AppFixture.OnUiThread(async () =>
             {
                 change.OldPassword = user.Password;
@@ -353,7 +341,7 @@ namespace StoreApp.Tests.Jobs
             await CheckoutJobsTests.Pick(address.GoToCitiesSelectorCommand, "6th of October");
             await AppFixture.OnUiThread(async () => address.Street = "26th of July St");
             await AppFixture.WaitUntil(() => address.AddNewAddressCommand.CanExecute.FirstAsync().Wait());
-            var output = await Output(async () =>
+            var output = await AppFixture.Output(async () =>
             {
                 await AppFixture.OnUiThread(() => address.AddNewAddressCommand.Execute().ToTask());
                 if (alert is null)

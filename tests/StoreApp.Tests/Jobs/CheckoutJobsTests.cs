@@ -257,12 +257,8 @@ namespace StoreApp.Tests.Jobs
                 Assert.Equal(4.0, Store.Orders.Single(o => o.OrderId == 9001).Items.Single().Quantity);
 
                 lock (Store) Store.Orders.Single(o => o.OrderId == 9001).Status = 4; // the store finished it meanwhile
-                var output = Console.Out;
-                var alerts = new StringWriter();
-                Console.SetOut(alerts);
-                try { await AppFixture.OnUiThread(() => details.CancelOrderCommand.Execute().ToTask()); }
-                finally { Console.SetOut(output); }
-                Assert.Contains("This order can no longer be cancelled", alerts.ToString());
+                var alerts = await AppFixture.Output(() => AppFixture.OnUiThread(() => details.CancelOrderCommand.Execute().ToTask()));
+                Assert.Contains("This order can no longer be cancelled", alerts);
                 await AppFixture.OnUiThread(() => AppFixture.NavigationService.GoBackAsync());
 
                 await AppFixture.OnUiThread(() => tracked.GoToTrackedOrderDetailsCommand.Execute(tracked.TrackedOrders[1]).ToTask());
