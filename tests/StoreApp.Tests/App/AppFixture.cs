@@ -77,6 +77,18 @@ namespace StoreApp.Tests.App
             return done.Task;
         }
 
+        /// <summary>
+        /// Waits, as a person waits before acting on a page, until it has settled: <paramref name="settled"/> holds as the app's main thread
+        /// has it once the work already posted there has run. A reload that a navigation or an event has just started reaches the page's
+        /// state (loading, a command that cannot run) through such a post, so read from another thread the page could still look settled.
+        /// </summary>
+        public static Task Settled(Func<bool> settled) => WaitUntil(() =>
+        {
+            var met = false;
+            OnUiThread(async () => met = settled()).Wait();
+            return met;
+        });
+
         /// <summary>What the app writes to standard output (alerts, share sheet, browser, dialer, launcher) while <paramref name="action"/> runs.</summary>
         public static async Task<string> Output(Func<Task> action)
         {

@@ -20,6 +20,7 @@ using StoreApp.Forms.ViewModels.PopUps;
 using StoreApp.Forms.ViewModels.ResultPages;
 using StoreApp.Forms.Views.Pages;
 using StoreApp.Tests.App;
+using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms.Maps;
 using Xunit;
 
@@ -65,6 +66,14 @@ namespace StoreApp.Tests.Jobs
             return AppFixture.ViewModel<CartPageViewModel>();
         }
 
+        /// <summary>
+        /// Waits, as a person waits before changing the cart, until it shows <paramref name="lines"/> lines to a signed-in user and has
+        /// settled: no reload of it running (the page's items are shown, not loading). A reload's result read before a change would put the
+        /// old lines back.
+        /// </summary>
+        internal static Task Settled(CartPageViewModel cart, int lines) =>
+            AppFixture.Settled(() => cart.CartItemsState == LayoutState.Success && cart.CartItems.Count == lines && cart.IsLoggedIn);
+
         private static async Task<T> Continue<T>(ReactiveCommand<Unit, Unit> continueCommand)
         {
             await AppFixture.WaitUntil(() => continueCommand.CanExecute.FirstAsync().Wait());
@@ -93,7 +102,7 @@ namespace StoreApp.Tests.Jobs
             {
                 await FillCart(("I01", 2, 1), ("I02", 1, 2));
                 cart = await OpenCart();
-                await AppFixture.WaitUntil(() => cart.CartItems.Count == 3 && cart.IsLoggedIn);
+                await Settled(cart, 3);
                 Assert.Equal(55 + 2 * 18 + 12, cart.CartTotalPrice);
                 Assert.Equal(AppFixture.Resolve<global::Core.FE.Managers.Abstractions.Interfaces.ICultureManager>().RegionInfo.CurrencySymbol, cart.Currency);
 
@@ -133,7 +142,7 @@ namespace StoreApp.Tests.Jobs
             {
                 await FillCart(("I01", 1, 1), ("I03", 1, 1));
                 var cart = await OpenCart();
-                await AppFixture.WaitUntil(() => cart.CartItems.Count == 2 && cart.IsLoggedIn);
+                await Settled(cart, 2);
 
                 Xamarin.Forms.Page.AnswerNextAlert(true); // "Do you want to remove this item from the cart?" Yes
                 await AppFixture.OnUiThread(async () => cart.CartItems.Single(item => item.Code == "I03").SelectedQuantity = 0);
@@ -152,7 +161,7 @@ namespace StoreApp.Tests.Jobs
             {
                 await FillCart(("I01", 1, 6), ("I03", 1, 1));
                 var cart = await OpenCart();
-                await AppFixture.WaitUntil(() => cart.CartItems.Count == 2 && cart.IsLoggedIn);
+                await Settled(cart, 2);
 
                 var shipping = await Continue<ShippingPageViewModel>(cart.ContinueCommand);
                 await AppFixture.WaitUntil(() => shipping.ProfilePhoneNumber == "01000002201");
@@ -250,7 +259,8 @@ namespace StoreApp.Tests.Jobs
 
                 await AppFixture.OnUiThread(() => details.GoToModifyOrderCommand.Execute().ToTask());
                 var cart = AppFixture.ViewModel<CartPageViewModel>();
-                await AppFixture.WaitUntil(() => cart.IsEditingCart == true && cart.CartItems.Count == 1 && cart.IsLoggedIn);
+                Assert.True(cart.IsEditingCart);
+                await Settled(cart, 1);
                 await AppFixture.OnUiThread(async () => cart.CartItems[0].SelectedQuantity = 4);
                 await AppFixture.WaitUntil(() => cart.CartTotalPrice == 48);
                 await Continue<TrackedOrderDetailsPageViewModel>(cart.ContinueCommand); // saved, back to the order

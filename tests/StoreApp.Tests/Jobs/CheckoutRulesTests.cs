@@ -83,7 +83,8 @@ namespace StoreApp.Tests.Jobs
                 await CheckoutJobsTests.FillCart(("I03", 1, 2));
                 var cart = await CheckoutJobsTests.OpenCart();
                 CartItemViewModel Tea() => cart.CartItems.Single(item => item.Code == "I03"); // the line shown (the cart's change makes it anew)
-                await AppFixture.WaitUntil(() => cart.IsLoggedIn && Tea().IsValid && cart.ContinueCommand.CanExecute.FirstAsync().Wait());
+                await CheckoutJobsTests.Settled(cart, 1);
+                await AppFixture.WaitUntil(() => Tea().IsValid && cart.ContinueCommand.CanExecute.FirstAsync().Wait());
                 var total = cart.CartTotalPrice;
 
                 await AppFixture.OnUiThread(async () => Tea().SelectedQuantity = 31);
