@@ -79,14 +79,19 @@ namespace StoreApp.Tests.App
 
         /// <summary>
         /// Waits, as a person waits before acting on a page, until it has settled: <paramref name="settled"/> holds as the app's main thread
-        /// has it once the work already posted there has run. A reload that a navigation or an event has just started reaches the page's
-        /// state (loading, a command that cannot run) through such a post, so read from another thread the page could still look settled.
+        /// has it, read there twice in turn: once the work already posted there has run, then what that work posted. A reload that a
+        /// navigation or an event has just started reaches the page's state (loading, a command that cannot run) through such posts (the
+        /// command's start, then a property raised on the main-thread scheduler), so read from another thread the page could still look settled.
         /// </summary>
         public static Task Settled(Func<bool> settled) => WaitUntil(() =>
         {
-            var met = false;
-            OnUiThread(async () => met = settled()).Wait();
-            return met;
+            bool Read()
+            {
+                var met = false;
+                OnUiThread(async () => met = settled()).Wait();
+                return met;
+            }
+            return Read() && Read();
         });
 
         /// <summary>What the app writes to standard output (alerts, share sheet, browser, dialer, launcher) while <paramref name="action"/> runs.</summary>

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using Android.Content;
 using Android.Content.Res;
 using Core.FE.Managers.Abstractions.Interfaces;
@@ -61,7 +62,7 @@ namespace StoreApp.Tests.Jobs
             await AppFixture.OnUiThread(() => Main.GoToMyAccountCommand.Execute().ToTask());
             var myAccount = await AppFixture.Shown<MyAccountPageViewModel>();
             await AppFixture.WaitUntil(() => myAccount.UserSettings?.LastName == "Saleh-Nour");
-            await AppFixture.WaitUntil(() => myAccount.IsLoggedIn);
+            await AppFixture.Settled(() => myAccount.IsLoggedIn && ((ICommand)myAccount.RequestCommercialCustomerStatusCommand).CanExecute(null)); // the account loaded
             Assert.True(myAccount.CanRequestCommercialCustomer);
 
             await AppFixture.OnUiThread(() => myAccount.RequestCommercialCustomerStatusCommand.Execute().ToTask());
@@ -221,7 +222,7 @@ namespace StoreApp.Tests.Jobs
             Plugin.PushNotification.PushNotificationManager.ReceiveMessage(Tapped().Extras.KeySet().ToDictionary(k => k, k => (object)Tapped().Extras.GetString(k)));
             await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateAsync("NavigationPage/Page_Notifications"));
             var notifications = await AppFixture.Shown<NotificationsPageViewModel>();
-            await AppFixture.WaitUntil(() => notifications.Notifications.Any(n => n.Title == "Offer " + typeId));
+            await AppFixture.Settled(() => notifications.Notifications.Any(n => n.Title == "Offer " + typeId) && ((ICommand)notifications.NotificationTappedCommand).CanExecute(null));
             await AppFixture.OnUiThread(() => notifications.NotificationTappedCommand.Execute(notifications.Notifications.First(n => n.Title == "Offer " + typeId)).ToTask());
             await OpenedWhatThePushNames();
         }

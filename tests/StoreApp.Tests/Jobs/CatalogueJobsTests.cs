@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using PrinoTec.Shared.Enums.OnlineStore;
 using PrinoTec.Shared.Managers.Abstractions.Interfaces.OnlineStore;
 using Prism.Ioc;
@@ -11,6 +12,7 @@ using StoreApp.Forms.ViewModels.Pages;
 using StoreApp.Forms.ViewModels.PopUps;
 using StoreApp.Forms.Views.Pages;
 using StoreApp.Tests.App;
+using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xunit;
 
@@ -45,7 +47,8 @@ namespace StoreApp.Tests.Jobs
         public async Task Home_shows_the_sections_in_order_and_opens_what_is_tapped(string tap, string page, string codes)
         {
             await MainPage();
-            var home = await AppFixture.Shown<HomePageViewModel>(vm => vm.NonSideMenuSectionItems.Count == 3);
+            var home = await AppFixture.Shown<HomePageViewModel>();
+            await AppFixture.Settled(() => home.NonSideMenuSectionsState == LayoutState.Success && home.NonSideMenuSectionItems.Count == 3);
             Assert.Equal(new long[] { 1, 2, 3 }, home.NonSideMenuSectionItems.Select(s => s.SectionId));
             await AppFixture.WaitUntil(() => home.IsCartViewBottom && !home.IsCartViewTop); // the server asks for the bottom (03005 = 2)
             var banner = home.NonSideMenuSectionItems.Single(s => s.Type == SectionType.Banner);
@@ -89,7 +92,7 @@ namespace StoreApp.Tests.Jobs
         public async Task Side_menu_items_open_their_results_and_its_commands_their_pages(string tap, string page)
         {
             var menu = await MainPage();
-            await AppFixture.WaitUntil(() => menu.SideMenuSectionItems.Count > 0);
+            await AppFixture.Settled(() => menu.SideMenuSectionsState == LayoutState.Success && menu.SideMenuSectionItems.Count > 0);
             if (page is null)
             {
                 var item = menu.SideMenuSectionItems.Single(i => i.Code == tap);
@@ -114,6 +117,7 @@ namespace StoreApp.Tests.Jobs
             var menu = await MainPage();
             await AppFixture.OnUiThread(() => menu.GoToSearchCommand.Execute().ToTask());
             var search = await AppFixture.Shown<SearchPageViewModel>();
+            await AppFixture.Settled(() => ((ICommand)search.ClearRecentItemsCommand).CanExecute(null)); // its recent searches loaded
             await AppFixture.OnUiThread(async () =>
             {
                 await search.ClearRecentItemsCommand.Execute();
@@ -147,7 +151,9 @@ namespace StoreApp.Tests.Jobs
             {
                 { "SectionId", 2L }, { "CategoryType", PrinoTec.Shared.Enums.CategoryType.Group }, { "CategoryCode", "G1" }
             }));
-            return await AppFixture.Shown<ResultBarePageViewModel>(vm => vm.Results.Count == 5 && vm.CanFilter && vm.HasCategories);
+            var results = await AppFixture.Shown<ResultBarePageViewModel>();
+            await AppFixture.Settled(() => results.ResultsState == LayoutState.Success && results.Results.Count == 5 && results.CanFilter && results.HasCategories);
+            return results;
         }
 
         /// <summary>Starts a command that opens a popup and hands back the popup's view model and the command's end.</summary>
@@ -244,7 +250,9 @@ namespace StoreApp.Tests.Jobs
         {
             await MainPage();
             await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateAsync("Page_ItemDetails", new Prism.Navigation.NavigationParameters { { "ItemCode", code } }));
-            return await AppFixture.Shown<ItemDetailsViewModel>(vm => vm.Item != null && vm.Balance is { Length: > 0 });
+            var details = await AppFixture.Shown<ItemDetailsViewModel>(vm => vm.Item != null && vm.Balance is { Length: > 0 });
+            await AppFixture.Settled(() => ((ICommand)details.AddToCartCommand).CanExecute(null)); // the item and its cart loaded
+            return details;
         }
 
         /// <summary>Adds through the quantity popup; returns the popup as it was offered.</summary>
@@ -333,7 +341,8 @@ namespace StoreApp.Tests.Jobs
 
                 var menu = await MainPage();
                 await AppFixture.OnUiThread(() => menu.GoToFavoritesCommand.Execute().ToTask());
-                var favorites = await AppFixture.Shown<FavoritesPageViewModel>(vm => vm.Favorites.Any(f => f.Code == "I06"));
+                var favorites = await AppFixture.Shown<FavoritesPageViewModel>();
+                await AppFixture.Settled(() => favorites.Favorites.Any(f => f.Code == "I06") && ((ICommand)favorites.OpenFavoriteItemDetailsCommand).CanExecute(null));
                 await AppFixture.OnUiThread(() => favorites.OpenFavoriteItemDetailsCommand.Execute(favorites.Favorites.Single(f => f.Code == "I06")).ToTask());
                 Assert.Equal("I06", (await AppFixture.Shown<ItemDetailsViewModel>(vm => vm.Item != null)).Item.Code);
                 await AppFixture.OnUiThread(() => AppFixture.NavigationService.GoBackAsync());

@@ -5,6 +5,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using Core.FE.XAM.Prism.Services.Abstractions.Interfaces;
 using PrinoTec.Shared.Managers.Abstractions.Interfaces;
 using PrinoTec.Shared.Managers.Abstractions.Interfaces.OnlineStore;
@@ -115,8 +116,9 @@ namespace StoreApp.Tests.Jobs
                 await AppFixture.WaitUntil(() => cart.CartItems.Count == 2 && cart.CartTotalPrice == 55 + 3 * 18);
 
                 await AppFixture.OnUiThread(() => cart.OpenCartItemDetailsCommand.Execute(cart.CartItems.Single(item => item.Code == "I01")).ToTask()); // a dozen becomes 4 bottles
-                await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is ItemDetailsViewModel);
-                var added = AppFixture.OnUiThread(() => AppFixture.ViewModel<ItemDetailsViewModel>().AddToCartCommand.Execute().ToTask());
+                var details = await AppFixture.Shown<ItemDetailsViewModel>();
+                await AppFixture.Settled(() => ((ICommand)details.AddToCartCommand).CanExecute(null)); // its cart loaded
+                var added = AppFixture.OnUiThread(() => details.AddToCartCommand.Execute().ToTask());
                 await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is CartQuantitySelectorPopUpViewModel);
                 var popup = AppFixture.ViewModel<CartQuantitySelectorPopUpViewModel>();
                 await AppFixture.WaitUntil(() => popup.Units.Count == 2 && popup.SelectedUnit?.Code == 2);
@@ -247,14 +249,14 @@ namespace StoreApp.Tests.Jobs
                 await AppFixture.OnUiThread(() => main.GoToMyOrdersCommand.Execute().ToTask());
                 await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is TrackedOrdersPageViewModel);
                 var tracked = AppFixture.ViewModel<TrackedOrdersPageViewModel>();
-                await AppFixture.WaitUntil(() => tracked.TrackedOrders.Count == 10);
+                await AppFixture.Settled(() => tracked.TrackedOrdersState == LayoutState.Success && tracked.TrackedOrders.Count == 10);
                 Assert.Equal(Enumerable.Range(9001, 10).Select(id => (long)id), tracked.TrackedOrders.Select(o => o.OrderId));
                 await AppFixture.OnUiThread(() => tracked.LoadMoreCommand.Execute().ToTask());
                 await AppFixture.WaitUntil(() => tracked.TrackedOrders.Count == 11);
 
                 await AppFixture.OnUiThread(() => tracked.GoToTrackedOrderDetailsCommand.Execute(tracked.TrackedOrders[0]).ToTask());
                 var details = AppFixture.ViewModel<TrackedOrderDetailsPageViewModel>();
-                await AppFixture.WaitUntil(() => details.OrderItems.Count == 1);
+                await AppFixture.Settled(() => details.OrderItems.Count == 1 && ((ICommand)details.GoToModifyOrderCommand).CanExecute(null));
                 Assert.Equal(("I05", 2.0, 24.0), (details.OrderItems[0].Code, details.OrderItems[0].SelectedQuantity, details.OrderItems[0].TotalPriceForSelectedUnit));
 
                 await AppFixture.OnUiThread(() => details.GoToModifyOrderCommand.Execute().ToTask());
@@ -264,6 +266,7 @@ namespace StoreApp.Tests.Jobs
                 await AppFixture.OnUiThread(async () => cart.CartItems[0].SelectedQuantity = 4);
                 await AppFixture.WaitUntil(() => cart.CartTotalPrice == 48);
                 await Continue<TrackedOrderDetailsPageViewModel>(cart.ContinueCommand); // saved, back to the order
+                await AppFixture.Settled(() => ((ICommand)details.CancelOrderCommand).CanExecute(null)); // its items loaded again
                 Assert.Equal(4.0, Store.Orders.Single(o => o.OrderId == 9001).Items.Single().Quantity);
 
                 lock (Store) Store.Orders.Single(o => o.OrderId == 9001).Status = 4; // the store finished it meanwhile
@@ -273,6 +276,7 @@ namespace StoreApp.Tests.Jobs
 
                 await AppFixture.OnUiThread(() => tracked.GoToTrackedOrderDetailsCommand.Execute(tracked.TrackedOrders[1]).ToTask());
                 details = AppFixture.ViewModel<TrackedOrderDetailsPageViewModel>();
+                await AppFixture.Settled(() => ((ICommand)details.CancelOrderCommand).CanExecute(null));
                 await AppFixture.OnUiThread(() => details.CancelOrderCommand.Execute().ToTask());
                 await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is TrackedOrdersPageViewModel
                     && tracked.TrackedOrders.Single(o => o.OrderId == 9002).OrderStatus == OrderStatus.Cancelled);
