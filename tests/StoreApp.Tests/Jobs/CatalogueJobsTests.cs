@@ -259,7 +259,7 @@ namespace StoreApp.Tests.Jobs
         private static async Task<(CartQuantitySelectorPopUpViewModel Popup, int? OfferedUnit, double? OfferedQuantity)> AddToCart(ItemDetailsViewModel details, int unitCode, double quantity)
         {
             var (popup, closed) = await Popup<CartQuantitySelectorPopUpViewModel>(() => details.AddToCartCommand.Execute());
-            await AppFixture.WaitUntil(() => popup.Units.Count == details.Item.Units.Count);
+            await AppFixture.Settled(() => popup.Units.Count == details.Item.Units.Count && ((ICommand)popup.CancelCommand).CanExecute(null)); // its configurations loaded
             var offered = (popup.SelectedUnit?.Code, popup.SelectedQuantity);
             Assert.Equal(offered.Code is not null, await popup.AddToCartCommand.CanExecute.FirstAsync()); // Add only for a valid choice
             await AppFixture.OnUiThread(async () => (popup.SelectedUnit, popup.SelectedQuantity) = (popup.Units.Single(u => u.Unit.Code == unitCode).Unit, quantity));

@@ -121,7 +121,7 @@ namespace StoreApp.Tests.Jobs
                 var added = AppFixture.OnUiThread(() => details.AddToCartCommand.Execute().ToTask());
                 await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is CartQuantitySelectorPopUpViewModel);
                 var popup = AppFixture.ViewModel<CartQuantitySelectorPopUpViewModel>();
-                await AppFixture.WaitUntil(() => popup.Units.Count == 2 && popup.SelectedUnit?.Code == 2);
+                await AppFixture.Settled(() => popup.Units.Count == 2 && popup.SelectedUnit?.Code == 2 && ((ICommand)popup.CancelCommand).CanExecute(null));
                 await AppFixture.OnUiThread(async () => (popup.SelectedUnit, popup.SelectedQuantity) = (popup.Units[0].Unit, 4));
                 await AppFixture.WaitUntil(() => popup.AddToCartCommand.CanExecute.FirstAsync().Wait());
                 await AppFixture.OnUiThread(() => popup.AddToCartCommand.Execute().ToTask());
