@@ -77,7 +77,7 @@ namespace StoreApp.Tests.Jobs
 
         private static async Task<T> Continue<T>(ReactiveCommand<Unit, Unit> continueCommand)
         {
-            await AppFixture.WaitUntil(() => continueCommand.CanExecute.FirstAsync().Wait());
+            await AppFixture.Settled(() => ((ICommand)continueCommand).CanExecute(null));
             await AppFixture.OnUiThread(() => continueCommand.Execute().ToTask());
             return await AppFixture.Shown<T>();
         }
