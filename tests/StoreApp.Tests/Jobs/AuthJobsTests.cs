@@ -5,6 +5,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using Prism.Ioc;
 using PrinoTec.Shared.Events;
 using PrinoTec.Shared.Managers.Abstractions.Enums;
@@ -333,7 +334,7 @@ namespace StoreApp.Tests.Jobs
 
             Environment.SetEnvironmentVariable("STOREAPP_DEVICE_LOCATION", "29.97,30.95"); // the device is in 6th of October
             var address = await AppFixture.Shown<AddNewAddressResultPageViewModel>();
-            await address.GoToLocationSelectorCommand.CanExecute.Where(can => can).FirstAsync(); // enabled once the page has asked the device on opening
+            await AppFixture.Settled(() => ((ICommand)address.GoToLocationSelectorCommand).CanExecute(null)); // enabled once the page has asked the device on opening
             await AppFixture.OnUiThread(() => address.GoToLocationSelectorCommand.Execute(address.IsFreeLocation).ToTask()); // the location button: IXVANO's location is the device's
             await AppFixture.WaitUntil(() => address.Governorates.Count == 2);
             await CheckoutJobsTests.Pick(address.GoToGovernoratesSelectorCommand, "Giza");

@@ -215,7 +215,9 @@ namespace StoreApp.Tests.Jobs
             var located = AppFixture.OnUiThread(() => address.GoToLocationSelectorCommand.Execute(true).ToTask());
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is LocationSelectorPopUpViewModel);
             var map = AppFixture.ViewModel<LocationSelectorPopUpViewModel>();
-            await AppFixture.WaitUntil(() => map.SelectedLocation is not null); // it opens at the device's position
+            // It opens at the device's position once found; until then the map shows the default place, which cannot be saved, and the
+            // position found would replace a place picked meanwhile.
+            await AppFixture.Settled(() => ((ICommand)map.SaveLocationCommand).CanExecute(null));
             await AppFixture.OnUiThread(async () => map.SelectedLocation = (Position)Xamarin.Forms.Application.Current.Resources["DefaultLocation"]);
             Assert.False(await map.SaveLocationCommand.CanExecute.FirstAsync());
             await AppFixture.OnUiThread(async () =>
