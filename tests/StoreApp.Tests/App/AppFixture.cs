@@ -95,14 +95,18 @@ namespace StoreApp.Tests.App
         });
 
         /// <summary>What the app writes to standard output (alerts, share sheet, browser, dialer, launcher) while <paramref name="action"/> runs.</summary>
-        public static async Task<string> Output(Func<Task> action)
+        public static Task<string> Output(Func<Task> action) => Output(_ => action());
+
+        /// <summary>As <see cref="Output(Func{Task})"/>; the action can read what has been written so far, to wait for it.</summary>
+        public static async Task<string> Output(Func<Func<string>, Task> action)
         {
             var previous = Console.Out;
             var output = new StringWriter();
-            Console.SetOut(TextWriter.Synchronized(output));
+            var synchronized = TextWriter.Synchronized(output);
+            Console.SetOut(synchronized);
             try
             {
-                await action();
+                await action(() => { lock (synchronized) return output.ToString(); });
             }
             finally
             {

@@ -169,11 +169,10 @@ namespace StoreApp.Tests.Jobs
                 await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateToMainPage());
                 var prompt = await AppFixture.Shown<UpdateChoiceSelectorPopUpViewModel>();
                 Assert.Equal(isForced, prompt.IsForceUpdate);
-                var opened = await AppFixture.Output(async () =>
+                var opened = await AppFixture.Output(async written =>
                 {
                     await AppFixture.OnUiThread(() => prompt.UpdateCommand.Execute().ToTask());
-                    await AppFixture.WaitUntil(() => PopupNavigation.Instance.PopupStack.Count == 0);
-                    await Task.Delay(200);
+                    await AppFixture.WaitUntil(() => PopupNavigation.Instance.PopupStack.Count == 0 && written().Contains("Launcher: "));
                 });
                 Assert.Contains("Launcher: open market://details/?id=", opened);
             }
@@ -213,7 +212,8 @@ namespace StoreApp.Tests.Jobs
             await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateAsync("/NavigationPage/Page_SignIn"));
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage is SignInPage);
             AppFixture.Host.DeliverIntent(Tapped());
-            await Task.Delay(200);
+            var storage = AppFixture.Resolve<IStorageManager>();
+            await AppFixture.WaitUntil(() => storage.GetItemAsync<Dictionary<string, object>>("PushNotificationData", false, false).Result is not null); // parked
             Assert.IsType<SignInPage>(AppFixture.CurrentPage);
             await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateToMainPage());
             await OpenedWhatThePushNames();
@@ -231,10 +231,10 @@ namespace StoreApp.Tests.Jobs
         public async Task A_tapped_push_that_asks_first_opens_what_it_names_only_when_answered_ok()
         {
             var tapped = new Intent().PutExtra("type_id", "3").PutExtra("itemCode", "I01").PutExtra("title", "Offer").PutExtra("body", "See it?").PutExtra("alert", "1");
-            var output = await AppFixture.Output(async () =>
+            var output = await AppFixture.Output(async written =>
             {
                 AppFixture.Host.DeliverIntent(tapped); // nothing answered: cancelled
-                await Task.Delay(500);
+                await AppFixture.WaitUntil(() => written().Contains("See it?"));
                 Assert.IsType<HomePage>(AppFixture.CurrentPage);
                 Xamarin.Forms.Page.AnswerNextAlert(true);
                 AppFixture.Host.DeliverIntent(tapped);
