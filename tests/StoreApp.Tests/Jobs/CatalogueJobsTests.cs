@@ -256,7 +256,7 @@ namespace StoreApp.Tests.Jobs
         }
 
         /// <summary>Adds through the quantity popup; returns the popup as it was offered.</summary>
-        private static async Task<(CartQuantitySelectorPopUpViewModel Popup, int? OfferedUnit, double? OfferedQuantity)> AddToCart(ItemDetailsViewModel details, int unitCode, double quantity)
+        internal static async Task<(CartQuantitySelectorPopUpViewModel Popup, int? OfferedUnit, double? OfferedQuantity)> AddToCart(ItemDetailsViewModel details, int unitCode, double quantity)
         {
             var (popup, closed) = await Popup<CartQuantitySelectorPopUpViewModel>(() => details.AddToCartCommand.Execute());
             await AppFixture.Settled(() => popup.Units.Count == details.Item.Units.Count && ((ICommand)popup.CancelCommand).CanExecute(null)); // its configurations loaded

@@ -118,14 +118,7 @@ namespace StoreApp.Tests.Jobs
                 await AppFixture.OnUiThread(() => cart.OpenCartItemDetailsCommand.Execute(cart.CartItems.Single(item => item.Code == "I01")).ToTask()); // a dozen becomes 4 bottles
                 var details = await AppFixture.Shown<ItemDetailsViewModel>();
                 await AppFixture.Settled(() => ((ICommand)details.AddToCartCommand).CanExecute(null)); // its cart loaded
-                var added = AppFixture.OnUiThread(() => details.AddToCartCommand.Execute().ToTask());
-                await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext is CartQuantitySelectorPopUpViewModel);
-                var popup = AppFixture.ViewModel<CartQuantitySelectorPopUpViewModel>();
-                await AppFixture.Settled(() => popup.Units.Count == 2 && popup.SelectedUnit?.Code == 2 && ((ICommand)popup.CancelCommand).CanExecute(null));
-                await AppFixture.OnUiThread(async () => (popup.SelectedUnit, popup.SelectedQuantity) = (popup.Units[0].Unit, 4));
-                await AppFixture.WaitUntil(() => popup.AddToCartCommand.CanExecute.FirstAsync().Wait());
-                await AppFixture.OnUiThread(() => popup.AddToCartCommand.Execute().ToTask());
-                await added;
+                Assert.Equal(2, (await CatalogueJobsTests.AddToCart(details, 1, 4)).OfferedUnit); // the line offered as the cart holds it
                 await AppFixture.OnUiThread(() => AppFixture.NavigationService.GoBackAsync());
                 await AppFixture.WaitUntil(() => AppFixture.CurrentPage.BindingContext == cart && cart.CartTotalPrice == 4 * 5 + 3 * 18);
                 Assert.Equal(new[] { ("I01", 1, 4.0), ("I02", 1, 3.0) },
