@@ -44,7 +44,7 @@ namespace Core.FE.XAM.Converters
                     checked
                     {
                         return itemsCount * itemHeight +
-                            (itemsCount - 1) * itemSpacing +
+                            Math.Max(itemsCount - 1, 0) * itemSpacing +
                             double.Epsilon;
                     }
 
@@ -58,7 +58,7 @@ namespace Core.FE.XAM.Converters
                     checked
                     {
                         return rowCount * itemHeight +
-                            (rowCount - 1) * maxItemSpacing +
+                            Math.Max(rowCount - 1, 0) * maxItemSpacing +
                             double.Epsilon;
                     }
 
