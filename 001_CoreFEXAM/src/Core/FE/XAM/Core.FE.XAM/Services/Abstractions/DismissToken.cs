@@ -17,13 +17,20 @@ public sealed class DismissToken<T>(
   public void SetResult(
     T result)
   {
-    if (_tcs is null)
+    var tcs = _tcs;
+
+    if (tcs is null)
     {
       return;
     }
 
-    lock (_tcs)
+    lock (tcs)
     {
+      if (_tcs is null)
+      {
+        return;
+      }
+
       _tcs.SetResult(result);
 
       _tcs = null;
