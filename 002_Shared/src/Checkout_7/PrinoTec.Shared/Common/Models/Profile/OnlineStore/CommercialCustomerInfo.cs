@@ -34,7 +34,7 @@ namespace PrinoTec.Shared.Models.Profile.OnlineStore
       CommercialCustomerId = commercialCustomerInfo.CommercialCustomerId;
       CommercialCustomerRequestStatus = commercialCustomerInfo.CommercialCustomerRequestStatus;
       CustomerAddress = commercialCustomerInfo
-        .CustomerAddress
+        .CustomerAddress?
         .Select(x=> x.Clone())
         .ToArray();
       ActivityType = commercialCustomerInfo.ActivityType;
