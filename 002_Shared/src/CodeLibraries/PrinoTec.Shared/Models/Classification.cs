@@ -96,7 +96,7 @@ namespace PrinoTec.Shared.Models
             Name = classification.Name;
             EnglishName = classification.EnglishName;
             ImageUrls = classification.ImageUrls is not null
-                ? new ObservableCollectionExtended<Uri>(classification.ImageUrls.Select(x => new Uri(x.OriginalString)))
+                ? new ObservableCollectionExtended<Uri>(classification.ImageUrls.Select(x => new Uri(x.OriginalString, UriKind.RelativeOrAbsolute)))
                 : null;
             SetUpCalculatedProperties();
         }

@@ -61,7 +61,7 @@ namespace PrinoTec.Shared.Models
             Id = classification.Id;
             Name = classification.Name;
             EnglishName = classification.EnglishName;
-            ImageUrls = classification.ImageUrls?.Select(x => new Uri(x.OriginalString)).ToArray();
+            ImageUrls = classification.ImageUrls?.Select(x => new Uri(x.OriginalString, UriKind.RelativeOrAbsolute)).ToArray();
         }
 
         public string ToInitializedObjectPropertiesString() => string.Join(", ", GetToStringProperties());
