@@ -34,7 +34,7 @@ public static class PriceCalculator
     public static decimal? GetMainUnitPrice(decimal? unitPrice, decimal? unitUpConverter, decimal? unitDownConverter)
     {
         if (unitPrice != null && unitUpConverter != null && unitDownConverter != null)
-            return GetMainUnitPriceInternal(unitPrice.Value, unitUpConverter.Value, unitDownConverter.Value);
+            return GetMainUnitPrice(unitPrice.Value, unitUpConverter.Value, unitDownConverter.Value);
         else
             return null;
     }
@@ -60,7 +60,7 @@ public static class PriceCalculator
             if (priceForMainUnit != null && priceForMainUnit > 0 && (unitPrice == null || unitPrice <= 0))
             {
                 //auto-calculate unit price?
-                if (unitUpConverter != null && unitUpConverter >= 0 && unitDownConverter != null && unitDownConverter >= 0)
+                if (unitUpConverter != null && unitUpConverter > 0 && unitDownConverter != null && unitDownConverter > 0)
                     return GetUnitPriceInternal(priceForMainUnit.Value, unitUpConverter.Value, unitDownConverter.Value);
                 else
                     return priceForMainUnit;
@@ -80,7 +80,7 @@ public static class PriceCalculator
             if (priceForMainUnit > 0 && unitPrice <= 0)
             {
                 //auto-calculate unit price?
-                if (unitUpConverter >= 0 && unitDownConverter >= 0)
+                if (unitUpConverter > 0 && unitDownConverter > 0)
                     return GetUnitPriceInternal(priceForMainUnit, unitUpConverter, unitDownConverter);
                 else
                     return priceForMainUnit;
