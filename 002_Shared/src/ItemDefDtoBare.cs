@@ -50,8 +50,8 @@ namespace PrinoTec.Shared.Models.Inventory.OnlineStore
             PriceForMainUnit = itemDef.PriceForMainUnit;
             PriceForMainUnitBeforeDiscount = itemDef.PriceForMainUnitBeforeDiscount;
             BalanceForMainUnit = itemDef.BalanceForMainUnit;
-            ImageUrls = itemDef.ImageUrls?.Select(iu => new Uri(iu.OriginalString)).ToArray();
-            DefaultImageUrl = itemDef.DefaultImageUrl?.OriginalString is string url ? new Uri(url) : null;
+            ImageUrls = itemDef.ImageUrls?.Select(iu => new Uri(iu.OriginalString, UriKind.RelativeOrAbsolute)).ToArray();
+            DefaultImageUrl = itemDef.DefaultImageUrl?.OriginalString is string url ? new Uri(url, UriKind.RelativeOrAbsolute) : null;
             Detail = itemDef.Detail;
             FilterValues = itemDef.FilterValues?.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
             IsFavorite = itemDef.IsFavorite;
@@ -173,9 +173,8 @@ namespace PrinoTec.Shared.Models.Inventory.OnlineStore
             hashCode.Add(this.BrandId is var brandId && brandId is not null ? StringComparer.Ordinal.GetHashCode(brandId) : 0);
             hashCode.Add(this.Name is var name && name is not null ? StringComparer.Ordinal.GetHashCode(name) : 0);
             hashCode.Add(this.EnglishName is var englishName && englishName is not null ? StringComparer.Ordinal.GetHashCode(englishName) : 0);
-            hashCode.Add(this.PriceForMainUnit);
-            hashCode.Add(this.PriceForMainUnitBeforeDiscount);
-            hashCode.Add(this.BalanceForMainUnit);
+            hashCode.Add(this.PriceForMainUnit.HasValue);
+            hashCode.Add(this.PriceForMainUnitBeforeDiscount.HasValue);
             hashCode.Add(this.ImageUrls.GetOrderIndependentHashCode(_uriEqualityComparer));
             hashCode.Add(this.DefaultImageUrl is var defaultImageUrl && defaultImageUrl is not null ? defaultImageUrl.GetHashCode() : 0);
             hashCode.Add(this.Detail is var detail && detail is not null ? StringComparer.Ordinal.GetHashCode(detail) : 0);

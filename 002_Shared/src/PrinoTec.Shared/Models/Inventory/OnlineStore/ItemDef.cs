@@ -96,9 +96,9 @@ namespace PrinoTec.Shared.Models.Inventory.OnlineStore {
                 MainUnit,
                 DefaultUnit,
                 DisplayedUnit,
-                AttemptedPriceForMainUnit,
-                AttemptedPriceForMainUnitBeforeDiscount,
-                AttemptedFinalPriceForMainUnit,
+                AttemptedPriceForMainUnit.HasValue,
+                AttemptedPriceForMainUnitBeforeDiscount.HasValue,
+                AttemptedFinalPriceForMainUnit.HasValue,
                 IsThereOtherUnits);
 
             public static bool operator ==(UnitsInfo? left, UnitsInfo? right) => Equals(left, right);
@@ -602,8 +602,8 @@ namespace PrinoTec.Shared.Models.Inventory.OnlineStore {
             PriceForMainUnit = itemDef.PriceForMainUnit;
             PriceForMainUnitBeforeDiscount = itemDef.PriceForMainUnitBeforeDiscount;
             BalanceForMainUnit = itemDef.BalanceForMainUnit;
-            ImageUrls = itemDef.ImageUrls is not null ? new ObservableCollectionExtended<Uri>(itemDef.ImageUrls.Select(iu => new Uri(iu.OriginalString))) : null;
-            DefaultImageUrl = itemDef.DefaultImageUrl is not null ? new Uri(itemDef.DefaultImageUrl.OriginalString) : null;
+            ImageUrls = itemDef.ImageUrls is not null ? new ObservableCollectionExtended<Uri>(itemDef.ImageUrls.Select(iu => new Uri(iu.OriginalString, UriKind.RelativeOrAbsolute))) : null;
+            DefaultImageUrl = itemDef.DefaultImageUrl is not null ? new Uri(itemDef.DefaultImageUrl.OriginalString, UriKind.RelativeOrAbsolute) : null;
             Detail = itemDef.Detail;
             FilterValues = itemDef.FilterValues is not null ? itemDef.FilterValues.ToDictionary(kvp => kvp.Key, kvp => kvp.Value) : null;
             IsFavorite = itemDef.IsFavorite;
@@ -687,9 +687,8 @@ namespace PrinoTec.Shared.Models.Inventory.OnlineStore {
             combiner.Add(BrandId is null ? 0 : StringComparer.Ordinal.GetHashCode(BrandId));
             combiner.Add(Name is null ? 0 : StringComparer.Ordinal.GetHashCode(Name));
             combiner.Add(EnglishName is null ? 0 : StringComparer.Ordinal.GetHashCode(EnglishName));
-            combiner.Add(PriceForMainUnit);
-            combiner.Add(PriceForMainUnitBeforeDiscount);
-            combiner.Add(BalanceForMainUnit);
+            combiner.Add(PriceForMainUnit.HasValue);
+            combiner.Add(PriceForMainUnitBeforeDiscount.HasValue);
             combiner.Add(ImageUrls.GetOrderIndependentHashCode(_uriEqualityComparer));
             combiner.Add(DefaultImageUrl is null ? 0 : DefaultImageUrl.GetHashCode());
             combiner.Add(Detail is null ? 0 : StringComparer.Ordinal.GetHashCode(Detail));
