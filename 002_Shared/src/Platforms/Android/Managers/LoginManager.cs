@@ -246,6 +246,9 @@ namespace PrinoTec.Shared.Managers
                                  .GetUserInfo(signUpResult.Id)
                                  .ConfigureAwait(false);
 
+                if (info is null)
+                    return (Abstractions.Enums.OnlineStore.SignUpStatus.SignUpFailed, null);
+
                 var userSettings = await _userSettingsManager.GetSettings().ConfigureAwait(false);
 
                 userSettings.UserId = info.Id;
@@ -296,6 +299,9 @@ namespace PrinoTec.Shared.Managers
                 var info = await _onlineStoreCustomerService
                                  .GetUserInfo(signUpResult.Id)
                                  .ConfigureAwait(false);
+
+                if (info is null)
+                    return (Abstractions.Enums.OnlineStore.SignUpStatus.SignUpFailed, null);
 
                 var userSettings = await _userSettingsManager.GetSettings().ConfigureAwait(false);
 
