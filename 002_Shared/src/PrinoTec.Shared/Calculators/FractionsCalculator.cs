@@ -40,7 +40,7 @@ namespace PrinoTec.Shared.Calculators
         public static double? CalculateSmallestQuantityFraction(double? upConverter, double? downConverter)
         {
             if (upConverter.HasValue && downConverter.HasValue)
-                return CalculateSmallestQuantityFraction(downConverter.GetValueOrDefault(), upConverter.GetValueOrDefault());
+                return CalculateSmallestQuantityFraction(upConverter.GetValueOrDefault(), downConverter.GetValueOrDefault());
             else
                 return null;
         }
@@ -55,7 +55,7 @@ namespace PrinoTec.Shared.Calculators
         public static decimal? CalculateSmallestQuantityFraction(decimal? upConverter, decimal? downConverter)
         {
             if (upConverter.HasValue && downConverter.HasValue)
-                return CalculateSmallestQuantityFraction(downConverter.GetValueOrDefault(), upConverter.GetValueOrDefault());
+                return CalculateSmallestQuantityFraction(upConverter.GetValueOrDefault(), downConverter.GetValueOrDefault());
             else
                 return null;
         }
@@ -74,7 +74,7 @@ namespace PrinoTec.Shared.Calculators
                 if (smallestQuantityFraction.HasValue == false || Double.IsNaN(smallestQuantityFraction.GetValueOrDefault()) || smallestQuantityFraction.GetValueOrDefault() <= 0)
                     return 1;
                 else if (smallestQuantityFraction.GetValueOrDefault().IsInteger(MinimumPossibleQuantity))
-                    return Math.Truncate(smallestQuantityFraction.GetValueOrDefault());
+                    return Math.Round(smallestQuantityFraction.GetValueOrDefault());
                 else
                     return Math.Ceiling(smallestQuantityFraction.GetValueOrDefault());
             }
