@@ -370,18 +370,18 @@ public sealed class CartManager : ICartManager, IDisposable, IAsyncDisposable
             }
         }
         // Compare all old and new items and collect the changes per item code and unit
-        var joinedItemsByCodeAndUnit = joinedItems.ToDictionary(x => FormattableString.Invariant($"{x.Code}:{x.SelectedUnitCode}"));
+        var joinedItemsByCodeAndUnit = joinedItems.GroupBy(x => FormattableString.Invariant($"{x.Code}:{x.SelectedUnitCode}")).ToDictionary(g => g.Key, g => g.First());
 
         foreach (var item in allCurrentItems)
         {
             if (!joinedItemsByCodeAndUnit.TryGetValue(FormattableString.Invariant($"{item.Code}:{item.SelectedUnitCode}"), out var serverItemVariant)
                 || MathUtilities.EqualWithTolerance(serverItemVariant.BalanceForMainUnit, 0, 0.01))
             {
-                changes.Add(FormattableString.Invariant($"{item.Code}:{item.SelectedUnitCode}"), ItemPropertyChange.ItemNotAvailable);
+                changes[FormattableString.Invariant($"{item.Code}:{item.SelectedUnitCode}")] = ItemPropertyChange.ItemNotAvailable;
             }
             else if (serverItemVariant.BalanceForMainUnit < item.SelectedQuantityInMainUnitFractions)
             {
-                changes.Add(FormattableString.Invariant($"{item.Code}:{item.SelectedUnitCode}"), ItemPropertyChange.QuantityNotAvailable);
+                changes[FormattableString.Invariant($"{item.Code}:{item.SelectedUnitCode}")] = ItemPropertyChange.QuantityNotAvailable;
             }
             else
             {
@@ -400,7 +400,7 @@ public sealed class CartManager : ICartManager, IDisposable, IAsyncDisposable
                     ).All(x => x.Item1 && x.Item2) == false;
 
                 if (generalPriceChanged || concreteUnitPriceChanged)
-                    changes.Add(FormattableString.Invariant($"{item.Code}:{item.SelectedUnitCode}"), ItemPropertyChange.PriceUpdated);
+                    changes[FormattableString.Invariant($"{item.Code}:{item.SelectedUnitCode}")] = ItemPropertyChange.PriceUpdated;
             }
         }
 
