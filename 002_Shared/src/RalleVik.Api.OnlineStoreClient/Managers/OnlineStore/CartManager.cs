@@ -342,7 +342,9 @@ public sealed class CartManager : ICartManager, IDisposable, IAsyncDisposable
         // Get items from server
         var allNewServerItems = (await _cartItemsService.GetItemsByCodes(allCurrentItems.Select(x => x.Code).ToArray())
             .ConfigureAwait(false))?.OfType<ItemDef>().ToArray();
-        if (allNewServerItems == null || allNewServerItems.Length == 0)
+        if (allNewServerItems == null)
+            return (allCurrentItems, new Dictionary<string, ItemPropertyChange>());
+        if (allNewServerItems.Length == 0)
             return (Array.Empty<ItemTrans>(), new Dictionary<string, ItemPropertyChange>());
 
         // Replace prices and other attributes synchronizing the local items with the server item and unit pricings

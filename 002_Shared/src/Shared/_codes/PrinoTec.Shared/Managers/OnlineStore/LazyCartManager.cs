@@ -32,6 +32,7 @@ namespace PrinoTec.Shared.Managers.OnlineStore
         private bool             _isUserAgnosticCartItemsCached;
         private ItemTrans[]?     _cachedCartItems;
         private bool             _isUserCartItemsCached;
+        private string?          _cachedCartItemsUserId;
 
         public LazyCartManager(IStorageProvider storageProvider, ISessionManager sessionManager, ICartItemsService cartItemsService)
         {
@@ -104,11 +105,12 @@ namespace PrinoTec.Shared.Managers.OnlineStore
                 return [];
             }
 
-            if (!this._isUserCartItemsCached)
+            if (!this._isUserCartItemsCached || !string.Equals(this._cachedCartItemsUserId, currentSession.Uid, StringComparison.Ordinal))
             {
                 ItemTrans[]? cartItems = await this._storageProvider.GetItemAsync<ItemTrans[]>(GetUserSpecificKey(currentSession.Uid)).ConfigureAwait(false);
                 this._cachedCartItems = cartItems ?? [];
                 this._isUserCartItemsCached = true;
+                this._cachedCartItemsUserId = currentSession.Uid;
             }
             else if (this._cachedCartItems == null)
             {
@@ -142,6 +144,7 @@ namespace PrinoTec.Shared.Managers.OnlineStore
             }
             this._cachedCartItems = allItems;
             this._isUserCartItemsCached = true;
+            this._cachedCartItemsUserId = currentSession.Uid;
         }
 
         private async Task EnsureCombinedCart(Core.FE.Models.UserSession? currentSession = null)
@@ -233,7 +236,9 @@ namespace PrinoTec.Shared.Managers.OnlineStore
 
             // Load the server items
             var serverItems = (await this._cartItemsService.GetItemsByCodes(allCurrentItems.Select(x => x.Code).Distinct().ToArray()).ConfigureAwait(false))?.OfType<ItemDef>().ToArray();
-            if (serverItems == null || serverItems.Length == 0)
+            if (serverItems == null)
+                return (allCurrentItems, []);
+            if (serverItems.Length == 0)
                 return ([], []);
 
             // Prepare line-wise diffs for every item
@@ -264,7 +269,7 @@ namespace PrinoTec.Shared.Managers.OnlineStore
             }
 
             // Check if all items are available, if the price is the same, and if the quantity is still available
-            var serverChangedItems = allNewItems.ToDictionary(x => string.Format(CultureInfo.InvariantCulture, "{0}:{1}", x.Code, x.SelectedUnitCode), x => x);
+            var serverChangedItems = allNewItems.GroupBy(x => string.Format(CultureInfo.InvariantCulture, "{0}:{1}", x.Code, x.SelectedUnitCode)).ToDictionary(g => g.Key, g => g.First());
             foreach (var oldItem in allCurrentItems)
             {
                 // Identify the server item
@@ -278,11 +283,11 @@ namespace PrinoTec.Shared.Managers.OnlineStore
                 // Compare the values for the new and old item
                 if (MathUtilities.EqualWithTolerance(newItem.BalanceForMainUnit, 0d, 0.01))
                 {
-                    changes.Add(cartItemPersistanceKey, ItemPropertyChange.ItemNotAvailable);
+                    changes[cartItemPersistanceKey] = ItemPropertyChange.ItemNotAvailable;
                 }
                 else if (newItem.BalanceForMainUnit < oldItem.SelectedQuantityInMainUnitFractions)
                 {
-                    changes.Add(cartItemPersistanceKey, ItemPropertyChange.QuantityNotAvailable);
+                    changes[cartItemPersistanceKey] = ItemPropertyChange.QuantityNotAvailable;
                 }
                 else
                 {
@@ -291,7 +296,7 @@ namespace PrinoTec.Shared.Managers.OnlineStore
                     bool priceEqual = MathUtilities.EqualWithTolerance(newItemPrice, oldItemPrice, 0.01);
                     if (!priceEqual)
                     {
-                        changes.Add(cartItemPersistanceKey, ItemPropertyChange.PriceUpdated);
+                        changes[cartItemPersistanceKey] = ItemPropertyChange.PriceUpdated;
                     }
                 }
             }
