@@ -274,7 +274,7 @@ namespace PrinoTec.Shared.Managers.OnlineStore
 
         public double GetValueAsDouble(string key)
         {
-            if (!double.TryParse(GetValue(key), out var value))
+            if (!double.TryParse(GetValue(key), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var value))
             {
                 throw new InvalidOperationException($"The value for key {key} is not a valid double.");
             }
@@ -285,7 +285,7 @@ namespace PrinoTec.Shared.Managers.OnlineStore
         {
             if (TryGetValue(key, out var strValue))
             {
-                if (double.TryParse(strValue, out var doubleValue))
+                if (double.TryParse(strValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var doubleValue))
                 {
                     value = doubleValue;
                     return true;
