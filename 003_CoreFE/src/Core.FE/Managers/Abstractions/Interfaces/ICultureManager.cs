@@ -134,6 +134,7 @@ namespace Core.FE.Managers.Abstractions.Interfaces
 
             if (format.IsReadOnly)
             {
+                culture = (CultureInfo)culture.Clone();
                 culture.NumberFormat = invariant;
             }
             else
