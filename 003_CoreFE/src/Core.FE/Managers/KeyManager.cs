@@ -105,7 +105,7 @@ namespace Core.FE.Managers
 
                 hashValueOfQueryParams = hashValueOfQueryParams is 0
                     ? hashValueOfPair
-                    : HashCode.Combine(hashValueOfQueryParams, hashValueOfPair);
+                    : unchecked((hashValueOfQueryParams * 31) + hashValueOfPair);
             }
 
             return hashValueOfQueryParams;
