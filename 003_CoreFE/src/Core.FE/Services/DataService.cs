@@ -593,7 +593,7 @@ public sealed class DataService : IDataService
     {
         var headers = httpResponseToCheck.Headers;
 
-        if (headers is null || headers.CacheControl is { NoCache: true } || !headers.TryGetValues("Expires", out var expiresValues))
+        if (headers is null || headers.CacheControl is { NoCache: true } || httpResponseToCheck.Content?.Headers.TryGetValues("Expires", out var expiresValues) != true)
         {
             return false;
         }
