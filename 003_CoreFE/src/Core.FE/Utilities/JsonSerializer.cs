@@ -52,7 +52,7 @@ public sealed class JsonSerializer : ISerializer
                 (int)_serverManager.CaseStrategy, typeof(CaseStrategy)),
         };
         settings.ContractResolver = contractResolver;
-        settings.ReferenceLoopHandling = ReferenceLoopHandling.Serialize;
+        settings.ReferenceLoopHandling = ReferenceLoopHandling.Error;
         settings.PreserveReferencesHandling = PreserveReferencesHandling.None;
         settings.TypeNameHandling = TypeNameHandling.None;
         settings.TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple;
