@@ -185,12 +185,14 @@ namespace Core.FE.Utilities
             }
 
             var restData = data
-                .Where(kvp => !usedProps.Contains(kvp.Key))
+                .Where(kvp => !usedProps.Contains(kvp.Key)
+                    && !string.Equals(kvp.Key, "extra_params", StringComparison.InvariantCultureIgnoreCase))
                 .ToDictionary(x => x.Key, x => x.Value, StringComparer.InvariantCultureIgnoreCase);
             var combinedExtraParams = extraParams
                 .Concat(restData)
                 .Where(kvp => kvp.Value != null)
-                .ToDictionary(x => x.Key, x => x.Value!.ToString()!, StringComparer.InvariantCultureIgnoreCase);
+                .GroupBy(x => x.Key, StringComparer.InvariantCultureIgnoreCase)
+                .ToDictionary(g => g.Key, g => g.Last().Value!.ToString()!, StringComparer.InvariantCultureIgnoreCase);
 
             return new PushNotification
             {
