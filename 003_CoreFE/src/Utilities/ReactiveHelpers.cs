@@ -169,7 +169,7 @@ public static class ReactiveHelpers
     {
         // one subscription for the link and its rule: a second one would start the states over (the rule lost the current message)
         var validationStates = validationStateObs.Publish().RefCount();
-        return validationStates.Buffer(2, 1)
+        return validationStates.StartWith((IValidationState)null).Buffer(2, 1)
             .StartWith(new IList<IValidationState>[] { new List<IValidationState> { ValidationState.Valid, null } })
             .Subscribe(validationStateChanged =>
             {
