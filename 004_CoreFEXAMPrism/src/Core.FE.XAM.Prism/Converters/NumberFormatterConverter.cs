@@ -51,49 +51,51 @@ public sealed class NumberFormatterConverter : IValueConverter
         [AllowNull]
         CultureInfo? culture)
     {
+        var parseCulture = culture ?? _cultureManager.Value!.CurrentCulture;
+
         return
             targetType == typeof(byte) || targetType == typeof(byte?)
-                ? byte.TryParse(value?.ToString(), out var byteResult)
+                ? byte.TryParse(value?.ToString(), NumberStyles.Integer, parseCulture, out var byteResult)
                     ? byteResult
                     : null
                 : targetType == typeof(sbyte) || targetType == typeof(sbyte?)
-                    ? sbyte.TryParse(value?.ToString(), out var sbyteResult)
+                    ? sbyte.TryParse(value?.ToString(), NumberStyles.Integer, parseCulture, out var sbyteResult)
                         ? sbyteResult
                         : null
                     : targetType == typeof(ushort) || targetType == typeof(ushort?)
-                        ? ushort.TryParse(value?.ToString(), out var ushortResult)
+                        ? ushort.TryParse(value?.ToString(), NumberStyles.Integer, parseCulture, out var ushortResult)
                             ? ushortResult
                             : null
                         : targetType == typeof(short) || targetType == typeof(short?)
-                            ? short.TryParse(value?.ToString(), out var shortResult)
+                            ? short.TryParse(value?.ToString(), NumberStyles.Integer, parseCulture, out var shortResult)
                                 ? shortResult
                                 : null
                             : targetType == typeof(uint) || targetType == typeof(uint?)
-                                ? uint.TryParse(value?.ToString(), out var uintResult)
+                                ? uint.TryParse(value?.ToString(), NumberStyles.Integer, parseCulture, out var uintResult)
                                     ? uintResult
                                     : null
                                 : targetType == typeof(int) || targetType == typeof(int?)
-                                    ? int.TryParse(value?.ToString(), out var intResult)
+                                    ? int.TryParse(value?.ToString(), NumberStyles.Integer, parseCulture, out var intResult)
                                         ? intResult
                                         : null
                                     : targetType == typeof(ulong) || targetType == typeof(ulong?)
-                                        ? ulong.TryParse(value?.ToString(), out var ulongResult)
+                                        ? ulong.TryParse(value?.ToString(), NumberStyles.Integer, parseCulture, out var ulongResult)
                                             ? ulongResult
                                             : null
                                         : targetType == typeof(long) || targetType == typeof(long?)
-                                            ? long.TryParse(value?.ToString(), out var longResult)
+                                            ? long.TryParse(value?.ToString(), NumberStyles.Integer, parseCulture, out var longResult)
                                                 ? longResult
                                                 : null
                                             : targetType == typeof(float) || targetType == typeof(float?)
-                                                ? float.TryParse(value?.ToString(), out var floatResult)
+                                                ? float.TryParse(value?.ToString(), NumberStyles.Float | NumberStyles.AllowThousands, parseCulture, out var floatResult)
                                                     ? floatResult
                                                     : null
                                                 : targetType == typeof(double) || targetType == typeof(double?)
-                                                    ? double.TryParse(value?.ToString(), out var doubleResult)
+                                                    ? double.TryParse(value?.ToString(), NumberStyles.Float | NumberStyles.AllowThousands, parseCulture, out var doubleResult)
                                                         ? doubleResult
                                                         : null
                                                     : targetType == typeof(decimal) || targetType == typeof(decimal?)
-                                                        ? decimal.TryParse(value?.ToString(), out var decimalResult)
+                                                        ? decimal.TryParse(value?.ToString(), NumberStyles.Number, parseCulture, out var decimalResult)
                                                             ? decimalResult
                                                             : null
                                                         : null;
