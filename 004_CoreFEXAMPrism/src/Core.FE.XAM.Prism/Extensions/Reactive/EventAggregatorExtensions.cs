@@ -42,7 +42,7 @@ static file class EventAggregatorObservable
 
         public IDisposable Subscribe(IObserver<Unit> observer)
         {
-            return EventAggregator.GetEvent<TEvent>().Subscribe(onNext);
+            return EventAggregator.GetEvent<TEvent>().Subscribe(onNext, true);
 
             void onNext()
             {
@@ -63,7 +63,7 @@ static file class EventAggregatorObservable
 
         public IDisposable Subscribe(IObserver<TPayload> observer)
         {
-            return EventAggregator.GetEvent<TEvent>().Subscribe(observer.OnNext);
+            return EventAggregator.GetEvent<TEvent>().Subscribe(observer.OnNext, true);
         }
     }
 }
