@@ -51,7 +51,7 @@ namespace Core.FE.XAM.Prism.Services
         {
             if (!IsMainPageAvailable())
             {
-                return Task.FromResult(true);
+                return Task.FromResult(false);
             }
 
             EnsureTitleIsNotNull(ref title);
@@ -77,7 +77,7 @@ namespace Core.FE.XAM.Prism.Services
         {
             if (!IsMainPageAvailable())
             {
-                return Task.FromResult(true);
+                return Task.FromResult(false);
             }
 
             EnsureTitleIsNotNull(ref title);
