@@ -20,7 +20,7 @@ namespace Core.FE.XAM.Prism.Utilities
             }
 
             var subject = new Subject<Unit>();
-            @event.Subscribe(() => subject.OnNext(Unit.Default), false);
+            @event.Subscribe(() => subject.OnNext(Unit.Default), true);
             return subject;
         }
 
