@@ -3,6 +3,7 @@ namespace Core.FE.XAM.Prism.Utilities
     using System;
     using System.Diagnostics.CodeAnalysis;
     using System.Globalization;
+    using System.Text.RegularExpressions;
     using AbstractionCultureManager = Core.FE.Managers.Abstractions.Interfaces.ICultureManager;
 
     /// <summary>Provides helper methods to handle numbers.</summary>
@@ -103,19 +104,24 @@ namespace Core.FE.XAM.Prism.Utilities
 
             if (!string.IsNullOrWhiteSpace(baseCultureDateFormats.AMDesignator))
             {
-                input = input.Replace(baseCultureDateFormats.AMDesignator, targetCultureDateFormats.AMDesignator,
-                    StringComparison.InvariantCultureIgnoreCase);
+                input = ReplaceDesignator(input, baseCultureDateFormats.AMDesignator, targetCultureDateFormats.AMDesignator);
             }
 
             if (!string.IsNullOrWhiteSpace(baseCultureDateFormats.PMDesignator))
             {
-                input = input.Replace(baseCultureDateFormats.PMDesignator, targetCultureDateFormats.PMDesignator,
-                    StringComparison.InvariantCultureIgnoreCase);
+                input = ReplaceDesignator(input, baseCultureDateFormats.PMDesignator, targetCultureDateFormats.PMDesignator);
             }
 
             #endregion
 
             return input;
+        }
+
+        private static string ReplaceDesignator(string input, string source, string target)
+        {
+            string pattern = @"(?<!\p{L})" + Regex.Escape(source) + @"(?!\p{L})";
+            return Regex.Replace(input, pattern, (target ?? string.Empty).Replace("$", "$$"),
+                RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
         }
     }
 }
