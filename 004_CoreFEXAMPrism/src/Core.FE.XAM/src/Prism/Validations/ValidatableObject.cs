@@ -36,6 +36,7 @@ namespace Core.FE.XAM.Prism.Validations
             [param: AllowNull]
             set
             {
+                var oldValue = _value;
                 SetProperty(ref _value, value, () =>
                 {
                     ValidateIfNeeded();
@@ -43,7 +44,7 @@ namespace Core.FE.XAM.Prism.Validations
                         this,
                         new
                         Core.FE.Validations.Abstractions.Models.ValidatableObjectValueChangedEventArgs<object>
-                            (_value,
+                            (oldValue,
                              value));
                 });
             }
