@@ -34,13 +34,14 @@ namespace Core.FE.XAM.Prism.Validations
             get => _value;
             set
             {
+                var oldValue = _value;
                 SetProperty(ref _value, value, () =>
                 {
                     ValidateIfNeeded();
                     ValueChanged?.Invoke(
                         this,
                         new
-                        ValidatableObjectValueChangedEventArgs<T>(_value,
+                        ValidatableObjectValueChangedEventArgs<T>(oldValue,
                                                                   value));
                 });
             }
