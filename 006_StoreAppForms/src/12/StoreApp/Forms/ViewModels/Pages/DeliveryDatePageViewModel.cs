@@ -114,6 +114,7 @@ namespace StoreApp.Forms.ViewModels.Pages
             if (!await this._cartManager.SaveDeliveryDate(this._selectedDateTimeOaph.Value))
             {
                 await this._pageDialogService.DisplayAlertAsync(AppResources._95, AppResources._512, AppResources._559, AppResources._560);
+                return;
             }
 
             this._activeOrder.SendDate = this._selectedDateTimeOaph.Value;
@@ -127,6 +128,7 @@ namespace StoreApp.Forms.ViewModels.Pages
 
             if (!result.Success)
             {
+                this.IsSubmitted = false;
                 throw result.Exception;
             }
         }
@@ -153,6 +155,7 @@ namespace StoreApp.Forms.ViewModels.Pages
 
         public void OnNavigatedTo(INavigationParameters parameters)
         {
+            this.IsSubmitted = false;
             if (parameters.GetNavigationMode() == NavigationMode.New)
             {
                 DateTime wantedDateTime = DateTime.Now + TimeSpan.FromHours(1);
