@@ -365,7 +365,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                                                             .ContinueWith(async (resultTask) =>
                                                             {
                                                                 await _loginManager.LogoutUsingId(resultTask.Result.UserId.GetValueOrDefault().ToString(CultureInfo.InvariantCulture)).ConfigureAwait(false);
-                                                            }, TaskScheduler.Default));
+                                                            }, TaskScheduler.Default).Unwrap());
 
                     await _pageDialogService.DisplayAlertAsync(AppResources._9,
                         AppResources._157,
@@ -383,7 +383,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                                                             .ContinueWith(async (resultTask) =>
                                                             {
                                                                 await _loginManager.LogoutUsingId(resultTask.Result.UserId.GetValueOrDefault().ToString(CultureInfo.InvariantCulture)).ConfigureAwait(false);
-                                                            }, TaskScheduler.Default));
+                                                            }, TaskScheduler.Default).Unwrap());
 
                     await _pageDialogService.DisplayAlertAsync(AppResources._9,
                         AppResources._158,
