@@ -311,6 +311,7 @@ namespace StoreApp.Forms.ViewModels.CollectionItems
                     if (changed.Item3 is 0)
                     {
                         errors.Add(AppResources.OutOfStock);
+                        isStateValid = false;
                     }
                     else
                     {
