@@ -688,7 +688,7 @@ namespace StoreApp.Forms.ViewModels.Pages
             var allItemLists = (await Task.WhenAll(taskList).ConfigureAwait(false)).Where(itemColl => itemColl is not null).ToArray();
 
             var aggregatedItems = allItemLists
-                .SelectMany(itemColl => itemColl!.Items)
+                .SelectMany(itemColl => itemColl!.Items ?? Enumerable.Empty<ItemDefDtoBare>())
                 .ToArray();
 
             var aggregatedFilters = allItemLists
