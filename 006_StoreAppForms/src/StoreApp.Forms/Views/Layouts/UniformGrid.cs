@@ -35,6 +35,8 @@ namespace StoreApp.Forms.Views.Layouts
 
         private const UniformGridOrientation DefaultOrientationValue = UniformGridOrientation.Auto;
 
+        private bool _isRebuildingLayout;
+
         public UniformGridOrientation Orientation
         {
             get => (UniformGridOrientation) GetValue(OrientationProperty);
@@ -251,6 +253,9 @@ namespace StoreApp.Forms.Views.Layouts
 
         private void RebuildGridLayout()
         {
+            if (_isRebuildingLayout)
+                return;
+            _isRebuildingLayout = true;
             this.BatchBegin();
 
             var viewsToMove = new View[Children.Count];
@@ -333,6 +338,7 @@ namespace StoreApp.Forms.Views.Layouts
                 default:
                     throw new ArgumentOutOfRangeException(nameof(effectiveOrientation), effectiveOrientation, string.Empty);
             }
+            _isRebuildingLayout = false;
             this.BatchCommit();
         }
 
