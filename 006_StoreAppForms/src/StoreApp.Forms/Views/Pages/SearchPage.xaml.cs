@@ -23,6 +23,7 @@ namespace StoreApp.Forms.Views.Pages
             ItemsSearchBar.Events()
                 .BindingContextChanged
                 .Delay(TimeSpan.FromMilliseconds(700))
+                .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(_ =>
                 {
                     ItemsSearchBar!.Focus();
