@@ -49,7 +49,8 @@ namespace StoreApp.Forms.Views.CollectionItems
 
                 this.OneWayBind(this.ViewModel,
                         vm => vm.IsValid,
-                        c => c.NameErrorLabel.IsVisible)
+                        c => c.NameErrorLabel.IsVisible,
+                        isValid => !isValid)
                     .DisposeWith(disposables);
 
                 this.OneWayBind(this.ViewModel,
