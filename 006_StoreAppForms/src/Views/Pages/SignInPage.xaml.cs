@@ -60,11 +60,12 @@ namespace StoreApp.Forms.Views.Pages
 
                         this.OneWayBind(vm, viewModel => viewModel.IsBusy, view => view.MainActivityIndicatorView.IsRunning)
                             .DisposeWith(disposables);
-                        this.OneWayBind(vm, viewModel => viewModel, view => view.MainActivityIndicatorView.LoadingText, viewModelValue => vm.IsBusy ? (vm.WaitText ?? Strings.Global.PleaseWait) : null)
+                        this.WhenAnyValue(x => x.ViewModel.IsBusy, x => x.ViewModel.WaitText, (isBusy, waitText) => isBusy ? (waitText ?? Strings.Global.PleaseWait) : null)
+                            .BindTo(this, view => view.MainActivityIndicatorView.LoadingText)
                             .DisposeWith(disposables);
                         this.OneWayBind(vm, viewModel => viewModel.IsBusy, view => view.MainContentDisabledIndicatorBoxView.IsVisible)
                             .DisposeWith(disposables);
-                        this.OneWayBind(vm, viewModel => viewModel.IsBusy, view => view.SkipLoginButton.IsVisible)
+                        this.OneWayBind(vm, viewModel => viewModel.IsBusy, view => view.SkipLoginButton.IsEnabled, isBusy => !isBusy)
                             .DisposeWith(disposables);
                         this.OneWayBind(vm, viewModel => viewModel.CanUseAppWithoutApprovedAccount, view => view.SkipLoginButton.IsVisible)
                             .DisposeWith(disposables);
