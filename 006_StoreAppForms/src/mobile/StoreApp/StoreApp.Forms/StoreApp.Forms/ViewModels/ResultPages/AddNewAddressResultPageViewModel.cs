@@ -520,9 +520,16 @@ namespace StoreApp.Forms.ViewModels.ResultPages
                          (selectedLocation.Value.Latitude == 0 && selectedLocation.Value.Longitude == 0))
                          return null;
 
-                     var addresses = await new Geocoder().GetAddressesForPositionAsync(selectedLocation.Value)
-                         .ConfigureAwait(false);
-                     return addresses.FirstOrDefault();
+                     try
+                     {
+                         var addresses = await new Geocoder().GetAddressesForPositionAsync(selectedLocation.Value)
+                             .ConfigureAwait(false);
+                         return addresses.FirstOrDefault();
+                     }
+                     catch (Exception)
+                     {
+                         return null;
+                     }
                  })
                 .Catch<string?, Exception>(_ => Observable.Return<string?>(null))
                 .ObserveOn(RxApp.MainThreadScheduler)
