@@ -36,7 +36,7 @@ namespace StoreApp.Forms.Views.Pages
                     Color? successColor = null;
                     Color? failureColor = null;
 
-                    if (!changed.Item1)
+                    if (!changed.Item1 && !changed.Item2 && !changed.Item3 && !changed.Item4 && changed.Item8 is null or { Count: 0 })
                     {
                         return ((Color)Color.Transparent, false);
                     }
