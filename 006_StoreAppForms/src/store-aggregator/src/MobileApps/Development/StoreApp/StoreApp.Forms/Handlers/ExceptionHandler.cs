@@ -141,8 +141,8 @@ namespace StoreApp.Forms.Handlers
                     else
                     {
                         string errorMessage = isDebugMode
-                            ? AppResources.somethingWentWrong ?? ""
-                            : AppResources.somethingWentWrong + " - " + ex.GetType().FullName + ":" + outerMessage;
+                            ? AppResources.somethingWentWrong + " - " + ex.GetType().FullName + ":" + outerMessage
+                            : AppResources.somethingWentWrong ?? "";
 
                         await MainThread.InvokeOnMainThreadAsync(() => _pageDialogService.DisplayAlertAsync(_applicationManager.Name, $"{errorMessage}", AppResources.ok)).ConfigureAwait(false);
                         ex.ToCompleteExceptionStringDump();
