@@ -38,7 +38,10 @@ sealed class PushNotificationManager : IPushNotificationManager
     {
         _topics.Clear();
         if (unregisterFromService)
+        {
             Token = string.Empty;
+            _refreshedToken = null;
+        }
         return Task.CompletedTask;
     }
 
