@@ -7,7 +7,7 @@ namespace Core.Utilities
     public abstract class Singleton<T>
         where T : Singleton<T>
     {
-        [NotNull] private static readonly Lazy<T> _lazy = new(() => Activator.CreateInstance<T>(), LazyThreadSafetyMode.ExecutionAndPublication);
+        [NotNull] private static readonly Lazy<T> _lazy = new(() => (T)Activator.CreateInstance(typeof(T), true)!, LazyThreadSafetyMode.ExecutionAndPublication);
 
         public static T Instance => _lazy.Value;
 
