@@ -126,7 +126,10 @@ namespace Core.Utilities
             {
                 string cc = countryCallingCode[i..];
                 if (phoneNumber.StartsWith(cc, StringComparison.Ordinal))
+                {
                     phoneNumber = phoneNumber[cc.Length..];
+                    break;
+                }
             }
 
             if (string.IsNullOrWhiteSpace(phoneNumber))
