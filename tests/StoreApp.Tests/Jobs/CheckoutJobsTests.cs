@@ -37,10 +37,10 @@ namespace StoreApp.Tests.Jobs
 
         private StoreServer.Store Store => _app.Server.Store;
 
-        /// <summary>A new user of the server (phone only), signed in through the app's login manager.</summary>
+        /// <summary>A user of the server (phone only, new unless signed in before), signed in through the app's login manager.</summary>
         internal static async Task SignIn(StoreServer.Store store, long id)
         {
-            lock (store) store.Users.Add(new StoreServer.User { Id = id, OnlineID = id, PhoneNumber = $"0100000{id}", Password = "Pass@1234", FirstName = "New", AccountStatus = 1, Verified = true });
+            lock (store) if (store.User(id) is null) store.Users.Add(new StoreServer.User { Id = id, OnlineID = id, PhoneNumber = $"0100000{id}", Password = "Pass@1234", FirstName = "New", AccountStatus = 1, Verified = true });
             Assert.Equal(PrinoTec.Shared.Managers.Abstractions.Enums.OnlineStore.LoginStatus.LoggedIn, await AppFixture.Resolve<ILoginManager>().Login(null, $"0100000{id}", "Pass@1234"));
             await AppFixture.OnUiThread(() => AppFixture.NavigationService.NavigateToMainPage()); // as the sign-in page does once signed in
             await AppFixture.WaitUntil(() => AppFixture.CurrentPage is HomePage && ((MainPageViewModel)AppFixture.MainPage.BindingContext).IsLoggedIn);
@@ -149,6 +149,23 @@ namespace StoreApp.Tests.Jobs
         }
 
         [Fact(Timeout = 120000)]
+        public async Task A_guests_line_of_an_item_in_the_users_cart_still_opens_the_cart_on_sign_in()
+        {
+            await SignIn(Store, 2171);
+            await FillCart(("I05", 1, 2));
+            await Leave(2171);
+            await FillCart(("I05", 1, 1)); // as a guest
+            await SignIn(Store, 2171);
+            try
+            {
+                var cart = await OpenCart();
+                await Settled(cart, 1); // the lines of one item and unit are shown as one
+                Assert.Equal("I05", cart.CartItems[0].Code);
+            }
+            finally { await Leave(2171); }
+        }
+
+        [Fact(Timeout = 120000)]
         public async Task A_filled_cart_becomes_one_placed_order_through_shipping_delivery_date_and_payment()
         {
             await SignIn(Store, 2201);
@@ -168,6 +185,8 @@ namespace StoreApp.Tests.Jobs
                 var wanted = DateTime.Today.AddDays(2) + TimeSpan.FromHours(10);
                 await AppFixture.OnUiThread(async () => (deliveryDate.SelectedDate, deliveryDate.SelectedTime) = (wanted.Date, wanted.TimeOfDay));
                 var payment = await Continue<PaymentOptionsPageViewModel>(deliveryDate.ContinueCommand);
+                await AppFixture.OnUiThread(() => AppFixture.NavigationService.GoBackAsync()); // back from the payment, the date can go on again
+                payment = await Continue<PaymentOptionsPageViewModel>(deliveryDate.ContinueCommand);
                 Assert.DoesNotContain(Store.Orders, o => o.AccountId == 2201); // S10: not sent before the payment is chosen
 
                 await AppFixture.WaitUntil(() => payment.PaymentOptions.Count == 2); // S11

@@ -97,6 +97,22 @@ namespace StoreApp.Tests.Jobs
             finally { await CheckoutJobsTests.Leave(2501); }
         }
 
+        [Fact(Timeout = 120000)]
+        public async Task A_cart_line_out_of_stock_says_so_and_blocks_continue()
+        {
+            await CheckoutJobsTests.SignIn(_app.Server.Store, 2511);
+            try
+            {
+                await CheckoutJobsTests.FillCart(("I04", 1, 1));
+                var cart = await CheckoutJobsTests.OpenCart();
+                await CheckoutJobsTests.Settled(cart, 1);
+                await AppFixture.WaitUntil(() => cart.CartItems[0].ValidationText == PrinoTec.Shared.Resources.AppResources.OutOfStock);
+                Assert.False(cart.CartItems[0].IsValid);
+                Assert.False(await cart.ContinueCommand.CanExecute.FirstAsync());
+            }
+            finally { await CheckoutJobsTests.Leave(2511); }
+        }
+
         [Theory]
         [InlineData(OrderStatus.New, true, true)]
         [InlineData(OrderStatus.Accepted, true, false)]
