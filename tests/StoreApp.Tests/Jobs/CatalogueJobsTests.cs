@@ -192,7 +192,7 @@ namespace StoreApp.Tests.Jobs
             await MainPage();
         }
 
-        [Theory] // S17: two filters with one label in different groups both apply
+        [Theory] // two filters with one label in different groups both apply
         [InlineData("B1", "I01 I03 I05")]
         [InlineData("B2", "I02 I04")]
         [InlineData("B1 B2", "I01 I02 I03 I04 I05")]
@@ -278,7 +278,7 @@ namespace StoreApp.Tests.Jobs
             // the balance policy (02001 = 1) shows the quantity in the displayed unit, in the culture's digits
             await AppFixture.WaitUntil(() => details.Balance.EndsWith(" Bottle", StringComparison.Ordinal));
             Assert.Equal("240", string.Concat(details.Balance.Where(char.IsDigit).Select(c => char.GetNumericValue(c))));
-            await AppFixture.WaitUntil(() => details.IsCartViewBottom && !details.IsCartViewTop); // S1
+            await AppFixture.WaitUntil(() => details.IsCartViewBottom && !details.IsCartViewTop); // the cart total where the configuration puts it
             var cart = ContainerLocator.Container.Resolve<ICartManager>();
 
             var added = await AddToCart(details, 2, 2);
@@ -295,7 +295,7 @@ namespace StoreApp.Tests.Jobs
             await MainPage();
         }
 
-        [Theory] // S2: an item in the cart in two units counts twice, on every page that shows the cart total
+        [Theory] // an item in the cart in two units counts twice, on every page that shows the cart total
         [InlineData("Page_ItemDetails")]
         [InlineData("Page_Result2")]
         [InlineData("Page_Home")]

@@ -27,7 +27,7 @@ using Xunit;
 
 namespace StoreApp.Tests.Jobs
 {
-    // Issues 11 and 12 from the app's start: cart, shipping, new address, delivery date, payment, tracked orders.
+    // The checkout jobs from the app's start: cart, shipping, new address, delivery date, payment, tracked orders.
     [Collection(AppCollection.Name)]
     public sealed class CheckoutJobsTests
     {
@@ -187,9 +187,9 @@ namespace StoreApp.Tests.Jobs
                 var payment = await Continue<PaymentOptionsPageViewModel>(deliveryDate.ContinueCommand);
                 await AppFixture.OnUiThread(() => AppFixture.NavigationService.GoBackAsync()); // back from the payment, the date can go on again
                 payment = await Continue<PaymentOptionsPageViewModel>(deliveryDate.ContinueCommand);
-                Assert.DoesNotContain(Store.Orders, o => o.AccountId == 2201); // S10: not sent before the payment is chosen
+                Assert.DoesNotContain(Store.Orders, o => o.AccountId == 2201); // not sent before the payment is chosen
 
-                await AppFixture.WaitUntil(() => payment.PaymentOptions.Count == 2); // S11
+                await AppFixture.WaitUntil(() => payment.PaymentOptions.Count == 2); // cash on delivery and card
                 await AppFixture.OnUiThread(() => payment.PaymentOptionSelectedCommand.Execute(payment.PaymentOptions[1]).ToTask());
                 var tracked = await Continue<TrackedOrdersPageViewModel>(payment.ContinueCommand);
 

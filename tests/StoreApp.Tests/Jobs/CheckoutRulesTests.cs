@@ -35,7 +35,7 @@ namespace StoreApp.Tests.Jobs
         [InlineData(2402, OrderConditionType.OrderValue, ConditionType.MaxLimit, null, null, null, 50.0)]
         [InlineData(2403, OrderConditionType.OrderCategoryCount, ConditionType.MinLimit, null, null, null, 2.0)]
         [InlineData(2404, OrderConditionType.OrderItemCount, ConditionType.MaxLimit, null, null, null, 1.0)]
-        [InlineData(2405, OrderConditionType.SpecificItemCount, ConditionType.MinLimit, CategoryType.Item, null, "I01", 10.0)] // S8
+        [InlineData(2405, OrderConditionType.SpecificItemCount, ConditionType.MinLimit, CategoryType.Item, null, "I01", 10.0)]
         [InlineData(2406, OrderConditionType.SpecificCategoryCount, ConditionType.MaxLimit, CategoryType.Brand, "B1", null, 5.0)]
         [InlineData(2407, OrderConditionType.OrderValue, ConditionType.MinLimit, null, null, null, 60.0)] // followed
         public async Task Each_order_condition_blocks_continue_with_its_message(long user, OrderConditionType condition, ConditionType type, CategoryType? categoryType, string? categoryCode, string? itemCode, double value)
@@ -57,7 +57,7 @@ namespace StoreApp.Tests.Jobs
             finally { await CheckoutJobsTests.Leave(user); }
         }
 
-        // Issue 10: an item's own minimum and maximum purchase conditions, in the add-to-cart popup (I01 has 240 in stock).
+        // An item's own minimum and maximum purchase conditions, in the add-to-cart popup (I01 has 240 in stock).
         [Theory]
         [InlineData(ConditionType.MinLimit, 3.0, 2.0, false)]
         [InlineData(ConditionType.MaxLimit, 5.0, 6.0, false)]
@@ -72,7 +72,7 @@ namespace StoreApp.Tests.Jobs
                 && popup.AddToCartCommand.CanExecute.FirstAsync().Wait() == valid);
         }
 
-        // Issue 18: a cart line's quantity raised over the stock (I03 has 30) gives the line's maximum and blocks Continue; set back,
+        // A cart line's quantity raised over the stock (I03 has 30) gives the line's maximum and blocks Continue; set back,
         // the cart follows again (on the thread-pool main scheduler this froze the cart).
         [Fact(Timeout = 120000)]
         public async Task A_cart_lines_quantity_over_the_stock_gives_its_maximum_and_set_back_the_cart_follows()

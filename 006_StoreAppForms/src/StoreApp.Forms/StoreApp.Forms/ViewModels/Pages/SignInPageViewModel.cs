@@ -313,7 +313,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                 case LoginStatus.LoggedInButNeedsPhoneNumberValidation:
                 case LoginStatus.BypassFacebookVerification:
                     {
-                        // S16: an e-mail sign-in validates the account's phone number (or its e-mail when that is what needs validating)
+                        // an e-mail sign-in validates the account's phone number (or its e-mail when that is what needs validating)
                         var userSettings = await _userSettingsManager.GetSettings().ConfigureAwait(true);
                         var phoneNumberToValidate = loginStatus == LoginStatus.BypassEmailVerification ? null : ParsedPhoneNumber ?? userSettings.PhoneNumber;
                         var result = await _popUpService.ShowResultPopUpAsync<(bool? success, string returnedEmail)?>("ResultPage_IdentifierValidation", new NavigationParameters

@@ -151,7 +151,7 @@ namespace StoreApp.Forms.ViewModels.Pages
                 Observable
                     .FromEventPattern<EventHandler, EventArgs>(eh => _configurationsManager.ConfigurationsUpdated += eh,
                                                                eh => _configurationsManager.ConfigurationsUpdated -= eh)
-                    .Select(_ => Unit.Default).StartWith(Unit.Default) // S14: VerifiedField known when the form opens
+                    .Select(_ => Unit.Default).StartWith(Unit.Default) // VerifiedField known when the form opens
                     .SelectMany(_ => Task.Run(() => _configurationsManager.EnsureConfigurationsLoaded()).ToObservable())
                     .Select(_ => Unit.Default)
                     .ObserveOn(RxApp.MainThreadScheduler)
