@@ -346,8 +346,8 @@ namespace PrinoTec.Shared.Models.Inventory.OnlineStore {
             return BalanceCalculator.GetQuantityForUnit(input.Balance, input.UpConverterFactor, input.DownConverterFactor);
         }
 
-        private static double? CalculatePriceForDisplayedUnit((double? Price, double? UpConverterFactor, double? DownConverterFactor, double? UnitPrice) input) {
-            return PriceCalculator.GetUnitPrice(input.Price, input.UpConverterFactor, input.DownConverterFactor, input.UnitPrice);
+        private static double? CalculatePriceForDisplayedUnit((double? Price, double? UnitPrice, double? UpConverterFactor, double? DownConverterFactor) input) {
+            return PriceCalculator.GetUnitPrice(input.Price, input.UnitPrice, input.UpConverterFactor, input.DownConverterFactor);
         }
 
         public async Task<UnitDef?> GetDisplayedUnitValue() {
