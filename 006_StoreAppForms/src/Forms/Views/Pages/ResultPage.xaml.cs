@@ -20,12 +20,12 @@ namespace StoreApp.Forms.Views.Pages {
 				grid.Padding = new Thickness(10.0, 10.0, 10.0, 15.0);
 
 				RelativeBindingSource relativeSource = new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(ResultPageViewModel));
-				((BindableObject)grid).SetBinding(TouchEffect.CommandProperty, new Binding("CategorySelectedCommandCommand", source: relativeSource));
-				((BindableObject)grid).SetBinding(TouchEffect.CommandParameterProperty, new Binding("."));
+				grid.SetBinding(TouchEffect.CommandProperty, new Binding("CategorySelectedCommandCommand", source: relativeSource));
+				grid.SetBinding(TouchEffect.CommandParameterProperty, new Binding("."));
 
 				grid.RowSpacing = 10.0;
 				grid.ColumnSpacing = 10.0;
-				((BindableObject)grid).SetValue(TouchEffect.NativeAnimationProperty, true);
+				grid.SetValue(TouchEffect.NativeAnimationProperty, true);
 
 				RowDefinition rowDefinition = new RowDefinition();
 				rowDefinition.Height = (GridLength)resources["ImageMinimumDimensions"];
@@ -67,44 +67,44 @@ namespace StoreApp.Forms.Views.Pages {
 				};
 
 				Xamarin.Forms.PancakeView.PancakeView pancakeView = new Xamarin.Forms.PancakeView.PancakeView();
-				((BindableObject)pancakeView).SetValue(Grid.RowProperty, 0);
-				((BindableObject)pancakeView).SetValue(Grid.ColumnProperty, 0);
+				pancakeView.SetValue(Grid.RowProperty, 0);
+				pancakeView.SetValue(Grid.ColumnProperty, 0);
 
 				FFImageLoading.Forms.CachedImage cachedImage = new FFImageLoading.Forms.CachedImage();
-				((BindableObject)cachedImage).SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, new Binding("DefaultImageUrl"));
-				((BindableObject)cachedImage).SetValue(FFImageLoading.Forms.CachedImage.LoadingPlaceholderProperty, new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("loading.gif"));
-				((BindableObject)cachedImage).SetValue(FFImageLoading.Forms.CachedImage.ErrorPlaceholderProperty, new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("error.png"));
-				((BindableObject)cachedImage).SetValue(FFImageLoading.Forms.CachedImage.InvalidateLayoutAfterLoadedProperty, (bool?)true);
-				((BindableObject)cachedImage).SetValue(FFImageLoading.Forms.CachedImage.AspectProperty, Aspect.AspectFit);
+				cachedImage.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, new Binding("DefaultImageUrl"));
+				cachedImage.SetValue(FFImageLoading.Forms.CachedImage.LoadingPlaceholderProperty, new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("loading.gif"));
+				cachedImage.SetValue(FFImageLoading.Forms.CachedImage.ErrorPlaceholderProperty, new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("error.png"));
+				cachedImage.SetValue(FFImageLoading.Forms.CachedImage.InvalidateLayoutAfterLoadedProperty, true);
+				cachedImage.SetValue(FFImageLoading.Forms.CachedImage.AspectProperty, Aspect.AspectFit);
 				CircleTransformation circleTransformation = new CircleTransformation();
 				circleTransformation.BorderSize = 3.0;
 				circleTransformation.BorderHexColor = "#808080";
 				cachedImage.Transformations.Add(circleTransformation);
 				CachedImageRerenderBehavior cachedImageRerenderBehavior = new CachedImageRerenderBehavior();
 				cachedImage.Behaviors.Add(cachedImageRerenderBehavior);
-				((BindableObject)pancakeView).SetValue(Xamarin.Forms.PancakeView.PancakeView.ContentProperty, cachedImage);
+				pancakeView.SetValue(Xamarin.Forms.PancakeView.PancakeView.ContentProperty, cachedImage);
 				grid.Children.Add(pancakeView);
 
 				StackLayout stackLayout = new StackLayout();
-				((BindableObject)stackLayout).SetValue(Grid.RowProperty, 1);
-				((BindableObject)stackLayout).SetValue(Grid.ColumnProperty, 0);
-				((BindableObject)stackLayout).SetValue(View.HorizontalOptionsProperty, LayoutOptions.Center);
-				((BindableObject)stackLayout).SetValue(View.VerticalOptionsProperty, LayoutOptions.Center);
-				((BindableObject)stackLayout).SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0.0, 0.0, 0.0, 5.0));
-				((BindableObject)stackLayout).SetValue(StackLayout.SpacingProperty, 0.0);
+				stackLayout.SetValue(Grid.RowProperty, 1);
+				stackLayout.SetValue(Grid.ColumnProperty, 0);
+				stackLayout.SetValue(View.HorizontalOptionsProperty, LayoutOptions.Center);
+				stackLayout.SetValue(View.VerticalOptionsProperty, LayoutOptions.Center);
+				stackLayout.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0.0, 0.0, 0.0, 5.0));
+				stackLayout.SetValue(StackLayout.SpacingProperty, 0.0);
 
 				Label label = new Label();
-				((BindableObject)label).SetValue(View.HorizontalOptionsProperty, LayoutOptions.Center);
-				((BindableObject)label).SetValue(View.VerticalOptionsProperty, LayoutOptions.Center);
-				((BindableObject)label).SetValue(Label.HorizontalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Center"));
-				((BindableObject)label).SetValue(Label.VerticalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Center"));
-				((BindableObject)label).SetBinding(Label.TextProperty, new Binding("Name"));
+				label.SetValue(View.HorizontalOptionsProperty, LayoutOptions.Center);
+				label.SetValue(View.VerticalOptionsProperty, LayoutOptions.Center);
+				label.SetValue(Label.HorizontalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Center"));
+				label.SetValue(Label.VerticalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Center"));
+				label.SetBinding(Label.TextProperty, new Binding("Name"));
 				label.SetOnAppTheme<object>(Label.TextColorProperty, resources["TextColor70Gray"], resources["TextColor30Gray"]);
-				((BindableObject)label).SetValue(Label.FontFamilyProperty, "AF-BK");
-				((BindableObject)label).SetValue(Label.FontAttributesProperty, new FontAttributesConverter().ConvertFromInvariantString("Bold"));
-				((BindableObject)label).SetValue(Label.FontSizeProperty, 12.0);
-				((BindableObject)label).SetValue(Label.LineBreakModeProperty, LineBreakMode.NoWrap);
-				((BindableObject)label).SetValue(Label.MaxLinesProperty, 1);
+				label.SetValue(Label.FontFamilyProperty, "AF-BK");
+				label.SetValue(Label.FontAttributesProperty, new FontAttributesConverter().ConvertFromInvariantString("Bold"));
+				label.SetValue(Label.FontSizeProperty, 12.0);
+				label.SetValue(Label.LineBreakModeProperty, LineBreakMode.NoWrap);
+				label.SetValue(Label.MaxLinesProperty, 1);
 
 				stackLayout.Children.Add(label);
 				grid.Children.Add(stackLayout);
