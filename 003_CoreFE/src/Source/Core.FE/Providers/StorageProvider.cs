@@ -52,11 +52,11 @@ namespace Core.FE.Providers
             }
             catch (Exception)
             {
-                string timestamp = typeof(T).FullName;
+                string typeName = typeof(T).FullName;
 
                 try
                 {
-                    byte[] data = await BlobCache.UserAccount.Get($"{timestamp}___{key}").GetAwaiter();
+                    byte[] data = await BlobCache.UserAccount.Get($"{typeName}___{key}").GetAwaiter();
                     string s = Encoding.UTF8.GetString(data);
                     return JsonConvert.DeserializeObject<T>(s.Trim(), Configuration.GetJsonSerializerSettings())!;
                 }
