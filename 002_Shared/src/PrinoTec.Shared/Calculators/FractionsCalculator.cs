@@ -49,7 +49,7 @@ namespace PrinoTec.Shared.Calculators
         {
             if (upConverter <= 0 || downConverter <= 0)
                 return null;
-            return (double?)downConverter / (double?)upConverter;
+            return downConverter / upConverter;
         }
 
         public static decimal? CalculateSmallestQuantityFraction(decimal? upConverter, decimal? downConverter)
@@ -64,7 +64,7 @@ namespace PrinoTec.Shared.Calculators
         {
             if (upConverter <= 0 || downConverter <= 0)
                 return null;
-            return (decimal?)downConverter / (decimal?)upConverter;
+            return downConverter / upConverter;
         }
 
         public static double CalculateStep(bool isFractionsAllowed, double? smallestQuantityFraction)

@@ -38,7 +38,7 @@ namespace StoreApp.Forms.Views.Pages
 
                     if (!changed.Item1 && !changed.Item2 && !changed.Item3 && !changed.Item4 && changed.Item8 is null or { Count: 0 })
                     {
-                        return ((Color)Color.Transparent, false);
+                        return (Color.Transparent, false);
                     }
 
                     if (!changed.Item2 && !changed.Item3 && !changed.Item4 && changed.Item8 is null or { Count: 0 })
