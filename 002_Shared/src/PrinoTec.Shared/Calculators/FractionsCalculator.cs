@@ -72,7 +72,7 @@ namespace PrinoTec.Shared.Calculators
             if (isFractionsAllowed == false)
             {
                 if (smallestQuantityFraction.HasValue == false || Double.IsNaN(smallestQuantityFraction.GetValueOrDefault()) || smallestQuantityFraction.GetValueOrDefault() <= 0)
-                    return 1;
+                    return DefaultStepIfFractionsNotAllowed;
                 else if (smallestQuantityFraction.GetValueOrDefault().IsInteger(MinimumPossibleQuantity))
                     return Math.Round(smallestQuantityFraction.GetValueOrDefault());
                 else
@@ -92,7 +92,7 @@ namespace PrinoTec.Shared.Calculators
             if (isFractionsAllowed == false)
             {
                 if (smallestQuantityFraction.HasValue == false || smallestQuantityFraction.GetValueOrDefault() <= 0)
-                    return 1;
+                    return DefaultStepIfFractionsNotAllowedM;
                 else if (smallestQuantityFraction.GetValueOrDefault().IsInteger(MinimumPossibleQuantityM))
                     return Math.Truncate(smallestQuantityFraction.GetValueOrDefault());
                 else

@@ -189,7 +189,7 @@ public static class PriceCalculator
             {
                 double priceO = price.Value;
                 double priceBeforeDiscountO = priceBeforeDiscount.Value;
-                if (MathUtilities.EqualWithTolerance(priceO, priceBeforeDiscountO, 0.01))
+                if (MathUtilities.EqualWithTolerance(priceO, priceBeforeDiscountO, MinimumPossibleMoneyAmount))
                 {
                     return (priceO, null);
                 }
@@ -228,7 +228,7 @@ public static class PriceCalculator
         {
             if (!double.IsNaN(priceBeforeDiscount) && priceBeforeDiscount > 0)
             {
-                if (MathUtilities.EqualWithTolerance(price, priceBeforeDiscount, 0.01))
+                if (MathUtilities.EqualWithTolerance(price, priceBeforeDiscount, MinimumPossibleMoneyAmount))
                 {
                     return (price, null);
                 }
@@ -269,7 +269,7 @@ public static class PriceCalculator
             {
                 decimal priceO = price.Value;
                 decimal priceBeforeDiscountO = priceBeforeDiscount.Value;
-                if (MathUtilities.EqualWithTolerance(priceO, priceBeforeDiscountO, 0.01m))
+                if (MathUtilities.EqualWithTolerance(priceO, priceBeforeDiscountO, MinimumPossibleMoneyAmountM))
                 {
                     return (priceO, null);
                 }
@@ -308,7 +308,7 @@ public static class PriceCalculator
         {
             if (priceBeforeDiscount > 0)
             {
-                if (MathUtilities.EqualWithTolerance(price, priceBeforeDiscount, 0.01m))
+                if (MathUtilities.EqualWithTolerance(price, priceBeforeDiscount, MinimumPossibleMoneyAmountM))
                 {
                     return (price, null);
                 }
@@ -341,7 +341,7 @@ public static class PriceCalculator
     public static bool IsThereBeforeAndAfterPrice(double? price, double? priceBeforeDiscount)
     {
         if (price != null && price.Value>0 && priceBeforeDiscount != null && priceBeforeDiscount.Value>0)
-            return !MathUtilities.EqualWithTolerance(priceBeforeDiscount.Value, price.Value, 0.01);
+            return !MathUtilities.EqualWithTolerance(priceBeforeDiscount.Value, price.Value, MinimumPossibleMoneyAmount);
         else
             return false;
     }
@@ -349,7 +349,7 @@ public static class PriceCalculator
     public static bool IsThereBeforeAndAfterPrice(double price, double priceBeforeDiscount)
     {
         if (price > 0 && priceBeforeDiscount > 0)
-            return !MathUtilities.EqualWithTolerance(priceBeforeDiscount, price, 0.01);
+            return !MathUtilities.EqualWithTolerance(priceBeforeDiscount, price, MinimumPossibleMoneyAmount);
         else
             return false;
     }
@@ -357,7 +357,7 @@ public static class PriceCalculator
     public static bool IsThereBeforeAndAfterPrice(decimal? price, decimal? priceBeforeDiscount)
     {
         if (price != null && price.Value>0m && priceBeforeDiscount != null && priceBeforeDiscount.Value>0m)
-            return !MathUtilities.EqualWithTolerance(priceBeforeDiscount.Value, price.Value, 0.01m);
+            return !MathUtilities.EqualWithTolerance(priceBeforeDiscount.Value, price.Value, MinimumPossibleMoneyAmountM);
         else
             return false;
     }
@@ -365,7 +365,7 @@ public static class PriceCalculator
     public static bool IsThereBeforeAndAfterPrice(decimal price, decimal priceBeforeDiscount)
     {
         if (price > 0m && priceBeforeDiscount > 0m)
-            return !MathUtilities.EqualWithTolerance(priceBeforeDiscount, price, 0.01m);
+            return !MathUtilities.EqualWithTolerance(priceBeforeDiscount, price, MinimumPossibleMoneyAmountM);
         else
             return false;
     }
