@@ -20,6 +20,8 @@ record Favorite(long CustomerAccId, string ItemCode);
 
 record ErrorLog(string TextLog, string AppVersion);
 
+record PasswordChange(long AccountId, string OldPassword, string NewPassword);
+
 public sealed class StoreServerHost : IAsyncDisposable, IDisposable
 {
     public WebApplication App { get; private init; }
@@ -95,8 +97,8 @@ public sealed class StoreServerHost : IAsyncDisposable, IDisposable
         Get("OnlineStoreCustomer/ResendSMS", r => s.Resend(N(r, "userId")));
         Get("OnlineStoreCustomer/PhoneNumberValidation", r => s.Validate(N(r, "userId"), Q(r, "code")));
         Get("OnlineStoreCustomer/ForgotPasswordRequset", r => s.ForgotPassword(Q(r, "accountData"), (int)N(r, "type")));
-        Get("OnlineStoreCustomer/ChangePasswordForgotten", r => s.ChangeForgottenPassword(N(r, "accountId"), Q(r, "newPassword")));
-        Get("OnlineStoreCustomer/ChangeAccountPassword", r => s.ChangePassword(N(r, "accountId"), Q(r, "oldPassword"), Q(r, "newPassword")));
+        Post<PasswordChange>("OnlineStoreCustomer/ChangePasswordForgotten", b => s.ChangeForgottenPassword(b?.AccountId ?? 0, b?.NewPassword));
+        Post<PasswordChange>("OnlineStoreCustomer/ChangeAccountPassword", b => s.ChangePassword(b?.AccountId ?? 0, b?.OldPassword, b?.NewPassword));
         Get("OnlineStoreCustomer/ChangePhoneNumber", r => s.ChangePhoneNumber(N(r, "userId"), Q(r, "newPhoneNumber")));
         Get("OnlineStoreCustomer/GetAccountInfo", r => s.User(N(r, "userId")));
         Get("OnlineStoreCustomer/RequestCommercialCustomer", r => s.RequestCommercial(N(r, "userId")));

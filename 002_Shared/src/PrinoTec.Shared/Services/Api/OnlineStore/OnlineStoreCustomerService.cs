@@ -68,13 +68,13 @@ namespace PrinoTec.Shared.Services.Api.OnlineStore
         public Task<bool> ChangeForgottenPassword(long accountId, string newPassword)
         {
             if (newPassword == null) throw new ArgumentNullException(nameof(newPassword));
-            return DataService.Get<bool>(BaseServiceName, "ChangePasswordForgotten", new { accountId = accountId.ToString(System.Globalization.CultureInfo.InvariantCulture), newPassword });
+            return DataService.Post<bool>(BaseServiceName, "ChangePasswordForgotten", new { accountId = accountId.ToString(System.Globalization.CultureInfo.InvariantCulture), newPassword });
         }
 
         public Task<SignUpResultDto> ChangePassword(long accountId, string? oldPassword, string newPassword)
         {
             if (newPassword == null) throw new ArgumentNullException(nameof(newPassword));
-            return DataService.Get<SignUpResultDto>(BaseServiceName, "ChangeAccountPassword", new { accountId = accountId.ToString(System.Globalization.CultureInfo.InvariantCulture), oldPassword, newPassword });
+            return DataService.Post<SignUpResultDto>(BaseServiceName, "ChangeAccountPassword", new { accountId = accountId.ToString(System.Globalization.CultureInfo.InvariantCulture), oldPassword, newPassword });
         }
 
         public Task<ResultDto> RequestSwitchToCommercialCustomer(long userId)
