@@ -414,8 +414,6 @@ public sealed partial class UnitDef : BaseReactiveViewModel, IEquatable<UnitDef>
         hash.Add(DownConverter);
         hash.Add(IsMainUnit);
         hash.Add(IsDefaultUnit);
-        hash.Add(Price);
-        hash.Add(PriceBeforeDiscount);
         hash.Add(IsUseFractions);
         return hash.ToHashCode();
     }

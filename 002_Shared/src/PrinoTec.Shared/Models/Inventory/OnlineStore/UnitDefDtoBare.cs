@@ -166,8 +166,6 @@ namespace PrinoTec.Shared.Models.Inventory.OnlineStore
             hash.Add(DownConverter);
             hash.Add(IsMainUnit);
             hash.Add(IsDefaultUnit);
-            hash.Add(Price);
-            hash.Add(PriceBeforeDiscount);
             hash.Add(IsUseFractions);
             return hash.ToHashCode();
         }
