@@ -26,7 +26,7 @@ namespace StoreApp.Forms.Views.Pages
 
                 grid.SetBinding(TouchEffect.CommandProperty, new Binding(
                     "CategorySelectedCommandCommand",
-                    source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(ResultBarePageViewModel))));
+                    source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(ResultBarePageViewModel))));
                 grid.SetBinding(TouchEffect.CommandParameterProperty, new Binding("."));
                 grid.SetValue(TouchEffect.NativeAnimationProperty, true);
 
@@ -40,7 +40,7 @@ namespace StoreApp.Forms.Views.Pages
                         "SelectedCategory",
                         converter: (IValueConverter)FindResource("EqualConverter"),
                         converterParameter: new Binding("."),
-                        source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(ResultBarePageViewModel))),
+                        source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(ResultBarePageViewModel))),
                     Value = "True",
                     Setters =
                     {
@@ -57,7 +57,7 @@ namespace StoreApp.Forms.Views.Pages
                         "SelectedCategory",
                         converter: (IValueConverter)FindResource("EqualConverter"),
                         converterParameter: new Binding("."),
-                        source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(ResultBarePageViewModel))),
+                        source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(ResultBarePageViewModel))),
                     Value = "False",
                     Setters =
                     {
@@ -68,6 +68,19 @@ namespace StoreApp.Forms.Views.Pages
                         },
                     },
                 });
+                // a converter parameter is no binding: each trigger is built anew with the item it compares with
+                grid.BindingContextChanged += (sender, e) =>
+                {
+                    for (var i = 0; i < grid.Triggers.Count; i++)
+                    {
+                        if (grid.Triggers[i] is DataTrigger trigger)
+                        {
+                            var copy = WithConverterParameter(trigger, grid.BindingContext);
+                            grid.Triggers.RemoveAt(i);
+                            grid.Triggers.Insert(i, copy);
+                        }
+                    }
+                };
 
                 var image = new CachedImage
                 {
@@ -124,6 +137,21 @@ namespace StoreApp.Forms.Views.Pages
                 grid.Children.Add(stackLayout);
 
                 return grid;
+            }
+
+            private static DataTrigger WithConverterParameter(DataTrigger trigger, object parameter)
+            {
+                var binding = (Binding)trigger.Binding;
+                var copy = new DataTrigger(trigger.TargetType)
+                {
+                    Binding = new Binding(binding.Path, binding.Mode, binding.Converter, parameter, binding.StringFormat, binding.Source),
+                    Value = trigger.Value,
+                };
+                foreach (var setter in trigger.Setters)
+                {
+                    copy.Setters.Add(new Setter { Property = setter.Property, Value = setter.Value });
+                }
+                return copy;
             }
 
             private static object FindResource(string key) =>
