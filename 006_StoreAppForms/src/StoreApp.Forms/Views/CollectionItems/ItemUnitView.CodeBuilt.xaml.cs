@@ -58,10 +58,11 @@ namespace StoreApp.Forms.Views.CollectionItems
                         c => c.NameErrorLabel.Text)
                     .DisposeWith(disposables);
 
-                this.OneWayBind(this.ViewModel,
+                this.Bind(this.ViewModel,
                         vm => vm.Quantity,
                         c => c.SelectedQuantityNumericEdit.Value,
-                        quantity => (decimal?)quantity)
+                        quantity => (decimal?)quantity,
+                        value => (double?)value)
                     .DisposeWith(disposables);
 
                 this.OneWayBind(this.ViewModel,
