@@ -2,6 +2,7 @@ using Core.FE.XAM.Prism.Pages.Reactive;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 using StoreApp.Forms.Behaviors;
+using StoreApp.Forms.Extensions;
 using StoreApp.Forms.ViewModels.Pages;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
@@ -68,19 +69,7 @@ namespace StoreApp.Forms.Views.Pages
                         },
                     },
                 });
-                // a converter parameter is no binding: each trigger is built anew with the item it compares with
-                grid.BindingContextChanged += (sender, e) =>
-                {
-                    for (var i = 0; i < grid.Triggers.Count; i++)
-                    {
-                        if (grid.Triggers[i] is DataTrigger trigger)
-                        {
-                            var copy = WithConverterParameter(trigger, grid.BindingContext);
-                            grid.Triggers.RemoveAt(i);
-                            grid.Triggers.Insert(i, copy);
-                        }
-                    }
-                };
+                grid.PassBindingContextToDataTriggers();
 
                 var image = new CachedImage
                 {
@@ -137,21 +126,6 @@ namespace StoreApp.Forms.Views.Pages
                 grid.Children.Add(stackLayout);
 
                 return grid;
-            }
-
-            private static DataTrigger WithConverterParameter(DataTrigger trigger, object parameter)
-            {
-                var binding = (Binding)trigger.Binding;
-                var copy = new DataTrigger(trigger.TargetType)
-                {
-                    Binding = new Binding(binding.Path, binding.Mode, binding.Converter, parameter, binding.StringFormat, binding.Source),
-                    Value = trigger.Value,
-                };
-                foreach (var setter in trigger.Setters)
-                {
-                    copy.Setters.Add(new Setter { Property = setter.Property, Value = setter.Value });
-                }
-                return copy;
             }
 
             private static object FindResource(string key) =>

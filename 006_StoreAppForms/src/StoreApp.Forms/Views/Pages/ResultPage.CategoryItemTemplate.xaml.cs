@@ -3,6 +3,7 @@ using Xamarin.CommunityToolkit.Effects;
 using FFImageLoading.Transformations;
 using StoreApp.Forms.ViewModels.Pages;
 using StoreApp.Forms.Behaviors;
+using StoreApp.Forms.Extensions;
 
 namespace StoreApp.Forms.Views.Pages {
 
@@ -56,15 +57,7 @@ namespace StoreApp.Forms.Views.Pages {
 				setter2.Value = Color.Transparent;
 				dataTrigger2.Setters.Add(setter2);
 				grid.Triggers.Add(dataTrigger2);
-				grid.BindingContextChanged += (sender, e) => {
-					for (int i = 0; i < grid.Triggers.Count; i++) {
-						if (grid.Triggers[i] is DataTrigger trigger) {
-							DataTrigger copy = WithConverterParameter(trigger, grid.BindingContext);
-							grid.Triggers.RemoveAt(i);
-							grid.Triggers.Insert(i, copy);
-						}
-					}
-				};
+				grid.PassBindingContextToDataTriggers();
 
 				Xamarin.Forms.PancakeView.PancakeView pancakeView = new Xamarin.Forms.PancakeView.PancakeView();
 				pancakeView.SetValue(Grid.RowProperty, 0);
@@ -110,18 +103,6 @@ namespace StoreApp.Forms.Views.Pages {
 				grid.Children.Add(stackLayout);
 
 				return grid;
-			}
-
-			private static DataTrigger WithConverterParameter(DataTrigger trigger, object parameter)
-			{
-				Binding binding = (Binding)trigger.Binding;
-				DataTrigger copy = new DataTrigger(trigger.TargetType);
-				copy.Binding = new Binding(binding.Path, binding.Mode, binding.Converter, parameter, binding.StringFormat, binding.Source);
-				copy.Value = trigger.Value;
-				foreach (Setter s in trigger.Setters) {
-					copy.Setters.Add(new Setter { Property = s.Property, Value = s.Value });
-				}
-				return copy;
 			}
 		}
 	}
